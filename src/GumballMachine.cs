@@ -468,9 +468,8 @@ using Sims3.Gameplay.Objects.Entertainment;
                     return false;
                 }
 
-                // Funds must be strictly greater than the cost. With the default of 100, exactly
-                // 100 in funds is refused after routing, and nothing is charged.
-                if (this.Actor.FamilyFunds > kRefillCost)
+                // Funds must cover the cost, as the Test asks; otherwise nothing is charged.
+                if (this.Actor.FamilyFunds >= kRefillCost)
                 {
                     base.Actor.ModifyFunds(-kRefillCost);
                 }

@@ -1,0 +1,62 @@
+// The host: makes one lot and a household, creates an object by its class name as the game
+// would, then lists its interactions or runs the named ones for the first sim and prints the trace.
+using System;
+using System.Collections.Generic;
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.ActorSystems;
+using StandIn;
+
+public static class Program
+{
+    public static int Main(string[] args)
+    {
+        if (args.Length == 0)
+        {
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--place CLASS]");
+            return 2;
+        }
+        int sims = 2, funds = 1000, seed = 0;
+        List<string> interactions = new List<string>();
+        List<string> traits = new List<string>();
+        List<string> places = new List<string>();
+        for (int i = 1; i < args.Length; i++)
+        {
+            switch (args[i])
+            {
+                case "--sims": sims = int.Parse(args[++i]); break;
+                case "--funds": funds = int.Parse(args[++i]); break;
+                case "--seed": seed = int.Parse(args[++i]); break;
+                case "--trait": traits.Add(args[++i]); break;
+                case "--place": places.Add(args[++i]); break;
+                default: interactions.Add(args[i]); break;
+            }
+        }
+        Host host = new Host(sims, funds, seed);
+        foreach (string trait in traits)
+        {
+            host.Actor.TraitManager.AddElement((TraitNames)Enum.Parse(typeof(TraitNames), trait));
+        }
+        foreach (string place in places)
+        {
+            host.Create(place);
+        }
+        GameObject obj = host.Create(args[0]);
+        if (interactions.Count == 0)
+        {
+            foreach (string line in host.Listing(obj))
+            {
+                Console.WriteLine(line);
+            }
+            return 0;
+        }
+        foreach (string interaction in interactions)
+        {
+            host.Run(obj, interaction);
+        }
+        foreach (string line in host.Trace)
+        {
+            Console.WriteLine(line);
+        }
+        return 0;
+    }
+}

@@ -1,0 +1,94 @@
+// Part of the game stand-in: Sims3.Gameplay.Abstracts (the base of every object).
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.ObjectComponents;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Sims3.SimIFace.CustomContent;
+using StandIn;
+
+namespace Sims3.Gameplay.Abstracts
+{
+    public class GameObject : IGameObject
+    {
+        private static ulong sNextId = 1;
+        private readonly ObjectGuid mObjectId = new ObjectGuid(sNextId++);
+        private readonly List<ObjectComponent> mComponents = new List<ObjectComponent>();
+        public readonly List<InteractionObjectPair> Interactions = new List<InteractionObjectPair>();
+        public readonly List<Sim> ActorsUsingMe = new List<Sim>();
+        public string GeometryState;
+
+        public ObjectGuid ObjectId
+        {
+            get { return mObjectId; }
+        }
+
+        public Lot LotCurrent { get; set; }
+
+        public virtual bool InUse
+        {
+            get { return ActorsUsingMe.Count > 0; }
+        }
+
+        public RepairableComponent Repairable
+        {
+            get { return GetComponent<RepairableComponent>(); }
+        }
+
+        public virtual void OnCreation() { }
+
+        public virtual void OnStartup() { }
+
+        public virtual void Dispose() { }
+
+        public virtual void RemoveFromWorld() { }
+
+        protected virtual void OnCharredChanged(bool charred) { }
+
+        public void AddInteraction(InteractionDefinition definition)
+        {
+            Interactions.Add(new InteractionObjectPair(definition, this));
+        }
+
+        /// <summary>Builds the component with this object as its owner, followed by args.</summary>
+        public bool AddComponent<T>(params object[] args) where T : ObjectComponent
+        {
+            object[] all = new object[args.Length + 1];
+            all[0] = this;
+            args.CopyTo(all, 1);
+            mComponents.Add((T)Activator.CreateInstance(typeof(T), BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, all, null));
+            return true;
+        }
+
+        public T GetComponent<T>() where T : ObjectComponent
+        {
+            foreach (ObjectComponent component in mComponents)
+            {
+                if (component is T)
+                {
+                    return (T)component;
+                }
+            }
+            return null;
+        }
+
+        public void SetGeometryState(string state) { GeometryState = state; }
+
+        public AlarmHandle AddAlarm(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)
+        {
+            return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), 0, callback, name);
+        }
+
+        public virtual bool ExportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamWriter writer) { return true; }
+
+        public virtual bool ImportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamReader reader) { return true; }
+
+        public override string ToString() { return GetType().Name; }
+    }
+}

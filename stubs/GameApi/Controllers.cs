@@ -1,0 +1,12 @@
+// Part of the game stand-in: Sims3.Gameplay.Controllers.
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Interfaces;
+
+namespace Sims3.Gameplay.Controllers
+{
+    public static class FireManager
+    {
+        /// <summary>The shock's sparks: nothing is drawn.</summary>
+        public static void SimShockedBy(Sim sim, IGameObject source) { }
+    }
+}

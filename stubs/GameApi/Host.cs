@@ -1,0 +1,386 @@
+// Part of the game stand-in: the host that does the game's part. It makes the world, creates
+// objects as the game would, runs their interactions on cooperative tasks and keeps the trace.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Threading;
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+
+namespace StandIn
+{
+    /// <summary>The game's tasks: each runs on its own thread, one at a time. A task gives way
+    /// in Sleep; the host then moves the clock to the earliest wake-up, firing the alarms that
+    /// fall due, and resumes that task.</summary>
+    public sealed class Scheduler
+    {
+        private sealed class Fiber
+        {
+            public readonly SemaphoreSlim Go = new SemaphoreSlim(0);
+            public long Wake;
+            public long Seq;
+            public bool Done;
+            public Sim Sim;
+        }
+
+        private sealed class Alarm
+        {
+            public AlarmHandle Handle;
+            public long Due;
+            public long Repeat;
+            public long Seq;
+            public AlarmTimerCallback Callback;
+        }
+
+        [ThreadStatic] private static Fiber tCurrent;
+        private readonly SemaphoreSlim mHostTurn = new SemaphoreSlim(0);
+        private readonly List<Fiber> mFibers = new List<Fiber>();
+        private readonly List<Alarm> mAlarms = new List<Alarm>();
+        private long mSeq;
+
+        public long Now { get; private set; }
+
+        public void Start(Action body, Sim sim)
+        {
+            Fiber fiber = new Fiber { Wake = Now, Seq = ++mSeq, Sim = sim };
+            mFibers.Add(fiber);
+            Thread thread = new Thread(delegate()
+            {
+                fiber.Go.Wait();
+                tCurrent = fiber;
+                try
+                {
+                    body();
+                }
+                catch (Exception e)
+                {
+                    Host.Log("error: " + e);
+                }
+                finally
+                {
+                    fiber.Done = true;
+                    mHostTurn.Release();
+                }
+            });
+            thread.IsBackground = true;
+            thread.Start();
+        }
+
+        public bool HasTask(Sim sim)
+        {
+            return mFibers.Exists(delegate(Fiber f) { return f.Sim == sim && !f.Done; });
+        }
+
+        /// <summary>Gives way for at least one tick; outside a task it returns at once.</summary>
+        public void Sleep(uint ticks)
+        {
+            Fiber fiber = tCurrent;
+            if (fiber == null)
+            {
+                return;
+            }
+            fiber.Wake = Now + Math.Max(1, ticks);
+            fiber.Seq = ++mSeq;
+            mHostTurn.Release();
+            fiber.Go.Wait();
+        }
+
+        public AlarmHandle AddAlarm(long delay, long repeat, AlarmTimerCallback callback, string name)
+        {
+            Alarm alarm = new Alarm { Handle = new AlarmHandle(), Due = Now + Math.Max(0, delay), Repeat = repeat, Seq = ++mSeq, Callback = callback };
+            mAlarms.Add(alarm);
+            return alarm.Handle;
+        }
+
+        public void RemoveAlarm(AlarmHandle handle)
+        {
+            mAlarms.RemoveAll(delegate(Alarm a) { return a.Handle == handle; });
+        }
+
+        /// <summary>Moves the clock to time, firing each alarm that falls due on the way.</summary>
+        public void AdvanceTo(long time)
+        {
+            while (true)
+            {
+                Alarm next = null;
+                foreach (Alarm a in mAlarms)
+                {
+                    if (a.Due <= time && (next == null || a.Due < next.Due || (a.Due == next.Due && a.Seq < next.Seq)))
+                    {
+                        next = a;
+                    }
+                }
+                if (next == null)
+                {
+                    break;
+                }
+                Now = Math.Max(Now, next.Due);
+                if (next.Repeat > 0)
+                {
+                    next.Due += next.Repeat;
+                    next.Seq = ++mSeq;
+                }
+                else
+                {
+                    mAlarms.Remove(next);
+                }
+                next.Callback();
+            }
+            Now = Math.Max(Now, time);
+        }
+
+        /// <summary>Runs the tasks until no sim has work and no task is awake; false when the
+        /// bound on simulated time is reached first.</summary>
+        public bool RunUntilIdle(long bound)
+        {
+            while (true)
+            {
+                mFibers.RemoveAll(delegate(Fiber f) { return f.Done; });
+                Fiber next = null;
+                foreach (Fiber f in mFibers)
+                {
+                    if (next == null || f.Wake < next.Wake || (f.Wake == next.Wake && f.Seq < next.Seq))
+                    {
+                        next = f;
+                    }
+                }
+                if (next == null || (next.Wake > Now && !mFibers.Exists(delegate(Fiber f) { return f.Sim != null; })))
+                {
+                    return true;
+                }
+                if (next.Wake > bound)
+                {
+                    AdvanceTo(bound);
+                    return false;
+                }
+                if (next.Wake > Now)
+                {
+                    AdvanceTo(next.Wake);
+                    continue;
+                }
+                next.Go.Release();
+                mHostTurn.Wait();
+            }
+        }
+    }
+
+    /// <summary>The host's driver: one lot, one household of adult sims, the objects created on
+    /// the lot, the interactions run for the first sim, and the trace of what a player would see.</summary>
+    public sealed class Host
+    {
+        private static readonly string[] sFirstNames = { "Ada", "Ben", "Cora", "Dan", "Eve", "Finn" };
+        private static Host sCurrent;
+        private readonly Scheduler mScheduler = new Scheduler();
+        private readonly Random mRandom;
+        private readonly Dictionary<InteractionInstance, bool> mResults = new Dictionary<InteractionInstance, bool>();
+        public readonly List<string> Trace = new List<string>();
+        public readonly Lot Lot = new Lot();
+        public readonly Household Household = new Household();
+        public int CapMinutes = 60;
+        public int BoundMinutes = 1440;
+
+        public Host() : this(2, 1000, 0) { }
+
+        public Host(int sims, int funds, int seed)
+        {
+            sCurrent = this;
+            mRandom = new Random(seed);
+            Household.FamilyFunds = funds;
+            for (int i = 0; i < sims; i++)
+            {
+                AddSim(new SimDescription { FirstName = sFirstNames[i % sFirstNames.Length], LastName = "Lane", IsFemale = i % 2 == 0 });
+            }
+        }
+
+        public static Scheduler Scheduler
+        {
+            get { return sCurrent.mScheduler; }
+        }
+
+        public static Random Random
+        {
+            get { return sCurrent.mRandom; }
+        }
+
+        public static int TimeCapMinutes
+        {
+            get { return sCurrent.CapMinutes; }
+        }
+
+        /// <summary>The first sim, who runs the named interactions.</summary>
+        public Sim Actor
+        {
+            get { return Household.Sims[0]; }
+        }
+
+        public static void Log(string line)
+        {
+            if (sCurrent != null)
+            {
+                sCurrent.Trace.Add(string.Format("[{0,5:0.#} min] {1}", SimClock.ConvertFromTicks(SimClock.CurrentTicks, TimeUnit.Minutes), line));
+            }
+        }
+
+        public static string Name(BuffNames buff)
+        {
+            return Enum.IsDefined(typeof(BuffNames), buff) ? buff.ToString() : "0x" + ((ulong)buff).ToString("X");
+        }
+
+        public Sim AddSim(SimDescription description)
+        {
+            Sim sim = new Sim(description, Household);
+            sim.LotCurrent = Lot;
+            Household.Sims.Add(sim);
+            Lot.Objects.Add(sim);
+            return sim;
+        }
+
+        /// <summary>Creates an object by its class name as the game would: OnCreation, then
+        /// OnStartup, on the lot.</summary>
+        public GameObject Create(string className)
+        {
+            Type type = FindType(className);
+            if (type == null)
+            {
+                throw new ArgumentException("no object class " + className);
+            }
+            GameObject obj = (GameObject)Activator.CreateInstance(type, true);
+            obj.LotCurrent = Lot;
+            Lot.Objects.Add(obj);
+            obj.OnCreation();
+            obj.OnStartup();
+            Log("created: " + className);
+            return obj;
+        }
+
+        private static Type FindType(string className)
+        {
+            foreach (Assembly assembly in new Assembly[] { Assembly.Load("StoreObjects"), typeof(GameObject).Assembly })
+            {
+                foreach (Type type in assembly.GetTypes())
+                {
+                    if (type.Name == className && typeof(GameObject).IsAssignableFrom(type) && !type.IsAbstract)
+                    {
+                        return type;
+                    }
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The class name by which the host names an interaction, and its
+        /// Class.Definition form.</summary>
+        private static string[] Names(InteractionObjectPair iop)
+        {
+            Type type = iop.InteractionDefinition.GetType();
+            Type owner = type.DeclaringType ?? type;
+            return new string[] { owner.Name, owner.Name + "." + type.Name };
+        }
+
+        /// <summary>Each interaction of the object: its class name, its name as the object gives
+        /// it, and whether its Test passes for the first sim.</summary>
+        public List<string> Listing(GameObject obj)
+        {
+            List<string> lines = new List<string>();
+            foreach (InteractionObjectPair iop in obj.Interactions)
+            {
+                GreyedOutTooltipCallback tooltip = null;
+                InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, Actor, false);
+                bool passes = iop.InteractionDefinition.Test(ref parameters, ref tooltip) == InteractionTestResult.Pass;
+                lines.Add(Names(iop)[0] + ": " + iop.InteractionDefinition.GetInteractionName(ref parameters) + (passes ? " [test passes]" : " [test fails" + (tooltip != null ? ": " + tooltip() : "") + "]"));
+            }
+            return lines;
+        }
+
+        /// <summary>Runs the named interaction of the object for the first sim, as a player who
+        /// picks it would; returns whether it ran and succeeded.</summary>
+        public bool Run(GameObject obj, string interaction)
+        {
+            InteractionObjectPair iop = obj.Interactions.Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), interaction) >= 0; });
+            if (iop == null)
+            {
+                Log("no interaction " + interaction + " on " + obj);
+                return false;
+            }
+            InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, Actor, false);
+            GreyedOutTooltipCallback tooltip = null;
+            if (iop.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
+            {
+                Log("refused: " + interaction + (tooltip != null ? " (" + tooltip() + ")" : ""));
+                return false;
+            }
+            InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
+            Dictionary<string, string> before = State(obj);
+            Push(Actor, instance);
+            if (!mScheduler.RunUntilIdle(mScheduler.Now + SimClock.ConvertToTicks(BoundMinutes, TimeUnit.Minutes)))
+            {
+                Log("stopped at the bound of " + BoundMinutes + " sim-minutes");
+            }
+            foreach (KeyValuePair<string, string> field in State(obj))
+            {
+                string old;
+                if (before.TryGetValue(field.Key, out old) && old != field.Value)
+                {
+                    Log("changed: " + obj + "." + field.Key + " " + old + " -> " + field.Value);
+                }
+            }
+            bool result;
+            return mResults.TryGetValue(instance, out result) && result;
+        }
+
+        /// <summary>The object's own fields of plain values, by name.</summary>
+        private static Dictionary<string, string> State(GameObject obj)
+        {
+            Dictionary<string, string> state = new Dictionary<string, string>();
+            for (Type type = obj.GetType(); type != null; type = type.BaseType)
+            {
+                foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.FieldType.IsPrimitive || field.FieldType.IsEnum || field.FieldType == typeof(string))
+                    {
+                        state[field.Name] = Convert.ToString(field.GetValue(obj));
+                    }
+                }
+            }
+            return state;
+        }
+
+        /// <summary>Queues an interaction on its sim; the sim's task runs the queue in order.</summary>
+        public void Push(Sim sim, InteractionInstance instance)
+        {
+            sim.InteractionQueue.Add(instance);
+            if (!mScheduler.HasTask(sim))
+            {
+                mScheduler.Start(delegate { RunQueue(sim); }, sim);
+            }
+        }
+
+        private void RunQueue(Sim sim)
+        {
+            while (sim.InteractionQueue.Count > 0)
+            {
+                InteractionInstance instance = sim.InteractionQueue[0];
+                string name = instance.GetInteractionName();
+                Log("started: " + name + " (" + sim.FullName + ")");
+                bool result = false;
+                try
+                {
+                    result = instance.RunInteraction();
+                }
+                finally
+                {
+                    mResults[instance] = result;
+                    sim.InteractionQueue.Remove(instance);
+                    Log("ended: " + name + (result ? " (succeeded)" : " (failed)"));
+                }
+            }
+        }
+    }
+}

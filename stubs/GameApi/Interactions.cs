@@ -1,0 +1,321 @@
+// Part of the game stand-in: Sims3.Gameplay.Interactions (definitions, instances, stages, loops).
+using System;
+using System.Collections.Generic;
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using Sims3.UI.Hud;
+using StandIn;
+
+namespace Sims3.Gameplay.Interactions
+{
+    public enum InteractionTestResult
+    {
+        Pass,
+        Def_TestFailed,
+    }
+
+    public struct InteractionInstanceParameters
+    {
+        public InteractionObjectPair InteractionObjectPair;
+        public IActor Actor;
+        public IGameObject Target;
+        public bool Autonomous;
+
+        public InteractionInstanceParameters(InteractionObjectPair iop, IActor actor, bool autonomous)
+        {
+            InteractionObjectPair = iop;
+            Actor = actor;
+            Target = iop.Target;
+            Autonomous = autonomous;
+        }
+    }
+
+    public interface InteractionDefinition
+    {
+        InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters);
+        InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback);
+        string GetInteractionName(ref InteractionInstanceParameters parameters);
+    }
+
+    public abstract class InteractionDefinition<TActor, TTarget, TInteraction> : InteractionDefinition
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+        where TInteraction : InteractionInstance, new()
+    {
+        public static GreyedOutTooltipCallback CreateTooltipCallback(string tooltip)
+        {
+            return delegate { return tooltip; };
+        }
+
+        protected virtual bool Test(TActor actor, TTarget target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+        {
+            return true;
+        }
+
+        protected virtual string GetInteractionName(TActor actor, TTarget target, InteractionObjectPair iop)
+        {
+            return typeof(TInteraction).Name;
+        }
+
+        public virtual InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+        {
+            return Test(parameters.Actor as TActor, parameters.Target as TTarget, parameters.Autonomous, ref greyedOutTooltipCallback) ? InteractionTestResult.Pass : InteractionTestResult.Def_TestFailed;
+        }
+
+        public virtual string GetInteractionName(ref InteractionInstanceParameters parameters)
+        {
+            return GetInteractionName(parameters.Actor as TActor, parameters.Target as TTarget, parameters.InteractionObjectPair);
+        }
+
+        protected virtual InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters)
+        {
+            InteractionInstance instance = new TInteraction();
+            instance.Init(ref parameters);
+            return instance;
+        }
+
+        InteractionInstance InteractionDefinition.CreateInstance(ref InteractionInstanceParameters parameters)
+        {
+            return CreateInstance(ref parameters);
+        }
+    }
+
+    public abstract class Stage
+    {
+        public string Name;
+
+        public abstract bool Complete(float elapsedMinutes);
+    }
+
+    public class TimedStage : Stage
+    {
+        public float TimeToCompletion;
+
+        public TimedStage(string name, float timeToCompletion, bool showCompletionTime, bool selectable, bool visibleProgress)
+        {
+            Name = name;
+            TimeToCompletion = timeToCompletion;
+        }
+
+        public override bool Complete(float elapsedMinutes) { return elapsedMinutes >= TimeToCompletion; }
+    }
+
+    public abstract class InteractionInstance : IInteractionInstance
+    {
+        public delegate void InsideLoopFunction(StateMachineClient smc, LoopData loopData);
+
+        public class LoopData
+        {
+            public float mLifeTime;
+        }
+
+        protected InteractionInstanceParameters mParameters;
+        protected StateMachineClient mCurrentStateMachine;
+        public List<Stage> Stages;
+        private DateAndTime mStagesStart;
+        private bool mStagesStarted;
+        private DateAndTime mStartTime;
+        private string mActorName;
+
+        public InteractionObjectPair InteractionObjectPair
+        {
+            get { return mParameters.InteractionObjectPair; }
+        }
+
+        public InteractionDefinition InteractionDefinition
+        {
+            get { return mParameters.InteractionObjectPair.InteractionDefinition; }
+        }
+
+        public Sim InstanceActor
+        {
+            get { return mParameters.Actor as Sim; }
+        }
+
+        public IGameObject Target
+        {
+            get { return mParameters.Target; }
+        }
+
+        public bool Autonomous
+        {
+            get { return mParameters.Autonomous; }
+        }
+
+        public void Init(ref InteractionInstanceParameters parameters)
+        {
+            mParameters = parameters;
+            ConfigureInteraction();
+        }
+
+        public virtual void ConfigureInteraction() { }
+
+        public virtual void Cleanup() { }
+
+        public virtual string GetInteractionName()
+        {
+            return InteractionDefinition.GetInteractionName(ref mParameters);
+        }
+
+        protected abstract bool Run();
+
+        /// <summary>Runs the interaction on its actor's task, as the sim's queue does.</summary>
+        public bool RunInteraction()
+        {
+            mStartTime = SimClock.CurrentTime();
+            InstanceActor.ExitReasons = ExitReason.None;
+            try
+            {
+                return Run();
+            }
+            finally
+            {
+                Cleanup();
+            }
+        }
+
+        public void StandardEntry() { StandardEntry(true); }
+
+        public void StandardEntry(bool addToUseList)
+        {
+            GameObject target = Target as GameObject;
+            if (addToUseList && target != null && !target.ActorsUsingMe.Contains(InstanceActor))
+            {
+                target.ActorsUsingMe.Add(InstanceActor);
+            }
+        }
+
+        public void StandardExit() { StandardExit(true, true); }
+
+        public void StandardExit(bool removeFromUseList, bool removeFromUseListOfOthers)
+        {
+            GameObject target = Target as GameObject;
+            if (removeFromUseList && target != null)
+            {
+                target.ActorsUsingMe.Remove(InstanceActor);
+            }
+        }
+
+        public void BeginCommodityUpdates() { }
+
+        public void EndCommodityUpdates(bool succeeded) { }
+
+        public void EnterStateMachine(string stateMachineName, string startState, string actorName)
+        {
+            EnterStateMachine(stateMachineName, startState, new string[] { actorName });
+        }
+
+        public void EnterStateMachine(string stateMachineName, string startState, string actorName, string targetName)
+        {
+            EnterStateMachine(stateMachineName, startState, new string[] { actorName, targetName });
+        }
+
+        /// <summary>The first name is the actor's, the second the target's.</summary>
+        public void EnterStateMachine(string stateMachineName, string startState, string[] actorNames)
+        {
+            mActorName = actorNames[0];
+            mCurrentStateMachine = StateMachineClient.Acquire(InstanceActor, stateMachineName);
+            mCurrentStateMachine.SetActor(actorNames[0], InstanceActor);
+            if (actorNames.Length > 1)
+            {
+                mCurrentStateMachine.SetActor(actorNames[1], Target);
+            }
+            mCurrentStateMachine.EnterState(actorNames[0], startState);
+        }
+
+        public void AnimateSim(string state)
+        {
+            mCurrentStateMachine.RequestState(mActorName, state);
+        }
+
+        public void AddOneShotScriptEventHandler(uint eventId, SacsEventHandler handler)
+        {
+            mCurrentStateMachine.AddOneShotScriptEventHandler(eventId, handler);
+        }
+
+        public void AddPersistentScriptEventHandler(uint eventId, SacsEventHandler handler)
+        {
+            mCurrentStateMachine.AddPersistentScriptEventHandler(eventId, handler);
+        }
+
+        public void StartStages()
+        {
+            mStagesStart = SimClock.CurrentTime();
+            mStagesStarted = true;
+        }
+
+        public bool StagesComplete
+        {
+            get
+            {
+                if (!mStagesStarted || Stages == null)
+                {
+                    return false;
+                }
+                float elapsed = SimClock.ElapsedTime(TimeUnit.Minutes, mStagesStart);
+                return Stages.TrueForAll(delegate(Stage s) { return s.Complete(elapsed); });
+            }
+        }
+
+        public bool DoLoop(ExitReason exitReasons)
+        {
+            return DoLoop(exitReasons, null, null, 1f);
+        }
+
+        public bool DoLoop(ExitReason exitReasons, InsideLoopFunction loopFunction, StateMachineClient smc)
+        {
+            return DoLoop(exitReasons, loopFunction, smc, 1f);
+        }
+
+        /// <summary>Calls the loop function once a step until the actor has an exit reason in
+        /// the mask; the stages' completion and the host's time cap add theirs. Returns false
+        /// when the loop was cancelled.</summary>
+        public bool DoLoop(ExitReason exitReasons, InsideLoopFunction loopFunction, StateMachineClient smc, float loopTime)
+        {
+            Sim actor = InstanceActor;
+            LoopData data = new LoopData();
+            DateAndTime loopStart = SimClock.CurrentTime();
+            while (true)
+            {
+                if (StagesComplete)
+                {
+                    actor.AddExitReason(ExitReason.StageComplete);
+                }
+                if (SimClock.ElapsedTime(TimeUnit.Minutes, mStartTime) >= Host.TimeCapMinutes)
+                {
+                    actor.AddExitReason(ExitReason.UserCanceled);
+                }
+                if ((actor.ExitReasons & exitReasons) != ExitReason.None)
+                {
+                    break;
+                }
+                data.mLifeTime = SimClock.ElapsedTime(TimeUnit.Minutes, loopStart);
+                if (loopFunction != null)
+                {
+                    loopFunction(smc, data);
+                }
+                Simulator.Sleep((uint)SimClock.ConvertToTicks(Math.Max(loopTime, 0.1f), TimeUnit.Minutes));
+            }
+            return !actor.HasExitReason(ExitReason.UserCanceled | ExitReason.Canceled);
+        }
+    }
+
+    public abstract class Interaction<TActor, TTarget> : InteractionInstance
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+    {
+        public TActor Actor
+        {
+            get { return mParameters.Actor as TActor; }
+        }
+
+        public new TTarget Target
+        {
+            get { return mParameters.Target as TTarget; }
+        }
+    }
+}

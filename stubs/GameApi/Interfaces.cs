@@ -1,0 +1,29 @@
+// Part of the game stand-in: Sims3.Gameplay.Interfaces.
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.Core;
+using Sims3.SimIFace;
+
+namespace Sims3.Gameplay.Interfaces
+{
+    public interface IGameObject
+    {
+        ObjectGuid ObjectId { get; }
+        Lot LotCurrent { get; }
+        bool InUse { get; }
+    }
+
+    public interface IActor : IGameObject
+    {
+    }
+
+    /// <summary>An object that a fairy may repair; the game calls its hooks.</summary>
+    public interface IFairyRepairable : IGameObject
+    {
+    }
+
+    public interface IProvidesTraitShortcutName
+    {
+        string GetTraitShortcutName(Sim actor, IGameObject target, InteractionObjectPair iop);
+    }
+}

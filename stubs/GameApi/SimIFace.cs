@@ -1,0 +1,170 @@
+// Part of the game stand-in: the engine interface (Sims3.SimIFace) that the objects call.
+// Plain replacements: nothing is drawn or heard, and time and tasks run on StandIn.Host.
+using System;
+using System.Collections.Generic;
+using StandIn;
+
+namespace Sims3.SimIFace
+{
+    [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
+    public sealed class PersistableAttribute : Attribute
+    {
+        public PersistableAttribute() { }
+        public PersistableAttribute(bool persist) { }
+    }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class RuntimeExportAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class TunableAttribute : Attribute { }
+
+    [AttributeUsage(AttributeTargets.All)]
+    public sealed class TunableCommentAttribute : Attribute
+    {
+        public TunableCommentAttribute(string comment) { }
+    }
+
+    public delegate string GreyedOutTooltipCallback();
+
+    public delegate void SacsEventHandler(StateMachineClient sender, IEvent evt);
+
+    public delegate void AlarmTimerCallback();
+
+    public enum Slot : uint
+    {
+        None = 0,
+        Position = 1,
+        RoutingSlot_0 = 0x31229A4C,
+    }
+
+    public enum TimeUnit
+    {
+        Seconds,
+        Minutes,
+        Hours,
+        Days,
+        Weeks,
+    }
+
+    public enum AlarmType
+    {
+        AlwaysPersisted,
+        NeverPersisted,
+        DeleteOnReset,
+    }
+
+    public sealed class AlarmHandle
+    {
+        public static readonly AlarmHandle kInvalidHandle = new AlarmHandle();
+    }
+
+    public struct ObjectGuid : IEquatable<ObjectGuid>
+    {
+        public static readonly ObjectGuid InvalidObjectGuid = new ObjectGuid(0);
+        public ulong Value;
+
+        public ObjectGuid(ulong value) { Value = value; }
+
+        public bool Equals(ObjectGuid other) { return Value == other.Value; }
+        public override bool Equals(object obj) { return obj is ObjectGuid && Equals((ObjectGuid)obj); }
+        public override int GetHashCode() { return Value.GetHashCode(); }
+        public static bool operator ==(ObjectGuid a, ObjectGuid b) { return a.Value == b.Value; }
+        public static bool operator !=(ObjectGuid a, ObjectGuid b) { return a.Value != b.Value; }
+    }
+
+    public interface IEvent
+    {
+        uint EventId { get; }
+    }
+
+    public interface IPropertyStreamWriter
+    {
+        void WriteInt32(uint key, int value);
+    }
+
+    public interface IPropertyStreamReader
+    {
+        bool ReadInt32(uint key, out int value, int defaultValue);
+    }
+
+    /// <summary>An animation state machine. A state request finishes at once and raises the
+    /// script events registered on it, lowest event id first; a one-shot handler is then dropped.</summary>
+    public class StateMachineClient
+    {
+        private sealed class ScriptEvent : IEvent
+        {
+            public uint EventId { get; set; }
+        }
+
+        private readonly SortedDictionary<uint, List<KeyValuePair<SacsEventHandler, bool>>> mHandlers = new SortedDictionary<uint, List<KeyValuePair<SacsEventHandler, bool>>>();
+        public readonly Dictionary<string, object> Actors = new Dictionary<string, object>();
+        public string Name;
+        public string CurrentState;
+
+        public static StateMachineClient Acquire(object owner, string name)
+        {
+            return new StateMachineClient { Name = name };
+        }
+
+        public void SetActor(string name, object actor) { Actors[name] = actor; }
+
+        public void EnterState(string actorName, string state) { CurrentState = state; }
+
+        public void RequestState(string actorName, string state)
+        {
+            CurrentState = state;
+            foreach (uint id in new List<uint>(mHandlers.Keys))
+            {
+                List<KeyValuePair<SacsEventHandler, bool>> handlers = mHandlers[id];
+                foreach (KeyValuePair<SacsEventHandler, bool> handler in handlers.ToArray())
+                {
+                    if (handler.Value)
+                    {
+                        handlers.Remove(handler);
+                    }
+                    handler.Key(this, new ScriptEvent { EventId = id });
+                }
+            }
+        }
+
+        public void AddOneShotScriptEventHandler(uint eventId, SacsEventHandler handler) { AddHandler(eventId, handler, true); }
+
+        public void AddPersistentScriptEventHandler(uint eventId, SacsEventHandler handler) { AddHandler(eventId, handler, false); }
+
+        private void AddHandler(uint eventId, SacsEventHandler handler, bool oneShot)
+        {
+            List<KeyValuePair<SacsEventHandler, bool>> handlers;
+            if (!mHandlers.TryGetValue(eventId, out handlers))
+            {
+                mHandlers[eventId] = handlers = new List<KeyValuePair<SacsEventHandler, bool>>();
+            }
+            handlers.Add(new KeyValuePair<SacsEventHandler, bool>(handler, oneShot));
+        }
+
+        public void Dispose() { }
+    }
+
+    /// <summary>A visual effect: nothing is drawn.</summary>
+    public class VisualEffect
+    {
+        public static VisualEffect Create(string name) { return new VisualEffect(); }
+        public void ParentTo(object parent, Slot slot) { }
+        public void Start() { }
+        public void Stop() { }
+        public void Dispose() { }
+    }
+
+    /// <summary>The simulator's cooperative tasks, run by the host one at a time.</summary>
+    public static class Simulator
+    {
+        public static void Sleep(uint ticks) { Host.Scheduler.Sleep(ticks); }
+    }
+}
+
+namespace Sims3.SimIFace.CustomContent
+{
+    public class ResKeyTable { }
+
+    public class ObjectIdTable { }
+}

@@ -1,0 +1,41 @@
+// Part of the game stand-in: Sims3.UI (what a player would see goes to the host's trace).
+using StandIn;
+
+namespace Sims3.UI
+{
+    public class StyledNotification
+    {
+        public enum NotificationStyle
+        {
+            kGameMessagePositive,
+            kGameMessageNegative,
+            kSimTalking,
+            kSystemMessage,
+        }
+
+        public struct Format
+        {
+            public string mTNSText;
+            public NotificationStyle mStyle;
+
+            public Format(string text, NotificationStyle style)
+            {
+                mTNSText = text;
+                mStyle = style;
+            }
+        }
+
+        public static StyledNotification Show(Format format)
+        {
+            Host.Log("notification: " + format.mTNSText);
+            return new StyledNotification();
+        }
+    }
+}
+
+namespace Sims3.UI.Hud
+{
+    public interface IInteractionInstance
+    {
+    }
+}
