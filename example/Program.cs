@@ -12,13 +12,14 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--place CLASS]");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--place CLASS] [--second INTERACTION]");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
         List<string> interactions = new List<string>();
         List<string> traits = new List<string>();
         List<string> places = new List<string>();
+        List<string> seconds = new List<string>();
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -28,6 +29,7 @@ public static class Program
                 case "--seed": seed = int.Parse(args[++i]); break;
                 case "--trait": traits.Add(args[++i]); break;
                 case "--place": places.Add(args[++i]); break;
+                case "--second": seconds.Add(args[++i]); break;
                 default: interactions.Add(args[i]); break;
             }
         }
@@ -41,6 +43,10 @@ public static class Program
             host.Create(place);
         }
         GameObject obj = host.Create(args[0]);
+        foreach (string interaction in seconds)
+        {
+            host.Queue(obj, interaction, host.Household.Sims[1]);
+        }
         if (interactions.Count == 0)
         {
             foreach (string line in host.Listing(obj))

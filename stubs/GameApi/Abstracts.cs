@@ -17,6 +17,10 @@ namespace Sims3.Gameplay.Abstracts
 {
     public class GameObject : IGameObject
     {
+        public class ResetInformation
+        {
+        }
+
         private static ulong sNextId = 1;
         private readonly ObjectGuid mObjectId = new ObjectGuid(sNextId++);
         private readonly List<ObjectComponent> mComponents = new List<ObjectComponent>();
@@ -46,6 +50,8 @@ namespace Sims3.Gameplay.Abstracts
         public virtual void OnStartup() { }
 
         public virtual void Dispose() { }
+
+        protected virtual void DoReset(ResetInformation resetInformation) { }
 
         public virtual void RemoveFromWorld() { }
 

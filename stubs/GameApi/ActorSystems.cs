@@ -55,6 +55,8 @@ namespace Sims3.Gameplay.ActorSystems
             return true;
         }
 
+        public bool AddElement(ulong buffGuid, Origin origin) { return AddElement((BuffNames)buffGuid, origin); }
+
         public void AddElementPaused(BuffNames buff, Origin origin)
         {
             AddElement(buff, origin);

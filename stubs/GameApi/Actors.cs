@@ -7,6 +7,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using Sims3.UI;
 using StandIn;
@@ -44,12 +45,14 @@ namespace Sims3.Gameplay.Actors
             Household = household;
             BuffManager = new BuffManager(this);
             TraitManager = new TraitManager();
+            SkillManager = new SkillManager(this);
         }
 
         public SimDescription SimDescription { get; private set; }
         public Household Household { get; private set; }
         public BuffManager BuffManager { get; private set; }
         public TraitManager TraitManager { get; private set; }
+        public SkillManager SkillManager { get; private set; }
 
         public InteractionInstance CurrentInteraction
         {
@@ -87,6 +90,11 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style, ObjectGuid customIcon, ObjectGuid objectId)
+        {
+            StyledNotification.Show(new StyledNotification.Format(text, style));
+        }
+
+        public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style)
         {
             StyledNotification.Show(new StyledNotification.Format(text, style));
         }

@@ -13,6 +13,32 @@ namespace Sims3.Gameplay.Core
         public static bool RandomChance(float percent) { return Host.Random.NextDouble() * 100.0 < percent; }
 
         public static bool RandomChance01(float chance) { return Host.Random.NextDouble() < chance; }
+
+        /// <summary>A number from 0 to max, both included.</summary>
+        public static int GetInt(int max) { return Host.Random.Next(max + 1); }
+
+        /// <summary>A number from min to max, both included.</summary>
+        public static int GetInt(int min, int max) { return Host.Random.Next(min, max + 1); }
+
+        /// <summary>An index drawn with the given weights.</summary>
+        public static int GetWeightedIndex(float[] weights)
+        {
+            float total = 0f;
+            foreach (float w in weights)
+            {
+                total += w;
+            }
+            double draw = Host.Random.NextDouble() * total;
+            for (int i = 0; i < weights.Length; i++)
+            {
+                draw -= weights[i];
+                if (draw < 0)
+                {
+                    return i;
+                }
+            }
+            return weights.Length - 1;
+        }
     }
 
     public class Lot

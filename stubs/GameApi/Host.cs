@@ -180,6 +180,7 @@ namespace StandIn
         private readonly Scheduler mScheduler = new Scheduler();
         private readonly Random mRandom;
         private readonly Dictionary<InteractionInstance, bool> mResults = new Dictionary<InteractionInstance, bool>();
+        private readonly Dictionary<InteractionInstance, InteractionInstanceParameters> mParameters = new Dictionary<InteractionInstance, InteractionInstanceParameters>();
         public readonly List<string> Trace = new List<string>();
         public readonly Lot Lot = new Lot();
         public readonly Household Household = new Household();
@@ -284,41 +285,44 @@ namespace StandIn
             return new string[] { owner.Name, owner.Name + "." + type.Name };
         }
 
+        /// <summary>The menu entries that the object's interactions offer the first sim.</summary>
+        private List<InteractionObjectPair> Entries(GameObject obj)
+        {
+            List<InteractionObjectPair> entries = new List<InteractionObjectPair>();
+            foreach (InteractionObjectPair iop in obj.Interactions)
+            {
+                iop.InteractionDefinition.AddInteractions(iop, Actor, entries);
+            }
+            return entries;
+        }
+
+        private string NameOf(InteractionObjectPair iop)
+        {
+            InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, Actor, false);
+            return iop.InteractionDefinition.GetInteractionName(ref parameters);
+        }
+
         /// <summary>Each interaction of the object: its class name, its name as the object gives
         /// it, and whether its Test passes for the first sim.</summary>
         public List<string> Listing(GameObject obj)
         {
             List<string> lines = new List<string>();
-            foreach (InteractionObjectPair iop in obj.Interactions)
+            foreach (InteractionObjectPair iop in Entries(obj))
             {
                 GreyedOutTooltipCallback tooltip = null;
                 InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, Actor, false);
                 bool passes = iop.InteractionDefinition.Test(ref parameters, ref tooltip) == InteractionTestResult.Pass;
-                lines.Add(Names(iop)[0] + ": " + iop.InteractionDefinition.GetInteractionName(ref parameters) + (passes ? " [test passes]" : " [test fails" + (tooltip != null ? ": " + tooltip() : "") + "]"));
+                lines.Add(Names(iop)[0] + ": " + string.Concat(Array.ConvertAll(iop.InteractionDefinition.GetPath(Actor.IsFemale), delegate(string p) { return p + " > "; })) + NameOf(iop) + (passes ? " [test passes]" : " [test fails" + (tooltip != null ? ": " + tooltip() : "") + "]"));
             }
             return lines;
         }
 
         /// <summary>Runs the named interaction of the object for the first sim, as a player who
-        /// picks it would; returns whether it ran and succeeded.</summary>
+        /// picks it would, until the sims have no more work; returns whether it succeeded.</summary>
         public bool Run(GameObject obj, string interaction)
         {
-            InteractionObjectPair iop = obj.Interactions.Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), interaction) >= 0; });
-            if (iop == null)
-            {
-                Log("no interaction " + interaction + " on " + obj);
-                return false;
-            }
-            InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, Actor, false);
-            GreyedOutTooltipCallback tooltip = null;
-            if (iop.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
-            {
-                Log("refused: " + interaction + (tooltip != null ? " (" + tooltip() + ")" : ""));
-                return false;
-            }
-            InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
             Dictionary<string, string> before = State(obj);
-            Push(Actor, instance);
+            InteractionInstance instance = Queue(obj, interaction, Actor);
             if (!mScheduler.RunUntilIdle(mScheduler.Now + SimClock.ConvertToTicks(BoundMinutes, TimeUnit.Minutes)))
             {
                 Log("stopped at the bound of " + BoundMinutes + " sim-minutes");
@@ -332,7 +336,28 @@ namespace StandIn
                 }
             }
             bool result;
-            return mResults.TryGetValue(instance, out result) && result;
+            return instance != null && mResults.TryGetValue(instance, out result) && result;
+        }
+
+        /// <summary>Queues the named interaction of the object on the sim, as a player who picks it
+        /// would; its Test runs when it reaches the head of the queue. An interaction is named by
+        /// its class name or Class.Definition; "Name:Entry" picks, among its menu entries, the one
+        /// whose name ends with Entry.</summary>
+        public InteractionInstance Queue(GameObject obj, string interaction, Sim sim)
+        {
+            int colon = interaction.IndexOf(':');
+            string className = colon < 0 ? interaction : interaction.Substring(0, colon);
+            InteractionObjectPair iop = Entries(obj).Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && (colon < 0 || NameOf(p).EndsWith(interaction.Substring(colon))); });
+            if (iop == null)
+            {
+                Log("no interaction " + interaction + " on " + obj);
+                return null;
+            }
+            InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, sim, false);
+            InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
+            mParameters[instance] = parameters;
+            Push(sim, instance);
+            return instance;
         }
 
         /// <summary>The object's own fields of plain values, by name.</summary>
@@ -368,6 +393,14 @@ namespace StandIn
             {
                 InteractionInstance instance = sim.InteractionQueue[0];
                 string name = instance.GetInteractionName();
+                InteractionInstanceParameters parameters;
+                GreyedOutTooltipCallback tooltip = null;
+                if (mParameters.TryGetValue(instance, out parameters) && instance.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
+                {
+                    Log("refused: " + name + (tooltip != null ? " (" + tooltip() + ")" : ""));
+                    sim.InteractionQueue.Remove(instance);
+                    continue;
+                }
                 Log("started: " + name + " (" + sim.FullName + ")");
                 bool result = false;
                 try

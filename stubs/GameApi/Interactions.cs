@@ -39,6 +39,8 @@ namespace Sims3.Gameplay.Interactions
         InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters);
         InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback);
         string GetInteractionName(ref InteractionInstanceParameters parameters);
+        string[] GetPath(bool isFemale);
+        void AddInteractions(InteractionObjectPair iop, IActor actor, List<InteractionObjectPair> results);
     }
 
     public abstract class InteractionDefinition<TActor, TTarget, TInteraction> : InteractionDefinition
@@ -69,6 +71,22 @@ namespace Sims3.Gameplay.Interactions
         public virtual string GetInteractionName(ref InteractionInstanceParameters parameters)
         {
             return GetInteractionName(parameters.Actor as TActor, parameters.Target as TTarget, parameters.InteractionObjectPair);
+        }
+
+        public virtual string[] GetPath(bool isFemale)
+        {
+            return new string[0];
+        }
+
+        /// <summary>The menu entries that this definition offers; by default itself.</summary>
+        protected virtual void AddInteractions(InteractionObjectPair iop, TActor actor, TTarget target, List<InteractionObjectPair> results)
+        {
+            results.Add(iop);
+        }
+
+        void InteractionDefinition.AddInteractions(InteractionObjectPair iop, IActor actor, List<InteractionObjectPair> results)
+        {
+            AddInteractions(iop, actor as TActor, iop.Target as TTarget, results);
         }
 
         protected virtual InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters)
@@ -227,6 +245,16 @@ namespace Sims3.Gameplay.Interactions
             mCurrentStateMachine.EnterState(actorNames[0], startState);
         }
 
+        public void SetActor(string name, IGameObject actor)
+        {
+            mCurrentStateMachine.SetActor(name, actor);
+        }
+
+        public void SetParameter(string name, object value)
+        {
+            mCurrentStateMachine.SetParameter(name, value);
+        }
+
         public void AnimateSim(string state)
         {
             mCurrentStateMachine.RequestState(mActorName, state);
@@ -317,5 +345,19 @@ namespace Sims3.Gameplay.Interactions
         {
             get { return mParameters.Target as TTarget; }
         }
+    }
+
+    /// <summary>An interaction that runs at once, with no routing or animation of its own.</summary>
+    public abstract class ImmediateInteraction<TActor, TTarget> : Interaction<TActor, TTarget>
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+    {
+    }
+
+    public abstract class ImmediateInteractionDefinition<TActor, TTarget, TInteraction> : InteractionDefinition<TActor, TTarget, TInteraction>
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+        where TInteraction : InteractionInstance, new()
+    {
     }
 }

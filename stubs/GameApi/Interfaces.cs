@@ -22,6 +22,10 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    public interface INotHauntable
+    {
+    }
+
     public interface IProvidesTraitShortcutName
     {
         string GetTraitShortcutName(Sim actor, IGameObject target, InteractionObjectPair iop);

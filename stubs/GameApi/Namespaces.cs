@@ -4,3 +4,4 @@ namespace Sims3.Gameplay.ActorSystems.Children { internal static class Namespace
 namespace Sims3.Gameplay.ObjectComponents.CookingEvents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Appliances { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Entertainment { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.CAS { internal static class NamespaceMarker { } }

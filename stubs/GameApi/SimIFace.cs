@@ -36,6 +36,34 @@ namespace Sims3.SimIFace
         None = 0,
         Position = 1,
         RoutingSlot_0 = 0x31229A4C,
+        EntrySlot,
+        ParticleLocator8,
+        ParticleLocator12,
+        ParticleLocator13,
+        ParticleLocator14,
+        ParticleLocator15,
+    }
+
+    public enum ProductVersion
+    {
+        BaseGame,
+        Store,
+    }
+
+    public struct Vector3
+    {
+        public static readonly Vector3 OutOfWorld = new Vector3(0f, -1000f, 0f);
+        public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
+        public float x;
+        public float y;
+        public float z;
+
+        public Vector3(float x, float y, float z)
+        {
+            this.x = x;
+            this.y = y;
+            this.z = z;
+        }
     }
 
     public enum TimeUnit
@@ -109,6 +137,10 @@ namespace Sims3.SimIFace
 
         public void SetActor(string name, object actor) { Actors[name] = actor; }
 
+        public void SetPropActor(string name, ObjectGuid prop) { Actors[name] = prop; }
+
+        public void SetParameter(string name, object value) { }
+
         public void EnterState(string actorName, string state) { CurrentState = state; }
 
         public void RequestState(string actorName, string state)
@@ -151,6 +183,7 @@ namespace Sims3.SimIFace
         public static VisualEffect Create(string name) { return new VisualEffect(); }
         public void ParentTo(object parent, Slot slot) { }
         public void Start() { }
+        public void SetAutoDestroy(bool autoDestroy) { }
         public void Stop() { }
         public void Dispose() { }
     }
@@ -159,6 +192,15 @@ namespace Sims3.SimIFace
     public static class Simulator
     {
         public static void Sleep(uint ticks) { Host.Scheduler.Sleep(ticks); }
+    }
+}
+
+namespace Sims3.SimIFace.Enums
+{
+    public enum YesOrNo
+    {
+        no,
+        yes,
     }
 }
 

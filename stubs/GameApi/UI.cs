@@ -11,6 +11,7 @@ namespace Sims3.UI
             kGameMessageNegative,
             kSimTalking,
             kSystemMessage,
+            kGameSpecific,
         }
 
         public struct Format
@@ -29,6 +30,17 @@ namespace Sims3.UI
         {
             Host.Log("notification: " + format.mTNSText);
             return new StyledNotification();
+        }
+    }
+}
+
+namespace Sims3.UI
+{
+    public static class SimpleMessageDialog
+    {
+        public static void Show(string title, string message)
+        {
+            Host.Log("dialog: " + title + ": " + message.TrimEnd('\n').Replace("\n", " | "));
         }
     }
 }

@@ -10,6 +10,8 @@ namespace Sims3.Gameplay.Utilities
     /// <summary>There is no string table: a string is its key, followed by its parameters.</summary>
     public static class Localization
     {
+        public const string Ellipsis = "...";
+
         public static string LocalizeString(string key, params object[] parameters)
         {
             if (parameters == null || parameters.Length == 0)

@@ -50,7 +50,7 @@ namespace StoreObjects.Tests
             Assert.True(Has(host, "GumballMachine repaired"));
             host.Trace.Clear();
             Assert.False(host.Run(machine, "GetGumball"));
-            Assert.True(Has(host, "refused: GetGumball"));
+            Assert.True(Has(host, "refused: Store/Objects/GumballMachine:GetGumball"));
             Assert.True(host.Run(machine, "RefillMachine"));
             Assert.True(Has(host, "funds: -100"));
             Assert.True(Has(host, "mNumGumballsLeft 0 -> 30"));
