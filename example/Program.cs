@@ -4,6 +4,8 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Skills;
+using Sims3.SimIFace.CAS;
 using StandIn;
 
 public static class Program
@@ -12,14 +14,18 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--place CLASS] [--second INTERACTION]");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES]");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
         List<string> interactions = new List<string>();
         List<string> traits = new List<string>();
+        List<string> skills = new List<string>();
+        List<string> ages = new List<string>();
         List<string> places = new List<string>();
+        List<string> carried = new List<string>();
         List<string> seconds = new List<string>();
+        int cap = 60;
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -28,19 +34,39 @@ public static class Program
                 case "--funds": funds = int.Parse(args[++i]); break;
                 case "--seed": seed = int.Parse(args[++i]); break;
                 case "--trait": traits.Add(args[++i]); break;
+                case "--skill": skills.Add(args[++i]); break;
+                case "--with": ages.Add(args[++i]); break;
                 case "--place": places.Add(args[++i]); break;
+                case "--carry": carried.Add(args[++i]); break;
                 case "--second": seconds.Add(args[++i]); break;
+                case "--cap": cap = int.Parse(args[++i]); break;
                 default: interactions.Add(args[i]); break;
             }
         }
         Host host = new Host(sims, funds, seed);
+        host.CapMinutes = cap;
+        foreach (string age in ages)
+        {
+            host.AddSim((CASAgeGenderFlags)Enum.Parse(typeof(CASAgeGenderFlags), age, true));
+        }
         foreach (string trait in traits)
         {
             host.Actor.TraitManager.AddElement((TraitNames)Enum.Parse(typeof(TraitNames), trait));
         }
+        foreach (string skill in skills)
+        {
+            string[] parts = skill.Split('=');
+            Skill element = host.Actor.SkillManager.AddElement((SkillNames)Enum.Parse(typeof(SkillNames), parts[0]));
+            element.SkillLevel = int.Parse(parts[1]);
+            element.SkillPoints = element.SkillLevel * Skill.kPointsPerLevel;
+        }
         foreach (string place in places)
         {
             host.Create(place);
+        }
+        foreach (string item in carried)
+        {
+            host.Carry(item);
         }
         GameObject obj = host.Create(args[0]);
         foreach (string interaction in seconds)

@@ -11,6 +11,7 @@ using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CustomContent;
+using Sims3.UI;
 using StandIn;
 
 namespace Sims3.Gameplay.Abstracts
@@ -27,6 +28,7 @@ namespace Sims3.Gameplay.Abstracts
         public readonly List<InteractionObjectPair> Interactions = new List<InteractionObjectPair>();
         public readonly List<Sim> ActorsUsingMe = new List<Sim>();
         public string GeometryState;
+        private string mInstanceName;
 
         public ObjectGuid ObjectId
         {
@@ -86,6 +88,42 @@ namespace Sims3.Gameplay.Abstracts
 
         public void SetGeometryState(string state) { GeometryState = state; }
 
+        /// <summary>The name of the object's instance in the game's catalog; the class name here.</summary>
+        public virtual string ObjectInstanceName
+        {
+            get { return mInstanceName ?? GetType().Name; }
+            set { mInstanceName = value; }
+        }
+
+        public void AddToUseList(Sim sim)
+        {
+            if (!ActorsUsingMe.Contains(sim))
+            {
+                ActorsUsingMe.Add(sim);
+            }
+        }
+
+        public void UnParent() { }
+
+        /// <summary>Takes the object out of the world: off its lot and out of any inventory.</summary>
+        public void Destroy()
+        {
+            if (LotCurrent != null)
+            {
+                LotCurrent.Objects.Remove(this);
+            }
+            if (Inventory.Containing(this) != null)
+            {
+                Inventory.Containing(this).RemoveByForce(this);
+            }
+            Dispose();
+            Host.Log("destroyed: " + this);
+        }
+
+        public virtual void OnPick(UIMouseEventArgs eventArgs, GameObjectHit gameObjectHit) { }
+
+        public void RemoveAlarm(AlarmHandle handle) { Host.Scheduler.RemoveAlarm(handle); }
+
         public AlarmHandle AddAlarm(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)
         {
             return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), 0, callback, name);
@@ -95,6 +133,6 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual bool ImportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamReader reader) { return true; }
 
-        public override string ToString() { return GetType().Name; }
+        public override string ToString() { return ObjectInstanceName; }
     }
 }

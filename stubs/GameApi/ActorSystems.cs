@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
 using StandIn;
 
@@ -10,6 +11,12 @@ namespace Sims3.Gameplay.ActorSystems
     public enum BuffNames : ulong
     {
         Undefined = 0,
+        Proud = 0x20,
+        Lucky = 0x21,
+        Unlucky = 0x22,
+        BombedGoneNegative = 0x23,
+        MusicCareer = 0x24,
+        AmbitiousAlmostReadyToAdvanceSkill = 0x25,
     }
 
     public enum Origin : ulong
@@ -17,6 +24,7 @@ namespace Sims3.Gameplay.ActorSystems
         None = 0,
         FromTriedToRepairMachine = 0x100,
         FromTriedToRepairMachineAndFailed = 0x101,
+        FromElectricalFire = 0x102,
     }
 
     public enum TraitNames : ulong
@@ -24,38 +32,144 @@ namespace Sims3.Gameplay.ActorSystems
         Unknown = 0,
         Unlucky = 0x10,
         MustachioedNPC = 0x11,
+        Lucky = 0x12,
+        Frugal = 0x13,
+        SpecialSnowflake = 0x14,
+        Evil = 0x15,
+        LongLiveCrimeCommunications = 0x16,
+        Disciplined = 0x17,
+        Competitive = 0x18,
+        Irresponsible = 0x19,
+        Conceited = 0x1A,
+        Hot_Headed = 0x1B,
+        Coward = 0x1C,
+        LazyWoohooer = 0x1D,
+        Hoarder = 0x1E,
+        Loner = 0x1F,
+        Unflirty = 0x20,
+        Aggressive = 0x21,
+        Neat = 0x22,
+        Friendly = 0x23,
+        Kleptomaniac = 0x24,
+    }
+
+    public enum MoodAxis
+    {
+        None,
+        Happy,
+        Aggressive,
     }
 
     public enum ReactionTypes
     {
         None,
         Disgusted,
+        EmbarrassedShrug,
+        HappyAutonomous,
+        SoBored,
+        DareYou,
+        Burp,
+        Sleep,
     }
 
     public enum ReactionSpeed
     {
         Immediate,
         NowOrLater,
+        WaitToFinish,
+    }
+
+    /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
+    public class Buff
+    {
+        public class BuffData
+        {
+            public BuffNames mBuffGuid;
+            public float mTimeoutSimMinutes;
+        }
+
+        private readonly BuffData mInfo;
+
+        public Buff(BuffData info) { mInfo = info; }
+
+        public BuffNames Guid
+        {
+            get { return mInfo.mBuffGuid; }
+        }
+
+        public float TimeoutSimMinutes
+        {
+            get { return mInfo.mTimeoutSimMinutes; }
+        }
+
+        public virtual void OnRemoval(BuffManager bm, BuffInstance bi) { }
+    }
+
+    public class BuffInstance
+    {
+        public Buff mBuff;
+        public BuffNames mBuffGuid;
+        public float mTimeoutCount;
+        public MoodAxis mAxisEffected;
+        public int mEffectValue;
+
+        public BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
     }
 
     /// <summary>A sim's buffs; a paused buff stays until it is unpaused.</summary>
     public class BuffManager
     {
+        private static readonly Dictionary<BuffNames, Type> sBuffTypes = new Dictionary<BuffNames, Type>();
+        /// <summary>The buffs that the game knows, by id.</summary>
+        public static readonly Dictionary<ulong, BuffInstance> BuffDictionary = new Dictionary<ulong, BuffInstance>();
         private readonly Sim mOwner;
-        private readonly Dictionary<BuffNames, Origin> mBuffs = new Dictionary<BuffNames, Origin>();
+        private readonly Dictionary<BuffNames, BuffInstance> mBuffs = new Dictionary<BuffNames, BuffInstance>();
         private readonly HashSet<BuffNames> mPaused = new HashSet<BuffNames>();
 
+        static BuffManager()
+        {
+            foreach (BuffNames guid in Enum.GetValues(typeof(BuffNames)))
+            {
+                BuffDictionary[(ulong)guid] = Instance(guid);
+            }
+        }
+
         public BuffManager(Sim owner) { mOwner = owner; }
+
+        public Sim Actor
+        {
+            get { return mOwner; }
+        }
+
+        /// <summary>The class that the game builds for a buff id, as the plug-in's data names it.</summary>
+        public static void Register(BuffNames guid, Type type)
+        {
+            sBuffTypes[guid] = type;
+            BuffDictionary[(ulong)guid] = Instance(guid);
+        }
+
+        private static BuffInstance Instance(BuffNames guid)
+        {
+            Type type;
+            Buff.BuffData data = new Buff.BuffData { mBuffGuid = guid };
+            Buff buff = sBuffTypes.TryGetValue(guid, out type) ? (Buff)Activator.CreateInstance(type, data) : new Buff(data);
+            return new BuffInstance { mBuff = buff, mBuffGuid = guid };
+        }
 
         public bool AddElement(BuffNames buff, Origin origin)
         {
             bool added = !mBuffs.ContainsKey(buff);
-            mBuffs[buff] = origin;
+            if (added)
+            {
+                mBuffs[buff] = Instance(buff);
+            }
             Host.Log("buff " + (added ? "added" : "renewed") + ": " + Host.Name(buff) + " on " + mOwner.FullName);
             return true;
         }
 
         public bool AddElement(ulong buffGuid, Origin origin) { return AddElement((BuffNames)buffGuid, origin); }
+
+        public bool AddElement(BuffNames buff, MoodAxis axis, Origin origin) { return AddElement(buff, origin); }
 
         public void AddElementPaused(BuffNames buff, Origin origin)
         {
@@ -67,15 +181,34 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool HasElement(BuffNames buff) { return mBuffs.ContainsKey(buff); }
 
+        public bool HasElement(ulong buffGuid) { return HasElement((BuffNames)buffGuid); }
+
+        public bool RemoveElement(ulong buffGuid) { return RemoveElement((BuffNames)buffGuid); }
+
         public bool RemoveElement(BuffNames buff)
         {
+            BuffInstance instance;
             mPaused.Remove(buff);
-            if (!mBuffs.Remove(buff))
+            if (!mBuffs.TryGetValue(buff, out instance))
             {
                 return false;
             }
+            mBuffs.Remove(buff);
             Host.Log("buff removed: " + Host.Name(buff) + " from " + mOwner.FullName);
+            instance.mBuff.OnRemoval(this, instance);
             return true;
+        }
+
+        public void ForceRemoveBuff(BuffNames buff) { RemoveElement(buff); }
+
+        /// <summary>Adds the buffs that the sim brings back from a trip.</summary>
+        public void LoadBuffsFromTravel(SimDescription description)
+        {
+            foreach (BuffInstance instance in description.TravelBuffs)
+            {
+                AddElement(instance.mBuffGuid, Origin.None);
+            }
+            description.TravelBuffs.Clear();
         }
     }
 
@@ -84,6 +217,8 @@ namespace Sims3.Gameplay.ActorSystems
         private readonly HashSet<TraitNames> mTraits = new HashSet<TraitNames>();
 
         public bool HasElement(TraitNames trait) { return mTraits.Contains(trait); }
+
+        public bool HasAnyElement(params TraitNames[] traits) { return Array.Exists(traits, HasElement); }
 
         public bool AddElement(TraitNames trait) { return mTraits.Add(trait); }
     }

@@ -1,4 +1,4 @@
-// Part of the game stand-in: Sims3.Gameplay.Actors (the sim).
+// Part of the game stand-in: Sims3.Gameplay.Actors (the sim and its interaction queue).
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
@@ -22,11 +22,57 @@ namespace Sims3.Gameplay.Actors
         StageComplete = 0x2,
         UserCanceled = 0x4,
         Canceled = 0x8,
-        Default = Finished | StageComplete | UserCanceled | Canceled,
+        MotiveFull = 0x10,
+        MotiveEmpty = 0x20,
+        ConversationStopped = 0x40,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped,
     }
 
     public interface IOutfitChangeInteraction
     {
+    }
+
+    /// <summary>A sim's queue: adding an interaction queues it, and the sim's task runs the
+    /// queue in order.</summary>
+    public class InteractionQueue
+    {
+        private readonly Sim mSim;
+        public readonly List<InteractionInstance> InteractionList = new List<InteractionInstance>();
+
+        public InteractionQueue(Sim sim) { mSim = sim; }
+
+        public int Count
+        {
+            get { return InteractionList.Count; }
+        }
+
+        public bool Add(InteractionInstance instance)
+        {
+            InteractionList.Add(instance);
+            Host.StartQueue(mSim);
+            return true;
+        }
+
+        public InteractionInstance GetCurrentInteraction()
+        {
+            return InteractionList.Count > 0 ? InteractionList[0] : null;
+        }
+    }
+
+    public class LookAtManager
+    {
+        public void DisableLookAts() { }
+        public void EnableLookAts() { }
+    }
+
+    public class Motives
+    {
+        public bool InMotiveDistress
+        {
+            get { return false; }
+        }
+
+        public bool StressExitCheck() { return false; }
     }
 
     public class Sim : GameObject, IActor
@@ -36,27 +82,37 @@ namespace Sims3.Gameplay.Actors
             public void Dispose() { }
         }
 
-        public readonly List<InteractionInstance> InteractionQueue = new List<InteractionInstance>();
-        public ExitReason ExitReasons;
+        public readonly InteractionQueue InteractionQueue;
+        public readonly LookAtManager LookAtManager = new LookAtManager();
+        public readonly Motives Motives = new Motives();
+        public readonly Inventory Inventory = new Inventory();
+        public ExitReason ExitReason;
+        public AlarmHandle AmbitiousToAdvanceHandle = AlarmHandle.kInvalidHandle;
 
         public Sim(SimDescription description, Household household)
         {
             SimDescription = description;
+            description.CreatedSim = this;
             Household = household;
+            InteractionQueue = new InteractionQueue(this);
             BuffManager = new BuffManager(this);
             TraitManager = new TraitManager();
-            SkillManager = new SkillManager(this);
         }
 
         public SimDescription SimDescription { get; private set; }
         public Household Household { get; private set; }
         public BuffManager BuffManager { get; private set; }
         public TraitManager TraitManager { get; private set; }
-        public SkillManager SkillManager { get; private set; }
+        public Lot LotHome { get; set; }
+
+        public SkillManager SkillManager
+        {
+            get { return SimDescription.SkillManager; }
+        }
 
         public InteractionInstance CurrentInteraction
         {
-            get { return InteractionQueue.Count > 0 ? InteractionQueue[0] : null; }
+            get { return InteractionQueue.GetCurrentInteraction(); }
         }
 
         public string FullName
@@ -64,9 +120,24 @@ namespace Sims3.Gameplay.Actors
             get { return SimDescription.FullName; }
         }
 
+        public string Name
+        {
+            get { return SimDescription.FullName; }
+        }
+
         public bool IsFemale
         {
             get { return SimDescription.IsFemale; }
+        }
+
+        public bool IsSelectable
+        {
+            get { return Household == Household.ActiveHousehold; }
+        }
+
+        public bool IsInActiveHousehold
+        {
+            get { return Household == Household.ActiveHousehold; }
         }
 
         public int FamilyFunds
@@ -78,9 +149,11 @@ namespace Sims3.Gameplay.Actors
 
         public bool HasTrait(TraitNames trait) { return TraitManager.HasElement(trait); }
 
-        public void AddExitReason(ExitReason reason) { ExitReasons |= reason; }
+        public void AddExitReason(ExitReason reason) { ExitReason |= reason; }
 
-        public bool HasExitReason(ExitReason reason) { return (ExitReasons & reason) != ExitReason.None; }
+        public bool HasExitReason(ExitReason reason) { return (ExitReason & reason) != ExitReason.None; }
+
+        public void ClearExitReasons() { ExitReason = ExitReason.None; }
 
         /// <summary>Routing succeeds at once; the check fails while another sim uses the target.</summary>
         public bool RouteToSlotAndCheckInUse(IGameObject target, Slot slot)
@@ -89,14 +162,23 @@ namespace Sims3.Gameplay.Actors
             return obj == null || obj.ActorsUsingMe.TrueForAll(delegate(Sim s) { return s == this; });
         }
 
+        public bool RouteToObjectRadius(IGameObject target, float radius) { return true; }
+
+        public void PlayRouteFailure() { }
+
+        public void SetNewAlarmTime(AlarmHandle handle, float time, TimeUnit unit) { }
+
         public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style, ObjectGuid customIcon, ObjectGuid objectId)
         {
-            StyledNotification.Show(new StyledNotification.Format(text, style));
+            ShowTNSIfSelectable(text, style);
         }
 
         public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style)
         {
-            StyledNotification.Show(new StyledNotification.Format(text, style));
+            if (IsSelectable)
+            {
+                StyledNotification.Show(new StyledNotification.Format(text, style));
+            }
         }
 
         public void PlayReaction(ReactionTypes reaction, IGameObject target, ReactionSpeed speed) { }

@@ -4,6 +4,12 @@ using Sims3.Gameplay.Interfaces;
 
 namespace Sims3.Gameplay.Autonomy
 {
+    public enum CommodityKind
+    {
+        None,
+        BuzzedMood,
+    }
+
     public class InteractionObjectPair
     {
         public InteractionObjectPair(InteractionDefinition definition, IGameObject target)

@@ -1,4 +1,10 @@
 // Part of the game stand-in: Sims3.Gameplay.CAS (sim descriptions).
+using System.Collections.Generic;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Skills;
+using Sims3.SimIFace.CAS;
+
 namespace Sims3.Gameplay.CAS
 {
     public class SimDescription
@@ -7,6 +13,7 @@ namespace Sims3.Gameplay.CAS
         {
             None,
             Electrocuted,
+            Electrocution,
         }
 
         public string FirstName;
@@ -14,10 +21,42 @@ namespace Sims3.Gameplay.CAS
         public bool IsFemale;
         public bool IsRobot;
         public bool Dead;
+        public CASAgeGenderFlags Age = CASAgeGenderFlags.Adult;
+        public Sim CreatedSim;
+        public List<BuffInstance> TravelBuffs;
+        public readonly SkillManager SkillManager;
+
+        public SimDescription()
+        {
+            SkillManager = new SkillManager(this);
+        }
+
+        public bool TeenOrBelow
+        {
+            get { return Age <= CASAgeGenderFlags.Teen; }
+        }
 
         public string FullName
         {
             get { return FirstName + " " + LastName; }
         }
+    }
+}
+
+namespace Sims3.SimIFace.CAS
+{
+    [System.Flags]
+    public enum CASAgeGenderFlags : uint
+    {
+        None = 0,
+        Baby = 0x1,
+        Toddler = 0x2,
+        Child = 0x4,
+        Teen = 0x8,
+        YoungAdult = 0x10,
+        Adult = 0x20,
+        Elder = 0x40,
+        Male = 0x1000,
+        Female = 0x2000,
     }
 }

@@ -14,6 +14,18 @@ namespace Sims3.Gameplay.Core
 
         public static bool RandomChance01(float chance) { return Host.Random.NextDouble() < chance; }
 
+        public static float GetFloat(float max) { return (float)(Host.Random.NextDouble() * max); }
+
+        /// <summary>A normal draw around the middle of min and max, kept within them.</summary>
+        public static float RandomFloatGaussianDistribution(float min, float max)
+        {
+            double u = 1.0 - Host.Random.NextDouble(), v = Host.Random.NextDouble();
+            double normal = Math.Sqrt(-2.0 * Math.Log(u)) * Math.Cos(2.0 * Math.PI * v);
+            return (float)Math.Min(max, Math.Max(min, (min + max) / 2.0 + normal * (max - min) / 6.0));
+        }
+
+        public static T GetRandomObjectFromList<T>(IList<T> list) { return list[Host.Random.Next(list.Count)]; }
+
         /// <summary>A number from 0 to max, both included.</summary>
         public static int GetInt(int max) { return Host.Random.Next(max + 1); }
 
@@ -46,8 +58,15 @@ namespace Sims3.Gameplay.Core
         public readonly List<GameObject> Objects = new List<GameObject>();
     }
 
+    public static class PlumbBob
+    {
+        public static Sim SelectedActor;
+    }
+
     public class Household
     {
+        public static Household ActiveHousehold;
+        public string Name;
         public readonly List<Sim> Sims = new List<Sim>();
         private int mFamilyFunds;
 

@@ -1,8 +1,14 @@
-// Part of the game stand-in: Sims3.Gameplay (global helpers).
+// Part of the game stand-in: Sims3.Gameplay (global helpers, tasks, inventories).
+using System.Collections.Generic;
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using StandIn;
 
 namespace Sims3.Gameplay
 {
+    public delegate void Function();
+
     public static class GlobalFunctions
     {
         private static ulong sNextProp = 0x100000;
@@ -11,6 +17,56 @@ namespace Sims3.Gameplay
         public static ObjectGuid CreateProp(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
         {
             return new ObjectGuid(sNextProp++);
+        }
+    }
+
+    /// <summary>Calls its function once, after a delay in sim-minutes, on a task of its own.</summary>
+    public class OneShotFunctionThreaded : ITask
+    {
+        private readonly Function mFunction;
+        private readonly float mDelay;
+
+        public OneShotFunctionThreaded(Function function, float delay)
+        {
+            mFunction = function;
+            mDelay = delay;
+        }
+
+        public ObjectGuid ObjectId { get; set; }
+
+        public void Simulate()
+        {
+            Simulator.Sleep((uint)SimClock.ConvertToTicks(mDelay, TimeUnit.Minutes));
+            mFunction();
+        }
+    }
+
+    /// <summary>The objects that a sim carries.</summary>
+    public class Inventory
+    {
+        private static readonly Dictionary<GameObject, Inventory> sContaining = new Dictionary<GameObject, Inventory>();
+        private readonly List<GameObject> mItems = new List<GameObject>();
+
+        public static Inventory Containing(GameObject obj)
+        {
+            Inventory inventory;
+            return sContaining.TryGetValue(obj, out inventory) ? inventory : null;
+        }
+
+        public bool TryToAdd(GameObject obj)
+        {
+            mItems.Add(obj);
+            sContaining[obj] = this;
+            Host.Log("into inventory: " + obj);
+            return true;
+        }
+
+        public List<GameObject> GetTopStackItems() { return new List<GameObject>(mItems); }
+
+        public bool RemoveByForce(GameObject obj)
+        {
+            sContaining.Remove(obj);
+            return mItems.Remove(obj);
         }
     }
 }

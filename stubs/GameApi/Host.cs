@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Threading;
+using System.Xml;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
@@ -11,8 +12,10 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
 
 namespace StandIn
 {
@@ -193,10 +196,30 @@ namespace StandIn
         {
             sCurrent = this;
             mRandom = new Random(seed);
+            LoadPluginData();
+            Household.Name = "Lane";
             Household.FamilyFunds = funds;
+            Household.ActiveHousehold = Household;
             for (int i = 0; i < sims; i++)
             {
-                AddSim(new SimDescription { FirstName = sFirstNames[i % sFirstNames.Length], LastName = "Lane", IsFemale = i % 2 == 0 });
+                AddSim(CASAgeGenderFlags.Adult);
+            }
+            PlumbBob.SelectedActor = Household.Sims.Count > 0 ? Actor : null;
+        }
+
+        /// <summary>Reads the plug-in's skill and buff data, as the game does when it loads it.</summary>
+        private static void LoadPluginData()
+        {
+            Assembly plugin = Assembly.Load("StoreObjects");
+            XmlDocument data = new XmlDocument();
+            data.Load(plugin.GetManifestResourceStream("StoreData.xml"));
+            foreach (XmlElement skill in data.SelectNodes("/StoreData/Skill"))
+            {
+                SkillManager.Register((SkillNames)ulong.Parse(skill.GetAttribute("Id")), plugin.GetType(skill.GetAttribute("Class"), true));
+            }
+            foreach (XmlElement buff in data.SelectNodes("/StoreData/Buff"))
+            {
+                BuffManager.Register((BuffNames)ulong.Parse(buff.GetAttribute("Id")), plugin.GetType(buff.GetAttribute("Class"), true));
             }
         }
 
@@ -234,10 +257,14 @@ namespace StandIn
             return Enum.IsDefined(typeof(BuffNames), buff) ? buff.ToString() : "0x" + ((ulong)buff).ToString("X");
         }
 
-        public Sim AddSim(SimDescription description)
+        /// <summary>Adds a household member of the age, as a player would in making the household.</summary>
+        public Sim AddSim(CASAgeGenderFlags age)
         {
+            int i = Household.Sims.Count;
+            SimDescription description = new SimDescription { FirstName = sFirstNames[i % sFirstNames.Length], LastName = Household.Name, IsFemale = i % 2 == 0, Age = age };
             Sim sim = new Sim(description, Household);
             sim.LotCurrent = Lot;
+            sim.LotHome = Lot;
             Household.Sims.Add(sim);
             Lot.Objects.Add(sim);
             return sim;
@@ -259,6 +286,24 @@ namespace StandIn
             obj.OnStartup();
             Log("created: " + className);
             return obj;
+        }
+
+        /// <summary>Puts an item into the first sim's inventory: one of the classes by that name,
+        /// else a plain object whose instance name is that name.</summary>
+        public GameObject Carry(string name)
+        {
+            GameObject item;
+            if (FindType(name) != null)
+            {
+                item = Create(name);
+                Lot.Objects.Remove(item);
+            }
+            else
+            {
+                item = new GameObject { ObjectInstanceName = name };
+            }
+            Actor.Inventory.TryToAdd(item);
+            return item;
         }
 
         private static Type FindType(string className)
@@ -302,6 +347,12 @@ namespace StandIn
             return iop.InteractionDefinition.GetInteractionName(ref parameters);
         }
 
+        /// <summary>The part of an entry's name after its key's last colon.</summary>
+        private static string Entry(string name)
+        {
+            return name.Substring(name.LastIndexOf(':') + 1);
+        }
+
         /// <summary>Each interaction of the object: its class name, its name as the object gives
         /// it, and whether its Test passes for the first sim.</summary>
         public List<string> Listing(GameObject obj)
@@ -323,10 +374,7 @@ namespace StandIn
         {
             Dictionary<string, string> before = State(obj);
             InteractionInstance instance = Queue(obj, interaction, Actor);
-            if (!mScheduler.RunUntilIdle(mScheduler.Now + SimClock.ConvertToTicks(BoundMinutes, TimeUnit.Minutes)))
-            {
-                Log("stopped at the bound of " + BoundMinutes + " sim-minutes");
-            }
+            RunAll();
             foreach (KeyValuePair<string, string> field in State(obj))
             {
                 string old;
@@ -339,15 +387,24 @@ namespace StandIn
             return instance != null && mResults.TryGetValue(instance, out result) && result;
         }
 
+        /// <summary>Runs the tasks until the sims have no more work, or to the bound on simulated time.</summary>
+        public void RunAll()
+        {
+            if (!mScheduler.RunUntilIdle(mScheduler.Now + SimClock.ConvertToTicks(BoundMinutes, TimeUnit.Minutes)))
+            {
+                Log("stopped at the bound of " + BoundMinutes + " sim-minutes");
+            }
+        }
+
         /// <summary>Queues the named interaction of the object on the sim, as a player who picks it
         /// would; its Test runs when it reaches the head of the queue. An interaction is named by
-        /// its class name or Class.Definition; "Name:Entry" picks, among its menu entries, the one
-        /// whose name ends with Entry.</summary>
+        /// its class name or Class.Definition; "Name:Entry" picks, among its menu entries, the first
+        /// whose name, after its key, holds Entry.</summary>
         public InteractionInstance Queue(GameObject obj, string interaction, Sim sim)
         {
             int colon = interaction.IndexOf(':');
             string className = colon < 0 ? interaction : interaction.Substring(0, colon);
-            InteractionObjectPair iop = Entries(obj).Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && (colon < 0 || NameOf(p).EndsWith(interaction.Substring(colon))); });
+            InteractionObjectPair iop = Entries(obj).Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && (colon < 0 || Entry(NameOf(p)).Contains(interaction.Substring(colon + 1))); });
             if (iop == null)
             {
                 Log("no interaction " + interaction + " on " + obj);
@@ -356,7 +413,7 @@ namespace StandIn
             InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, sim, false);
             InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
             mParameters[instance] = parameters;
-            Push(sim, instance);
+            sim.InteractionQueue.Add(instance);
             return instance;
         }
 
@@ -377,13 +434,12 @@ namespace StandIn
             return state;
         }
 
-        /// <summary>Queues an interaction on its sim; the sim's task runs the queue in order.</summary>
-        public void Push(Sim sim, InteractionInstance instance)
+        /// <summary>Starts the sim's task, which runs its queue, unless it runs already.</summary>
+        public static void StartQueue(Sim sim)
         {
-            sim.InteractionQueue.Add(instance);
-            if (!mScheduler.HasTask(sim))
+            if (!Scheduler.HasTask(sim))
             {
-                mScheduler.Start(delegate { RunQueue(sim); }, sim);
+                Scheduler.Start(delegate { sCurrent.RunQueue(sim); }, sim);
             }
         }
 
@@ -391,14 +447,14 @@ namespace StandIn
         {
             while (sim.InteractionQueue.Count > 0)
             {
-                InteractionInstance instance = sim.InteractionQueue[0];
+                InteractionInstance instance = sim.InteractionQueue.GetCurrentInteraction();
                 string name = instance.GetInteractionName();
                 InteractionInstanceParameters parameters;
                 GreyedOutTooltipCallback tooltip = null;
                 if (mParameters.TryGetValue(instance, out parameters) && instance.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
                 {
                     Log("refused: " + name + (tooltip != null ? " (" + tooltip() + ")" : ""));
-                    sim.InteractionQueue.Remove(instance);
+                    sim.InteractionQueue.InteractionList.Remove(instance);
                     continue;
                 }
                 Log("started: " + name + " (" + sim.FullName + ")");
@@ -410,7 +466,7 @@ namespace StandIn
                 finally
                 {
                     mResults[instance] = result;
-                    sim.InteractionQueue.Remove(instance);
+                    sim.InteractionQueue.InteractionList.Remove(instance);
                     Log("ended: " + name + (result ? " (succeeded)" : " (failed)"));
                 }
             }

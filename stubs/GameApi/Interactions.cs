@@ -164,7 +164,14 @@ namespace Sims3.Gameplay.Interactions
             get { return mParameters.Autonomous; }
         }
 
-        public void Init(ref InteractionInstanceParameters parameters)
+        public bool Cancelled
+        {
+            get { return InstanceActor.HasExitReason(ExitReason.UserCanceled | ExitReason.Canceled); }
+        }
+
+        public bool UpdateCaption { get; set; }
+
+        public virtual void Init(ref InteractionInstanceParameters parameters)
         {
             mParameters = parameters;
             ConfigureInteraction();
@@ -185,7 +192,7 @@ namespace Sims3.Gameplay.Interactions
         public bool RunInteraction()
         {
             mStartTime = SimClock.CurrentTime();
-            InstanceActor.ExitReasons = ExitReason.None;
+            InstanceActor.ClearExitReasons();
             try
             {
                 return Run();
@@ -219,6 +226,8 @@ namespace Sims3.Gameplay.Interactions
         }
 
         public void BeginCommodityUpdates() { }
+
+        public void SetMotiveMultiplier(CommodityKind commodity, float multiplier) { }
 
         public void EndCommodityUpdates(bool succeeded) { }
 
@@ -317,7 +326,7 @@ namespace Sims3.Gameplay.Interactions
                 {
                     actor.AddExitReason(ExitReason.UserCanceled);
                 }
-                if ((actor.ExitReasons & exitReasons) != ExitReason.None)
+                if (actor.HasExitReason(exitReasons))
                 {
                     break;
                 }
@@ -325,6 +334,10 @@ namespace Sims3.Gameplay.Interactions
                 if (loopFunction != null)
                 {
                     loopFunction(smc, data);
+                    if (actor.HasExitReason(exitReasons))
+                    {
+                        break;
+                    }
                 }
                 Simulator.Sleep((uint)SimClock.ConvertToTicks(Math.Max(loopTime, 0.1f), TimeUnit.Minutes));
             }

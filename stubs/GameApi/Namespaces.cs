@@ -4,4 +4,8 @@ namespace Sims3.Gameplay.ActorSystems.Children { internal static class Namespace
 namespace Sims3.Gameplay.ObjectComponents.CookingEvents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Appliances { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Entertainment { internal static class NamespaceMarker { } }
-namespace Sims3.SimIFace.CAS { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Socializing { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Socializing.SocialComponents { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.UI { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Plumbing { internal static class NamespaceMarker { } }

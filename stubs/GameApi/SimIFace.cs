@@ -101,6 +101,10 @@ namespace Sims3.SimIFace
         public static bool operator !=(ObjectGuid a, ObjectGuid b) { return a.Value != b.Value; }
     }
 
+    public struct GameObjectHit
+    {
+    }
+
     public interface IEvent
     {
         uint EventId { get; }
@@ -109,11 +113,35 @@ namespace Sims3.SimIFace
     public interface IPropertyStreamWriter
     {
         void WriteInt32(uint key, int value);
+        void WriteFloat(uint key, float value);
     }
 
     public interface IPropertyStreamReader
     {
         bool ReadInt32(uint key, out int value, int defaultValue);
+        bool ReadFloat(uint key, out float value, float defaultValue);
+    }
+
+    /// <summary>A task that the simulator runs on its own, as a cooperative task.</summary>
+    public interface ITask
+    {
+        ObjectGuid ObjectId { get; set; }
+        void Simulate();
+    }
+
+    public static class Slots
+    {
+        public static Slot Hash(string name) { return (Slot)(uint)name.GetHashCode(); }
+    }
+
+    /// <summary>Sound: nothing is heard.</summary>
+    public static class Audio
+    {
+        private static uint sNextHandle = 1;
+
+        public static uint StartObjectSound(ObjectGuid objectId, string name, bool loop) { return sNextHandle++; }
+
+        public static void StopObjectSound(ObjectGuid objectId, uint handle) { }
     }
 
     /// <summary>An animation state machine. A state request finishes at once and raises the
@@ -142,6 +170,11 @@ namespace Sims3.SimIFace
         public void SetParameter(string name, object value) { }
 
         public void EnterState(string actorName, string state) { CurrentState = state; }
+
+        public void RequestState(bool wait, string actorName, string state, Sims3.SimIFace.SACS.DriverRequestFlags flags)
+        {
+            RequestState(actorName, state);
+        }
 
         public void RequestState(string actorName, string state)
         {
@@ -180,6 +213,16 @@ namespace Sims3.SimIFace
     /// <summary>A visual effect: nothing is drawn.</summary>
     public class VisualEffect
     {
+        public enum TransitionType
+        {
+            Standard,
+        }
+
+        public void SetUseBoneParenting(bool use) { }
+        public void SetEffectHeadlineTextureOverride(string text) { }
+        public void SetFloatParams(int index, float[] values) { }
+        public void SetNeverHide(bool neverHide) { }
+        public void SubmitOneShotEffect(TransitionType transition) { }
         public static VisualEffect Create(string name) { return new VisualEffect(); }
         public void ParentTo(object parent, Slot slot) { }
         public void Start() { }
@@ -191,7 +234,26 @@ namespace Sims3.SimIFace
     /// <summary>The simulator's cooperative tasks, run by the host one at a time.</summary>
     public static class Simulator
     {
+        private static ulong sNextTask = 0x200000;
+
         public static void Sleep(uint ticks) { Host.Scheduler.Sleep(ticks); }
+
+        /// <summary>Starts the task as a cooperative task of its own.</summary>
+        public static ObjectGuid AddObject(ITask task)
+        {
+            task.ObjectId = new ObjectGuid(sNextTask++);
+            Host.Scheduler.Start(task.Simulate, null);
+            return task.ObjectId;
+        }
+    }
+}
+
+namespace Sims3.SimIFace.SACS
+{
+    public enum DriverRequestFlags
+    {
+        None,
+        NodeOptOut,
     }
 }
 

@@ -1,6 +1,12 @@
-// Part of the game stand-in: Sims3.Gameplay.Skills (a sim's skills and their levels).
+// Part of the game stand-in: Sims3.Gameplay.Skills (a sim's skills, their points and levels).
+// A skill id that the plug-in's data registers gets its own class; any other a plain Skill.
+using System;
 using System.Collections.Generic;
+using System.Reflection;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.CAS;
+using Sims3.SimIFace;
+using Sims3.UI;
 using StandIn;
 
 namespace Sims3.Gameplay.Skills
@@ -9,28 +15,96 @@ namespace Sims3.Gameplay.Skills
     {
         None = 0,
         Athletic = 0x10,
+        Mechanical = 0x11,
+        Computer = 0x12,
+        Gambling = 0x13,
+    }
+
+    public interface ITrackedStat
+    {
+        string Description { get; }
     }
 
     public class Skill
     {
+        public const float kPointsPerLevel = 1000f;
+        public const int kMaxSkillLevel = 10;
         public SkillNames Guid;
+        public SimDescription SkillOwner;
         public int SkillLevel;
+        public float SkillPoints;
+
+        protected Skill() { }
+
+        public Skill(SkillNames guid) { Guid = guid; }
+
+        public string Name
+        {
+            get { return Enum.IsDefined(typeof(SkillNames), Guid) ? Guid.ToString() : GetType().Name; }
+        }
+
+        public virtual List<ITrackedStat> TrackedStats
+        {
+            get { return null; }
+        }
+
+        public virtual void CreateSkillJournalInfo() { }
+
+        public virtual uint GetSkillHash() { return (uint)Guid; }
+
+        public virtual bool ExportContent(IPropertyStreamWriter writer) { return true; }
+
+        public virtual bool ImportContent(IPropertyStreamReader reader) { return true; }
+
+        public virtual void MergeTravelData(Skill skill) { }
+
+        public virtual void SkillLeveledUp() { }
+
+        public bool ReachedMaxLevel() { return SkillLevel >= kMaxSkillLevel; }
+
+        public void PlayLevelUpSting(bool maxLevel) { }
+
+        public void ShowTNSWindow(string text)
+        {
+            StyledNotification.Show(new StyledNotification.Format(text, StyledNotification.NotificationStyle.kGameMessagePositive));
+        }
+
+        /// <summary>Adds points; each kPointsPerLevel points make a level, up to the maximum.</summary>
+        public void AddPoints(float points)
+        {
+            SkillPoints += points;
+            while (SkillLevel < kMaxSkillLevel && SkillPoints >= (SkillLevel + 1) * kPointsPerLevel)
+            {
+                SkillLevel++;
+                Host.Log("skill " + Name + " of " + SkillOwner.FullName + " rose to level " + SkillLevel);
+                SkillLeveledUp();
+            }
+        }
     }
 
     public class SkillManager
     {
-        private readonly Sim mOwner;
+        private static readonly Dictionary<SkillNames, Type> sSkillTypes = new Dictionary<SkillNames, Type>();
+        private readonly SimDescription mOwner;
         private readonly Dictionary<SkillNames, Skill> mSkills = new Dictionary<SkillNames, Skill>();
 
-        public SkillManager(Sim owner) { mOwner = owner; }
+        public SkillManager(SimDescription owner) { mOwner = owner; }
+
+        /// <summary>The class that the game builds for a skill id, as the plug-in's data names it.</summary>
+        public static void Register(SkillNames name, Type type) { sSkillTypes[name] = type; }
 
         public Skill AddElement(SkillNames name)
         {
             Skill skill;
             if (!mSkills.TryGetValue(name, out skill))
             {
-                mSkills[name] = skill = new Skill { Guid = name };
-                Host.Log("skill added: " + name + " to " + mOwner.FullName);
+                Type type;
+                skill = sSkillTypes.TryGetValue(name, out type)
+                    ? (Skill)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { name }, null)
+                    : new Skill(name);
+                skill.SkillOwner = mOwner;
+                mSkills[name] = skill;
+                Host.Log("skill added: " + skill.Name + " to " + mOwner.FullName);
             }
             return skill;
         }
@@ -41,11 +115,25 @@ namespace Sims3.Gameplay.Skills
             return mSkills.TryGetValue(name, out skill) ? skill : null;
         }
 
+        public T GetSkill<T>(SkillNames name) where T : Skill
+        {
+            return GetElement(name) as T;
+        }
+
+        public bool HasElement(SkillNames name) { return mSkills.ContainsKey(name); }
+
         /// <summary>The skill's level, or -1 when the sim has not the skill.</summary>
         public int GetSkillLevel(SkillNames name)
         {
             Skill skill = GetElement(name);
             return skill != null ? skill.SkillLevel : -1;
         }
+
+        public void AddSkillPoints(SkillNames name, float points)
+        {
+            AddElement(name).AddPoints(points);
+        }
+
+        public void RemoveDesire(Sim sim, SkillNames name) { }
     }
 }

@@ -36,6 +36,15 @@ namespace Sims3.UI
 
 namespace Sims3.UI
 {
+    public static class EAText
+    {
+        public static string GetMoneyString(long amount) { return "§" + amount; }
+    }
+
+    public class UIMouseEventArgs
+    {
+    }
+
     public static class SimpleMessageDialog
     {
         public static void Show(string title, string message)

@@ -1,0 +1,8 @@
+// Part of the game stand-in: Sims3.Gameplay.TuningValues.
+namespace Sims3.Gameplay.TuningValues
+{
+    public static class TraitTuning
+    {
+        public static float AmbitiousTraitAnxietyDays = 3f;
+    }
+}
