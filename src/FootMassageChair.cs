@@ -676,7 +676,7 @@ namespace Sims3.Store.Objects
 			{
 				// Cleanup runs on every exit path, including reset and cancel, so the footprint
 				// and loop sound are released here and not only at the end of Run.
-				Target.mMassageFootprintEnabled = true;
+				Target.mMassageFootprintEnabled = false;
 				Target.DisableFootprint(kPathingFootprintName);
 				StopLoopingSound();
 

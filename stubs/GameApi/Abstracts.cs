@@ -47,6 +47,24 @@ namespace Sims3.Gameplay.Abstracts
             get { return GetComponent<RepairableComponent>(); }
         }
 
+        public UpgradableComponent Upgradable
+        {
+            get { return GetComponent<UpgradableComponent>(); }
+        }
+
+        public SittableComponent Sittable
+        {
+            get { return GetComponent<SittableComponent>(); }
+        }
+
+        /// <summary>Whether the sim may service the object; any sim may here.</summary>
+        public bool IsServiceableBySim(Sim sim) { return true; }
+
+        /// <summary>Footprints are for routing, which succeeds at once: nothing to do.</summary>
+        public void DisableFootprint(string name) { }
+
+        public void EnableFootprintAndPushSims(uint footprintHash, Sim exclude) { }
+
         public virtual void OnCreation() { }
 
         public virtual void OnStartup() { }

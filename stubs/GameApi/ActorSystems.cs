@@ -17,6 +17,13 @@ namespace Sims3.Gameplay.ActorSystems
         BombedGoneNegative = 0x23,
         MusicCareer = 0x24,
         AmbitiousAlmostReadyToAdvanceSkill = 0x25,
+        FootMassageChairBrokenByPlayer = 0x26,
+        DislikeTheHilda = 0x27,
+        FootMassageChairQuickMassage = 0x28,
+        FootMassageChairDeluxeMassage = 0x29,
+        RobotHandymanRepairFailure = 0x2A,
+        Singed = 0x2B,
+        FootMassageChair = 0x2C,
     }
 
     public enum Origin : ulong
@@ -25,6 +32,9 @@ namespace Sims3.Gameplay.ActorSystems
         FromTriedToRepairMachine = 0x100,
         FromTriedToRepairMachineAndFailed = 0x101,
         FromElectricalFire = 0x102,
+        FromPlayer = 0x103,
+        FromElectrocutionRobot = 0x104,
+        FromElectrocution = 0x105,
     }
 
     public enum TraitNames : ulong
@@ -51,6 +61,8 @@ namespace Sims3.Gameplay.ActorSystems
         Neat = 0x22,
         Friendly = 0x23,
         Kleptomaniac = 0x24,
+        Mischievous = 0x25,
+        NaturalPyromanic = 0x26,
     }
 
     public enum MoodAxis
@@ -70,6 +82,8 @@ namespace Sims3.Gameplay.ActorSystems
         DareYou,
         Burp,
         Sleep,
+        Maker,
+        Disappointed,
     }
 
     public enum ReactionSpeed
@@ -77,6 +91,7 @@ namespace Sims3.Gameplay.ActorSystems
         Immediate,
         NowOrLater,
         WaitToFinish,
+        ImmediateWithoutIdle,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -181,6 +196,12 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool HasElement(BuffNames buff) { return mBuffs.ContainsKey(buff); }
 
+        public BuffInstance GetElement(BuffNames buff)
+        {
+            BuffInstance instance;
+            return mBuffs.TryGetValue(buff, out instance) ? instance : null;
+        }
+
         public bool HasElement(ulong buffGuid) { return HasElement((BuffNames)buffGuid); }
 
         public bool RemoveElement(ulong buffGuid) { return RemoveElement((BuffNames)buffGuid); }
@@ -210,6 +231,11 @@ namespace Sims3.Gameplay.ActorSystems
             }
             description.TravelBuffs.Clear();
         }
+    }
+
+    public class OccultManager
+    {
+        public string GetSleepFXName() { return "zzz"; }
     }
 
     public class TraitManager

@@ -25,7 +25,8 @@ namespace Sims3.Gameplay.Actors
         MotiveFull = 0x10,
         MotiveEmpty = 0x20,
         ConversationStopped = 0x40,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped,
+        ActiveLoopTooLong = 0x80,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong,
     }
 
     public interface IOutfitChangeInteraction
@@ -77,6 +78,14 @@ namespace Sims3.Gameplay.Actors
 
     public class Sim : GameObject, IActor
     {
+        public static class ContainmentSlots
+        {
+            public const Slot Mouth = (Slot)0x2E5D1AB0;
+        }
+
+        public readonly OccultManager OccultManager = new OccultManager();
+        public bool IsPerformingAService;
+
         public class SwitchOutfitHelper
         {
             public void Dispose() { }
@@ -155,6 +164,8 @@ namespace Sims3.Gameplay.Actors
 
         public void ClearExitReasons() { ExitReason = ExitReason.None; }
 
+        public void RemoveExitReason(ExitReason reason) { ExitReason &= ~reason; }
+
         /// <summary>Routing succeeds at once; the check fails while another sim uses the target.</summary>
         public bool RouteToSlotAndCheckInUse(IGameObject target, Slot slot)
         {
@@ -165,6 +176,8 @@ namespace Sims3.Gameplay.Actors
         public bool RouteToObjectRadius(IGameObject target, float radius) { return true; }
 
         public void PlayRouteFailure() { }
+
+        public void PlayRouteFailure(Sim blocker) { }
 
         public void SetNewAlarmTime(AlarmHandle handle, float time, TimeUnit unit) { }
 

@@ -8,6 +8,23 @@ namespace Sims3.Gameplay.Autonomy
     {
         None,
         BuzzedMood,
+        AreaTunablePrimaryKind,
+    }
+
+    public enum OutputUpdateType
+    {
+        None,
+    }
+
+    public enum UpdateAboveAndBelowZeroType
+    {
+        Default,
+    }
+
+    /// <summary>A change to a commodity while an interaction runs; the host keeps no motives.</summary>
+    public class CommodityChange
+    {
+        public CommodityChange(CommodityKind kind, float change, bool actualValue, float rate, OutputUpdateType output, bool onlyForTarget, bool showInUI, UpdateAboveAndBelowZeroType aboveAndBelowZero) { }
     }
 
     public class InteractionObjectPair

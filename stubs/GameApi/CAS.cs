@@ -14,12 +14,14 @@ namespace Sims3.Gameplay.CAS
             None,
             Electrocuted,
             Electrocution,
+            Burn,
         }
 
         public string FirstName;
         public string LastName;
         public bool IsFemale;
         public bool IsRobot;
+        public bool IsBonehilda;
         public bool Dead;
         public CASAgeGenderFlags Age = CASAgeGenderFlags.Adult;
         public Sim CreatedSim;

@@ -229,6 +229,10 @@ namespace Sims3.Gameplay.Interactions
 
         public void SetMotiveMultiplier(CommodityKind commodity, float multiplier) { }
 
+        public void BeginCommodityUpdate(CommodityChange change, float multiplier) { }
+
+        public void EndCommodityUpdate(CommodityChange change, bool succeeded) { }
+
         public void EndCommodityUpdates(bool succeeded) { }
 
         public void EnterStateMachine(string stateMachineName, string startState, string actorName)

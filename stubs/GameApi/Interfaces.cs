@@ -26,6 +26,18 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    public interface ISittable
+    {
+    }
+
+    public interface IGiveComfort
+    {
+    }
+
+    public interface ISmashableObjectWhileBurning
+    {
+    }
+
     public interface IProvidesTraitShortcutName
     {
         string GetTraitShortcutName(Sim actor, IGameObject target, InteractionObjectPair iop);

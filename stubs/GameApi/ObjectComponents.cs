@@ -5,6 +5,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using StandIn;
@@ -27,6 +28,32 @@ namespace Sims3.Gameplay.ObjectComponents
         public enum RepairableType
         {
             Electronic,
+            Fairy,
+        }
+
+        /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the
+        /// upgrade's tuning, then the upgrade is kept when the stage is complete.</summary>
+        public abstract class UpgradeUnbreakable<T> : Interaction<Sim, T> where T : GameObject
+        {
+            private static readonly Handiness.UpgradeTuning sTuning = new Handiness.UpgradeTuning();
+
+            public class Definition<TInteraction> : InteractionDefinition<Sim, T, TInteraction> where TInteraction : InteractionInstance, new()
+            {
+                protected override bool Test(Sim actor, T target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                {
+                    return !target.Upgradable.Unbreakable;
+                }
+            }
+
+            public Handiness.UpgradeTuning UpgradeTuning
+            {
+                get { return sTuning; }
+            }
+
+            public override void ConfigureInteraction()
+            {
+                Stages = new List<Stage>(new Stage[] { new TimedStage(GetInteractionName(), UpgradeTuning.UpgradeMinutes, false, true, true) });
+            }
         }
 
         public class Tuning
@@ -52,15 +79,16 @@ namespace Sims3.Gameplay.ObjectComponents
 
         public void UpdateBreakage(Sim actor)
         {
-            if (!mBroken && RandomUtil.RandomChance(mTuning.BreakageChance))
+            UpgradableComponent upgradable = Owner.Upgradable;
+            if (!mBroken && (upgradable == null || !upgradable.Unbreakable) && RandomUtil.RandomChance(mTuning.BreakageChance))
             {
-                BreakObject(actor);
+                BreakObject(actor, true);
             }
         }
 
-        public void BreakObject() { BreakObject(null); }
+        public void BreakObject() { BreakObject(null, true); }
 
-        private void BreakObject(Sim actor)
+        public void BreakObject(Sim actor, bool startFx)
         {
             if (mBroken)
             {
@@ -68,7 +96,7 @@ namespace Sims3.Gameplay.ObjectComponents
             }
             mBroken = true;
             Host.Log(Owner + " broke");
-            OnBroken(actor, true);
+            OnBroken(actor, startFx);
         }
 
         protected virtual void OnBroken(Sim actor, bool startFx) { }
@@ -97,5 +125,150 @@ namespace Sims3.Gameplay.ObjectComponents
                 OnRepaired(actor);
             }
         }
+    }
+
+    public enum Upgrade
+    {
+        None,
+        Unbreakable,
+    }
+
+    public enum UpgradeResult
+    {
+        None,
+        Success,
+        Failure,
+        Abort,
+        UnfinishedTerrible,
+    }
+
+    /// <summary>The upgrades an object offers and has; an upgrade is kept when its interaction's
+    /// stages are complete.</summary>
+    public class UpgradableComponent : ObjectComponent
+    {
+        /// <summary>Tinkering: each dice roll while the loop runs gives handiness points.</summary>
+        public abstract class TinkerBaseInteraction<T> : Interaction<Sim, T> where T : GameObject
+        {
+            public class Definition<TInteraction> : InteractionDefinition<Sim, T, TInteraction> where TInteraction : InteractionInstance, new()
+            {
+            }
+
+            public void StartTinkering(Sim actor) { actor.SkillManager.AddElement(SkillNames.Handiness); }
+
+            public void StopTinkering() { }
+
+            public void TinkerLoopCallback(StateMachineClient smc, LoopData loopData)
+            {
+                Actor.SkillManager.AddSkillPoints(SkillNames.Handiness, Handiness.kPointsPerTinkerDiceRoll);
+            }
+        }
+
+        private readonly List<Upgrade> mOffered;
+        private readonly List<Upgrade> mUpgrades = new List<Upgrade>();
+
+        public UpgradableComponent(GameObject owner, List<Upgrade> upgrades) : base(owner)
+        {
+            mOffered = upgrades;
+        }
+
+        public UpgradeResult UpgradeResult { get; set; }
+
+        public bool Unbreakable
+        {
+            get { return mUpgrades.Contains(Upgrade.Unbreakable); }
+        }
+
+        public string GetInteractionName(Upgrade upgrade)
+        {
+            return Localization.LocalizeString("Gameplay/ObjectComponents/UpgradableComponent:" + upgrade);
+        }
+
+        public void StartUpgrade(Upgrade upgrade, InteractionInstance interaction, Handiness.UpgradeTuning tuning)
+        {
+            mPending = upgrade;
+            interaction.StartStages();
+        }
+
+        private Upgrade mPending;
+
+        public UpgradeResult StopUpgrade(InteractionInstance interaction, Handiness.UpgradeTuning tuning)
+        {
+            if (!interaction.StagesComplete || !mOffered.Contains(mPending))
+            {
+                return UpgradeResult.Abort;
+            }
+            mUpgrades.Add(mPending);
+            Host.Log(Owner + " upgraded: " + mPending);
+            UpgradeResult = UpgradeResult.Success;
+            return UpgradeResult.Success;
+        }
+    }
+
+    public enum SitDirection
+    {
+        South,
+        North,
+        East,
+        West,
+    }
+
+    public enum PartArea
+    {
+        OutsideThighLeftSeat,
+    }
+
+    public enum SitStyle
+    {
+        Default,
+    }
+
+    public class SittingPosture
+    {
+    }
+
+    public class SitData
+    {
+        public SitData(PartArea area, Slot[] routingSlots, SitDirection[] directions, Slot containmentSlot, string name, SitStyle style)
+        {
+            RoutingSlots = routingSlots;
+            ContainmentSlot = containmentSlot;
+        }
+
+        public Slot[] RoutingSlots;
+        public Slot ContainmentSlot;
+    }
+
+    /// <summary>Sitting: routing succeeds at once and the sim sits on the first part.</summary>
+    public class SittableComponent : ObjectComponent
+    {
+        private readonly List<SitData> mParts;
+
+        public SittableComponent(GameObject owner, int comfyScore, string sitInteractionName, List<SitData> parts) : base(owner)
+        {
+            mParts = parts;
+        }
+
+        public bool BeingUsed
+        {
+            get { return Owner.InUse; }
+        }
+
+        public bool RouteToForSitting(Sim sim, Slot preferredSlot, bool checkScootBack, out SitData part, out Slot routingSlot, out object sitContext)
+        {
+            part = mParts[0];
+            routingSlot = part.RoutingSlots[0];
+            sitContext = null;
+            return true;
+        }
+
+        public StateMachineClient StateMachineAcquireAndInit(Sim sim) { return StateMachineClient.Acquire(sim, "sit"); }
+
+        public bool StateMachineEnterAndSit(StateMachineClient smc, SittingPosture posture, Slot routingSlot, object sitContext) { return true; }
+
+        public void StateMachineStandAndExit(Sim sim, StateMachineClient smc) { }
+
+        public string GetSitStateName() { return "Sit"; }
+
+        public string GetIdleStateName(Sim actor) { return "Idle"; }
     }
 }

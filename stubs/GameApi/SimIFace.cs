@@ -36,6 +36,10 @@ namespace Sims3.SimIFace
         None = 0,
         Position = 1,
         RoutingSlot_0 = 0x31229A4C,
+        RoutingSlot_1,
+        RoutingSlot_2,
+        ContainmentSlot_0,
+        FXJoint_0,
         EntrySlot,
         ParticleLocator8,
         ParticleLocator12,
@@ -132,6 +136,29 @@ namespace Sims3.SimIFace
     public static class Slots
     {
         public static Slot Hash(string name) { return (Slot)(uint)name.GetHashCode(); }
+    }
+
+    public static class ResourceUtils
+    {
+        /// <summary>The 32-bit FNV-1 hash of the text's lower case.</summary>
+        public static uint HashString32(string text)
+        {
+            uint hash = 2166136261;
+            foreach (char c in text.ToLowerInvariant())
+            {
+                hash = (hash * 16777619) ^ c;
+            }
+            return hash;
+        }
+    }
+
+    /// <summary>A sound on an object: nothing is heard.</summary>
+    public class ObjectSound
+    {
+        public ObjectSound(ObjectGuid objectId, string name) { }
+        public void StartLoop() { }
+        public void Stop() { }
+        public void Dispose() { }
     }
 
     /// <summary>Sound: nothing is heard.</summary>

@@ -18,6 +18,22 @@ namespace Sims3.Gameplay.Skills
         Mechanical = 0x11,
         Computer = 0x12,
         Gambling = 0x13,
+        Fairy = 0x14,
+        Handiness = 0x15,
+    }
+
+    public class Handiness : Skill
+    {
+        /// <summary>How long an upgrade takes, in sim-minutes.</summary>
+        public class UpgradeTuning
+        {
+            [Tunable] public float UpgradeMinutes = 30f;
+        }
+
+        public static float kMinutesPerTinkerDiceRoll = 10f;
+        public static float kPointsPerTinkerDiceRoll = 100f;
+
+        public Handiness(SkillNames guid) : base(guid) { }
     }
 
     public interface ITrackedStat
@@ -73,6 +89,7 @@ namespace Sims3.Gameplay.Skills
         public void AddPoints(float points)
         {
             SkillPoints += points;
+            Host.Log("skill points: " + Name + " +" + points + " for " + SkillOwner.FullName + " (" + SkillPoints + ")");
             while (SkillLevel < kMaxSkillLevel && SkillPoints >= (SkillLevel + 1) * kPointsPerLevel)
             {
                 SkillLevel++;
