@@ -16,6 +16,15 @@ using StandIn;
 
 namespace Sims3.Gameplay.Abstracts
 {
+    /// <summary>The base of the game's lights.</summary>
+    public class LightGameObject : GameObject
+    {
+        /// <summary>Turns off the lights in the sim's room as the sim sleeps; no lights are lit here.</summary>
+        public static void AutoLightsOff(Sim sim) { }
+
+        public static void AutoLightsOn(Sim sim) { }
+    }
+
     public class GameObject : IGameObject
     {
         public class ResetInformation

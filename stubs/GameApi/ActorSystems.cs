@@ -24,6 +24,9 @@ namespace Sims3.Gameplay.ActorSystems
         RobotHandymanRepairFailure = 0x2A,
         Singed = 0x2B,
         FootMassageChair = 0x2C,
+        Napping = 0x2D,
+        FeelingGuilty = 0x2E,
+        RobotRefurbishFailure = 0x2F,
     }
 
     public enum Origin : ulong
@@ -35,6 +38,10 @@ namespace Sims3.Gameplay.ActorSystems
         FromPlayer = 0x103,
         FromElectrocutionRobot = 0x104,
         FromElectrocution = 0x105,
+        FromNapping = 0x106,
+        FromFeelingEvil = 0x107,
+        FromRobotFailure = 0x108,
+        FromBeginSinging = 0x109,
     }
 
     public enum TraitNames : ulong
@@ -63,6 +70,8 @@ namespace Sims3.Gameplay.ActorSystems
         Kleptomaniac = 0x24,
         Mischievous = 0x25,
         NaturalPyromanic = 0x26,
+        NappingImpaired = 0x27,
+        MeditativeTrance = 0x28,
     }
 
     public enum MoodAxis
@@ -84,6 +93,8 @@ namespace Sims3.Gameplay.ActorSystems
         Sleep,
         Maker,
         Disappointed,
+        Dread,
+        Cheer,
     }
 
     public enum ReactionSpeed
@@ -92,6 +103,8 @@ namespace Sims3.Gameplay.ActorSystems
         NowOrLater,
         WaitToFinish,
         ImmediateWithoutIdle,
+        ImmediateOutroThenCheckRoute,
+        AfterInteraction,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -259,9 +272,22 @@ namespace Sims3.Gameplay.ActorSystems
         public const BuffNames kBuffBotZappedByElectricianGuid = (BuffNames)0x1002;
     }
 
+    public class BuffRefurbishing
+    {
+        public static BuffNames sRoboticFailBuffName = BuffNames.RobotRefurbishFailure;
+        public static Origin sRoboticFailBuffOrigin = Origin.FromRobotFailure;
+    }
+
+    public static class TraitFunctions
+    {
+        /// <summary>Wakes a light sleeper on a disturbance; nothing disturbs a sim here.</summary>
+        public static void CheckLightSleeperDisturbed(Sim sim) { }
+    }
+
     public class BuffSinged
     {
         public const BuffNames kHasElectricBuffKey = (BuffNames)0x1003;
+        public const Origin kSingedByBeginSinging = Origin.FromBeginSinging;
 
         public static void SingeViaInteraction(InteractionInstance interaction, Origin origin)
         {

@@ -175,6 +175,25 @@ namespace Sims3.Gameplay.Actors
 
         public bool RouteToObjectRadius(IGameObject target, float radius) { return true; }
 
+        /// <summary>The length of a nap, in sim-minutes.</summary>
+        public static float NapLengthInMinutes = 60f;
+
+        public int RoomId;
+        public bool IsSleeping;
+
+        public void DoPreSleepRoutine(GameObject bed) { }
+
+        public void SetIsSleeping(bool sleeping) { IsSleeping = sleeping; }
+
+        public bool AbleToNap(bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback, GameObject target) { return true; }
+
+        /// <summary>Routes to the first of the slots; fails while another sim uses the target.</summary>
+        public bool RouteToSlotListAndCheckInUse(IGameObject target, Slot[] slots, out int slotIndex)
+        {
+            slotIndex = 0;
+            return RouteToSlotAndCheckInUse(target, slots[0]);
+        }
+
         public void PlayRouteFailure() { }
 
         public void PlayRouteFailure(Sim blocker) { }

@@ -9,6 +9,7 @@ namespace Sims3.Gameplay.Autonomy
         None,
         BuzzedMood,
         AreaTunablePrimaryKind,
+        MaintainEnergy,
     }
 
     public enum OutputUpdateType

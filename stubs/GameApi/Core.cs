@@ -53,6 +53,12 @@ namespace Sims3.Gameplay.Core
         }
     }
 
+    public static class LotManager
+    {
+        /// <summary>Turns off the electronics in the room that would disturb a sleeper.</summary>
+        public static void TurnOffDisturbingElectronics(Lot lot, int roomId) { }
+    }
+
     public class Lot
     {
         public readonly List<GameObject> Objects = new List<GameObject>();

@@ -231,6 +231,18 @@ namespace Sims3.Gameplay.Interactions
 
         public void BeginCommodityUpdate(CommodityChange change, float multiplier) { }
 
+        public void BeginCommodityUpdate(CommodityKind commodity, float multiplier) { }
+
+        /// <summary>The first stage that is not complete.</summary>
+        public Stage ActiveStage
+        {
+            get
+            {
+                float elapsed = mStagesStarted ? SimClock.ElapsedTime(TimeUnit.Minutes, mStagesStart) : 0f;
+                return Stages == null ? null : Stages.Find(delegate(Stage s) { return !s.Complete(elapsed); });
+            }
+        }
+
         public void EndCommodityUpdate(CommodityChange change, bool succeeded) { }
 
         public void EndCommodityUpdates(bool succeeded) { }

@@ -30,6 +30,10 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    public interface ISleeping
+    {
+    }
+
     public interface IGiveComfort
     {
     }

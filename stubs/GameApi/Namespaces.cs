@@ -9,6 +9,5 @@ namespace Sims3.Gameplay.Socializing.SocialComponents { internal static class Na
 namespace Sims3.Gameplay.UI { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Plumbing { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.Beds { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Electronics { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Miscellaneous { internal static class NamespaceMarker { } }

@@ -29,6 +29,7 @@ namespace Sims3.Gameplay.ObjectComponents
         {
             Electronic,
             Fairy,
+            Light,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the
@@ -131,6 +132,7 @@ namespace Sims3.Gameplay.ObjectComponents
     {
         None,
         Unbreakable,
+        ReduceBreakChance,
     }
 
     public enum UpgradeResult
@@ -140,6 +142,9 @@ namespace Sims3.Gameplay.ObjectComponents
         Failure,
         Abort,
         UnfinishedTerrible,
+        QualityIncreased,
+        QualityUnchanged,
+        QualityDecreased,
     }
 
     /// <summary>The upgrades an object offers and has; an upgrade is kept when its interaction's
@@ -173,9 +178,10 @@ namespace Sims3.Gameplay.ObjectComponents
 
         public UpgradeResult UpgradeResult { get; set; }
 
+        /// <summary>Whether one of the game's upgrades against breaking is done.</summary>
         public bool Unbreakable
         {
-            get { return mUpgrades.Contains(Upgrade.Unbreakable); }
+            get { return mUpgrades.Contains(Upgrade.Unbreakable) || mUpgrades.Contains(Upgrade.ReduceBreakChance); }
         }
 
         public string GetInteractionName(Upgrade upgrade)

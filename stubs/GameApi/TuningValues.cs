@@ -4,5 +4,6 @@ namespace Sims3.Gameplay.TuningValues
     public static class TraitTuning
     {
         public static float AmbitiousTraitAnxietyDays = 3f;
+        public static float MeditativeTranceSleepEnergyGainMultiplier = 1.5f;
     }
 }

@@ -1,0 +1,37 @@
+// Part of the game stand-in: Sims3.Gameplay.Objects.Beds (what a bed gives the objects that sleep).
+using System.Collections.Generic;
+using Sims3.Gameplay.Interactions;
+using Sims3.SimIFace;
+
+namespace Sims3.Gameplay.Objects.Beds
+{
+    /// <summary>Sleeping until rested: a timed stage of the length of a night's sleep.</summary>
+    public class SleepStage : TimedStage
+    {
+        public SleepStage(string name, float minutes) : base(name, minutes, false, true, true) { }
+
+        public void UpdateOversleepTime() { }
+    }
+
+    public class Bed
+    {
+        /// <summary>How long a sim sleeps until rested, in sim-minutes.</summary>
+        public static float kSleepMinutes = 480f;
+
+        public static class BedUseSlot
+        {
+            public const Slot NW_BOTTOM = (Slot)0xA1;
+            public const Slot NE_BOTTOM = (Slot)0xA2;
+        }
+
+        public static class BedContainmentSlots
+        {
+            public const Slot Sheet_5x6 = (Slot)0xA3;
+        }
+
+        public static void ConfigureSleepingInteractionStages(InteractionInstance interaction, string wellRestedName, string sleepName)
+        {
+            interaction.Stages = new List<Stage>(new Stage[] { new SleepStage(sleepName, kSleepMinutes) });
+        }
+    }
+}
