@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace.CAS;
 using StandIn;
@@ -14,7 +15,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES]");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE]");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -26,6 +27,7 @@ public static class Program
         List<string> carried = new List<string>();
         List<string> seconds = new List<string>();
         int cap = 60;
+        string venue = null;
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -40,11 +42,16 @@ public static class Program
                 case "--carry": carried.Add(args[++i]); break;
                 case "--second": seconds.Add(args[++i]); break;
                 case "--cap": cap = int.Parse(args[++i]); break;
+                case "--venue": venue = args[++i]; break;
                 default: interactions.Add(args[i]); break;
             }
         }
         Host host = new Host(sims, funds, seed);
         host.CapMinutes = cap;
+        if (venue != null)
+        {
+            host.Lot.VenueType = (MetaAutonomyVenueType)Enum.Parse(typeof(MetaAutonomyVenueType), venue, true);
+        }
         foreach (string age in ages)
         {
             host.AddSim((CASAgeGenderFlags)Enum.Parse(typeof(CASAgeGenderFlags), age, true));
@@ -83,7 +90,15 @@ public static class Program
         }
         foreach (string interaction in interactions)
         {
-            host.Run(obj, interaction);
+            string[] parts = interaction.Split('@');
+            if (parts[0].StartsWith("wait="))
+            {
+                host.Wait(obj, int.Parse(parts[0].Substring(5)));
+            }
+            else
+            {
+                host.Run(obj, parts[0], host.Household.Sims[parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0]);
+            }
         }
         foreach (string line in host.Trace)
         {

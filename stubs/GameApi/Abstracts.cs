@@ -156,6 +156,15 @@ namespace Sims3.Gameplay.Abstracts
             return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), 0, callback, name);
         }
 
+        public AlarmHandle AddAlarmRepeating(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)
+        {
+            long ticks = SimClock.ConvertToTicks(time, unit);
+            return Host.Scheduler.AddAlarm(ticks, ticks, callback, name);
+        }
+
+        /// <summary>Called as the object is placed on a lot by hand.</summary>
+        public virtual void OnHandToolPlacement() { }
+
         public virtual bool ExportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamWriter writer) { return true; }
 
         public virtual bool ImportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamReader reader) { return true; }

@@ -27,6 +27,8 @@ namespace Sims3.Gameplay.ActorSystems
         Napping = 0x2D,
         FeelingGuilty = 0x2E,
         RobotRefurbishFailure = 0x2F,
+        Electrocuted = 0x30,
+        FearOfElectricity = 0x31,
     }
 
     public enum Origin : ulong
@@ -42,6 +44,8 @@ namespace Sims3.Gameplay.ActorSystems
         FromFeelingEvil = 0x107,
         FromRobotFailure = 0x108,
         FromBeginSinging = 0x109,
+        FromObject = 0x10A,
+        FromElectricity = 0x10B,
     }
 
     public enum TraitNames : ulong
@@ -72,6 +76,11 @@ namespace Sims3.Gameplay.ActorSystems
         NaturalPyromanic = 0x26,
         NappingImpaired = 0x27,
         MeditativeTrance = 0x28,
+        LowMetabolism = 0x29,
+        HighMetabolism = 0x2A,
+        Vampire = 0x2B,
+        Alpha = 0x2C,
+        FearofElectricity = 0x2D,
     }
 
     public enum MoodAxis
@@ -95,6 +104,8 @@ namespace Sims3.Gameplay.ActorSystems
         Disappointed,
         Dread,
         Cheer,
+        UIOh,
+        Grooming,
     }
 
     public enum ReactionSpeed
@@ -105,6 +116,7 @@ namespace Sims3.Gameplay.ActorSystems
         ImmediateWithoutIdle,
         ImmediateOutroThenCheckRoute,
         AfterInteraction,
+        ImmediateWithoutOverlay,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>

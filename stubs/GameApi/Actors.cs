@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
+using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
@@ -26,7 +27,8 @@ namespace Sims3.Gameplay.Actors
         MotiveEmpty = 0x20,
         ConversationStopped = 0x40,
         ActiveLoopTooLong = 0x80,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong,
+        EnvironmentBad = 0x100,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad,
     }
 
     public interface IOutfitChangeInteraction
@@ -66,8 +68,21 @@ namespace Sims3.Gameplay.Actors
         public void EnableLookAts() { }
     }
 
+    /// <summary>A sim's motives, from -100 to 100; the host changes none on its own.</summary>
     public class Motives
     {
+        private readonly Dictionary<CommodityKind, float> mValues = new Dictionary<CommodityKind, float>();
+
+        public float GetValue(CommodityKind kind)
+        {
+            float value;
+            return mValues.TryGetValue(kind, out value) ? value : 0f;
+        }
+
+        public void SetValue(CommodityKind kind, float value) { mValues[kind] = value; }
+
+        public bool IsMax(CommodityKind kind) { return GetValue(kind) >= 100f; }
+
         public bool InMotiveDistress
         {
             get { return false; }
@@ -78,6 +93,24 @@ namespace Sims3.Gameplay.Actors
 
     public class Sim : GameObject, IActor
     {
+        public enum WalkStyle
+        {
+            Walk,
+            Run,
+        }
+
+        public bool IsCat
+        {
+            get { return SimDescription.IsCat; }
+        }
+
+        /// <summary>Routes to the first of the slots at once.</summary>
+        public bool RouteToSlotList(IGameObject target, Slot[] slots, out int slotIndex)
+        {
+            slotIndex = 0;
+            return true;
+        }
+
         public static class ContainmentSlots
         {
             public const Slot Mouth = (Slot)0x2E5D1AB0;
@@ -214,6 +247,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void PlayReaction(ReactionTypes reaction, IGameObject target, ReactionSpeed speed) { }
+
+        public void PlayReaction(ReactionTypes reaction, ReactionSpeed speed) { }
 
         public void Kill(SimDescription.DeathType deathType)
         {

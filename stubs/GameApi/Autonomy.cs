@@ -10,6 +10,24 @@ namespace Sims3.Gameplay.Autonomy
         BuzzedMood,
         AreaTunablePrimaryKind,
         MaintainEnergy,
+        AnimalHunger,
+    }
+
+    public enum MetaAutonomyVenueType
+    {
+        None,
+        Invalid,
+        Residential,
+        Park,
+        Sports,
+        InternetCafe,
+        Community,
+    }
+
+    /// <summary>The game's autonomy: the host runs no autonomy, so every interaction scores alike.</summary>
+    public class Autonomy
+    {
+        public float CalculateScoreForObjectInteraction(InteractionObjectPair iop) { return 1f; }
     }
 
     public enum OutputUpdateType

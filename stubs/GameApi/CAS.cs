@@ -33,9 +33,36 @@ namespace Sims3.Gameplay.CAS
             SkillManager = new SkillManager(this);
         }
 
+        public CASAgeGenderFlags Species = CASAgeGenderFlags.Human;
+
         public bool TeenOrBelow
         {
             get { return Age <= CASAgeGenderFlags.Teen; }
+        }
+
+        public bool TeenOrAbove
+        {
+            get { return Age >= CASAgeGenderFlags.Teen; }
+        }
+
+        public bool ChildOrBelow
+        {
+            get { return Age <= CASAgeGenderFlags.Child; }
+        }
+
+        public bool Elder
+        {
+            get { return Age == CASAgeGenderFlags.Elder; }
+        }
+
+        public bool IsADogSpecies
+        {
+            get { return Species == CASAgeGenderFlags.Dog; }
+        }
+
+        public bool IsCat
+        {
+            get { return Species == CASAgeGenderFlags.Cat; }
         }
 
         public string FullName
@@ -58,7 +85,19 @@ namespace Sims3.SimIFace.CAS
         YoungAdult = 0x10,
         Adult = 0x20,
         Elder = 0x40,
+        Human = 0x100,
+        Dog = 0x200,
+        Cat = 0x400,
         Male = 0x1000,
         Female = 0x2000,
+    }
+
+    [System.Flags]
+    public enum CASAGSAvailabilityFlags : uint
+    {
+        None = 0,
+        AADog = 0x1,
+        AACat = 0x2,
+        NoRelNoGrowth = 0x4,
     }
 }

@@ -3,6 +3,8 @@ using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Autonomy;
+using Sims3.SimIFace.CAS;
 using StandIn;
 
 namespace Sims3.Gameplay.Core
@@ -25,6 +27,8 @@ namespace Sims3.Gameplay.Core
         }
 
         public static T GetRandomObjectFromList<T>(IList<T> list) { return list[Host.Random.Next(list.Count)]; }
+
+        public static string GetRandomStringFromList(string[] list) { return GetRandomObjectFromList(list); }
 
         /// <summary>A number from 0 to max, both included.</summary>
         public static int GetInt(int max) { return Host.Random.Next(max + 1); }
@@ -62,6 +66,24 @@ namespace Sims3.Gameplay.Core
     public class Lot
     {
         public readonly List<GameObject> Objects = new List<GameObject>();
+        public MetaAutonomyVenueType VenueType = MetaAutonomyVenueType.Residential;
+
+        public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
+
+        /// <summary>The pets on the lot of the species in the flags.</summary>
+        public List<Sim> GetAnimalsOfType(CASAGSAvailabilityFlags flags)
+        {
+            List<Sim> animals = new List<Sim>();
+            foreach (GameObject obj in Objects)
+            {
+                Sim sim = obj as Sim;
+                if (sim != null && ((sim.SimDescription.IsADogSpecies && (flags & CASAGSAvailabilityFlags.AADog) != 0) || (sim.SimDescription.IsCat && (flags & CASAGSAvailabilityFlags.AACat) != 0)))
+                {
+                    animals.Add(sim);
+                }
+            }
+            return animals;
+        }
     }
 
     public static class PlumbBob

@@ -97,7 +97,7 @@ namespace StandIn
 
         public AlarmHandle AddAlarm(long delay, long repeat, AlarmTimerCallback callback, string name)
         {
-            Alarm alarm = new Alarm { Handle = new AlarmHandle(), Due = Now + Math.Max(0, delay), Repeat = repeat, Seq = ++mSeq, Callback = callback };
+            Alarm alarm = new Alarm { Handle = AlarmHandle.Next(), Due = Now + Math.Max(0, delay), Repeat = repeat, Seq = ++mSeq, Callback = callback };
             mAlarms.Add(alarm);
             return alarm.Handle;
         }
@@ -140,8 +140,8 @@ namespace StandIn
         }
 
         /// <summary>Runs the tasks until no sim has work and no task is awake; false when the
-        /// bound on simulated time is reached first.</summary>
-        public bool RunUntilIdle(long bound)
+        /// bound on simulated time is reached first. With untilBound, runs on to the bound.</summary>
+        public bool RunUntilIdle(long bound, bool untilBound = false)
         {
             while (true)
             {
@@ -154,9 +154,14 @@ namespace StandIn
                         next = f;
                     }
                 }
-                if (next == null || (next.Wake > Now && !mFibers.Exists(delegate(Fiber f) { return f.Sim != null; })))
+                if (!untilBound && (next == null || (next.Wake > Now && !mFibers.Exists(delegate(Fiber f) { return f.Sim != null; }))))
                 {
                     return true;
+                }
+                if (next == null)
+                {
+                    AdvanceTo(bound);
+                    return false;
                 }
                 if (next.Wake > bound)
                 {
@@ -257,11 +262,17 @@ namespace StandIn
             return Enum.IsDefined(typeof(BuffNames), buff) ? buff.ToString() : "0x" + ((ulong)buff).ToString("X");
         }
 
-        /// <summary>Adds a household member of the age, as a player would in making the household.</summary>
+        /// <summary>Adds a household member of the age (or an adult pet of the species), as a player
+        /// would in making the household.</summary>
         public Sim AddSim(CASAgeGenderFlags age)
         {
             int i = Household.Sims.Count;
-            SimDescription description = new SimDescription { FirstName = sFirstNames[i % sFirstNames.Length], LastName = Household.Name, IsFemale = i % 2 == 0, Age = age };
+            CASAgeGenderFlags species = age & (CASAgeGenderFlags.Dog | CASAgeGenderFlags.Cat);
+            SimDescription description = new SimDescription { FirstName = sFirstNames[i % sFirstNames.Length], LastName = Household.Name, IsFemale = i % 2 == 0, Age = species != 0 ? CASAgeGenderFlags.Adult : age };
+            if (species != 0)
+            {
+                description.Species = species;
+            }
             Sim sim = new Sim(description, Household);
             sim.LotCurrent = Lot;
             sim.LotHome = Lot;
@@ -372,9 +383,32 @@ namespace StandIn
         /// picks it would, until the sims have no more work; returns whether it succeeded.</summary>
         public bool Run(GameObject obj, string interaction)
         {
+            return Run(obj, interaction, Actor);
+        }
+
+        /// <summary>Runs the named interaction for the sim, as Run does for the first sim.</summary>
+        public bool Run(GameObject obj, string interaction, Sim sim)
+        {
             Dictionary<string, string> before = State(obj);
-            InteractionInstance instance = Queue(obj, interaction, Actor);
+            InteractionInstance instance = Queue(obj, interaction, sim);
             RunAll();
+            LogChanges(obj, before);
+            bool result;
+            return instance != null && mResults.TryGetValue(instance, out result) && result;
+        }
+
+        /// <summary>Lets the clock run on for the minutes, the tasks running and the alarms firing,
+        /// and traces what changed on the object.</summary>
+        public void Wait(GameObject obj, int minutes)
+        {
+            Dictionary<string, string> before = State(obj);
+            Log("waiting " + minutes + " sim-minutes");
+            mScheduler.RunUntilIdle(mScheduler.Now + SimClock.ConvertToTicks(minutes, TimeUnit.Minutes), true);
+            LogChanges(obj, before);
+        }
+
+        private static void LogChanges(GameObject obj, Dictionary<string, string> before)
+        {
             foreach (KeyValuePair<string, string> field in State(obj))
             {
                 string old;
@@ -383,8 +417,6 @@ namespace StandIn
                     Log("changed: " + obj + "." + field.Key + " " + old + " -> " + field.Value);
                 }
             }
-            bool result;
-            return instance != null && mResults.TryGetValue(instance, out result) && result;
         }
 
         /// <summary>Runs the tasks until the sims have no more work, or to the bound on simulated time.</summary>

@@ -7,6 +7,7 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
+using Sims3.UI;
 using Sims3.UI.Hud;
 using StandIn;
 
@@ -233,15 +234,22 @@ namespace Sims3.Gameplay.Interactions
 
         public void BeginCommodityUpdate(CommodityKind commodity, float multiplier) { }
 
-        /// <summary>The first stage that is not complete.</summary>
+        /// <summary>The stage shown as under way.</summary>
         public Stage ActiveStage
         {
             get
             {
                 float elapsed = mStagesStarted ? SimClock.ElapsedTime(TimeUnit.Minutes, mStagesStart) : 0f;
-                return Stages == null ? null : Stages.Find(delegate(Stage s) { return !s.Complete(elapsed); });
+                return mActiveStage ?? (Stages == null ? null : Stages.Find(delegate(Stage s) { return !s.Complete(elapsed); }));
             }
+            set { mActiveStage = value; }
         }
+
+        private Stage mActiveStage;
+
+        public void RequestWalkStyle(Sim.WalkStyle style) { }
+
+        public void UnrequestWalkStyle(Sim.WalkStyle style) { }
 
         public void EndCommodityUpdate(CommodityChange change, bool succeeded) { }
 
@@ -388,5 +396,34 @@ namespace Sims3.Gameplay.Interactions
         where TTarget : class, IGameObject
         where TInteraction : InteractionInstance, new()
     {
+    }
+
+    /// <summary>Progress on a piece of work that can stop and resume, counted in sim-minutes.</summary>
+    public class ProgressTracker
+    {
+        private float mDone;
+        private float mTotal;
+        private DateAndTime mStart;
+
+        public void ConfigureStages(InteractionInstance interaction, float total)
+        {
+            interaction.Stages = new List<Stage>(new Stage[] { new TimedStage(interaction.GetInteractionName(), total - mDone, false, true, true) });
+        }
+
+        public void Start(InteractionInstance interaction, float total, ProgressMeter.GlowType glow)
+        {
+            mTotal = total;
+            mStart = SimClock.CurrentTime();
+            interaction.StartStages();
+        }
+
+        public void Stop(Sim actor)
+        {
+            mDone = Math.Min(mTotal, mDone + SimClock.ElapsedTime(TimeUnit.Minutes, mStart));
+        }
+
+        public bool IsComplete() { return mTotal > 0 && mDone >= mTotal; }
+
+        public int PercentComplete() { return mTotal > 0 ? (int)(100 * mDone / mTotal) : 0; }
     }
 }

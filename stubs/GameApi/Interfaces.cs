@@ -34,6 +34,10 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    public interface IOverridesCalculateScore
+    {
+    }
+
     public interface IGiveComfort
     {
     }

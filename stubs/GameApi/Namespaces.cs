@@ -1,5 +1,4 @@
 // Part of the game stand-in: namespaces that the files import; their types come in with the files that call them.
-namespace Sims3.Gameplay.EventSystem { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.ActorSystems.Children { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.ObjectComponents.CookingEvents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Appliances { internal static class NamespaceMarker { } }
@@ -11,3 +10,4 @@ namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { 
 namespace Sims3.Gameplay.Objects.Plumbing { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Electronics { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Miscellaneous { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.DreamsAndPromises { internal static class NamespaceMarker { } }

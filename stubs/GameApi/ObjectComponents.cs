@@ -30,6 +30,7 @@ namespace Sims3.Gameplay.ObjectComponents
             Electronic,
             Fairy,
             Light,
+            eStandard,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the
@@ -133,6 +134,7 @@ namespace Sims3.Gameplay.ObjectComponents
         None,
         Unbreakable,
         ReduceBreakChance,
+        eMakeUnbreakable,
     }
 
     public enum UpgradeResult
@@ -142,6 +144,8 @@ namespace Sims3.Gameplay.ObjectComponents
         Failure,
         Abort,
         UnfinishedTerrible,
+        eSuccess,
+        eFail,
         QualityIncreased,
         QualityUnchanged,
         QualityDecreased,
@@ -181,13 +185,15 @@ namespace Sims3.Gameplay.ObjectComponents
         /// <summary>Whether one of the game's upgrades against breaking is done.</summary>
         public bool Unbreakable
         {
-            get { return mUpgrades.Contains(Upgrade.Unbreakable) || mUpgrades.Contains(Upgrade.ReduceBreakChance); }
+            get { return mUpgrades.Contains(Upgrade.Unbreakable) || mUpgrades.Contains(Upgrade.ReduceBreakChance) || mUpgrades.Contains(Upgrade.eMakeUnbreakable); }
         }
 
         public string GetInteractionName(Upgrade upgrade)
         {
             return Localization.LocalizeString("Gameplay/ObjectComponents/UpgradableComponent:" + upgrade);
         }
+
+        public string GetInteractionQueueName(Upgrade upgrade) { return GetInteractionName(upgrade); }
 
         public void StartUpgrade(Upgrade upgrade, InteractionInstance interaction, Handiness.UpgradeTuning tuning)
         {

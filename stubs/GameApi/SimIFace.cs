@@ -38,6 +38,11 @@ namespace Sims3.SimIFace
         RoutingSlot_0 = 0x31229A4C,
         RoutingSlot_1,
         RoutingSlot_2,
+        RoutingSlot_3,
+        RoutingSlot_4,
+        RoutingSlot_5,
+        RoutingSlot_6,
+        RoutingSlot_7,
         ContainmentSlot_0,
         FXJoint_0,
         EntrySlot,
@@ -83,12 +88,37 @@ namespace Sims3.SimIFace
     {
         AlwaysPersisted,
         NeverPersisted,
+        Persistent,
         DeleteOnReset,
     }
 
-    public sealed class AlarmHandle
+    public struct AlarmHandle : IEquatable<AlarmHandle>
     {
         public static readonly AlarmHandle kInvalidHandle = new AlarmHandle();
+        private static ulong sNextId = 1;
+        private ulong mId;
+
+        public static AlarmHandle Next() { return new AlarmHandle { mId = sNextId++ }; }
+
+        public bool Equals(AlarmHandle other) { return mId == other.mId; }
+        public override bool Equals(object obj) { return obj is AlarmHandle && Equals((AlarmHandle)obj); }
+        public override int GetHashCode() { return mId.GetHashCode(); }
+        public static bool operator ==(AlarmHandle a, AlarmHandle b) { return a.mId == b.mId; }
+        public static bool operator !=(AlarmHandle a, AlarmHandle b) { return a.mId != b.mId; }
+    }
+
+    public enum CardinalDirections
+    {
+        North,
+        East,
+        South,
+        West,
+    }
+
+    public static class MathUtils
+    {
+        public static int Clamp(int value, int min, int max) { return Math.Max(min, Math.Min(max, value)); }
+        public static float Clamp(float value, float min, float max) { return Math.Max(min, Math.Min(max, value)); }
     }
 
     public struct ObjectGuid : IEquatable<ObjectGuid>

@@ -36,6 +36,15 @@ namespace Sims3.UI
 
 namespace Sims3.UI
 {
+    public static class ProgressMeter
+    {
+        public enum GlowType
+        {
+            None,
+            Positive,
+        }
+    }
+
     public static class EAText
     {
         public static string GetMoneyString(long amount) { return "§" + amount; }
