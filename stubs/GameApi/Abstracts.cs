@@ -31,6 +31,26 @@ namespace Sims3.Gameplay.Abstracts
         {
         }
 
+        /// <summary>How the object adds to its room's environment.</summary>
+        public class EnvironmentMotive
+        {
+        }
+
+        public virtual EnvironmentMotive EnvironmentTuning
+        {
+            get { return null; }
+        }
+
+        public SculptureComponent SculptureComponent
+        {
+            get { return GetComponent<SculptureComponent>(); }
+        }
+
+        public CleanableComponent Cleanable
+        {
+            get { return GetComponent<CleanableComponent>(); }
+        }
+
         private static ulong sNextId = 1;
         private readonly ObjectGuid mObjectId = new ObjectGuid(sNextId++);
         private readonly List<ObjectComponent> mComponents = new List<ObjectComponent>();

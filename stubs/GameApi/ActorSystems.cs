@@ -29,6 +29,11 @@ namespace Sims3.Gameplay.ActorSystems
         RobotRefurbishFailure = 0x2F,
         Electrocuted = 0x30,
         FearOfElectricity = 0x31,
+        CreepyBiohazardToiletUser = 0x32,
+        HadNoHandWashingOpportunity = 0x33,
+        AumuseBeingWatched = 0x34,
+        GotToBed = 0x35,
+        TasteOfHaK = 0x36,
     }
 
     public enum Origin : ulong
@@ -46,6 +51,8 @@ namespace Sims3.Gameplay.ActorSystems
         FromBeginSinging = 0x109,
         FromObject = 0x10A,
         FromElectricity = 0x10B,
+        FromSatOnBiohazardToilet = 0x10C,
+        FromPeeing = 0x10D,
     }
 
     public enum TraitNames : ulong
@@ -81,6 +88,7 @@ namespace Sims3.Gameplay.ActorSystems
         Vampire = 0x2B,
         Alpha = 0x2C,
         FearofElectricity = 0x2D,
+        HandWashing = 0x2E,
     }
 
     public enum MoodAxis
@@ -151,6 +159,7 @@ namespace Sims3.Gameplay.ActorSystems
         public BuffNames mBuffGuid;
         public float mTimeoutCount;
         public MoodAxis mAxisEffected;
+        public bool mTimeoutPaused;
         public int mEffectValue;
 
         public BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
@@ -255,6 +264,41 @@ namespace Sims3.Gameplay.ActorSystems
                 AddElement(instance.mBuffGuid, Origin.None);
             }
             description.TravelBuffs.Clear();
+        }
+    }
+
+    public static class OccultImaginaryFriend
+    {
+        /// <summary>Grants a sim's imaginary friend a milestone; the host's sims have none.</summary>
+        public static void GrantMilestoneBuff(Sim sim, BuffNames buff, Origin origin, bool paused, bool a, bool b) { }
+    }
+
+    public class Motive
+    {
+        public bool PotionBladderDecayOverride;
+    }
+
+    /// <summary>A line of sims waiting for an object; each waits until the ones before it are done.</summary>
+    public class SimQueue
+    {
+        public enum WaitBehavior
+        {
+            Default,
+        }
+
+        private readonly List<InteractionInstance> mMembers = new List<InteractionInstance>();
+
+        public bool WaitForTurn(InteractionInstance interaction, WaitBehavior behavior, ExitReason exitReasons, float timeout)
+        {
+            mMembers.RemoveAll(delegate(InteractionInstance i) { return i.InstanceActor.CurrentInteraction != i; });
+            mMembers.Add(interaction);
+            return true;
+        }
+
+        public int MemberCount()
+        {
+            mMembers.RemoveAll(delegate(InteractionInstance i) { return i.InstanceActor.CurrentInteraction != i; });
+            return mMembers.Count;
         }
     }
 

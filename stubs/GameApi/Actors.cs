@@ -28,6 +28,8 @@ namespace Sims3.Gameplay.Actors
         ConversationStopped = 0x40,
         ActiveLoopTooLong = 0x80,
         EnvironmentBad = 0x100,
+        PassengerChanged = 0x200,
+        MoveTo = 0x400,
         Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad,
     }
 
@@ -52,6 +54,14 @@ namespace Sims3.Gameplay.Actors
         public bool Add(InteractionInstance instance)
         {
             InteractionList.Add(instance);
+            Host.StartQueue(mSim);
+            return true;
+        }
+
+        /// <summary>Queues the interaction right after the current one.</summary>
+        public bool PushAsContinuation(InteractionInstance instance, bool b)
+        {
+            InteractionList.Insert(Math.Min(1, InteractionList.Count), instance);
             Host.StartQueue(mSim);
             return true;
         }
@@ -81,6 +91,20 @@ namespace Sims3.Gameplay.Actors
 
         public void SetValue(CommodityKind kind, float value) { mValues[kind] = value; }
 
+        public void ChangeValue(CommodityKind kind, float delta)
+        {
+            SetValue(kind, Math.Max(-100f, Math.Min(100f, GetValue(kind) + delta)));
+            Host.Log("motive " + kind + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + GetValue(kind) + ")");
+        }
+
+        /// <summary>Fills the motive as the interaction runs its minutes: full when it is done.</summary>
+        public void LerpToFill(InteractionInstance interaction, CommodityKind kind, float minutes)
+        {
+            ChangeValue(kind, 100f - GetValue(kind));
+        }
+
+        public Motive GetMotive(CommodityKind kind) { return new Motive(); }
+
         public bool IsMax(CommodityKind kind) { return GetValue(kind) >= 100f; }
 
         public bool InMotiveDistress
@@ -99,10 +123,20 @@ namespace Sims3.Gameplay.Actors
             Run,
         }
 
+        public enum CensorType
+        {
+            None,
+            BathroomFunctions,
+        }
+
         public bool IsCat
         {
             get { return SimDescription.IsCat; }
         }
+
+        public void EnableCensor(CensorType type) { }
+
+        public void AutoEnableCensor() { }
 
         /// <summary>Routes to the first of the slots at once.</summary>
         public bool RouteToSlotList(IGameObject target, Slot[] slots, out int slotIndex)

@@ -11,6 +11,8 @@ namespace Sims3.Gameplay.Autonomy
         AreaTunablePrimaryKind,
         MaintainEnergy,
         AnimalHunger,
+        PeeFromObject,
+        Hygiene,
     }
 
     public enum MetaAutonomyVenueType

@@ -35,6 +35,11 @@ namespace Sims3.Gameplay.CAS
 
         public CASAgeGenderFlags Species = CASAgeGenderFlags.Human;
 
+        public CASAgeGenderFlags Gender
+        {
+            get { return IsFemale ? CASAgeGenderFlags.Female : CASAgeGenderFlags.Male; }
+        }
+
         public bool TeenOrBelow
         {
             get { return Age <= CASAgeGenderFlags.Teen; }

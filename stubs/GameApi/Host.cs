@@ -332,12 +332,20 @@ namespace StandIn
             return null;
         }
 
-        /// <summary>The class name by which the host names an interaction, and its
-        /// Class.Definition form.</summary>
+        /// <summary>The class name by which the host names an interaction (the class that holds
+        /// its definition, or for a game's generic definition the interaction that it makes), and
+        /// its Class.Definition form.</summary>
         private static string[] Names(InteractionObjectPair iop)
         {
             Type type = iop.InteractionDefinition.GetType();
             Type owner = type.DeclaringType ?? type;
+            for (Type t = type; owner.IsGenericType && t != null; t = t.BaseType)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(InteractionDefinition<,,>))
+                {
+                    owner = t.GetGenericArguments()[2];
+                }
+            }
             return new string[] { owner.Name, owner.Name + "." + type.Name };
         }
 
@@ -449,7 +457,8 @@ namespace StandIn
             return instance;
         }
 
-        /// <summary>The object's own fields of plain values, by name.</summary>
+        /// <summary>The object's own fields of plain values, by name; other references only as
+        /// set or null.</summary>
         private static Dictionary<string, string> State(GameObject obj)
         {
             Dictionary<string, string> state = new Dictionary<string, string>();
@@ -460,6 +469,10 @@ namespace StandIn
                     if (field.FieldType.IsPrimitive || field.FieldType.IsEnum || field.FieldType == typeof(string))
                     {
                         state[field.Name] = Convert.ToString(field.GetValue(obj));
+                    }
+                    else if (!field.FieldType.IsValueType)
+                    {
+                        state[field.Name] = field.GetValue(obj) == null ? "null" : "set";
                     }
                 }
             }

@@ -13,6 +13,17 @@ using StandIn;
 
 namespace Sims3.Gameplay.Interactions
 {
+    public enum InteractionPriorityLevel
+    {
+        UserDirected,
+        Autonomous,
+    }
+
+    public struct InteractionPriority
+    {
+        public InteractionPriorityLevel Level;
+    }
+
     public enum InteractionTestResult
     {
         Pass,
@@ -25,6 +36,8 @@ namespace Sims3.Gameplay.Interactions
         public IActor Actor;
         public IGameObject Target;
         public bool Autonomous;
+
+        public override string ToString() { return Convert.ToString(Actor); }
 
         public InteractionInstanceParameters(InteractionObjectPair iop, IActor actor, bool autonomous)
         {
@@ -41,6 +54,7 @@ namespace Sims3.Gameplay.Interactions
         InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback);
         string GetInteractionName(ref InteractionInstanceParameters parameters);
         string[] GetPath(bool isFemale);
+        InteractionInstance CreateInstance(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer);
         void AddInteractions(InteractionObjectPair iop, IActor actor, List<InteractionObjectPair> results);
     }
 
@@ -99,6 +113,12 @@ namespace Sims3.Gameplay.Interactions
 
         InteractionInstance InteractionDefinition.CreateInstance(ref InteractionInstanceParameters parameters)
         {
+            return CreateInstance(ref parameters);
+        }
+
+        public InteractionInstance CreateInstance(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer)
+        {
+            InteractionInstanceParameters parameters = new InteractionInstanceParameters(new InteractionObjectPair(this, target), actor, isAutonomous);
             return CreateInstance(ref parameters);
         }
     }
@@ -246,6 +266,15 @@ namespace Sims3.Gameplay.Interactions
         }
 
         private Stage mActiveStage;
+
+        public bool CancellableByPlayer { get; set; }
+
+        public InteractionPriority GetPriority()
+        {
+            return new InteractionPriority { Level = Autonomous ? InteractionPriorityLevel.Autonomous : InteractionPriorityLevel.UserDirected };
+        }
+
+        public void ClearRequestedWalkStyles() { }
 
         public void RequestWalkStyle(Sim.WalkStyle style) { }
 

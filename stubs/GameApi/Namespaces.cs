@@ -7,7 +7,7 @@ namespace Sims3.Gameplay.Socializing { internal static class NamespaceMarker { }
 namespace Sims3.Gameplay.Socializing.SocialComponents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.UI { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.Plumbing { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Electronics { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Miscellaneous { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.DreamsAndPromises { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.RealEstate { internal static class NamespaceMarker { } }

@@ -31,6 +31,7 @@ namespace Sims3.Gameplay.ObjectComponents
             Fairy,
             Light,
             eStandard,
+            ToiletSink,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the
@@ -129,12 +130,71 @@ namespace Sims3.Gameplay.ObjectComponents
         }
     }
 
+    /// <summary>Dirt: each use makes the object dirtier; past the tuning's uses it needs cleaning.</summary>
+    public class CleanableComponent : ObjectComponent
+    {
+        public class Tuning
+        {
+            [Tunable] public int UsesUntilDirty = 3;
+        }
+
+        private readonly Tuning mTuning;
+        private int mDirt;
+
+        protected CleanableComponent() { }
+
+        public CleanableComponent(GameObject owner, Tuning tuning) : base(owner)
+        {
+            mTuning = tuning ?? new Tuning();
+        }
+
+        public bool NeedsToBeCleaned
+        {
+            get { return mDirt >= mTuning.UsesUntilDirty; }
+        }
+
+        public void DirtyInc(Sim actor)
+        {
+            mDirt++;
+            Host.Log(Owner + " dirtier (" + mDirt + ")");
+        }
+
+        public void ForceClean()
+        {
+            mDirt = 0;
+            Host.Log(Owner + " cleaned");
+        }
+    }
+
+    /// <summary>A trap set on an object; the host's sims set none.</summary>
+    public class BoobyTrapComponent : ObjectComponent
+    {
+        public class Tuning
+        {
+        }
+
+        public BoobyTrapComponent(GameObject owner, Tuning tuning) : base(owner) { }
+    }
+
+    public class SculptureComponent : ObjectComponent
+    {
+        public enum SculptureMaterial
+        {
+            None,
+            Biohazard,
+        }
+
+        public SculptureMaterial Material;
+    }
+
     public enum Upgrade
     {
         None,
         Unbreakable,
         ReduceBreakChance,
         eMakeUnbreakable,
+        SelfCleaning,
+        PreventBreakage,
     }
 
     public enum UpgradeResult
@@ -185,7 +245,12 @@ namespace Sims3.Gameplay.ObjectComponents
         /// <summary>Whether one of the game's upgrades against breaking is done.</summary>
         public bool Unbreakable
         {
-            get { return mUpgrades.Contains(Upgrade.Unbreakable) || mUpgrades.Contains(Upgrade.ReduceBreakChance) || mUpgrades.Contains(Upgrade.eMakeUnbreakable); }
+            get { return mUpgrades.Contains(Upgrade.Unbreakable) || mUpgrades.Contains(Upgrade.ReduceBreakChance) || mUpgrades.Contains(Upgrade.eMakeUnbreakable) || mUpgrades.Contains(Upgrade.PreventBreakage); }
+        }
+
+        public bool SelfCleaning
+        {
+            get { return mUpgrades.Contains(Upgrade.SelfCleaning); }
         }
 
         public string GetInteractionName(Upgrade upgrade)
@@ -227,11 +292,13 @@ namespace Sims3.Gameplay.ObjectComponents
     public enum PartArea
     {
         OutsideThighLeftSeat,
+        Bottom,
     }
 
     public enum SitStyle
     {
         Default,
+        Normal,
     }
 
     public class SittingPosture
@@ -240,6 +307,11 @@ namespace Sims3.Gameplay.ObjectComponents
 
     public class SitData
     {
+        public SitData(PartArea area, Slot routingSlot, Slot containmentSlot, string name, SitStyle style)
+            : this(area, new Slot[] { routingSlot }, new SitDirection[] { SitDirection.South }, containmentSlot, name, style)
+        {
+        }
+
         public SitData(PartArea area, Slot[] routingSlots, SitDirection[] directions, Slot containmentSlot, string name, SitStyle style)
         {
             RoutingSlots = routingSlots;

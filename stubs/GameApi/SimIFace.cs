@@ -226,6 +226,8 @@ namespace Sims3.SimIFace
 
         public void SetParameter(string name, object value) { }
 
+        public void AddInterest(object interest) { }
+
         public void EnterState(string actorName, string state) { CurrentState = state; }
 
         public void RequestState(bool wait, string actorName, string state, Sims3.SimIFace.SACS.DriverRequestFlags flags)

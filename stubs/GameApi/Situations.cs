@@ -5,6 +5,27 @@ using Sims3.Gameplay.Core;
 
 namespace Sims3.Gameplay.Situations
 {
+    /// <summary>The privacy of a sim on the toilet; nobody intrudes on the host's lot.</summary>
+    public class ToiletSituation
+    {
+        public static ToiletSituation Create(Sim sim, Lot lot) { return new ToiletSituation(); }
+
+        public bool SomeoneDidIntrude
+        {
+            get { return false; }
+        }
+
+        public bool Start() { return true; }
+
+        public void ExitToiletSituation() { }
+    }
+
+    public static class PrivacySituation
+    {
+        /// <summary>Steps out of the room for the next in line: routing succeeds at once.</summary>
+        public static void RouteToAdjacentRoom(Sim sim) { }
+    }
+
     /// <summary>A party; the host throws none, so a sim is in no party.</summary>
     public class Party
     {
