@@ -16,9 +16,59 @@ using StandIn;
 
 namespace Sims3.Gameplay.Abstracts
 {
-    /// <summary>The base of the game's lights.</summary>
-    public class LightGameObject : GameObject
+    public interface ILight
     {
+    }
+
+    public interface IUserControlledLight
+    {
+        bool IsLightOn();
+        void SwitchLight(bool on, bool autonomous);
+        void SwitchLightsInRoom(bool on, bool autonomous);
+    }
+
+    /// <summary>The base of the game's lights: a light that is on or off, in a colour.</summary>
+    public class LightGameObject : GameObject, ILight, IUserControlledLight
+    {
+        public enum LightColor
+        {
+            White,
+            Red,
+            Green,
+            Blue,
+            Yellow,
+            RedFestive,
+            GreenFestive,
+            YellowFestive,
+            Custom,
+        }
+
+        public LightColor Color;
+        private bool mOn;
+
+        public static void SetColorLight(ILight light, LightColor color)
+        {
+            ((LightGameObject)light).Color = color;
+            Host.Log(light + " colour " + color);
+        }
+
+        public bool IsLightOn() { return mOn; }
+
+        public void SwitchLight(bool on, bool autonomous)
+        {
+            mOn = on;
+            Host.Log(this + (on ? " on" : " off"));
+        }
+
+        /// <summary>All the lights of the room: the lot is one room here.</summary>
+        public void SwitchLightsInRoom(bool on, bool autonomous)
+        {
+            foreach (LightGameObject light in LotCurrent.GetObjects<LightGameObject>())
+            {
+                light.SwitchLight(on, autonomous);
+            }
+        }
+
         /// <summary>Turns off the lights in the sim's room as the sim sleeps; no lights are lit here.</summary>
         public static void AutoLightsOff(Sim sim) { }
 
@@ -55,6 +105,7 @@ namespace Sims3.Gameplay.Abstracts
         private readonly ObjectGuid mObjectId = new ObjectGuid(sNextId++);
         private readonly List<ObjectComponent> mComponents = new List<ObjectComponent>();
         public readonly List<InteractionObjectPair> Interactions = new List<InteractionObjectPair>();
+        public readonly List<InteractionObjectPair> InventoryInteractions = new List<InteractionObjectPair>();
         public readonly List<Sim> ActorsUsingMe = new List<Sim>();
         public string GeometryState;
         private string mInstanceName;
@@ -110,6 +161,26 @@ namespace Sims3.Gameplay.Abstracts
         {
             Interactions.Add(new InteractionObjectPair(definition, this));
         }
+
+        /// <summary>Adds an interaction offered while the object is in a sim's inventory.</summary>
+        public void AddInventoryInteraction(InteractionDefinition definition)
+        {
+            InventoryInteractions.Add(new InteractionObjectPair(definition, this));
+        }
+
+        public bool InInventory
+        {
+            get { return Inventory.Containing(this) != null; }
+        }
+
+        public UpgradableComponent UpgradableComponent
+        {
+            get { return Upgradable; }
+        }
+
+        public void FadeOut(bool wait) { }
+
+        public void SetOpacity(float opacity, float time) { }
 
         /// <summary>Builds the component with this object as its owner, followed by args.</summary>
         public bool AddComponent<T>(params object[] args) where T : ObjectComponent

@@ -114,6 +114,8 @@ namespace Sims3.Gameplay.ActorSystems
         Cheer,
         UIOh,
         Grooming,
+        Think,
+        Hero,
     }
 
     public enum ReactionSpeed
@@ -125,6 +127,7 @@ namespace Sims3.Gameplay.ActorSystems
         ImmediateOutroThenCheckRoute,
         AfterInteraction,
         ImmediateWithoutOverlay,
+        ImmediateWithoutDirection,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>

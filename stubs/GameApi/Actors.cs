@@ -10,6 +10,7 @@ using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using StandIn;
 
@@ -241,6 +242,15 @@ namespace Sims3.Gameplay.Actors
         }
 
         public bool RouteToObjectRadius(IGameObject target, float radius) { return true; }
+
+        public bool RouteToObjectRadiusAndCheckInUse(IGameObject target, float radius) { return RouteToSlotAndCheckInUse(target, Slot.None); }
+
+        public bool IsHuman
+        {
+            get { return SimDescription.Species == CASAgeGenderFlags.Human; }
+        }
+
+        public void PlaySoloAnimation(string animation, bool yield) { }
 
         /// <summary>The length of a nap, in sim-minutes.</summary>
         public static float NapLengthInMinutes = 60f;

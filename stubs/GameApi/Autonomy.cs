@@ -15,6 +15,11 @@ namespace Sims3.Gameplay.Autonomy
         Hygiene,
     }
 
+    [System.AttributeUsage(System.AttributeTargets.Class)]
+    public sealed class DoesntRequireTuningAttribute : System.Attribute
+    {
+    }
+
     public enum MetaAutonomyVenueType
     {
         None,

@@ -50,6 +50,11 @@ namespace Sims3.Gameplay.CAS
             get { return Age >= CASAgeGenderFlags.Teen; }
         }
 
+        public bool ToddlerOrBelow
+        {
+            get { return Age <= CASAgeGenderFlags.Toddler; }
+        }
+
         public bool ChildOrBelow
         {
             get { return Age <= CASAgeGenderFlags.Child; }

@@ -16,6 +16,8 @@ namespace Sims3.Gameplay.Core
 
         public static bool RandomChance01(float chance) { return Host.Random.NextDouble() < chance; }
 
+        public static bool CoinFlip() { return Host.Random.Next(2) == 0; }
+
         public static float GetFloat(float max) { return (float)(Host.Random.NextDouble() * max); }
 
         /// <summary>A normal draw around the middle of min and max, kept within them.</summary>
@@ -69,6 +71,19 @@ namespace Sims3.Gameplay.Core
         public MetaAutonomyVenueType VenueType = MetaAutonomyVenueType.Residential;
 
         public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
+
+        public T[] GetObjects<T>() where T : class
+        {
+            List<T> found = new List<T>();
+            foreach (GameObject obj in Objects)
+            {
+                if (obj is T)
+                {
+                    found.Add(obj as T);
+                }
+            }
+            return found.ToArray();
+        }
 
         /// <summary>The pets on the lot of the species in the flags.</summary>
         public List<Sim> GetAnimalsOfType(CASAGSAvailabilityFlags flags)

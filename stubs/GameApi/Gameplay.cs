@@ -55,6 +55,10 @@ namespace Sims3.Gameplay
 
         public bool TryToAdd(GameObject obj)
         {
+            if (obj.LotCurrent != null)
+            {
+                obj.LotCurrent.Objects.Remove(obj);
+            }
             mItems.Add(obj);
             sContaining[obj] = this;
             Host.Log("into inventory: " + obj);
@@ -62,6 +66,10 @@ namespace Sims3.Gameplay
         }
 
         public List<GameObject> GetTopStackItems() { return new List<GameObject>(mItems); }
+
+        public void SetInUse(GameObject obj) { }
+
+        public void SetNotInUse(GameObject obj) { }
 
         public bool RemoveByForce(GameObject obj)
         {

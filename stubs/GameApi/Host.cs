@@ -48,7 +48,25 @@ namespace StandIn
         private readonly List<Alarm> mAlarms = new List<Alarm>();
         private long mSeq;
 
-        public long Now { get; private set; }
+        private static long sClockEnd;
+
+        /// <summary>The game's clock runs on from one host's world to the next, a day later, as
+        /// the game's static state does.</summary>
+        public Scheduler()
+        {
+            Began = Now = sClockEnd + SimClock.ConvertToTicks(1, TimeUnit.Days);
+        }
+
+        public long Now
+        {
+            get { return mNow; }
+            private set { mNow = value; sClockEnd = Math.Max(sClockEnd, value); }
+        }
+
+        private long mNow;
+
+        /// <summary>The clock's time when this host's world began.</summary>
+        public readonly long Began;
 
         public void Start(Action body, Sim sim)
         {
@@ -156,7 +174,12 @@ namespace StandIn
                 }
                 if (!untilBound && (next == null || (next.Wake > Now && !mFibers.Exists(delegate(Fiber f) { return f.Sim != null; }))))
                 {
-                    return true;
+                    if (!mAlarms.Exists(delegate(Alarm a) { return a.Due <= Now; }))
+                    {
+                        return true;
+                    }
+                    AdvanceTo(Now);
+                    continue;
                 }
                 if (next == null)
                 {
@@ -253,7 +276,7 @@ namespace StandIn
         {
             if (sCurrent != null)
             {
-                sCurrent.Trace.Add(string.Format("[{0,5:0.#} min] {1}", SimClock.ConvertFromTicks(SimClock.CurrentTicks, TimeUnit.Minutes), line));
+                sCurrent.Trace.Add(string.Format("[{0,5:0.#} min] {1}", SimClock.ConvertFromTicks(SimClock.CurrentTicks - Scheduler.Began, TimeUnit.Minutes), line));
             }
         }
 
@@ -350,10 +373,10 @@ namespace StandIn
         }
 
         /// <summary>The menu entries that the object's interactions offer the first sim.</summary>
-        private List<InteractionObjectPair> Entries(GameObject obj)
+        private List<InteractionObjectPair> Entries(GameObject obj, List<InteractionObjectPair> interactions)
         {
             List<InteractionObjectPair> entries = new List<InteractionObjectPair>();
-            foreach (InteractionObjectPair iop in obj.Interactions)
+            foreach (InteractionObjectPair iop in interactions)
             {
                 iop.InteractionDefinition.AddInteractions(iop, Actor, entries);
             }
@@ -377,7 +400,7 @@ namespace StandIn
         public List<string> Listing(GameObject obj)
         {
             List<string> lines = new List<string>();
-            foreach (InteractionObjectPair iop in Entries(obj))
+            foreach (InteractionObjectPair iop in Entries(obj, obj.InInventory ? obj.InventoryInteractions : obj.Interactions))
             {
                 GreyedOutTooltipCallback tooltip = null;
                 InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, Actor, false);
@@ -437,14 +460,25 @@ namespace StandIn
         }
 
         /// <summary>Queues the named interaction of the object on the sim, as a player who picks it
-        /// would; its Test runs when it reaches the head of the queue. An interaction is named by
+        /// would; its Test runs when it reaches the head of the queue. An object in an inventory
+        /// offers its inventory interactions; an interaction that only the inventory offers puts
+        /// the object into the sim's inventory first. An interaction is named by
         /// its class name or Class.Definition; "Name:Entry" picks, among its menu entries, the first
         /// whose name, after its key, holds Entry.</summary>
         public InteractionInstance Queue(GameObject obj, string interaction, Sim sim)
         {
             int colon = interaction.IndexOf(':');
             string className = colon < 0 ? interaction : interaction.Substring(0, colon);
-            InteractionObjectPair iop = Entries(obj).Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && (colon < 0 || Entry(NameOf(p)).Contains(interaction.Substring(colon + 1))); });
+            Predicate<InteractionObjectPair> named = delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && (colon < 0 || Entry(NameOf(p)).Contains(interaction.Substring(colon + 1))); };
+            InteractionObjectPair iop = Entries(obj, obj.InInventory ? obj.InventoryInteractions : obj.Interactions).Find(named);
+            if (iop == null && !obj.InInventory)
+            {
+                iop = Entries(obj, obj.InventoryInteractions).Find(named);
+                if (iop != null)
+                {
+                    sim.Inventory.TryToAdd(obj);
+                }
+            }
             if (iop == null)
             {
                 Log("no interaction " + interaction + " on " + obj);

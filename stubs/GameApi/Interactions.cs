@@ -209,6 +209,11 @@ namespace Sims3.Gameplay.Interactions
 
         protected abstract bool Run();
 
+        /// <summary>Runs the interaction on an object in the actor's inventory.</summary>
+        protected virtual bool RunFromInventory() { return Run(); }
+
+        public void EnterState(string actorName, string state) { mCurrentStateMachine.EnterState(actorName, state); }
+
         /// <summary>Runs the interaction on its actor's task, as the sim's queue does.</summary>
         public bool RunInteraction()
         {
@@ -216,7 +221,8 @@ namespace Sims3.Gameplay.Interactions
             InstanceActor.ClearExitReasons();
             try
             {
-                return Run();
+                GameObject target = Target as GameObject;
+                return target != null && InstanceActor.Inventory.GetTopStackItems().Contains(target) ? RunFromInventory() : Run();
             }
             finally
             {

@@ -7,7 +7,8 @@ namespace Sims3.Gameplay.Socializing { internal static class NamespaceMarker { }
 namespace Sims3.Gameplay.Socializing.SocialComponents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.UI { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.Electronics { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Miscellaneous { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.DreamsAndPromises { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.RealEstate { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Gameobjects { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Lightning { internal static class NamespaceMarker { } }

@@ -187,6 +187,14 @@ namespace Sims3.Gameplay.ObjectComponents
         public SculptureMaterial Material;
     }
 
+    /// <summary>Marks an object that a sim can carry in its inventory.</summary>
+    public class ItemComponent : ObjectComponent
+    {
+        public const int SimInventoryItem = 1;
+
+        public ItemComponent(GameObject owner, int flags) : base(owner) { }
+    }
+
     public enum Upgrade
     {
         None,

@@ -7,6 +7,7 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.ObjectComponents;
+using Sims3.Gameplay.Scenarios;
 using Sims3.Gameplay.Skills;
 using Sims3.SimIFace;
 using StandIn;
@@ -23,8 +24,16 @@ namespace Sims3.Gameplay.Objects.Plumbing
         public ToiletRepairable(GameObject owner, RepairableType type, Tuning tuning) : base(owner, type, tuning) { }
     }
 
-    public class Sink : GameObject
+    public class Sink : GameObject, IFloodWhenBroken
     {
+        private static readonly RepairableComponent.Tuning sRepairableTuning = new RepairableComponent.Tuning();
+
+        public override void OnStartup()
+        {
+            AddComponent<ToiletRepairable>(RepairableComponent.RepairableType.ToiletSink, sRepairableTuning);
+            AddComponent<UpgradableComponent>(new System.Collections.Generic.List<Upgrade>());
+        }
+
         public sealed class WashHands : Interaction<Sim, Sink>
         {
             public static readonly InteractionDefinition Singleton = new Definition();

@@ -33,11 +33,35 @@ namespace Sims3.Gameplay.Utilities
         }
     }
 
-    public struct DateAndTime
+    public struct DateAndTime : IEquatable<DateAndTime>
     {
+        public static readonly DateAndTime Invalid = new DateAndTime(long.MinValue / 4);
         public long Ticks;
 
         public DateAndTime(long ticks) { Ticks = ticks; }
+
+        public bool Equals(DateAndTime other) { return Ticks == other.Ticks; }
+        public override bool Equals(object obj) { return obj is DateAndTime && Equals((DateAndTime)obj); }
+        public override int GetHashCode() { return Ticks.GetHashCode(); }
+        public static bool operator ==(DateAndTime a, DateAndTime b) { return a.Ticks == b.Ticks; }
+        public static bool operator !=(DateAndTime a, DateAndTime b) { return a.Ticks != b.Ticks; }
+    }
+
+    public interface IAlarmOwner
+    {
+    }
+
+    /// <summary>The game's alarms that belong to no object.</summary>
+    public class AlarmManager
+    {
+        public static readonly AlarmManager Global = new AlarmManager();
+
+        public AlarmHandle AddAlarmRepeating(float time, TimeUnit unit, AlarmTimerCallback callback, float repeat, TimeUnit repeatUnit, string name, AlarmType type, IAlarmOwner owner)
+        {
+            return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), SimClock.ConvertToTicks(repeat, repeatUnit), callback, name);
+        }
+
+        public void RemoveAlarm(AlarmHandle handle) { Host.Scheduler.RemoveAlarm(handle); }
     }
 
     /// <summary>The game's clock, in simulator ticks; the host moves it forward.</summary>
