@@ -224,7 +224,7 @@ namespace Sims3.Gameplay.Abstracts
         public void UnParent() { }
 
         /// <summary>Takes the object out of the world: off its lot and out of any inventory.</summary>
-        public void Destroy()
+        public virtual void Destroy()
         {
             if (LotCurrent != null)
             {
@@ -241,6 +241,16 @@ namespace Sims3.Gameplay.Abstracts
         public virtual void OnPick(UIMouseEventArgs eventArgs, GameObjectHit gameObjectHit) { }
 
         public void RemoveAlarm(AlarmHandle handle) { Host.Scheduler.RemoveAlarm(handle); }
+
+        public void AddOrResetAlarm(ref AlarmHandle handle, float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)
+        {
+            RemoveAlarm(handle);
+            handle = AddAlarm(time, unit, callback, name, type);
+        }
+
+        public Vector3 Position;
+
+        public Vector3 GetForwardOfSlot(Slot slot) { return Vector3.UnitZ; }
 
         public AlarmHandle AddAlarm(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)
         {

@@ -34,6 +34,9 @@ namespace Sims3.Gameplay.ActorSystems
         AumuseBeingWatched = 0x34,
         GotToBed = 0x35,
         TasteOfHaK = 0x36,
+        Klutzy = 0x37,
+        RobotBadFix = 0x38,
+        Sabotaged = 0x39,
     }
 
     public enum Origin : ulong
@@ -53,6 +56,9 @@ namespace Sims3.Gameplay.ActorSystems
         FromElectricity = 0x10B,
         FromSatOnBiohazardToilet = 0x10C,
         FromPeeing = 0x10D,
+        FromBadRobotRepair = 0x10E,
+        FromBadRepairElectrocuted = 0x10F,
+        FromSabotaging = 0x110,
     }
 
     public enum TraitNames : ulong
@@ -116,6 +122,7 @@ namespace Sims3.Gameplay.ActorSystems
         Grooming,
         Think,
         Hero,
+        HappySim,
     }
 
     public enum ReactionSpeed

@@ -9,6 +9,7 @@ using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Skills;
+using Sims3.Gameplay.Socializing;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
@@ -29,9 +30,11 @@ namespace Sims3.Gameplay.Actors
         ConversationStopped = 0x40,
         ActiveLoopTooLong = 0x80,
         EnvironmentBad = 0x100,
+        FinishedOneTime = 0x800,
+        PathPlanFailed = 0x1000,
         PassengerChanged = 0x200,
         MoveTo = 0x400,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed,
     }
 
     public interface IOutfitChangeInteraction
@@ -66,6 +69,13 @@ namespace Sims3.Gameplay.Actors
             Host.StartQueue(mSim);
             return true;
         }
+
+        public InteractionInstance RunningInteraction
+        {
+            get { return GetCurrentInteraction(); }
+        }
+
+        public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
 
         public InteractionInstance GetCurrentInteraction()
         {
@@ -229,6 +239,28 @@ namespace Sims3.Gameplay.Actors
         public void AddExitReason(ExitReason reason) { ExitReason |= reason; }
 
         public bool HasExitReason(ExitReason reason) { return (ExitReason & reason) != ExitReason.None; }
+
+        public bool HasExitReason() { return ExitReason != ExitReason.None; }
+
+        public bool OnlyHasExitReason(ExitReason reason) { return ExitReason == reason; }
+
+        private readonly Dictionary<Sim, Relationship> mRelationships = new Dictionary<Sim, Relationship>();
+
+        public Relationship GetRelationship(Sim other, bool create)
+        {
+            Relationship relationship;
+            if (!mRelationships.TryGetValue(other, out relationship) && create)
+            {
+                relationship = new Relationship(this, other);
+                mRelationships[other] = relationship;
+                other.mRelationships[this] = relationship;
+            }
+            return relationship;
+        }
+
+        public Route CreateRoute() { return new Route(); }
+
+        public bool DoRoute(Route route) { return true; }
 
         public void ClearExitReasons() { ExitReason = ExitReason.None; }
 

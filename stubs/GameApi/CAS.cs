@@ -50,6 +50,16 @@ namespace Sims3.Gameplay.CAS
             get { return Age >= CASAgeGenderFlags.Teen; }
         }
 
+        public bool Child
+        {
+            get { return Age == CASAgeGenderFlags.Child; }
+        }
+
+        public bool ChildOrAbove
+        {
+            get { return Age >= CASAgeGenderFlags.Child; }
+        }
+
         public bool ToddlerOrBelow
         {
             get { return Age <= CASAgeGenderFlags.Toddler; }

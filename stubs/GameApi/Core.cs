@@ -72,6 +72,8 @@ namespace Sims3.Gameplay.Core
 
         public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
 
+        public IList<Sim> GetSims() { return GetObjects<Sim>(); }
+
         public T[] GetObjects<T>() where T : class
         {
             List<T> found = new List<T>();

@@ -13,6 +13,13 @@ namespace Sims3.Gameplay
     {
         private static ulong sNextProp = 0x100000;
 
+        /// <summary>Creates an object by its instance name, off the lot: one of the classes by that
+        /// name, else a plain object of that instance name.</summary>
+        public static object CreateObjectOutOfWorld(string name)
+        {
+            return Host.CreateOutOfWorld(name);
+        }
+
         /// <summary>A prop for an animation: nothing is drawn, it only gets an id.</summary>
         public static ObjectGuid CreateProp(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
         {

@@ -326,18 +326,23 @@ namespace StandIn
         /// else a plain object whose instance name is that name.</summary>
         public GameObject Carry(string name)
         {
-            GameObject item;
-            if (FindType(name) != null)
-            {
-                item = Create(name);
-                Lot.Objects.Remove(item);
-            }
-            else
-            {
-                item = new GameObject { ObjectInstanceName = name };
-            }
+            GameObject item = CreateOutOfWorld(name);
             Actor.Inventory.TryToAdd(item);
             return item;
+        }
+
+        /// <summary>An object made off the lot: one of the classes by that name, else a plain
+        /// object of that instance name.</summary>
+        public static GameObject CreateOutOfWorld(string name)
+        {
+            if (FindType(name) == null)
+            {
+                return new GameObject { ObjectInstanceName = name };
+            }
+            GameObject obj = sCurrent.Create(name);
+            sCurrent.Lot.Objects.Remove(obj);
+            obj.LotCurrent = null;
+            return obj;
         }
 
         private static Type FindType(string className)
@@ -547,6 +552,12 @@ namespace StandIn
                     mResults[instance] = result;
                     sim.InteractionQueue.InteractionList.Remove(instance);
                     Log("ended: " + name + (result ? " (succeeded)" : " (failed)"));
+                    // The game ends an interaction's linked one with it.
+                    InteractionInstance linked = instance.LinkedInteractionInstance;
+                    if (linked != null && linked.InstanceActor.CurrentInteraction == linked)
+                    {
+                        linked.InstanceActor.AddExitReason(ExitReason.Finished);
+                    }
                 }
             }
         }

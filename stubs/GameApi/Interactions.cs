@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
@@ -56,6 +57,7 @@ namespace Sims3.Gameplay.Interactions
         string[] GetPath(bool isFemale);
         InteractionInstance CreateInstance(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer);
         void AddInteractions(InteractionObjectPair iop, IActor actor, List<InteractionObjectPair> results);
+        void PopulatePieMenuPicker(ref InteractionInstanceParameters parameters, out List<ObjectPicker.TabInfo> listObjs, out List<ObjectPicker.HeaderInfo> headers, out int NumSelectableRows);
     }
 
     public abstract class InteractionDefinition<TActor, TTarget, TInteraction> : InteractionDefinition
@@ -91,6 +93,25 @@ namespace Sims3.Gameplay.Interactions
         public virtual string[] GetPath(bool isFemale)
         {
             return new string[0];
+        }
+
+        /// <summary>The rows of the picker that the interaction shows; none by default.</summary>
+        public virtual void PopulatePieMenuPicker(ref InteractionInstanceParameters parameters, out List<ObjectPicker.TabInfo> listObjs, out List<ObjectPicker.HeaderInfo> headers, out int NumSelectableRows)
+        {
+            listObjs = null;
+            headers = null;
+            NumSelectableRows = 0;
+        }
+
+        protected void PopulateSimPicker(ref InteractionInstanceParameters parameters, out List<ObjectPicker.TabInfo> listObjs, out List<ObjectPicker.HeaderInfo> headers, List<SimDescription> sims, bool includeActor)
+        {
+            ObjectPicker.TabInfo tab = new ObjectPicker.TabInfo();
+            foreach (SimDescription sim in sims)
+            {
+                tab.RowInfo.Add(new ObjectPicker.RowInfo(sim));
+            }
+            listObjs = new List<ObjectPicker.TabInfo>(new ObjectPicker.TabInfo[] { tab });
+            headers = new List<ObjectPicker.HeaderInfo>();
         }
 
         /// <summary>The menu entries that this definition offers; by default itself.</summary>
@@ -234,6 +255,7 @@ namespace Sims3.Gameplay.Interactions
 
         public void StandardEntry(bool addToUseList)
         {
+            StandardEntryCalled = true;
             GameObject target = Target as GameObject;
             if (addToUseList && target != null && !target.ActorsUsingMe.Contains(InstanceActor))
             {
@@ -275,6 +297,56 @@ namespace Sims3.Gameplay.Interactions
 
         public bool CancellableByPlayer { get; set; }
 
+        public static GreyedOutTooltipCallback CreateTooltipCallback(string tooltip)
+        {
+            return delegate { return tooltip; };
+        }
+
+        private InteractionInstance mLinked;
+
+        /// <summary>The interaction of another sim that this one runs with; linking is mutual.</summary>
+        public InteractionInstance LinkedInteractionInstance
+        {
+            get { return mLinked; }
+            set
+            {
+                mLinked = value;
+                if (value != null)
+                {
+                    value.mLinked = this;
+                }
+            }
+        }
+
+        public bool StandardEntryCalled { get; private set; }
+
+        public void AcquireStateMachine(string name)
+        {
+            mCurrentStateMachine = StateMachineClient.Acquire(InstanceActor, name);
+        }
+
+        /// <summary>The row that the player picks in the interaction's picker: the host's answer,
+        /// the first row offered.</summary>
+        public object GetSelectedObject()
+        {
+            List<ObjectPicker.TabInfo> tabs;
+            List<ObjectPicker.HeaderInfo> headers;
+            int rows;
+            InteractionDefinition.PopulatePieMenuPicker(ref mParameters, out tabs, out headers, out rows);
+            if (tabs == null)
+            {
+                return null;
+            }
+            foreach (ObjectPicker.TabInfo tab in tabs)
+            {
+                if (tab.RowInfo.Count > 0)
+                {
+                    return tab.RowInfo[0].Item;
+                }
+            }
+            return null;
+        }
+
         public InteractionPriority GetPriority()
         {
             return new InteractionPriority { Level = Autonomous ? InteractionPriorityLevel.Autonomous : InteractionPriorityLevel.UserDirected };
@@ -298,6 +370,11 @@ namespace Sims3.Gameplay.Interactions
         public void EnterStateMachine(string stateMachineName, string startState, string actorName, string targetName)
         {
             EnterStateMachine(stateMachineName, startState, new string[] { actorName, targetName });
+        }
+
+        public void EnterStateMachine(string stateMachineName, string startState, string actorName, string[] targetNames)
+        {
+            EnterStateMachine(stateMachineName, startState, new string[] { actorName, targetNames[0] });
         }
 
         /// <summary>The first name is the actor's, the second the target's.</summary>

@@ -32,6 +32,7 @@ namespace Sims3.Gameplay.ObjectComponents
             Light,
             eStandard,
             ToiletSink,
+            FairyRepair,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the

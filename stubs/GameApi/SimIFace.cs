@@ -67,6 +67,8 @@ namespace Sims3.SimIFace
         public float y;
         public float z;
 
+        public static Vector3 operator -(Vector3 v) { return new Vector3(-v.x, -v.y, -v.z); }
+
         public Vector3(float x, float y, float z)
         {
             this.x = x;
@@ -139,6 +141,58 @@ namespace Sims3.SimIFace
     {
     }
 
+    public class Pair<TFirst, TSecond>
+    {
+        public TFirst First;
+        public TSecond Second;
+
+        public Pair(TFirst first, TSecond second)
+        {
+            First = first;
+            Second = second;
+        }
+    }
+
+    /// <summary>A child stream of an object's saved data.</summary>
+    public class PropertyStreamWriter
+    {
+        protected System.IO.BinaryWriter mStream = new System.IO.BinaryWriter(new System.IO.MemoryStream());
+    }
+
+    public class PropertyStreamReader
+    {
+        protected System.IO.BinaryReader mStream;
+    }
+
+    public enum RouteOrientationPreference
+    {
+        None,
+        TowardsObject,
+    }
+
+    public static class RouteDestinations
+    {
+        /// <summary>A spot in a cone around a point; routing to it succeeds at once.</summary>
+        public class RadialRangeDestination
+        {
+            public object mTargetObject;
+            public Vector3 mCenterPoint;
+            public Vector3 mConeVector;
+            public float mfConeAngle;
+            public float mfMinRadius;
+            public float mfMaxRadius;
+            public float mfPreferredSpacing;
+            public RouteOrientationPreference mFacingPreference;
+            public float[] ScoreFunctionWeights = new float[4];
+        }
+    }
+
+    public class Route
+    {
+        public void AddDestination(object destination) { }
+        public bool Plan() { return true; }
+    }
+
     public interface IEvent
     {
         uint EventId { get; }
@@ -146,12 +200,15 @@ namespace Sims3.SimIFace
 
     public interface IPropertyStreamWriter
     {
+        void AdoptChild(uint key, PropertyStreamWriter child);
+        void CommitChild();
         void WriteInt32(uint key, int value);
         void WriteFloat(uint key, float value);
     }
 
     public interface IPropertyStreamReader
     {
+        void AdoptChild(uint key, PropertyStreamReader child);
         bool ReadInt32(uint key, out int value, int defaultValue);
         bool ReadFloat(uint key, out float value, float defaultValue);
     }
@@ -275,7 +332,12 @@ namespace Sims3.SimIFace
         public enum TransitionType
         {
             Standard,
+            HardTransition,
         }
+
+        public static void FireOneShotEffect(string name, object parent, Slot slot, TransitionType transition) { }
+
+        public void Stop(TransitionType transition) { }
 
         public void SetUseBoneParenting(bool use) { }
         public void SetEffectHeadlineTextureOverride(string text) { }

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using StandIn;
@@ -20,6 +21,7 @@ namespace Sims3.Gameplay.Skills
         Gambling = 0x13,
         Fairy = 0x14,
         Handiness = 0x15,
+        VideoGaming = 0x16,
     }
 
     public class Handiness : Skill
@@ -152,5 +154,24 @@ namespace Sims3.Gameplay.Skills
         }
 
         public void RemoveDesire(Sim sim, SkillNames name) { }
+
+        private readonly Dictionary<SkillNames, KeyValuePair<float, long>> mGains = new Dictionary<SkillNames, KeyValuePair<float, long>>();
+
+        /// <summary>Starts gaining the skill at the rate, in points per sim-minute.</summary>
+        public void StartGainAndAddSkillIfNeeded(SkillNames name, float rate)
+        {
+            AddElement(name);
+            mGains[name] = new KeyValuePair<float, long>(rate, Host.Scheduler.Now);
+        }
+
+        public void StopSkillGain(SkillNames name)
+        {
+            KeyValuePair<float, long> gain;
+            if (mGains.TryGetValue(name, out gain))
+            {
+                mGains.Remove(name);
+                AddSkillPoints(name, gain.Key * SimClock.ConvertFromTicks(Host.Scheduler.Now - gain.Value, TimeUnit.Minutes));
+            }
+        }
     }
 }

@@ -1,4 +1,5 @@
 // Part of the game stand-in: Sims3.UI (what a player would see goes to the host's trace).
+using System.Collections.Generic;
 using StandIn;
 
 namespace Sims3.UI
@@ -36,6 +37,26 @@ namespace Sims3.UI
 
 namespace Sims3.UI
 {
+    /// <summary>A picker's tabs of rows; the host answers with the first row offered.</summary>
+    public static class ObjectPicker
+    {
+        public class RowInfo
+        {
+            public object Item;
+
+            public RowInfo(object item) { Item = item; }
+        }
+
+        public class TabInfo
+        {
+            public List<RowInfo> RowInfo = new List<RowInfo>();
+        }
+
+        public class HeaderInfo
+        {
+        }
+    }
+
     public static class ProgressMeter
     {
         public enum GlowType
