@@ -356,7 +356,7 @@ namespace Sims3.Store.Objects
 		{
 			// During creation the object id may not be valid yet; OnStartup, DoReset and
 			// ImportContent call this again.
-			if (this.mStateMachine == null && Objects.IsValid(base.ObjectId))
+			if (this.mStateMachine == null && SimIFace.Objects.IsValid(base.ObjectId))
 			{
 				this.mStateMachine = StateMachineClient.Acquire(base.ObjectId, "cowplant_store", AnimationPriority.kAPIdle, false);
 				this.mStateMachine.SetParameter(CowPlant.kFullOfMilk, this.mHasEaten);

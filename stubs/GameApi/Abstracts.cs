@@ -117,6 +117,11 @@ namespace Sims3.Gameplay.Abstracts
 
         public Lot LotCurrent { get; set; }
 
+        public virtual int Cost
+        {
+            get { return 0; }
+        }
+
         public virtual bool InUse
         {
             get { return ActorsUsingMe.Count > 0; }

@@ -1,6 +1,7 @@
 // Part of the game stand-in: Sims3.Gameplay.ActorSystems (buffs, traits, reactions).
 using System;
 using System.Collections.Generic;
+using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
@@ -37,6 +38,8 @@ namespace Sims3.Gameplay.ActorSystems
         Klutzy = 0x37,
         RobotBadFix = 0x38,
         Sabotaged = 0x39,
+        Milked = 0x3A,
+        Drooled = 0x3B,
     }
 
     public enum Origin : ulong
@@ -59,6 +62,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromBadRobotRepair = 0x10E,
         FromBadRepairElectrocuted = 0x10F,
         FromSabotaging = 0x110,
+        FromNPCInteraction = 0x111,
     }
 
     public enum TraitNames : ulong
@@ -312,8 +316,50 @@ namespace Sims3.Gameplay.ActorSystems
         }
     }
 
+    public class ReactionBroadcasterParams
+    {
+    }
+
+    /// <summary>Reaches the sims near an object: here every sim on the object's lot, at once.</summary>
+    public class ReactionBroadcaster
+    {
+        public delegate void BroadcastCallback(Sim sim, ReactionBroadcaster broadcaster);
+
+        public ReactionBroadcaster(GameObject owner, ReactionBroadcasterParams parameters, BroadcastCallback callback, object exitCallback)
+        {
+            BroadcastingObject = owner;
+            foreach (Sim sim in owner.LotCurrent.GetSims())
+            {
+                callback(sim, this);
+            }
+        }
+
+        public GameObject BroadcastingObject { get; private set; }
+
+        public void Dispose() { }
+    }
+
+    public class AgingManager
+    {
+        public static readonly AgingManager Singleton = new AgingManager();
+
+        /// <summary>Sets how far the sim is into its age; the host's sims do not age on their own.</summary>
+        public void DEBUG_SetSimAge(SimDescription sim, float ageProgress)
+        {
+            sim.AgeProgress = ageProgress;
+            Host.Log("age progress of " + sim.FullName + " set to " + ageProgress);
+        }
+    }
+
+    public static class CarrySystem
+    {
+        public static void EnterWhileHolding(Sim sim, GameObject obj) { }
+    }
+
     public class OccultManager
     {
+        public bool HasAnyOccultType() { return false; }
+
         public string GetSleepFXName() { return "zzz"; }
     }
 

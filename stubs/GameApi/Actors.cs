@@ -94,10 +94,11 @@ namespace Sims3.Gameplay.Actors
     {
         private readonly Dictionary<CommodityKind, float> mValues = new Dictionary<CommodityKind, float>();
 
+        /// <summary>A motive's value; a new sim starts with each at 50.</summary>
         public float GetValue(CommodityKind kind)
         {
             float value;
-            return mValues.TryGetValue(kind, out value) ? value : 0f;
+            return mValues.TryGetValue(kind, out value) ? value : 50f;
         }
 
         public void SetValue(CommodityKind kind, float value) { mValues[kind] = value; }
@@ -328,9 +329,31 @@ namespace Sims3.Gameplay.Actors
 
         public void Kill(SimDescription.DeathType deathType)
         {
-            SimDescription.Dead = true;
-            Host.Log(FullName + " died: " + deathType);
+            Kill(deathType, null);
         }
+
+        /// <summary>The sim dies: it finishes what it is doing, then leaves its household and lot.</summary>
+        public void Kill(SimDescription.DeathType deathType, GameObject killer)
+        {
+            SimDescription.Dead = true;
+            Host.Log(FullName + " died: " + deathType + (killer != null ? " (" + killer + ")" : ""));
+            foreach (InteractionInstance queued in InteractionQueue.InteractionList.GetRange(1, InteractionQueue.InteractionList.Count - 1))
+            {
+                Host.Log("dropped: " + queued.GetInteractionName() + " (" + FullName + " died)");
+                InteractionQueue.InteractionList.Remove(queued);
+            }
+            Household.Sims.Remove(this);
+            if (LotCurrent != null)
+            {
+                LotCurrent.Objects.Remove(this);
+            }
+        }
+
+        public object Service;
+        public bool Charred;
+        public OutfitCategories CurrentOutfitCategory = OutfitCategories.Everyday;
+
+        public void ParentToRightHand(GameObject obj) { }
 
         public override string ToString() { return FullName; }
     }

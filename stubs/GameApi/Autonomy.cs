@@ -13,6 +13,7 @@ namespace Sims3.Gameplay.Autonomy
         AnimalHunger,
         PeeFromObject,
         Hygiene,
+        MoodHygiene,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

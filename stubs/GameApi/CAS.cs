@@ -15,6 +15,7 @@ namespace Sims3.Gameplay.CAS
             Electrocuted,
             Electrocution,
             Burn,
+            Drown,
         }
 
         public string FirstName;
@@ -22,6 +23,9 @@ namespace Sims3.Gameplay.CAS
         public bool IsFemale;
         public bool IsRobot;
         public bool IsBonehilda;
+        public bool IsGhost;
+        public float AgeProgress;
+        public bool IsPregnant;
         public bool Dead;
         public CASAgeGenderFlags Age = CASAgeGenderFlags.Adult;
         public Sim CreatedSim;
@@ -110,6 +114,13 @@ namespace Sims3.SimIFace.CAS
         Cat = 0x400,
         Male = 0x1000,
         Female = 0x2000,
+    }
+
+    public enum OutfitCategories
+    {
+        None,
+        Everyday,
+        Skindiving,
     }
 
     [System.Flags]

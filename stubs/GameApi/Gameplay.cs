@@ -20,6 +20,12 @@ namespace Sims3.Gameplay
             return Host.CreateOutOfWorld(name);
         }
 
+        /// <summary>Creates an object by its instance name, off the lot.</summary>
+        public static GameObject CreateObject(string name, Vector3 position, int level, Vector3 forward, object a, object initParameters)
+        {
+            return Host.CreateOutOfWorld(name);
+        }
+
         /// <summary>A prop for an animation: nothing is drawn, it only gets an id.</summary>
         public static ObjectGuid CreateProp(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
         {

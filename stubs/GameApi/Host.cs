@@ -125,8 +125,9 @@ namespace StandIn
             mAlarms.RemoveAll(delegate(Alarm a) { return a.Handle == handle; });
         }
 
-        /// <summary>Moves the clock to time, firing each alarm that falls due on the way.</summary>
-        public void AdvanceTo(long time)
+        /// <summary>Moves the clock to time, firing each alarm that falls due on the way; stops
+        /// early, and returns false, when an alarm has woken a task.</summary>
+        public bool AdvanceTo(long time)
         {
             while (true)
             {
@@ -153,8 +154,13 @@ namespace StandIn
                     mAlarms.Remove(next);
                 }
                 next.Callback();
+                if (mFibers.Exists(delegate(Fiber f) { return !f.Done && f.Wake <= Now; }))
+                {
+                    return false;
+                }
             }
             Now = Math.Max(Now, time);
+            return true;
         }
 
         /// <summary>Runs the tasks until no sim has work and no task is awake; false when the
@@ -181,15 +187,13 @@ namespace StandIn
                     AdvanceTo(Now);
                     continue;
                 }
-                if (next == null)
+                if (next == null || next.Wake > bound)
                 {
-                    AdvanceTo(bound);
-                    return false;
-                }
-                if (next.Wake > bound)
-                {
-                    AdvanceTo(bound);
-                    return false;
+                    if (AdvanceTo(bound))
+                    {
+                        return false;
+                    }
+                    continue;
                 }
                 if (next.Wake > Now)
                 {
@@ -207,6 +211,12 @@ namespace StandIn
     public sealed class Host
     {
         private static readonly string[] sFirstNames = { "Ada", "Ben", "Cora", "Dan", "Eve", "Finn" };
+
+        /// <summary>The game's catalog: the class of each instance name that the files create.</summary>
+        private static readonly Dictionary<string, string> sInstanceClasses = new Dictionary<string, string>
+        {
+            { "recyclingPile", "TrashPile" },
+        };
         private static Host sCurrent;
         private readonly Scheduler mScheduler = new Scheduler();
         private readonly Random mRandom;
@@ -335,6 +345,11 @@ namespace StandIn
         /// object of that instance name.</summary>
         public static GameObject CreateOutOfWorld(string name)
         {
+            string className;
+            if (sInstanceClasses.TryGetValue(name, out className))
+            {
+                name = className;
+            }
             if (FindType(name) == null)
             {
                 return new GameObject { ObjectInstanceName = name };

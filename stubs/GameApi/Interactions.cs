@@ -18,11 +18,14 @@ namespace Sims3.Gameplay.Interactions
     {
         UserDirected,
         Autonomous,
+        High,
     }
 
     public struct InteractionPriority
     {
         public InteractionPriorityLevel Level;
+
+        public InteractionPriority(InteractionPriorityLevel level) { Level = level; }
     }
 
     public enum InteractionTestResult
@@ -432,6 +435,18 @@ namespace Sims3.Gameplay.Interactions
                 float elapsed = SimClock.ElapsedTime(TimeUnit.Minutes, mStagesStart);
                 return Stages.TrueForAll(delegate(Stage s) { return s.Complete(elapsed); });
             }
+        }
+
+        /// <summary>Waits out the minutes, as DoLoop does, unless an exit reason in the mask comes.</summary>
+        public bool DoTimedLoop(float minutes, ExitReason exitReasons)
+        {
+            return DoLoop(exitReasons, delegate(StateMachineClient smc, LoopData data)
+            {
+                if (data.mLifeTime >= minutes)
+                {
+                    InstanceActor.AddExitReason(ExitReason.Finished);
+                }
+            }, null, 1f);
         }
 
         public bool DoLoop(ExitReason exitReasons)

@@ -30,6 +30,22 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    public interface IScriptObject
+    {
+    }
+
+    public interface IScriptLogic
+    {
+    }
+
+    public interface IHasScriptProxy
+    {
+    }
+
+    public interface IObjectUI
+    {
+    }
+
     public interface ISleeping
     {
     }

@@ -4,9 +4,7 @@ namespace Sims3.Gameplay.ObjectComponents.CookingEvents { internal static class 
 namespace Sims3.Gameplay.Objects.Appliances { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Entertainment { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Socializing.SocialComponents { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.UI { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.Miscellaneous { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.DreamsAndPromises { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.RealEstate { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Gameobjects { internal static class NamespaceMarker { } }
@@ -17,4 +15,4 @@ namespace Sims3.Gameplay.Visitation { internal static class NamespaceMarker { } 
 namespace Sims3.Gameplay.Algorithms { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.ObjectComponents.ComfortComponent { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Autonomy.InteractionObjectPairHandling { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Services { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Roles { internal static class NamespaceMarker { } }

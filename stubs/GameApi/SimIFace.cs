@@ -43,6 +43,7 @@ namespace Sims3.SimIFace
         RoutingSlot_5,
         RoutingSlot_6,
         RoutingSlot_7,
+        RoutingSlot_8,
         ContainmentSlot_0,
         FXJoint_0,
         EntrySlot,
@@ -164,6 +165,18 @@ namespace Sims3.SimIFace
         protected System.IO.BinaryReader mStream;
     }
 
+    public enum AnimationPriority
+    {
+        kAPIdle,
+        kAPNormal,
+    }
+
+    /// <summary>The objects of the game: an id is valid when it names an object.</summary>
+    public static class Objects
+    {
+        public static bool IsValid(ObjectGuid id) { return id != ObjectGuid.InvalidObjectGuid; }
+    }
+
     public enum RouteOrientationPreference
     {
         None,
@@ -277,6 +290,16 @@ namespace Sims3.SimIFace
             return new StateMachineClient { Name = name };
         }
 
+        public static StateMachineClient Acquire(ObjectGuid owner, string name, AnimationPriority priority, bool b)
+        {
+            return Acquire((object)owner, name);
+        }
+
+        public void RequestState(bool wait, string actorName, string state, Sims3.SimIFace.SACS.DriverRequestFlags[] flags)
+        {
+            RequestState(actorName, state);
+        }
+
         public void SetActor(string name, object actor) { Actors[name] = actor; }
 
         public void SetPropActor(string name, ObjectGuid prop) { Actors[name] = prop; }
@@ -375,6 +398,8 @@ namespace Sims3.SimIFace.SACS
     {
         None,
         NodeOptOut,
+        AbortExisting,
+        CanBeCanceled,
     }
 }
 
@@ -389,6 +414,10 @@ namespace Sims3.SimIFace.Enums
 
 namespace Sims3.SimIFace.CustomContent
 {
+    public interface IExportableContent
+    {
+    }
+
     public class ResKeyTable { }
 
     public class ObjectIdTable { }

@@ -13,6 +13,7 @@ namespace Sims3.UI
             kSimTalking,
             kSystemMessage,
             kGameSpecific,
+            kAddToGameplayHistory,
         }
 
         public struct Format
@@ -54,6 +55,17 @@ namespace Sims3.UI
 
         public class HeaderInfo
         {
+        }
+    }
+
+    /// <summary>The game's UI: the host shows none, so its HUD model is empty.</summary>
+    public class Responder
+    {
+        public static readonly Responder Instance = new Responder();
+
+        public object HudModel
+        {
+            get { return null; }
         }
     }
 

@@ -39,7 +39,7 @@ namespace StoreObjects.Tests
             Assert.True(host.Run(toilet, "UseToilet"));
             Assert.True(Has(host, "UberToilet cleaned"));
             Assert.True(host.Actor.BuffManager.HasElement(BuffNames.TasteOfHaK));
-            Assert.Equal(30f, host.Actor.Motives.GetValue(CommodityKind.Hygiene));
+            Assert.Equal(80f, host.Actor.Motives.GetValue(CommodityKind.Hygiene));
             Assert.True(host.Run(toilet, "SelfCleanOnOff"));
             Assert.True(Has(host, "changed: UberToilet.mSelfCleanOn True -> False"));
             host.Trace.Clear();
