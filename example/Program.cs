@@ -69,7 +69,7 @@ public static class Program
         }
         foreach (string place in places)
         {
-            host.Create(place);
+            host.Place(place);
         }
         foreach (string item in carried)
         {

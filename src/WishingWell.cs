@@ -29,7 +29,7 @@ using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.Actors;
 
 namespace Sims3.Store.Objects

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
@@ -18,6 +19,24 @@ namespace Sims3.Gameplay.Abstracts
 {
     public interface ILight
     {
+    }
+
+    /// <summary>What the game makes when an object cannot be created.</summary>
+    public class FailureObject : GameObject
+    {
+    }
+
+    /// <summary>Rocks, gems and metals that a sim collects.</summary>
+    public class RockGemMetalBase : GameObject
+    {
+        private static readonly string[] sGems = { "Ruby", "Emerald", "Sapphire", "Diamond", "Amethyst" };
+
+        public static string GetRandomGem() { return RandomUtil.GetRandomObjectFromList(sGems); }
+
+        public static RockGemMetalBase Make(string gem, bool cut)
+        {
+            return new RockGemMetalBase { ObjectInstanceName = gem };
+        }
     }
 
     public interface IUserControlledLight
@@ -151,6 +170,29 @@ namespace Sims3.Gameplay.Abstracts
         public void EnableFootprintAndPushSims(uint footprintHash, Sim exclude) { }
 
         public virtual void OnCreation() { }
+
+        public virtual void OnLoad() { }
+
+        public virtual void AppreciateDepreciateDailyUpdate() { }
+
+        public virtual SimQueue SimLine
+        {
+            get { return null; }
+        }
+
+        public ItemComponent ItemComp
+        {
+            get { return GetComponent<ItemComponent>(); }
+        }
+
+        public Vector3 GetSlotPosition(Slot slot) { return Position; }
+
+        public List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor) { return new List<InteractionObjectPair>(Interactions); }
+
+        public AlarmHandle AddAlarmRepeating(float time, TimeUnit unit, AlarmTimerCallback callback, float repeat, TimeUnit repeatUnit, string name, AlarmType type)
+        {
+            return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), SimClock.ConvertToTicks(repeat, repeatUnit), callback, name);
+        }
 
         public virtual void OnStartup() { }
 

@@ -40,6 +40,11 @@ namespace Sims3.Gameplay.ActorSystems
         Sabotaged = 0x39,
         Milked = 0x3A,
         Drooled = 0x3B,
+        KissingFrog = 0x3C,
+        FirstKiss = 0x3D,
+        Falling = 0x3E,
+        Pampered = 0x3F,
+        GotWet = 0x40,
     }
 
     public enum Origin : ulong
@@ -63,6 +68,8 @@ namespace Sims3.Gameplay.ActorSystems
         FromBadRepairElectrocuted = 0x10F,
         FromSabotaging = 0x110,
         FromNPCInteraction = 0x111,
+        FromSocialization = 0x112,
+        FromStoreObject = 0x113,
     }
 
     public enum TraitNames : ulong
@@ -99,6 +106,24 @@ namespace Sims3.Gameplay.ActorSystems
         Alpha = 0x2C,
         FearofElectricity = 0x2D,
         HandWashing = 0x2E,
+        MeanSpirited = 0x2F,
+        Grumpy = 0x30,
+        Insane = 0x31,
+        HopelessRomantic = 0x32,
+        Nerd = 0x33,
+        LotsOfPatience = 0x34,
+        Gourmet = 0x35,
+        Angler = 0x36,
+        Hydrophobic = 0x37,
+        GeniusInvention = 0x38,
+        Childish = 0x39,
+        Joker = 0x3A,
+        Show = 0x3B,
+        Trickster = 0x3C,
+        Appreciate_Antiques = 0x3D,
+        Snob = 0x3E,
+        Technophobe = 0x3F,
+        Neurotic = 0x40,
     }
 
     public enum MoodAxis
@@ -127,6 +152,10 @@ namespace Sims3.Gameplay.ActorSystems
         Think,
         Hero,
         HappySim,
+        StandProud,
+        HappyReact,
+        NiceCelebrationJigCelebrity,
+        ReceiveGiftPositive,
     }
 
     public enum ReactionSpeed
@@ -139,6 +168,7 @@ namespace Sims3.Gameplay.ActorSystems
         AfterInteraction,
         ImmediateWithoutOverlay,
         ImmediateWithoutDirection,
+        ImmediateWithoutIntro,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -164,11 +194,38 @@ namespace Sims3.Gameplay.ActorSystems
             get { return mInfo.mTimeoutSimMinutes; }
         }
 
+        public BuffNames BuffGuid
+        {
+            get { return mInfo.mBuffGuid; }
+        }
+
+        public int EffectValue
+        {
+            get { return 0; }
+        }
+
+        public virtual BuffInstance CreateBuffInstance()
+        {
+            return new BuffInstance(this, BuffGuid, EffectValue, TimeoutSimMinutes);
+        }
+
+        public virtual void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition) { }
+
         public virtual void OnRemoval(BuffManager bm, BuffInstance bi) { }
     }
 
     public class BuffInstance
     {
+        public BuffInstance() { }
+
+        public BuffInstance(Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount)
+        {
+            mBuff = buff;
+            mBuffGuid = buffGuid;
+            mEffectValue = effectValue;
+            mTimeoutCount = timeoutCount;
+        }
+
         public Buff mBuff;
         public BuffNames mBuffGuid;
         public float mTimeoutCount;
@@ -176,7 +233,7 @@ namespace Sims3.Gameplay.ActorSystems
         public bool mTimeoutPaused;
         public int mEffectValue;
 
-        public BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
+        public virtual BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
     }
 
     /// <summary>A sim's buffs; a paused buff stays until it is unpaused.</summary>
@@ -216,17 +273,19 @@ namespace Sims3.Gameplay.ActorSystems
             Type type;
             Buff.BuffData data = new Buff.BuffData { mBuffGuid = guid };
             Buff buff = sBuffTypes.TryGetValue(guid, out type) ? (Buff)Activator.CreateInstance(type, data) : new Buff(data);
-            return new BuffInstance { mBuff = buff, mBuffGuid = guid };
+            return buff.CreateBuffInstance();
         }
 
         public bool AddElement(BuffNames buff, Origin origin)
         {
             bool added = !mBuffs.ContainsKey(buff);
+            Host.Log("buff " + (added ? "added" : "renewed") + ": " + Host.Name(buff) + " on " + mOwner.FullName);
             if (added)
             {
-                mBuffs[buff] = Instance(buff);
+                BuffInstance instance = Instance(buff);
+                mBuffs[buff] = instance;
+                instance.mBuff.OnAddition(this, instance, false);
             }
-            Host.Log("buff " + (added ? "added" : "renewed") + ": " + Host.Name(buff) + " on " + mOwner.FullName);
             return true;
         }
 
@@ -270,6 +329,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         public void ForceRemoveBuff(BuffNames buff) { RemoveElement(buff); }
 
+        public bool HasUnluckyBuff() { return HasElement(BuffNames.Unlucky); }
+
         /// <summary>Adds the buffs that the sim brings back from a trip.</summary>
         public void LoadBuffsFromTravel(SimDescription description)
         {
@@ -300,7 +361,21 @@ namespace Sims3.Gameplay.ActorSystems
             Default,
         }
 
+        public enum WaitLocation
+        {
+            World,
+        }
+
         private readonly List<InteractionInstance> mMembers = new List<InteractionInstance>();
+
+        public SimQueue() { }
+
+        public SimQueue(WaitLocation location, int maxMembers) { }
+
+        public bool WaitForTurn(InteractionInstance interaction, object target, WaitBehavior behavior, ExitReason exitReasons, float timeout)
+        {
+            return WaitForTurn(interaction, behavior, exitReasons, timeout);
+        }
 
         public bool WaitForTurn(InteractionInstance interaction, WaitBehavior behavior, ExitReason exitReasons, float timeout)
         {
@@ -325,6 +400,11 @@ namespace Sims3.Gameplay.ActorSystems
     {
         public delegate void BroadcastCallback(Sim sim, ReactionBroadcaster broadcaster);
 
+        public ReactionBroadcaster(GameObject owner, ReactionBroadcasterParams parameters, BroadcastCallback callback)
+            : this(owner, parameters, callback, null)
+        {
+        }
+
         public ReactionBroadcaster(GameObject owner, ReactionBroadcasterParams parameters, BroadcastCallback callback, object exitCallback)
         {
             BroadcastingObject = owner;
@@ -337,6 +417,12 @@ namespace Sims3.Gameplay.ActorSystems
         public GameObject BroadcastingObject { get; private set; }
 
         public void Dispose() { }
+    }
+
+    public static class OccultFrankenstein
+    {
+        /// <summary>A simbot shorts out when it gets wet; the host's sims are no simbots.</summary>
+        public static void PushFrankensteinShortOut(Sim sim) { }
     }
 
     public class AgingManager

@@ -1,7 +1,9 @@
 // Part of the game stand-in: Sims3.Gameplay.Actors (the sim and its interaction queue).
 using System;
 using System.Collections.Generic;
+using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
@@ -94,6 +96,11 @@ namespace Sims3.Gameplay.Actors
     {
         private readonly Dictionary<CommodityKind, float> mValues = new Dictionary<CommodityKind, float>();
 
+        private static readonly CommodityKind[] sHumanMotives = { CommodityKind.Hunger, CommodityKind.Energy, CommodityKind.Fun, CommodityKind.Bladder, CommodityKind.Hygiene, CommodityKind.Social };
+
+        /// <summary>Whether the sim has the motive: a human has the six basic ones.</summary>
+        public bool HasMotive(CommodityKind kind) { return Array.IndexOf(sHumanMotives, kind) >= 0; }
+
         /// <summary>A motive's value; a new sim starts with each at 50.</summary>
         public float GetValue(CommodityKind kind)
         {
@@ -173,24 +180,32 @@ namespace Sims3.Gameplay.Actors
         public readonly InteractionQueue InteractionQueue;
         public readonly LookAtManager LookAtManager = new LookAtManager();
         public readonly Motives Motives = new Motives();
-        public readonly Inventory Inventory = new Inventory();
+        public readonly Inventory Inventory;
         public ExitReason ExitReason;
         public AlarmHandle AmbitiousToAdvanceHandle = AlarmHandle.kInvalidHandle;
 
-        public Sim(SimDescription description, Household household)
+        public Sim(SimDescription description)
         {
             SimDescription = description;
             description.CreatedSim = this;
-            Household = household;
             InteractionQueue = new InteractionQueue(this);
+            Inventory = new Inventory(this);
             BuffManager = new BuffManager(this);
-            TraitManager = new TraitManager();
         }
 
         public SimDescription SimDescription { get; private set; }
-        public Household Household { get; private set; }
         public BuffManager BuffManager { get; private set; }
-        public TraitManager TraitManager { get; private set; }
+        public readonly CareerManager CareerManager = new CareerManager();
+
+        public Household Household
+        {
+            get { return SimDescription.Household; }
+        }
+
+        public TraitManager TraitManager
+        {
+            get { return SimDescription.TraitManager; }
+        }
         public Lot LotHome { get; set; }
 
         public SkillManager SkillManager
@@ -342,7 +357,7 @@ namespace Sims3.Gameplay.Actors
                 Host.Log("dropped: " + queued.GetInteractionName() + " (" + FullName + " died)");
                 InteractionQueue.InteractionList.Remove(queued);
             }
-            Household.Sims.Remove(this);
+            Household.Remove(SimDescription);
             if (LotCurrent != null)
             {
                 LotCurrent.Objects.Remove(this);
@@ -354,6 +369,60 @@ namespace Sims3.Gameplay.Actors
         public OutfitCategories CurrentOutfitCategory = OutfitCategories.Everyday;
 
         public void ParentToRightHand(GameObject obj) { }
+
+        public enum ClothesChangeReason
+        {
+            GoHome,
+        }
+
+        public bool IsAtWork;
+
+        public bool IsMale
+        {
+            get { return !IsFemale; }
+        }
+
+        /// <summary>Makes the sim start a social with the target; it is traced, not played out.</summary>
+        public static void ForceSocial(Sim actor, Sim target, string social, InteractionPriorityLevel priority, bool a, bool b, bool c)
+        {
+            Host.Log("social: " + social + " (" + actor.FullName + " with " + target.FullName + ")");
+        }
+
+        public InteractionPriority InheritedPriority() { return new InteractionPriority(InteractionPriorityLevel.UserDirected); }
+
+        public OutfitCategories ChooseRandomOutfitCategoryOtherThanCurrent(OutfitCategories fallback)
+        {
+            return CurrentOutfitCategory == OutfitCategories.Everyday ? OutfitCategories.Swimwear : OutfitCategories.Everyday;
+        }
+
+        public object ChooseValidKeyForRandomOutfitCategoryOtherThanCurrent() { return ChooseRandomOutfitCategoryOtherThanCurrent(OutfitCategories.Everyday); }
+
+        public void PushSwitchToOutfitInteraction(ClothesChangeReason reason, OutfitCategories category)
+        {
+            SwitchToOutfitWithoutSpin(category);
+        }
+
+        public void SwitchToOutfitWithoutSpin(OutfitCategories category)
+        {
+            CurrentOutfitCategory = category;
+            Host.Log(FullName + " changed into " + category);
+        }
+
+        public void FadeOut(bool a, bool b) { }
+
+        public void FadeIn() { }
+
+        public void SetPosition(Vector3 position) { Position = position; }
+
+        public void RouteAway(int min, int max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference) { }
+
+        public void RegisterGroupTalk() { }
+
+        public void UnregisterGroupTalk() { }
+
+        public void TryGroupTalk() { }
+
+        public void TrySinging() { }
 
         public override string ToString() { return FullName; }
     }

@@ -14,6 +14,15 @@ namespace Sims3.Gameplay.Autonomy
         PeeFromObject,
         Hygiene,
         MoodHygiene,
+        Hunger,
+        Energy,
+        Fun,
+        Bladder,
+        Social,
+        LotSpecificCommodity21,
+        SkillFishing,
+        MotherInfantPosture,
+        Hold,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -1,5 +1,9 @@
 // Part of the game stand-in: Sims3.Gameplay.CAS (sim descriptions).
+using System.Collections;
 using System.Collections.Generic;
+using Sims3.Gameplay.Core;
+using Sims3.SimIFace;
+using StandIn;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Skills;
@@ -31,10 +35,73 @@ namespace Sims3.Gameplay.CAS
         public Sim CreatedSim;
         public List<BuffInstance> TravelBuffs;
         public readonly SkillManager SkillManager;
+        public readonly TraitManager TraitManager = new TraitManager();
+        public readonly Genealogy Genealogy;
+        public Household Household;
+        public bool WasAdopted;
+        public bool IsFrankenstein;
+        public ulong SimDescriptionId;
+        private SimDescription mFirstKiss;
+        private static ulong sNextId = 1;
 
         public SimDescription()
         {
             SkillManager = new SkillManager(this);
+            Genealogy = new Genealogy(this);
+            SimDescriptionId = MakeUniqueId();
+        }
+
+        public ulong MakeUniqueId() { return sNextId++; }
+
+        public bool IsMale
+        {
+            get { return !IsFemale; }
+        }
+
+        public bool IsHuman
+        {
+            get { return Species == CASAgeGenderFlags.Human; }
+        }
+
+        public bool HadFirstKiss
+        {
+            get { return mFirstKiss != null; }
+        }
+
+        public void SetFirstKiss(SimDescription other) { mFirstKiss = other; }
+
+        public bool NotOpposedToRomanceWithGender(CASAgeGenderFlags gender) { return true; }
+
+        /// <summary>Puts the sim into the world on the host's lot.</summary>
+        public Sim Instantiate(Vector3 position)
+        {
+            Sim sim = new Sim(this);
+            sim.Position = position;
+            sim.LotCurrent = Host.World;
+            sim.LotHome = Household == Household.ActiveHousehold ? Host.World : null;
+            Host.World.Objects.Add(sim);
+            return sim;
+        }
+
+        private readonly Dictionary<OutfitCategories, ArrayList> mOutfits = new Dictionary<OutfitCategories, ArrayList>();
+
+        public ArrayList GetOutfits(OutfitCategories category)
+        {
+            ArrayList outfits;
+            return mOutfits.TryGetValue(category, out outfits) ? outfits : new ArrayList();
+        }
+
+        public SimOutfit GetOutfit(OutfitCategories category, int index) { return (SimOutfit)GetOutfits(category)[index]; }
+
+        public void RemoveOutfits(OutfitCategories category, bool all) { mOutfits.Remove(category); }
+
+        public void AddOutfit(SimOutfit outfit, OutfitCategories category)
+        {
+            if (!mOutfits.ContainsKey(category))
+            {
+                mOutfits[category] = new ArrayList();
+            }
+            mOutfits[category].Add(outfit);
         }
 
         public CASAgeGenderFlags Species = CASAgeGenderFlags.Human;
@@ -96,8 +163,60 @@ namespace Sims3.Gameplay.CAS
     }
 }
 
+namespace Sims3.Gameplay.CAS
+{
+    /// <summary>Who is whose parent or child.</summary>
+    public class Genealogy
+    {
+        private readonly SimDescription mSim;
+        public readonly List<Genealogy> Children = new List<Genealogy>();
+
+        public Genealogy(SimDescription sim) { mSim = sim; }
+
+        public void AddChild(Genealogy child)
+        {
+            Children.Add(child);
+            Host.Log("family: " + child.mSim.FullName + " is a child of " + mSim.FullName);
+        }
+    }
+
+    /// <summary>Makes new sims: a description of the age and gender with a name from the world's lists.</summary>
+    public static class Genetics
+    {
+        public static SimDescription MakeSim(CASAgeGenderFlags age, CASAgeGenderFlags gender, WorldName world, uint seed)
+        {
+            SimDescription sim = new SimDescription { Age = age, IsFemale = gender == CASAgeGenderFlags.Female };
+            sim.FirstName = Sims3.Gameplay.Utilities.SimUtils.GetRandomGivenName(sim.IsMale, world);
+            sim.LastName = Sims3.Gameplay.Utilities.SimUtils.GetRandomFamilyName(world);
+            return sim;
+        }
+
+        /// <summary>Random traits the game would give; the host's new sims get none.</summary>
+        public static void AssignRandomTraits(SimDescription sim) { }
+    }
+
+    public static class GeneticsPet
+    {
+        public static SimDescription MakeRandomPet(CASAgeGenderFlags age, CASAgeGenderFlags gender, CASAgeGenderFlags species)
+        {
+            SimDescription pet = Genetics.MakeSim(age, gender, WorldName.Home, 0);
+            pet.Species = species;
+            return pet;
+        }
+
+        public static void AssignRandomTraits(SimDescription pet) { }
+    }
+
+    public static class OutfitUtils
+    {
+        public static void SetOutfit(SimBuilder builder, SimOutfit outfit, SimDescription sim) { }
+    }
+}
+
 namespace Sims3.SimIFace.CAS
 {
+    using Sims3.SimIFace;
+
     [System.Flags]
     public enum CASAgeGenderFlags : uint
     {
@@ -121,6 +240,8 @@ namespace Sims3.SimIFace.CAS
         None,
         Everyday,
         Skindiving,
+        Swimwear,
+        Naked,
     }
 
     [System.Flags]
@@ -130,5 +251,25 @@ namespace Sims3.SimIFace.CAS
         AADog = 0x1,
         AACat = 0x2,
         NoRelNoGrowth = 0x4,
+    }
+
+    /// <summary>Builds a sim's model: nothing is drawn, an outfit keeps only its key.</summary>
+    public class SimBuilder
+    {
+        public bool UseCompression;
+        public CASAgeGenderFlags Age;
+
+        public void Clear() { }
+
+        public void BuildModel(int lod) { }
+
+        public ResourceKey CacheOutfit(string name) { return new ResourceKey((ulong)name.GetHashCode(), 0, 0); }
+    }
+
+    public class SimOutfit
+    {
+        public ResourceKey Key;
+
+        public SimOutfit(ResourceKey key) { Key = key; }
     }
 }

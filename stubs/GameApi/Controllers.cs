@@ -4,6 +4,11 @@ using Sims3.Gameplay.Interfaces;
 
 namespace Sims3.Gameplay.Controllers
 {
+    public static class PuddleManager
+    {
+        public static void AddPuddle(Sims3.SimIFace.Vector3 position) { StandIn.Host.Log("a puddle on the floor"); }
+    }
+
     public static class FireManager
     {
         /// <summary>The shock's sparks: nothing is drawn.</summary>

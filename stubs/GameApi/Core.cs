@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.CAS;
 using Sims3.SimIFace.CAS;
 using StandIn;
 
@@ -31,6 +32,19 @@ namespace Sims3.Gameplay.Core
         public static T GetRandomObjectFromList<T>(IList<T> list) { return list[Host.Random.Next(list.Count)]; }
 
         public static string GetRandomStringFromList(string[] list) { return GetRandomObjectFromList(list); }
+
+        public static float GetFloat(float min, float max) { return min + (float)(Host.Random.NextDouble() * (max - min)); }
+
+        public static void RandomizeListOfObjects<T>(List<T> list)
+        {
+            for (int i = list.Count - 1; i > 0; i--)
+            {
+                int j = Host.Random.Next(i + 1);
+                T swap = list[i];
+                list[i] = list[j];
+                list[j] = swap;
+            }
+        }
 
         /// <summary>A number from 0 to max, both included.</summary>
         public static int GetInt(int max) { return Host.Random.Next(max + 1); }
@@ -61,6 +75,12 @@ namespace Sims3.Gameplay.Core
 
     public static class LotManager
     {
+        /// <summary>The lots of the world: the host's one lot.</summary>
+        public static List<Lot> AllLots
+        {
+            get { return new List<Lot>(new Lot[] { Host.World }); }
+        }
+
         /// <summary>Turns off the electronics in the room that would disturb a sleeper.</summary>
         public static void TurnOffDisturbingElectronics(Lot lot, int roomId) { }
     }
@@ -110,10 +130,65 @@ namespace Sims3.Gameplay.Core
 
     public class Household
     {
+        public const int kMaxMembers = 8;
         public static Household ActiveHousehold;
+        public static readonly Household NpcHousehold = new Household { Name = "NPC" };
         public string Name;
-        public readonly List<Sim> Sims = new List<Sim>();
+        public readonly List<SimDescription> SimDescriptions = new List<SimDescription>();
         private int mFamilyFunds;
+
+        /// <summary>The townies' households; the host's world has none.</summary>
+        public static List<Household> GetTownieHouseholds() { return new List<Household>(); }
+
+        /// <summary>The members that are in the world.</summary>
+        public List<Sim> Sims
+        {
+            get
+            {
+                List<Sim> sims = new List<Sim>();
+                foreach (SimDescription member in SimDescriptions)
+                {
+                    if (member.CreatedSim != null)
+                    {
+                        sims.Add(member.CreatedSim);
+                    }
+                }
+                return sims;
+            }
+        }
+
+        public List<SimDescription> AllSimDescriptions
+        {
+            get { return SimDescriptions; }
+        }
+
+        public List<SimDescription> PetSimDescriptions
+        {
+            get { return SimDescriptions.FindAll(delegate(SimDescription d) { return d.Species != CASAgeGenderFlags.Human; }); }
+        }
+
+        public int NumActorMembersCountingPregnancy
+        {
+            get { return SimDescriptions.FindAll(delegate(SimDescription d) { return d.Species == CASAgeGenderFlags.Human; }).Count + SimDescriptions.FindAll(delegate(SimDescription d) { return d.IsPregnant; }).Count; }
+        }
+
+        public bool CanAddSpeciesToHousehold(CASAgeGenderFlags species) { return SimDescriptions.Count < kMaxMembers; }
+
+        public void Add(SimDescription member)
+        {
+            member.Household = this;
+            SimDescriptions.Add(member);
+            if (this == ActiveHousehold)
+            {
+                Host.Log("joined the household: " + member.FullName);
+            }
+        }
+
+        public void Remove(SimDescription member)
+        {
+            SimDescriptions.Remove(member);
+            member.Household = null;
+        }
 
         public int FamilyFunds
         {

@@ -1,4 +1,7 @@
 // Part of the game stand-in: Sims3.Gameplay.EventSystem (the game's events).
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Objects.Fishing;
+using Sims3.Gameplay.Socializing;
 using StandIn;
 
 namespace Sims3.Gameplay.EventSystem
@@ -7,13 +10,53 @@ namespace Sims3.Gameplay.EventSystem
     {
         kEventNone,
         kAteGreatDog,
+        kSocialKiss,
+        FishingLoop,
+        CaughtFish,
     }
 
+    public class Event
+    {
+        public Event(EventTypeId id) { Id = id; }
+
+        public EventTypeId Id { get; private set; }
+    }
+
+    public class SocialEvent : Event
+    {
+        public SocialEvent(EventTypeId id, Sim actor, Sim target, string social, bool a, bool b, bool c, CommodityTypes commodity) : base(id) { }
+    }
+
+    public class FishingLoopEvent : Event
+    {
+        public FishingLoopEvent(EventTypeId id, Sim actor, WaterTypes water, float time) : base(id) { }
+    }
+
+    public class CaughtFishEvent : Event
+    {
+        public CaughtFishEvent(EventTypeId id, Sim actor, Fish fish, string titleKey) : base(id) { }
+    }
+
+    /// <summary>The game's events, for its opportunities and wishes: the host traces each one, but
+    /// the loops' own ticks.</summary>
     public static class EventTracker
     {
         public static void SendEvent(EventTypeId id, object actor)
         {
             Host.Log("event: " + id + " (" + actor + ")");
+        }
+
+        public static void SendEvent(EventTypeId id, object actor, object target)
+        {
+            Host.Log("event: " + id + " (" + actor + ", " + target + ")");
+        }
+
+        public static void SendEvent(Event e)
+        {
+            if (!(e is FishingLoopEvent))
+            {
+                Host.Log("event: " + e.Id);
+            }
         }
     }
 }

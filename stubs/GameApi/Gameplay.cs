@@ -1,6 +1,8 @@
 // Part of the game stand-in: Sims3.Gameplay (global helpers, tasks, inventories).
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using StandIn;
@@ -16,6 +18,11 @@ namespace Sims3.Gameplay
         /// <summary>Creates an object by its instance name, off the lot: one of the classes by that
         /// name, else a plain object of that instance name.</summary>
         public static object CreateObjectOutOfWorld(string name)
+        {
+            return Host.CreateOutOfWorld(name);
+        }
+
+        public static GameObject CreateObjectOutOfWorld(string name, ProductVersion version)
         {
             return Host.CreateOutOfWorld(name);
         }
@@ -54,11 +61,25 @@ namespace Sims3.Gameplay
         }
     }
 
-    /// <summary>The objects that a sim carries.</summary>
+    public static class Queries
+    {
+        public static T[] GetObjects<T>(Sims3.Gameplay.Core.Lot lot) where T : class { return lot.GetObjects<T>(); }
+    }
+
+    /// <summary>The objects that a sim carries; an item's component hears of its coming and going.</summary>
     public class Inventory
     {
         private static readonly Dictionary<GameObject, Inventory> sContaining = new Dictionary<GameObject, Inventory>();
         private readonly List<GameObject> mItems = new List<GameObject>();
+
+        public Inventory(object owner) { Owner = owner; }
+
+        public object Owner { get; private set; }
+
+        public bool ContainsType(System.Type type, int count)
+        {
+            return mItems.FindAll(delegate(GameObject o) { return type.IsInstanceOfType(o); }).Count >= count;
+        }
 
         public static Inventory Containing(GameObject obj)
         {
@@ -66,8 +87,18 @@ namespace Sims3.Gameplay
             return sContaining.TryGetValue(obj, out inventory) ? inventory : null;
         }
 
-        public bool TryToAdd(GameObject obj)
+        public bool TryToAdd(IGameObject item)
         {
+            GameObject obj = item as GameObject;
+            if (obj == null)
+            {
+                return false;
+            }
+            ItemComponent component = obj.ItemComp;
+            if (component != null && component.CanAddToInventoryDelegate != null && !component.CanAddToInventoryDelegate(this))
+            {
+                return false;
+            }
             if (obj.LotCurrent != null)
             {
                 obj.LotCurrent.Objects.Remove(obj);
@@ -75,6 +106,10 @@ namespace Sims3.Gameplay
             mItems.Add(obj);
             sContaining[obj] = this;
             Host.Log("into inventory: " + obj);
+            if (component != null)
+            {
+                component.AddedTo(obj, this);
+            }
             return true;
         }
 
@@ -87,7 +122,15 @@ namespace Sims3.Gameplay
         public bool RemoveByForce(GameObject obj)
         {
             sContaining.Remove(obj);
-            return mItems.Remove(obj);
+            if (!mItems.Remove(obj))
+            {
+                return false;
+            }
+            if (obj.ItemComp != null)
+            {
+                obj.ItemComp.RemovedFrom(obj, this);
+            }
+            return true;
         }
     }
 }

@@ -216,6 +216,15 @@ namespace StandIn
         private static readonly Dictionary<string, string> sInstanceClasses = new Dictionary<string, string>
         {
             { "recyclingPile", "TrashPile" },
+            { "accessoryLuckyCoin", "LuckyCoin" },
+            { "CarSedan", "CarOwnable" },
+            { "CarHatchback", "CarOwnable" },
+            { "CarPickup2door", "CarOwnable" },
+            { "CarSports", "CarOwnable" },
+            { "CarExpensive1", "CarOwnable" },
+            { "CarExpensive2", "CarOwnable" },
+            { "CarUsed2", "CarOwnable" },
+            { "CarUsed1", "CarOwnable" },
         };
         private static Host sCurrent;
         private readonly Scheduler mScheduler = new Scheduler();
@@ -266,6 +275,12 @@ namespace StandIn
             get { return sCurrent.mScheduler; }
         }
 
+        /// <summary>The lot of the host's world.</summary>
+        public static Lot World
+        {
+            get { return sCurrent.Lot; }
+        }
+
         public static Random Random
         {
             get { return sCurrent.mRandom; }
@@ -306,12 +321,9 @@ namespace StandIn
             {
                 description.Species = species;
             }
-            Sim sim = new Sim(description, Household);
-            sim.LotCurrent = Lot;
-            sim.LotHome = Lot;
-            Household.Sims.Add(sim);
-            Lot.Objects.Add(sim);
-            return sim;
+            Household.SimDescriptions.Add(description);
+            description.Household = Household;
+            return description.Instantiate(Vector3.OutOfWorld);
         }
 
         /// <summary>Creates an object by its class name as the game would: OnCreation, then
@@ -329,6 +341,16 @@ namespace StandIn
             obj.OnCreation();
             obj.OnStartup();
             Log("created: " + className);
+            return obj;
+        }
+
+        /// <summary>Puts another object on the lot: one of the classes by that name, else a plain
+        /// object of that instance name.</summary>
+        public GameObject Place(string name)
+        {
+            GameObject obj = CreateOutOfWorld(name);
+            obj.LotCurrent = Lot;
+            Lot.Objects.Add(obj);
             return obj;
         }
 

@@ -16,9 +16,11 @@ namespace Sims3.Gameplay.Interactions
 {
     public enum InteractionPriorityLevel
     {
+        Zero,
         UserDirected,
         Autonomous,
         High,
+        HigherUserInitiated,
     }
 
     public struct InteractionPriority
@@ -152,6 +154,24 @@ namespace Sims3.Gameplay.Interactions
         public string Name;
 
         public abstract bool Complete(float elapsedMinutes);
+
+        public bool IsComplete(InteractionInstance interaction) { return Complete(interaction.StagesElapsedMinutes); }
+    }
+
+    /// <summary>A stage with no end of its own.</summary>
+    public class IndefiniteStage : Stage
+    {
+        public IndefiniteStage(string name, bool visible) { Name = name; }
+
+        public override bool Complete(float elapsedMinutes) { return false; }
+    }
+
+    /// <summary>Progress in a skill while the interaction runs; it sets no end.</summary>
+    public class SkillStage : Stage
+    {
+        public SkillStage(string name, Sims3.Gameplay.Skills.SkillNames skill, Sim actor, CommodityChange change, bool a, bool b) { Name = name; }
+
+        public override bool Complete(float elapsedMinutes) { return false; }
     }
 
     public class TimedStage : Stage
@@ -424,6 +444,24 @@ namespace Sims3.Gameplay.Interactions
             mStagesStarted = true;
         }
 
+        public float StagesElapsedMinutes
+        {
+            get { return mStagesStarted ? SimClock.ElapsedTime(TimeUnit.Minutes, mStagesStart) : 0f; }
+        }
+
+        public void SetStages(List<Stage> stages) { Stages = stages; }
+
+        public CommodityChange GetCommodityUpdate(CommodityKind kind)
+        {
+            return new CommodityChange(kind, 0f, false, 0f, OutputUpdateType.None, false, false, UpdateAboveAndBelowZeroType.Default);
+        }
+
+        public List<object> SelectedObjects;
+
+        public void SetPriority(InteractionPriorityLevel level) { }
+
+        public void SetEffectActor(string name, string effect) { }
+
         public bool StagesComplete
         {
             get
@@ -552,5 +590,30 @@ namespace Sims3.Gameplay.Interactions
         public bool IsComplete() { return mTotal > 0 && mDone >= mTotal; }
 
         public int PercentComplete() { return mTotal > 0 ? (int)(100 * mDone / mTotal) : 0; }
+    }
+}
+
+namespace Sims3.Gameplay.Interactions
+{
+    /// <summary>The game's move of a sim into a posture (picking up a baby, say): it runs plainly.</summary>
+    public sealed class PostureTransitionProxyInteraction : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, Sim, PostureTransitionProxyInteraction>
+        {
+        }
+
+        protected override bool Run() { return true; }
+    }
+}
+
+namespace Sims3.Gameplay.ActorSystems.Children
+{
+    using Sims3.Gameplay.Interactions;
+
+    public static class ChildUtils
+    {
+        public static void SetPosturePrecondition(InteractionInstance interaction, CommodityKind posture, CommodityKind[] preconditions) { }
     }
 }

@@ -11,6 +11,15 @@ namespace Sims3.Gameplay.Interfaces
         ObjectGuid ObjectId { get; }
         Lot LotCurrent { get; }
         bool InUse { get; }
+        void Destroy();
+        System.Collections.Generic.List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor);
+    }
+
+    /// <summary>An object of a set whose pieces give a bonus together.</summary>
+    public interface ISetObject : IGameObject
+    {
+        uint ID { get; }
+        uint SetObjectID { get; }
     }
 
     public interface IActor : IGameObject

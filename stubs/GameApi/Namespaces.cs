@@ -1,5 +1,4 @@
 // Part of the game stand-in: namespaces that the files import; their types come in with the files that call them.
-namespace Sims3.Gameplay.ActorSystems.Children { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.ObjectComponents.CookingEvents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Appliances { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Entertainment { internal static class NamespaceMarker { } }
@@ -16,3 +15,4 @@ namespace Sims3.Gameplay.Algorithms { internal static class NamespaceMarker { } 
 namespace Sims3.Gameplay.ObjectComponents.ComfortComponent { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Autonomy.InteractionObjectPairHandling { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Roles { internal static class NamespaceMarker { } }
+namespace Sims3.UI.Controller { internal static class NamespaceMarker { } }

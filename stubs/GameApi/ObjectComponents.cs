@@ -1,5 +1,6 @@
 // Part of the game stand-in: Sims3.Gameplay.ObjectComponents.
 using System.Collections.Generic;
+using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Core;
@@ -193,7 +194,39 @@ namespace Sims3.Gameplay.ObjectComponents
     {
         public const int SimInventoryItem = 1;
 
+        public delegate void OnAddToInventoryCallback(IGameObject obj, Inventory inventory);
+        public delegate void OnRemoveFromInventoryCallback(IGameObject obj, Inventory inventory);
+        public delegate bool CanAddToInventoryCallback(Inventory inventory);
+
+        public event OnAddToInventoryCallback OnAddToInventoryEvent;
+        public event OnRemoveFromInventoryCallback OnRemoveFromInventoryEvent;
+        public CanAddToInventoryCallback CanAddToInventoryDelegate;
+
         public ItemComponent(GameObject owner, int flags) : base(owner) { }
+
+        public void AddedTo(IGameObject obj, Inventory inventory)
+        {
+            if (OnAddToInventoryEvent != null)
+            {
+                OnAddToInventoryEvent(obj, inventory);
+            }
+        }
+
+        public void RemovedFrom(IGameObject obj, Inventory inventory)
+        {
+            if (OnRemoveFromInventoryEvent != null)
+            {
+                OnRemoveFromInventoryEvent(obj, inventory);
+            }
+        }
+    }
+
+    public class CatHuntingComponent : ObjectComponent
+    {
+        public enum CatHuntingModelState
+        {
+            Small,
+        }
     }
 
     public enum Upgrade

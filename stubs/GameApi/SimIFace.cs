@@ -54,16 +54,25 @@ namespace Sims3.SimIFace
         ParticleLocator15,
     }
 
-    public enum ProductVersion
+    public enum ProductVersion : uint
     {
         BaseGame,
         Store,
+        EP1,
+        EP2,
+        EP3,
+        EP5,
+        EP6,
+        EP7,
+        EP8,
+        EP9,
     }
 
     public struct Vector3
     {
         public static readonly Vector3 OutOfWorld = new Vector3(0f, -1000f, 0f);
         public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
+        public static readonly Vector3 UnitY = new Vector3(0f, 1f, 0f);
         public float x;
         public float y;
         public float z;
@@ -163,6 +172,42 @@ namespace Sims3.SimIFace
     public class PropertyStreamReader
     {
         protected System.IO.BinaryReader mStream;
+    }
+
+    public struct ResourceKey
+    {
+        public ulong InstanceId;
+        public uint TypeId;
+        public uint GroupId;
+
+        public ResourceKey(ulong instanceId, uint typeId, uint groupId)
+        {
+            InstanceId = instanceId;
+            TypeId = typeId;
+            GroupId = groupId;
+        }
+    }
+
+    public enum ResourceKeyContentCategory
+    {
+        None,
+        Household,
+    }
+
+    /// <summary>The game's downloadable content: the host has none to import.</summary>
+    public static class DownloadContent
+    {
+        public static bool ImportSimDescription(ResourceKey key, object simDescription, ref ResourceKeyContentCategory category) { return false; }
+    }
+
+    public enum WorldName
+    {
+        Home,
+    }
+
+    public enum RouteDistancePreference
+    {
+        NoPreference,
     }
 
     public enum AnimationPriority
@@ -308,6 +353,8 @@ namespace Sims3.SimIFace
 
         public void AddInterest(object interest) { }
 
+        public void SetEffectActor(string name, object effect) { }
+
         public void EnterState(string actorName, string state) { CurrentState = state; }
 
         public void RequestState(bool wait, string actorName, string state, Sims3.SimIFace.SACS.DriverRequestFlags flags)
@@ -363,6 +410,8 @@ namespace Sims3.SimIFace
         public void Stop(TransitionType transition) { }
 
         public void SetUseBoneParenting(bool use) { }
+        public void SetAttractorLocation(Vector3 location, float strength) { }
+        public void SetPosAndOrient(Vector3 position, Vector3 forward, Vector3 up) { }
         public void SetEffectHeadlineTextureOverride(string text) { }
         public void SetFloatParams(int index, float[] values) { }
         public void SetNeverHide(bool neverHide) { }
@@ -409,6 +458,13 @@ namespace Sims3.SimIFace.Enums
     {
         no,
         yes,
+    }
+
+    public enum SkillLevel
+    {
+        Piano2,
+        Piano3,
+        Saxaphone2,
     }
 }
 

@@ -22,6 +22,7 @@ namespace Sims3.Gameplay.Skills
         Fairy = 0x14,
         Handiness = 0x15,
         VideoGaming = 0x16,
+        Fishing = 0x17,
     }
 
     public class Handiness : Skill
@@ -36,6 +37,16 @@ namespace Sims3.Gameplay.Skills
         public static float kPointsPerTinkerDiceRoll = 100f;
 
         public Handiness(SkillNames guid) : base(guid) { }
+    }
+
+    public class Fishing : Skill
+    {
+        public Sims3.Gameplay.Objects.Fishing.WaterTypes TypesOfWaterFishedIn;
+        public object mBaitInfo;
+
+        public Fishing(SkillNames guid) : base(guid) { }
+
+        public int GetSkillLevelParameterForJazzGraph() { return SkillLevel; }
     }
 
     public interface ITrackedStat
@@ -103,7 +114,12 @@ namespace Sims3.Gameplay.Skills
 
     public class SkillManager
     {
-        private static readonly Dictionary<SkillNames, Type> sSkillTypes = new Dictionary<SkillNames, Type>();
+        /// <summary>The class of each skill: the game's own, and those that the plug-in's data names.</summary>
+        private static readonly Dictionary<SkillNames, Type> sSkillTypes = new Dictionary<SkillNames, Type>
+        {
+            { SkillNames.Handiness, typeof(Handiness) },
+            { SkillNames.Fishing, typeof(Fishing) },
+        };
         private readonly SimDescription mOwner;
         private readonly Dictionary<SkillNames, Skill> mSkills = new Dictionary<SkillNames, Skill>();
 

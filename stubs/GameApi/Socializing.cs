@@ -4,8 +4,37 @@ using StandIn;
 
 namespace Sims3.Gameplay.Socializing
 {
+    public enum LongTermRelationshipTypes
+    {
+        None,
+        Acquaintance,
+        Friend,
+        Crush,
+    }
+
+    public enum CommodityTypes
+    {
+        Undefined,
+        Amorous,
+        Friendly,
+    }
+
+    public static class SocialComponent
+    {
+        /// <summary>The social's feedback above the sims' heads: nothing is drawn.</summary>
+        public static void SetSocialFeedbackForActorAndTarget(CommodityTypes commodity, Sim actor, Sim target, bool positive, int level, LongTermRelationshipTypes actorLtr, LongTermRelationshipTypes targetLtr) { }
+    }
+
     public class LongTermRelationship
     {
+        public LongTermRelationshipTypes CurrentLTR { get; private set; }
+
+        public void ForceChangeState(LongTermRelationshipTypes state)
+        {
+            CurrentLTR = state;
+            Host.Log("relationship: " + mRelationship.SimA.FullName + " and " + mRelationship.SimB.FullName + " now " + state);
+        }
+
         private readonly Relationship mRelationship;
 
         public LongTermRelationship(Relationship relationship) { mRelationship = relationship; }

@@ -26,6 +26,11 @@ namespace Sims3.UI
                 mTNSText = text;
                 mStyle = style;
             }
+
+            public Format(string text, Sims3.SimIFace.ObjectGuid objectA, Sims3.SimIFace.ObjectGuid objectB, NotificationStyle style)
+                : this(text, style)
+            {
+            }
         }
 
         public static StyledNotification Show(Format format)
@@ -87,6 +92,24 @@ namespace Sims3.UI
     {
     }
 
+    /// <summary>A dialog that asks the player for text: the host answers with a name.</summary>
+    public static class StringInputDialog
+    {
+        public enum Validation
+        {
+            None,
+            SimNameText,
+        }
+
+        public const string kHostAnswer = "Pip";
+
+        public static string Show(string title, string message, string defaultText, int maxLength, Validation validation)
+        {
+            Host.Log("dialog: " + title + ": " + message + " -> " + kHostAnswer);
+            return kHostAnswer;
+        }
+    }
+
     public static class SimpleMessageDialog
     {
         public static void Show(string title, string message)
@@ -100,5 +123,13 @@ namespace Sims3.UI.Hud
 {
     public interface IInteractionInstance
     {
+    }
+}
+
+namespace Sims3.UI.CAS
+{
+    public static class CASBasics
+    {
+        public static int GetMaxNameLength() { return 32; }
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Core;
 using Sims3.SimIFace;
 using StandIn;
 
@@ -40,11 +41,43 @@ namespace Sims3.Gameplay.Utilities
 
         public DateAndTime(long ticks) { Ticks = ticks; }
 
+        public DateAndTime(int minutes, int seconds) { Ticks = SimClock.ConvertToTicks(minutes + seconds / 60f, TimeUnit.Minutes); }
+
+        /// <summary>The hour of the day, the world's first day beginning at midnight.</summary>
+        public int Hour
+        {
+            get { return (int)(SimClock.ConvertFromTicks(Ticks, TimeUnit.Hours) % 24); }
+        }
+
+        public static DateAndTime operator +(DateAndTime a, DateAndTime b) { return new DateAndTime(a.Ticks + b.Ticks); }
+        public static bool operator <(DateAndTime a, DateAndTime b) { return a.Ticks < b.Ticks; }
+        public static bool operator >(DateAndTime a, DateAndTime b) { return a.Ticks > b.Ticks; }
+
         public bool Equals(DateAndTime other) { return Ticks == other.Ticks; }
         public override bool Equals(object obj) { return obj is DateAndTime && Equals((DateAndTime)obj); }
         public override int GetHashCode() { return Ticks.GetHashCode(); }
         public static bool operator ==(DateAndTime a, DateAndTime b) { return a.Ticks == b.Ticks; }
         public static bool operator !=(DateAndTime a, DateAndTime b) { return a.Ticks != b.Ticks; }
+    }
+
+    /// <summary>The game's name lists, here a few of each.</summary>
+    public static class SimUtils
+    {
+        private static readonly string[] sMaleNames = { "Arlo", "Bram", "Cyril", "Desmond" };
+        private static readonly string[] sFemaleNames = { "Alma", "Beatrix", "Celia", "Delphine" };
+        private static readonly string[] sFamilyNames = { "Frogmore", "Pondsworth", "Reed", "Lilypad" };
+
+        public static string GetRandomGivenName(bool isMale, WorldName world) { return RandomUtil.GetRandomObjectFromList(isMale ? sMaleNames : sFemaleNames); }
+
+        public static string GetRandomFamilyName(WorldName world) { return RandomUtil.GetRandomObjectFromList(sFamilyNames); }
+    }
+
+    /// <summary>What is installed of the game: the base game and the store.</summary>
+    public static class GameUtils
+    {
+        public static bool IsInstalled(ProductVersion version) { return version == ProductVersion.BaseGame || version == ProductVersion.Store; }
+
+        public static WorldName GetCurrentWorld() { return WorldName.Home; }
     }
 
     public interface IAlarmOwner

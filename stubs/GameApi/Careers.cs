@@ -1,0 +1,42 @@
+// Part of the game stand-in: Sims3.Gameplay.Careers (jobs and promotions).
+using Sims3.Gameplay.Actors;
+using Sims3.SimIFace;
+using StandIn;
+
+namespace Sims3.Gameplay.Careers
+{
+    /// <summary>A sim's job, by level; a promotion raises the level until the last.</summary>
+    public class Occupation
+    {
+        public const int kFinalLevel = 10;
+        public string Name = "Job";
+        public int Level = 1;
+
+        public bool IsFinalLevel
+        {
+            get { return Level >= kFinalLevel; }
+        }
+
+        public void PromoteSim()
+        {
+            Level++;
+            Host.Log("promoted to level " + Level + " of " + Name);
+        }
+    }
+
+    public class Career : Occupation
+    {
+        /// <summary>Whether the sim may look for a job: a sim with no job may.</summary>
+        public static bool FindJobTest(Sim sim) { return sim.CareerManager.Occupation == null; }
+
+        public static void ShowRandomJobs(Sim sim, ObjectGuid source, int jobsPerDay, int minutesBetweenOffers, int seed)
+        {
+            Host.Log("job offers shown to " + sim.FullName);
+        }
+    }
+
+    public class CareerManager
+    {
+        public Occupation Occupation;
+    }
+}
