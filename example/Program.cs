@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Skills;
@@ -15,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE]");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -54,7 +55,14 @@ public static class Program
         }
         foreach (string age in ages)
         {
-            host.AddSim((CASAgeGenderFlags)Enum.Parse(typeof(CASAgeGenderFlags), age, true));
+            if (age == "visitor")
+            {
+                host.AddVisitor();
+            }
+            else
+            {
+                host.AddSim((CASAgeGenderFlags)Enum.Parse(typeof(CASAgeGenderFlags), age, true));
+            }
         }
         foreach (string trait in traits)
         {
@@ -91,13 +99,18 @@ public static class Program
         foreach (string interaction in interactions)
         {
             string[] parts = interaction.Split('@');
-            if (parts[0].StartsWith("wait="))
+            Sim sim = host.Lot.GetSims()[parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0];
+            if (parts[0] == "pass")
+            {
+                ((Door)obj).RouteThrough(sim);
+            }
+            else if (parts[0].StartsWith("wait="))
             {
                 host.Wait(obj, int.Parse(parts[0].Substring(5)));
             }
             else
             {
-                host.Run(obj, parts[0], host.Household.Sims[parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0]);
+                host.Run(obj, parts[0], sim);
             }
         }
         foreach (string line in host.Trace)

@@ -440,7 +440,7 @@ namespace Sims3.Store.Objects
                 }
             }
 
-			public override bool ExportContent(CustomContent.ResKeyTable resKeyTable, CustomContent.ObjectIdTable objIdTable, IPropertyStreamWriter writer)
+			public override bool ExportContent(SimIFace.CustomContent.ResKeyTable resKeyTable, SimIFace.CustomContent.ObjectIdTable objIdTable, IPropertyStreamWriter writer)
 			{
 				// Each field is written only if the previous write succeeded, so a failure leaves
 				// the later fields unwritten and returns false.

@@ -121,7 +121,21 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         private static ulong sNextId = 1;
-        private readonly ObjectGuid mObjectId = new ObjectGuid(sNextId++);
+        private static readonly Dictionary<ObjectGuid, GameObject> sObjects = new Dictionary<ObjectGuid, GameObject>();
+        private readonly ObjectGuid mObjectId;
+
+        public GameObject()
+        {
+            mObjectId = new ObjectGuid(sNextId++);
+            sObjects[mObjectId] = this;
+        }
+
+        /// <summary>The object of an id, if it is in the game.</summary>
+        public static GameObject Find(ObjectGuid id)
+        {
+            GameObject obj;
+            return sObjects.TryGetValue(id, out obj) ? obj : null;
+        }
         private readonly List<ObjectComponent> mComponents = new List<ObjectComponent>();
         public readonly List<InteractionObjectPair> Interactions = new List<InteractionObjectPair>();
         public readonly List<InteractionObjectPair> InventoryInteractions = new List<InteractionObjectPair>();
@@ -172,6 +186,33 @@ namespace Sims3.Gameplay.Abstracts
         public virtual void OnCreation() { }
 
         public virtual void OnLoad() { }
+
+        public int RoomId;
+        public string Material;
+
+        /// <summary>What the object is worth.</summary>
+        public int Value
+        {
+            get { return 0; }
+        }
+
+        public virtual bool StacksWith(IGameObject other) { return false; }
+
+        public virtual ThumbnailKey GetThumbnailKey() { return new ThumbnailKey(new ResourceKey(ResourceUtils.HashString64(ObjectInstanceName), 0, 0), ThumbnailSize.Medium, 0, 0); }
+
+        public virtual string GetLocalizedName() { return ObjectInstanceName; }
+
+        public virtual string ToTooltipString() { return GetLocalizedName(); }
+
+        public virtual Tooltip CreateTooltip(Vector2 mousePosition, WindowBase mousedOverWindow, ref Vector2 tooltipPosition) { return null; }
+
+        public void SetMaterial(string material) { Material = material; }
+
+        public void RemoveFromUseList(Sim sim) { ActorsUsingMe.Remove(sim); }
+
+        public float GetTimeLeft(AlarmHandle handle, TimeUnit unit) { return Host.Scheduler.TimeLeft(handle, unit); }
+
+        public bool RemoveComponent<T>() where T : ObjectComponent { return mComponents.RemoveAll(delegate(ObjectComponent c) { return c is T; }) > 0; }
 
         public virtual void AppreciateDepreciateDailyUpdate() { }
 

@@ -45,6 +45,7 @@ namespace Sims3.Gameplay.ActorSystems
         Falling = 0x3E,
         Pampered = 0x3F,
         GotWet = 0x40,
+        ShopShamePurchase = 0x41,
     }
 
     public enum Origin : ulong
@@ -124,6 +125,8 @@ namespace Sims3.Gameplay.ActorSystems
         Snob = 0x3E,
         Technophobe = 0x3F,
         Neurotic = 0x40,
+        UnluckyTrait = 0x41,
+        Haggler = 0x42,
     }
 
     public enum MoodAxis
@@ -331,6 +334,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool HasUnluckyBuff() { return HasElement(BuffNames.Unlucky); }
 
+        public bool HasAnyElement(BuffNames[] buffs) { return Array.Exists(buffs, HasElement); }
+
         /// <summary>Adds the buffs that the sim brings back from a trip.</summary>
         public void LoadBuffsFromTravel(SimDescription description)
         {
@@ -391,6 +396,11 @@ namespace Sims3.Gameplay.ActorSystems
         }
     }
 
+    /// <summary>An object that a sim can carry in its hands.</summary>
+    public interface ICarryable
+    {
+    }
+
     public class ReactionBroadcasterParams
     {
     }
@@ -437,14 +447,41 @@ namespace Sims3.Gameplay.ActorSystems
         }
     }
 
+    /// <summary>What a sim holds in its hands.</summary>
     public static class CarrySystem
     {
-        public static void EnterWhileHolding(Sim sim, GameObject obj) { }
+        private static readonly Dictionary<Sim, GameObject> sHeld = new Dictionary<Sim, GameObject>();
+
+        public static void EnterWhileHolding(Sim sim, GameObject obj) { sHeld[sim] = obj; }
+
+        public static void PickUp(Sim sim, GameObject obj) { sHeld[sim] = obj; }
+
+        /// <summary>Puts what the sim holds into its inventory.</summary>
+        public static bool PutInSimInventory(Sim sim)
+        {
+            GameObject held;
+            if (!sHeld.TryGetValue(sim, out held))
+            {
+                return false;
+            }
+            sHeld.Remove(sim);
+            return sim.Inventory.TryToAdd(held);
+        }
     }
 
+    /// <summary>A sim's occult types: the host's sims are of none.</summary>
     public class OccultManager
     {
         public bool HasAnyOccultType() { return false; }
+
+        public bool HasOccultType(Sims3.UI.Hud.OccultTypes type) { return false; }
+
+        /// <summary>The occult types that the installed game has: none beyond the base game.</summary>
+        public static bool IsOccultTypeSupportedWithCurrentInstall(Sims3.UI.Hud.OccultTypes type) { return false; }
+
+        public static Sims3.UI.Hud.OccultTypesAll ConvertOccultTypeToOccultTypesAll(Sims3.UI.Hud.OccultTypes type) { return (Sims3.UI.Hud.OccultTypesAll)(uint)type; }
+
+        public static string GetSingularOccultName(Sims3.UI.Hud.OccultTypesAll type) { return type.ToString(); }
 
         public string GetSleepFXName() { return "zzz"; }
     }

@@ -85,6 +85,16 @@ namespace Sims3.Gameplay.Actors
         }
     }
 
+    public class CarryingChildPosture
+    {
+        public Sim Child;
+    }
+
+    public class CarryingPetPosture
+    {
+        public Sim CarriedPet;
+    }
+
     public class LookAtManager
     {
         public void DisableLookAts() { }
@@ -364,7 +374,17 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public object Service;
+        public Sims3.Gameplay.Services.Service Service;
+
+        /// <summary>The child or pet that the sim carries, if any: the host's sims carry none.</summary>
+        public CarryingChildPosture CarryingChildPosture;
+        public CarryingPetPosture CarryingPetPosture;
+
+        public float GetDistanceToObject(IGameObject obj) { return 1f; }
+
+        public string GetLocalizedName() { return FullName; }
+
+        public void RouteAway(float min, float max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference) { }
         public bool Charred;
         public OutfitCategories CurrentOutfitCategory = OutfitCategories.Everyday;
 

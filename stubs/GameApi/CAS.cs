@@ -131,6 +131,67 @@ namespace Sims3.Gameplay.CAS
             get { return Age >= CASAgeGenderFlags.Child; }
         }
 
+        public int CelebrityLevel;
+        public bool IsAlien;
+        public readonly OccultManager OccultManager = new OccultManager();
+
+        public static Sim GetCreatedSim(ulong id)
+        {
+            foreach (Sim sim in Host.World.GetSims())
+            {
+                if (sim.SimDescription.SimDescriptionId == id)
+                {
+                    return sim;
+                }
+            }
+            return null;
+        }
+
+        public bool Toddler
+        {
+            get { return Age == CASAgeGenderFlags.Toddler; }
+        }
+
+        public bool Teen
+        {
+            get { return Age == CASAgeGenderFlags.Teen; }
+        }
+
+        public bool YoungAdult
+        {
+            get { return Age == CASAgeGenderFlags.YoungAdult; }
+        }
+
+        public bool Adult
+        {
+            get { return Age == CASAgeGenderFlags.Adult; }
+        }
+
+        public bool ToddlerOrAbove
+        {
+            get { return Age >= CASAgeGenderFlags.Toddler; }
+        }
+
+        public bool YoungAdultOrAbove
+        {
+            get { return Age >= CASAgeGenderFlags.YoungAdult; }
+        }
+
+        public bool AdultOrAbove
+        {
+            get { return Age >= CASAgeGenderFlags.Adult; }
+        }
+
+        public bool YoungAdultOrBelow
+        {
+            get { return Age <= CASAgeGenderFlags.YoungAdult; }
+        }
+
+        public bool AdultOrBelow
+        {
+            get { return Age <= CASAgeGenderFlags.Adult; }
+        }
+
         public bool ToddlerOrBelow
         {
             get { return Age <= CASAgeGenderFlags.Toddler; }

@@ -89,6 +89,11 @@ namespace Sims3.Gameplay.Core
     {
         public readonly List<GameObject> Objects = new List<GameObject>();
         public MetaAutonomyVenueType VenueType = MetaAutonomyVenueType.Residential;
+        private static ulong sNextId = 1;
+        public readonly ulong LotId = sNextId++;
+
+        /// <summary>The household that lives on the lot.</summary>
+        public Household Household;
 
         public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
 
@@ -130,6 +135,14 @@ namespace Sims3.Gameplay.Core
 
     public class Household
     {
+        private static ulong sNextId = 1;
+        public readonly ulong HouseholdId = sNextId++;
+        private static readonly List<Household> sAll = new List<Household>();
+
+        public Household() { sAll.Add(this); }
+
+        public static Household Find(ulong id) { return sAll.Find(delegate(Household h) { return h.HouseholdId == id; }); }
+
         public const int kMaxMembers = 8;
         public static Household ActiveHousehold;
         public static readonly Household NpcHousehold = new Household { Name = "NPC" };
@@ -199,7 +212,7 @@ namespace Sims3.Gameplay.Core
         public void ModifyFamilyFunds(int delta)
         {
             mFamilyFunds += delta;
-            Host.Log("funds: " + (delta >= 0 ? "+" : "") + delta + " (now " + mFamilyFunds + ")");
+            Host.Log("funds" + (this == ActiveHousehold ? "" : " of " + Name) + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + mFamilyFunds + ")");
         }
     }
 }

@@ -113,7 +113,20 @@ namespace Sims3.Gameplay
             return true;
         }
 
-        public List<GameObject> GetTopStackItems() { return new List<GameObject>(mItems); }
+        public GameObject[] GetTopStackItems() { return mItems.ToArray(); }
+
+        public List<T> FindAll<T>(bool checkStacks) where T : GameObject
+        {
+            List<T> found = new List<T>();
+            foreach (GameObject obj in mItems)
+            {
+                if (obj is T)
+                {
+                    found.Add((T)obj);
+                }
+            }
+            return found;
+        }
 
         public void SetInUse(GameObject obj) { }
 

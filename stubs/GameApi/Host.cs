@@ -120,6 +120,13 @@ namespace StandIn
             return alarm.Handle;
         }
 
+        /// <summary>The time until the alarm is due, or 0 when it is no more.</summary>
+        public float TimeLeft(AlarmHandle handle, TimeUnit unit)
+        {
+            Alarm alarm = mAlarms.Find(delegate(Alarm a) { return a.Handle == handle; });
+            return alarm == null ? 0f : SimClock.ConvertFromTicks(alarm.Due - Now, unit);
+        }
+
         public void RemoveAlarm(AlarmHandle handle)
         {
             mAlarms.RemoveAll(delegate(Alarm a) { return a.Handle == handle; });
@@ -217,6 +224,7 @@ namespace StandIn
         {
             { "recyclingPile", "TrashPile" },
             { "accessoryLuckyCoin", "LuckyCoin" },
+            { "accessoryTicket", "TurnstileTicket" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },
             { "CarPickup2door", "CarOwnable" },
@@ -247,6 +255,7 @@ namespace StandIn
             Household.Name = "Lane";
             Household.FamilyFunds = funds;
             Household.ActiveHousehold = Household;
+            Lot.Household = Household;
             for (int i = 0; i < sims; i++)
             {
                 AddSim(CASAgeGenderFlags.Adult);
@@ -310,6 +319,16 @@ namespace StandIn
             return Enum.IsDefined(typeof(BuffNames), buff) ? buff.ToString() : "0x" + ((ulong)buff).ToString("X");
         }
 
+        /// <summary>Adds a visitor: an adult of another household, with the same funds, on the lot.</summary>
+        public Sim AddVisitor()
+        {
+            Household visitors = new Household { Name = "Visitor", FamilyFunds = Household.FamilyFunds };
+            SimDescription description = new SimDescription { FirstName = "Vic", LastName = "Visitor", Age = CASAgeGenderFlags.Adult };
+            visitors.SimDescriptions.Add(description);
+            description.Household = visitors;
+            return description.Instantiate(Vector3.OutOfWorld);
+        }
+
         /// <summary>Adds a household member of the age (or an adult pet of the species), as a player
         /// would in making the household.</summary>
         public Sim AddSim(CASAgeGenderFlags age)
@@ -368,17 +387,21 @@ namespace StandIn
         public static GameObject CreateOutOfWorld(string name)
         {
             string className;
-            if (sInstanceClasses.TryGetValue(name, out className))
+            if (!sInstanceClasses.TryGetValue(name, out className))
             {
-                name = className;
+                className = name;
             }
-            if (FindType(name) == null)
+            if (FindType(className) == null)
             {
                 return new GameObject { ObjectInstanceName = name };
             }
-            GameObject obj = sCurrent.Create(name);
+            GameObject obj = sCurrent.Create(className);
             sCurrent.Lot.Objects.Remove(obj);
             obj.LotCurrent = null;
+            if (className != name)
+            {
+                obj.ObjectInstanceName = name;
+            }
             return obj;
         }
 
@@ -431,10 +454,25 @@ namespace StandIn
             return iop.InteractionDefinition.GetInteractionName(ref parameters);
         }
 
-        /// <summary>The part of an entry's name after its key's last colon.</summary>
-        private static string Entry(string name)
+        /// <summary>Whether the entry's menu path and name hold the pieces, in order: each piece
+        /// within one step, after that step's key.</summary>
+        private bool Holds(InteractionObjectPair iop, string[] pieces)
         {
-            return name.Substring(name.LastIndexOf(':') + 1);
+            List<string> steps = new List<string>(iop.InteractionDefinition.GetPath(Actor.IsFemale));
+            steps.Add(NameOf(iop));
+            int step = 0;
+            foreach (string piece in pieces)
+            {
+                while (step < steps.Count && !steps[step].Substring(steps[step].LastIndexOf(':') + 1).Contains(piece))
+                {
+                    step++;
+                }
+                if (step++ >= steps.Count)
+                {
+                    return false;
+                }
+            }
+            return true;
         }
 
         /// <summary>Each interaction of the object: its class name, its name as the object gives
@@ -505,13 +543,14 @@ namespace StandIn
         /// would; its Test runs when it reaches the head of the queue. An object in an inventory
         /// offers its inventory interactions; an interaction that only the inventory offers puts
         /// the object into the sim's inventory first. An interaction is named by
-        /// its class name or Class.Definition; "Name:Entry" picks, among its menu entries, the first
-        /// whose name, after its key, holds Entry.</summary>
+        /// its class name or Class.Definition; "Name:Piece:Piece" picks, among its menu entries, the
+        /// first whose menu path and name hold the pieces in order.</summary>
         public InteractionInstance Queue(GameObject obj, string interaction, Sim sim)
         {
             int colon = interaction.IndexOf(':');
             string className = colon < 0 ? interaction : interaction.Substring(0, colon);
-            Predicate<InteractionObjectPair> named = delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && (colon < 0 || Entry(NameOf(p)).Contains(interaction.Substring(colon + 1))); };
+            string[] pieces = colon < 0 ? new string[0] : interaction.Substring(colon + 1).Split(':');
+            Predicate<InteractionObjectPair> named = delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && Holds(p, pieces); };
             InteractionObjectPair iop = Entries(obj, obj.InInventory ? obj.InventoryInteractions : obj.Interactions).Find(named);
             if (iop == null && !obj.InInventory)
             {

@@ -266,7 +266,7 @@ namespace Sims3.Gameplay.Interactions
             try
             {
                 GameObject target = Target as GameObject;
-                return target != null && InstanceActor.Inventory.GetTopStackItems().Contains(target) ? RunFromInventory() : Run();
+                return target != null && Array.IndexOf(InstanceActor.Inventory.GetTopStackItems(), target) >= 0 ? RunFromInventory() : Run();
             }
             finally
             {
@@ -376,6 +376,11 @@ namespace Sims3.Gameplay.Interactions
         }
 
         public void ClearRequestedWalkStyles() { }
+
+        public bool TryPushAsContinuation(InteractionInstance next)
+        {
+            return InstanceActor.InteractionQueue.PushAsContinuation(next, false);
+        }
 
         public void RequestWalkStyle(Sim.WalkStyle style) { }
 
@@ -553,6 +558,14 @@ namespace Sims3.Gameplay.Interactions
     public abstract class ImmediateInteraction<TActor, TTarget> : Interaction<TActor, TTarget>
         where TActor : class, IActor
         where TTarget : class, IGameObject
+    {
+    }
+
+    /// <summary>A definition that the game offers with no actor of its own (in build mode, say).</summary>
+    public abstract class ActorlessInteractionDefinition<TActor, TTarget, TInteraction> : InteractionDefinition<TActor, TTarget, TInteraction>
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+        where TInteraction : InteractionInstance, new()
     {
     }
 

@@ -59,6 +59,14 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    public interface ISuctionable
+    {
+    }
+
+    public interface INonPurgeableFromNPCInventory
+    {
+    }
+
     public interface IOverridesCalculateScore
     {
     }

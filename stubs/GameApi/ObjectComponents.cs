@@ -204,6 +204,12 @@ namespace Sims3.Gameplay.ObjectComponents
 
         public ItemComponent(GameObject owner, int flags) : base(owner) { }
 
+        /// <summary>The inventory that holds the item, if any.</summary>
+        public Inventory InventoryParent
+        {
+            get { return Inventory.Containing(Owner); }
+        }
+
         public void AddedTo(IGameObject obj, Inventory inventory)
         {
             if (OnAddToInventoryEvent != null)

@@ -66,3 +66,74 @@ namespace Sims3.Gameplay.Objects.Electronics
         }
     }
 }
+
+namespace Sims3.Gameplay.Objects
+{
+    using System.Collections.Generic;
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.Gameplay.Actors;
+    using Sims3.SimIFace;
+    using Sims3.UI;
+
+    public enum Quality
+    {
+        Any,
+        Normal,
+        Nice,
+    }
+
+    /// <summary>A store's buy dialog: the host's player buys one of the first item offered, paying
+    /// its price with the store's markup and the sale taken off, when the funds cover it.</summary>
+    public static class ShoppingRabbitHole
+    {
+        public delegate void FinishedCallback(Sim customer, bool boughtItemForFamilyInventory);
+
+        public delegate List<ISellableUIItem> SellableCallback(Sim customer);
+
+        public static void StartShopping(Sim customer, Dictionary<string, List<StoreItem>> items, float percentModifier, int salePercent, int a, object b, Inventory destination, object c, FinishedCallback finished, SellableCallback sellables, bool d)
+        {
+            foreach (List<StoreItem> tab in items.Values)
+            {
+                if (tab.Count == 0)
+                {
+                    continue;
+                }
+                StoreItem item = tab[0];
+                int price = (int)System.Math.Round(item.Price * (1f + percentModifier / 100f) * (1f - salePercent / 100f));
+                if (customer.FamilyFunds < price)
+                {
+                    Host.Log("shop: " + customer.FullName + " cannot afford " + item.Name + " (" + price + ")");
+                    break;
+                }
+                customer.ModifyFunds(-price);
+                Simulator.ObjectInitParameters init = new Simulator.ObjectInitParameters();
+                destination.TryToAdd(GameObject.Find(item.CreateObject(item.CustomData, ref init, Quality.Normal)));
+                break;
+            }
+            finished(customer, false);
+        }
+    }
+}
+
+namespace Sims3.Gameplay.RealEstate
+{
+    using System.Collections.Generic;
+    using Sims3.Gameplay.Core;
+
+    public class PropertyOwner
+    {
+        public Household OwningHousehold;
+    }
+
+    public class PropertyData
+    {
+        public ulong LotId;
+        public PropertyOwner Owner;
+    }
+
+    /// <summary>The properties that households own: the host's households own none.</summary>
+    public static class RealEstateManager
+    {
+        public static List<PropertyData> AllPropertiesFromAllHouseholds() { return new List<PropertyData>(); }
+    }
+}

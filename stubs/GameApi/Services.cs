@@ -3,7 +3,25 @@ using Sims3.Gameplay.Actors;
 
 namespace Sims3.Gameplay.Services
 {
-    public class GrimReaper
+    public enum ServiceType
+    {
+        None,
+        Gardening,
+        Housekeeping,
+        Sitter,
+        Butler,
+        ServiceTreatment,
+        PetSitting,
+        GrimReaper,
+    }
+
+    /// <summary>A service sim's job.</summary>
+    public class Service
+    {
+        public ServiceType ServiceType;
+    }
+
+    public class GrimReaper : Service
     {
     }
 }

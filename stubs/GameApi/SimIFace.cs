@@ -44,6 +44,8 @@ namespace Sims3.SimIFace
         RoutingSlot_6,
         RoutingSlot_7,
         RoutingSlot_8,
+        SittingDownLap,
+        SittingForwardChildChair,
         ContainmentSlot_0,
         FXJoint_0,
         EntrySlot,
@@ -66,6 +68,7 @@ namespace Sims3.SimIFace
         EP7,
         EP8,
         EP9,
+        Undefined = 0xFFFFFFFE,
     }
 
     public struct Vector3
@@ -174,6 +177,50 @@ namespace Sims3.SimIFace
         protected System.IO.BinaryReader mStream;
     }
 
+    [Flags]
+    public enum PortalRestriction
+    {
+        kNone = 0,
+        kRestricted = 0x1,
+    }
+
+    public struct Vector2
+    {
+        public float x;
+        public float y;
+    }
+
+    public enum ThumbnailSize
+    {
+        Small,
+        Medium,
+        Large,
+    }
+
+    public struct ThumbnailKey
+    {
+        public static readonly ThumbnailKey kInvalidThumbnailKey = new ThumbnailKey();
+        public ResourceKey mDescKey;
+        public ThumbnailSize mSize;
+        public uint mIndex;
+        public uint mMaterialState;
+        public bool mDoNotCache;
+
+        public ThumbnailKey(ResourceKey key, ThumbnailSize size, uint index, uint materialState)
+        {
+            mDescKey = key;
+            mSize = size;
+            mIndex = index;
+            mMaterialState = materialState;
+            mDoNotCache = false;
+        }
+
+        public static bool operator ==(ThumbnailKey a, ThumbnailKey b) { return a.mDescKey.InstanceId == b.mDescKey.InstanceId && a.mDescKey.GroupId == b.mDescKey.GroupId && a.mMaterialState == b.mMaterialState; }
+        public static bool operator !=(ThumbnailKey a, ThumbnailKey b) { return !(a == b); }
+        public override bool Equals(object obj) { return obj is ThumbnailKey && this == (ThumbnailKey)obj; }
+        public override int GetHashCode() { return mDescKey.InstanceId.GetHashCode(); }
+    }
+
     public struct ResourceKey
     {
         public ulong InstanceId;
@@ -260,8 +307,10 @@ namespace Sims3.SimIFace
     {
         void AdoptChild(uint key, PropertyStreamWriter child);
         void CommitChild();
-        void WriteInt32(uint key, int value);
-        void WriteFloat(uint key, float value);
+        bool WriteInt32(uint key, int value);
+        bool WriteFloat(uint key, float value);
+        bool WriteUint64(uint key, ulong value);
+        bool WriteBool(uint key, bool value);
     }
 
     public interface IPropertyStreamReader
@@ -269,6 +318,8 @@ namespace Sims3.SimIFace
         void AdoptChild(uint key, PropertyStreamReader child);
         bool ReadInt32(uint key, out int value, int defaultValue);
         bool ReadFloat(uint key, out float value, float defaultValue);
+        bool ReadUint64(uint key, out ulong value, ulong defaultValue);
+        bool ReadBool(uint key, out bool value, bool defaultValue);
     }
 
     /// <summary>A task that the simulator runs on its own, as a cooperative task.</summary>
@@ -285,6 +336,19 @@ namespace Sims3.SimIFace
 
     public static class ResourceUtils
     {
+        /// <summary>The 64-bit FNV-1 hash of the text's lower case.</summary>
+        public static ulong HashString64(string text)
+        {
+            ulong hash = 14695981039346656037;
+            foreach (char c in text.ToLowerInvariant())
+            {
+                hash = (hash * 1099511628211) ^ c;
+            }
+            return hash;
+        }
+
+        public static uint ProductVersionToGroupId(ProductVersion version) { return (uint)version; }
+
         /// <summary>The 32-bit FNV-1 hash of the text's lower case.</summary>
         public static uint HashString32(string text)
         {
@@ -427,6 +491,11 @@ namespace Sims3.SimIFace
     /// <summary>The simulator's cooperative tasks, run by the host one at a time.</summary>
     public static class Simulator
     {
+        /// <summary>What the game hands to the script of an object that it creates.</summary>
+        public class ObjectInitParameters
+        {
+        }
+
         private static ulong sNextTask = 0x200000;
 
         public static void Sleep(uint ticks) { Host.Scheduler.Sleep(ticks); }

@@ -20,6 +20,12 @@ namespace Sims3.Gameplay.Situations
         public void ExitToiletSituation() { }
     }
 
+    public static class VisitSituation
+    {
+        /// <summary>Sends a visitor out to the yard: routing succeeds at once.</summary>
+        public static void MakeSimExitToYard(Lot lot, Sim sim) { }
+    }
+
     public static class PrivacySituation
     {
         /// <summary>Steps out of the room for the next in line: routing succeeds at once.</summary>

@@ -83,6 +83,60 @@ namespace Sims3.UI
         }
     }
 
+    public abstract class Tooltip
+    {
+    }
+
+    public class SimpleTextTooltip : Tooltip
+    {
+        public SimpleTextTooltip(string text) { Text = text; }
+
+        public string Text { get; private set; }
+    }
+
+    public class WindowBase
+    {
+    }
+
+    /// <summary>The game's windows: the host shows none.</summary>
+    public static class UIManager
+    {
+        public static WindowBase GetModalWindow() { return null; }
+    }
+
+    public interface ISellableUIItem
+    {
+    }
+
+    public class SellableUIItem : ISellableUIItem
+    {
+        public SellableUIItem(object item, string name, int value) { }
+    }
+
+    /// <summary>An item of a store's catalog: a price, and the callback that makes it.</summary>
+    public class StoreItem
+    {
+        public delegate Sims3.SimIFace.ObjectGuid CreateObjectCallback(object customData, ref Sims3.SimIFace.Simulator.ObjectInitParameters initData, Sims3.Gameplay.Objects.Quality quality);
+
+        public StoreItem(string name, float price, object customData, Sims3.SimIFace.ThumbnailKey thumbnail, string model, CreateObjectCallback createObject, object a, object b)
+        {
+            Name = name;
+            Price = price;
+            CustomData = customData;
+            CreateObject = createObject;
+        }
+
+        public string Name { get; private set; }
+        public float Price { get; private set; }
+        public object CustomData { get; private set; }
+        public CreateObjectCallback CreateObject { get; private set; }
+    }
+
+    public static class ShoppingModel
+    {
+        public static object CurrentStore;
+    }
+
     public static class EAText
     {
         public static string GetMoneyString(long amount) { return "§" + amount; }
@@ -121,6 +175,26 @@ namespace Sims3.UI
 
 namespace Sims3.UI.Hud
 {
+    [System.Flags]
+    public enum OccultTypes : uint
+    {
+        None = 0,
+        Vampire = 0x1,
+        Werewolf = 0x2,
+        Fairy = 0x4,
+        Witch = 0x8,
+        Genie = 0x10,
+        Mummy = 0x20,
+        Frankenstein = 0x40,
+        Unicorn = 0x80,
+        PlantSim = 0x100,
+    }
+
+    public enum OccultTypesAll : uint
+    {
+        None = 0,
+    }
+
     public interface IInteractionInstance
     {
     }

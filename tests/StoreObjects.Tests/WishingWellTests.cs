@@ -61,7 +61,7 @@ namespace StoreObjects.Tests
             Host host = Wish(2, "WishForWealth", out well);
             Assert.True(Has(host, "notification: " + Key + "FoundLuckyCoin (Ada Lane)"));
             GameObject coin = host.Actor.Inventory.GetTopStackItems().Single();
-            Assert.Equal("LuckyCoin", coin.ObjectInstanceName);
+            Assert.Equal("accessoryLuckyCoin", coin.ObjectInstanceName);
             Assert.True(host.Actor.BuffManager.HasElement(11132721365296021518UL));
             host.Actor.Inventory.RemoveByForce(coin);
             Assert.False(host.Actor.BuffManager.HasElement(11132721365296021518UL));
