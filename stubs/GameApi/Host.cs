@@ -50,11 +50,12 @@ namespace StandIn
 
         private static long sClockEnd;
 
-        /// <summary>The game's clock runs on from one host's world to the next, a day later, as
-        /// the game's static state does.</summary>
+        /// <summary>The game's clock runs on from one host's world to the next, as the game's
+        /// static state does: each world begins at the next midnight.</summary>
         public Scheduler()
         {
-            Began = Now = sClockEnd + SimClock.ConvertToTicks(1, TimeUnit.Days);
+            long day = SimClock.ConvertToTicks(1, TimeUnit.Days);
+            Began = Now = (sClockEnd / day + 1) * day;
         }
 
         public long Now

@@ -9,14 +9,10 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class CowPlantTests
+    public class CowPlantTests : HostTest
     {
         private const string Key = "Store/Objects/CowPlant:";
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         [Fact]
         public void FeedingAndPlayingPutOffTheLureForTwoDays()

@@ -7,14 +7,10 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class FootMassageChairTests
+    public class FootMassageChairTests : HostTest
     {
         private const string Key = "Store/Objects/FootMassageChair:";
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         private static GameObject BrokenChair(Host host)
         {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class GamblingSkillTests
+    public class GamblingSkillTests : HostTest
     {
         private const string WinningStreak = "0x9A7F5F1919DF0003", Winning = "0x9A7F5F1919DF0004", Losing = "0x9A7F5F1919DF0005";
         private const string Distracted = "0x9A7F5F1919DF0007", Annoyed = "0x9A7F5F1919DF0008", EgoBoost = "0x9A7F5F1919DF0009";
@@ -17,10 +17,6 @@ namespace StoreObjects.Tests
             return (GamblingSkill.GamblingSkillStore)host.Actor.SkillManager.AddElement((SkillNames)12874146);
         }
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         [Fact]
         public void DistractionGivesDistractedThenAnnoyedAndTheBuffsEndClearsIt()

@@ -8,12 +8,8 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class GumballMachineTests
+    public class GumballMachineTests : HostTest
     {
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(line => line.Contains(text));
-        }
 
         /// <summary>Kicks until a kick breaks the machine, which empties it.</summary>
         private static void KickUntilBroken(Host host, GameObject machine)

@@ -9,14 +9,10 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class PetFeedingStationTests
+    public class PetFeedingStationTests : HostTest
     {
         private const string Key = "Store/Objects/PetFeedingStation:";
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         /// <summary>A station on a community lot, filled and switched on, with a dog in the household.</summary>
         private static GameObject Station(Host host, out Sim dog)

@@ -7,14 +7,10 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class SleepPodFutureTests
+    public class SleepPodFutureTests : HostTest
     {
         private const string Key = "Store/Objects/SleepPodFuture:";
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         [Fact]
         public void SuperSleepRunsToRestAndGivesTheBedBuff()

@@ -8,14 +8,10 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class TicketMachineTests
+    public class TicketMachineTests : HostTest
     {
         private const string Key = "Store/Objects/Turnstile:";
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         [Fact]
         public void BuyingATicketChargesItsPriceAndPutsItIntoTheInventory()

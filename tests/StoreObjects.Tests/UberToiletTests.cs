@@ -7,14 +7,10 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class UberToiletTests
+    public class UberToiletTests : HostTest
     {
         private const string Key = "Store/Objects/UberToilet:";
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         [Fact]
         public void UseToiletFillsTheBladderDirtiesFlushesAndSendsTheSimToWash()

@@ -11,14 +11,10 @@ using Xunit;
 
 namespace StoreObjects.Tests
 {
-    public class WishingWellTests
+    public class WishingWellTests : HostTest
     {
         private const string Key = "Store/Objects/WishingWell:";
 
-        private static bool Has(Host host, string text)
-        {
-            return host.Trace.Any(l => l.Contains(text));
-        }
 
         private static Host Wish(int seed, string wish, out GameObject well)
         {

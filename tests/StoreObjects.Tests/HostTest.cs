@@ -1,0 +1,14 @@
+using System.Linq;
+using StandIn;
+
+namespace StoreObjects.Tests
+{
+    /// <summary>What the tests read of a run: the host's trace.</summary>
+    public abstract class HostTest
+    {
+        protected static bool Has(Host host, string text)
+        {
+            return host.Trace.Any(line => line.Contains(text));
+        }
+    }
+}
