@@ -161,7 +161,14 @@ namespace StandIn
                 {
                     mAlarms.Remove(next);
                 }
-                next.Callback();
+                try
+                {
+                    next.Callback();
+                }
+                catch (Exception e)
+                {
+                    Host.Log("error: " + e);
+                }
                 if (mFibers.Exists(delegate(Fiber f) { return !f.Done && f.Wake <= Now; }))
                 {
                     return false;
