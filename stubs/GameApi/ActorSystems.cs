@@ -187,11 +187,6 @@ namespace Sims3.Gameplay.ActorSystems
 
         public Buff(BuffData info) { mInfo = info; }
 
-        public BuffNames Guid
-        {
-            get { return mInfo.mBuffGuid; }
-        }
-
         public float TimeoutSimMinutes
         {
             get { return mInfo.mTimeoutSimMinutes; }

@@ -72,7 +72,7 @@ namespace Sims3.Gameplay.Interactions
     {
         public static GreyedOutTooltipCallback CreateTooltipCallback(string tooltip)
         {
-            return delegate { return tooltip; };
+            return InteractionInstance.CreateTooltipCallback(tooltip);
         }
 
         protected virtual bool Test(TActor actor, TTarget target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
