@@ -98,20 +98,7 @@ public static class Program
         }
         foreach (string interaction in interactions)
         {
-            string[] parts = interaction.Split('@');
-            Sim sim = host.Lot.GetSims()[parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0];
-            if (parts[0] == "pass")
-            {
-                ((Door)obj).RouteThrough(sim);
-            }
-            else if (parts[0].StartsWith("wait="))
-            {
-                host.Wait(obj, int.Parse(parts[0].Substring(5)));
-            }
-            else
-            {
-                host.Run(obj, parts[0], sim);
-            }
+            host.RunItem(obj, interaction);
         }
         foreach (string line in host.Trace)
         {

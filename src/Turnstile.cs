@@ -1090,13 +1090,13 @@ namespace Sims3.Store.Objects
         }
 
         /// <summary>
-        /// True only if the set holds at least one Ticket condition and every non-Ticket condition
-        /// in it already passes, so buying the missing colours would satisfy the set. For a
-        /// nonexistent set both slots are null, so the result is false.
+        /// True only if the set is an Allow set that holds at least one Ticket condition and every
+        /// non-Ticket condition in it already passes, so buying the missing colours would satisfy
+        /// the set. A nonexistent or Forbid set gives false.
         /// </summary>
         private bool TicketWouldSatisfyLockSet(Sim actor, int lockSet)
         {
-            if (!CouldBuyTicket(actor))
+            if (!CouldBuyTicket(actor) || !LockSetExists(lockSet) || LockSetStyle(lockSet) != LockingSpecification.RequireAllowForbid.Allow)
                 return false;
             bool requireTheseTicketColors = false;
             int lockIndex = lockSet * kLockSetSize;
@@ -1151,8 +1151,7 @@ namespace Sims3.Store.Objects
                         if (lockSetSatisfied[i])
                             return true;
                     }
-                    // This is reached for Forbid sets too, not only Allow sets, so couldBuyTickets
-                    // can be raised by a Forbid set that contains a ticket condition.
+                    // Reached for Forbid sets too; TicketWouldSatisfyLockSet refuses them.
                     if (TicketWouldSatisfyLockSet(actor, i) && CouldBuyTicket(actor))
                         couldBuyTickets = true;
                 }

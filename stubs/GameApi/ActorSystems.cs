@@ -5,6 +5,8 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 using StandIn;
 
 namespace Sims3.Gameplay.ActorSystems
@@ -353,7 +355,7 @@ namespace Sims3.Gameplay.ActorSystems
         public bool PotionBladderDecayOverride;
     }
 
-    /// <summary>A line of sims waiting for an object; each waits until the ones before it are done.</summary>
+    /// <summary>A line of sims waiting for an object; each waits, until its timeout in minutes, for the ones before it to be done.</summary>
     public class SimQueue
     {
         public enum WaitBehavior
@@ -379,9 +381,26 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool WaitForTurn(InteractionInstance interaction, WaitBehavior behavior, ExitReason exitReasons, float timeout)
         {
-            mMembers.RemoveAll(delegate(InteractionInstance i) { return i.InstanceActor.CurrentInteraction != i; });
-            mMembers.Add(interaction);
-            return true;
+            if (!mMembers.Contains(interaction))
+            {
+                mMembers.Add(interaction);
+            }
+            Sim actor = interaction.InstanceActor;
+            DateAndTime start = SimClock.CurrentTime();
+            while (true)
+            {
+                mMembers.RemoveAll(delegate(InteractionInstance i) { return i != interaction && i.InstanceActor.CurrentInteraction != i; });
+                if (mMembers[0] == interaction)
+                {
+                    return true;
+                }
+                if (actor.HasExitReason(exitReasons) || SimClock.ElapsedTime(TimeUnit.Minutes, start) >= timeout)
+                {
+                    mMembers.Remove(interaction);
+                    return false;
+                }
+                Simulator.Sleep((uint)SimClock.ConvertToTicks(1f, TimeUnit.Minutes));
+            }
         }
 
         public int MemberCount()

@@ -73,5 +73,11 @@ namespace Sims3.Gameplay.Autonomy
 
         public InteractionDefinition InteractionDefinition { get; private set; }
         public IGameObject Target { get; private set; }
+
+        /// <summary>Names the interaction by its definition's class, as the files match it.</summary>
+        public override string ToString()
+        {
+            return InteractionDefinition.GetType().FullName;
+        }
     }
 }

@@ -516,6 +516,33 @@ namespace StandIn
             return instance != null && mResults.TryGetValue(instance, out result) && result;
         }
 
+        /// <summary>Runs one item of the host's list: wait=MINUTES lets the clock run on, pass@N
+        /// routes the Nth sim of the lot through the door, and Name@N runs the interaction for the
+        /// Nth sim (the first without @N). A sim that is gone is said so on one line.</summary>
+        public void RunItem(GameObject obj, string item)
+        {
+            string[] parts = item.Split('@');
+            if (parts[0].StartsWith("wait="))
+            {
+                Wait(obj, int.Parse(parts[0].Substring(5)));
+                return;
+            }
+            int index = parts.Length > 1 ? int.Parse(parts[1]) - 1 : 0;
+            IList<Sim> sims = Lot.GetSims();
+            if (index >= sims.Count)
+            {
+                Log("no sim " + (index + 1) + " on the lot for " + item);
+            }
+            else if (parts[0] == "pass")
+            {
+                ((Door)obj).RouteThrough(sims[index]);
+            }
+            else
+            {
+                Run(obj, parts[0], sims[index]);
+            }
+        }
+
         /// <summary>Lets the clock run on for the minutes, the tasks running and the alarms firing,
         /// and traces what changed on the object.</summary>
         public void Wait(GameObject obj, int minutes)

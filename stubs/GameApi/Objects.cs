@@ -1,7 +1,10 @@
 // Part of the game stand-in: the game's own objects that the files look for or make (cars,
-// mirrors, dressers, computers, phones).
+// mirrors, dressers, computers, phones). The mirror's and the dresser's own interactions run plainly.
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Interactions;
+using Sims3.SimIFace;
+using Sims3.SimIFace.CAS;
 using StandIn;
 
 namespace Sims3.Gameplay.Objects.Vehicles
@@ -15,6 +18,24 @@ namespace Sims3.Gameplay.Objects.Decorations
 {
     public class Mirror : GameObject
     {
+        public override void OnStartup()
+        {
+            AddInteraction(CheckSelfOutInMirror.Singleton);
+        }
+
+        public sealed class CheckSelfOutInMirror : Interaction<Sim, Mirror>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, Mirror, CheckSelfOutInMirror>
+            {
+            }
+
+            protected override bool Run()
+            {
+                return Actor.RouteToSlotAndCheckInUse(Target, Slot.RoutingSlot_0);
+            }
+        }
     }
 }
 
@@ -22,6 +43,27 @@ namespace Sims3.Gameplay.Objects.ShelvesStorage
 {
     public class Dresser : GameObject
     {
+        public override void OnStartup()
+        {
+            AddInteraction(ChangeClothes.Singleton);
+        }
+
+        /// <summary>Changes into the outfit of the selected key, or else another outfit.</summary>
+        public sealed class ChangeClothes : Interaction<Sim, Dresser>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, Dresser, ChangeClothes>
+            {
+            }
+
+            protected override bool Run()
+            {
+                object key = SelectedObjects != null && SelectedObjects.Count > 0 ? SelectedObjects[0] : null;
+                Actor.SwitchToOutfitWithoutSpin(key is OutfitCategories ? (OutfitCategories)key : Actor.ChooseRandomOutfitCategoryOtherThanCurrent(OutfitCategories.Everyday));
+                return true;
+            }
+        }
     }
 }
 

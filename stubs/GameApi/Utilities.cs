@@ -72,10 +72,10 @@ namespace Sims3.Gameplay.Utilities
         public static string GetRandomFamilyName(WorldName world) { return RandomUtil.GetRandomObjectFromList(sFamilyNames); }
     }
 
-    /// <summary>What is installed of the game: the base game and the store.</summary>
+    /// <summary>What is installed of the game: the host plays with every pack installed.</summary>
     public static class GameUtils
     {
-        public static bool IsInstalled(ProductVersion version) { return version == ProductVersion.BaseGame || version == ProductVersion.Store; }
+        public static bool IsInstalled(ProductVersion version) { return true; }
 
         public static WorldName GetCurrentWorld() { return WorldName.Home; }
     }

@@ -90,5 +90,18 @@ namespace StoreObjects.Tests
             Assert.True(Has(host, "destroyed: CowPlant"));
             Assert.DoesNotContain(plant, host.Lot.Objects);
         }
+
+        [Fact]
+        public void TheRunGoesOnWhenItsOnlySimHasBeenEaten()
+        {
+            Host host = new Host(1, 1000, 1);
+            GameObject plant = host.Create("CowPlant");
+            host.RunItem(plant, "wait=2900");
+            host.RunItem(plant, "wait=10");
+            host.RunItem(plant, "Milk");
+            Assert.True(Has(host, "died: Drown"));
+            Assert.True(Has(host, "waiting 10 sim-minutes"));
+            Assert.True(Has(host, "no sim 1 on the lot for Milk"));
+        }
     }
 }

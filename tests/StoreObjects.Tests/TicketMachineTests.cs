@@ -80,5 +80,18 @@ namespace StoreObjects.Tests
             Assert.True(host.Run(turnstile, "RemoveAll"));
             Assert.True(turnstile.RouteThrough(host.Actor));
         }
+
+        [Fact]
+        public void AForbidTicketLockSellsTheVisitorNoTicket()
+        {
+            Host host = new Host(2, 1000, 0);
+            Sim visitor = host.AddVisitor();
+            Door turnstile = (Door)host.Create("Turnstile");
+            host.Create("TicketMachine");
+            Assert.True(host.Run(turnstile, "LockTurnstileDoor:Forbid:BlueTicket"));
+            Assert.True(turnstile.RouteThrough(visitor));
+            Assert.Equal(1000, visitor.Household.FamilyFunds);
+            Assert.Empty(visitor.Inventory.GetTopStackItems());
+        }
     }
 }

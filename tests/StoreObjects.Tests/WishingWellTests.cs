@@ -101,7 +101,7 @@ namespace StoreObjects.Tests
         public void AChildWishBringsABabyThatTheSimHolds()
         {
             GameObject well;
-            Host host = Wish(2, "WishForChild", out well);
+            Host host = Wish(4, "WishForChild", out well);
             SimDescription baby = host.Household.SimDescriptions.Single(d => d.Age == Sims3.SimIFace.CAS.CASAgeGenderFlags.Baby);
             Assert.Equal("Pip Lane", baby.FullName);
             Assert.True(baby.WasAdopted);
@@ -162,6 +162,26 @@ namespace StoreObjects.Tests
             host.Place("hotSpringClassic");
             Assert.True(host.Run(well, "ExploreUndergroundCaves"));
             Assert.True(Has(host, "event: 1898066761 (Ada Lane, hotSpringClassic)"));
+        }
+
+        [Fact]
+        public void ASecondWisherWaitsInLineAndBothWishesComeTrue()
+        {
+            Host host = new Host(2, 1000, 0);
+            GameObject well = host.Create("WishingWell");
+            host.Queue(well, "WishForHappiness", host.Household.Sims[1]);
+            Assert.True(host.Run(well, "WishForLove"));
+            Assert.True(Has(host, "ended: " + Key + "Happiness (succeeded)"));
+            Assert.Equal(998, host.Household.FamilyFunds);
+        }
+
+        [Fact]
+        public void AChildWishCanBringAPetWithEveryPackInstalled()
+        {
+            GameObject well;
+            Host host = Wish(2, "WishForChild", out well);
+            Assert.Single(host.Household.PetSimDescriptions);
+            Assert.True(Has(host, Key + "MakePetTitle"));
         }
     }
 }
