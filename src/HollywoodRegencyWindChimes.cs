@@ -29,7 +29,7 @@ namespace Sims3.Store.Objects
     public override void OnStartup()
     {
       base.OnStartup();
-      this.AddInteraction((InteractionObjectPair) ViewObjects.Singleton);
+      this.AddInteraction(ViewObjects.Singleton);
       // Startup only enters the "Enter" state; the indoor or outdoor spin is chosen later by
       // PlayInOutAnimation.
       this.StartAnimation(false);

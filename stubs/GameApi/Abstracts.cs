@@ -150,6 +150,11 @@ namespace Sims3.Gameplay.Abstracts
 
         public Lot LotCurrent { get; set; }
 
+        /// <summary>Whether the object stands outdoors; the host's objects stand indoors.</summary>
+        public bool IsOutside;
+
+        public virtual float GetEnvironmentScore(Sim sim) { return 0f; }
+
         public virtual int Cost
         {
             get { return 0; }

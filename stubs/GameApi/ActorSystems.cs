@@ -48,6 +48,7 @@ namespace Sims3.Gameplay.ActorSystems
         Pampered = 0x3F,
         GotWet = 0x40,
         ShopShamePurchase = 0x41,
+        CantStand = 0x42,
     }
 
     public enum Origin : ulong
@@ -73,6 +74,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromNPCInteraction = 0x111,
         FromSocialization = 0x112,
         FromStoreObject = 0x113,
+        FromCantStandInteraction = 0x114,
     }
 
     public enum TraitNames : ulong
@@ -129,6 +131,10 @@ namespace Sims3.Gameplay.ActorSystems
         Neurotic = 0x40,
         UnluckyTrait = 0x41,
         Haggler = 0x42,
+        LakewoodSimProductSnob = 0x43,
+        HotHeaded = 0x44,
+        FastLearner = 0x45,
+        Musical = 0x46,
     }
 
     public enum MoodAxis

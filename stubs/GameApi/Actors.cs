@@ -262,6 +262,8 @@ namespace Sims3.Gameplay.Actors
 
         public bool HasTrait(TraitNames trait) { return TraitManager.HasElement(trait); }
 
+        public bool IsInAutonomousInteraction() { return CurrentInteraction != null && CurrentInteraction.Autonomous; }
+
         public void AddExitReason(ExitReason reason) { ExitReason |= reason; }
 
         public bool HasExitReason(ExitReason reason) { return (ExitReason & reason) != ExitReason.None; }

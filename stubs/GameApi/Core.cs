@@ -144,6 +144,10 @@ namespace Sims3.Gameplay.Core
         public static Household Find(ulong id) { return sAll.Find(delegate(Household h) { return h.HouseholdId == id; }); }
 
         public const int kMaxMembers = 8;
+
+        /// <summary>The money that the household's bill reducers of that index have saved; the
+        /// host's world sends no bills, so none is saved.</summary>
+        public int TotalMoneySaved(int index) { return 0; }
         public static Household ActiveHousehold;
         public static readonly Household NpcHousehold = new Household { Name = "NPC" };
         public string Name;

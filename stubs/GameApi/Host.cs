@@ -12,10 +12,12 @@ using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
+using Sims3.UI;
 
 namespace StandIn
 {
@@ -368,7 +370,37 @@ namespace StandIn
             obj.OnCreation();
             obj.OnStartup();
             Log("created: " + className);
+            IReduceBills reducer = obj as IReduceBills;
+            if (reducer != null)
+            {
+                StyledNotification.Show(new StyledNotification.Format(reducer.TnsTextWhenPlaced(), StyledNotification.NotificationStyle.kGameMessagePositive));
+                Log("bills of " + Household.Name + ": -" + BillReduction() * 100f + " %");
+            }
             return obj;
+        }
+
+        /// <summary>The share that the lot's bill reducers take off the bills: each index counts
+        /// at most its maximum number of contributions.</summary>
+        public float BillReduction()
+        {
+            float reduction = 0f;
+            Dictionary<int, int> contributions = new Dictionary<int, int>();
+            foreach (GameObject obj in Lot.Objects)
+            {
+                IReduceBills reducer = obj as IReduceBills;
+                if (reducer == null)
+                {
+                    continue;
+                }
+                int count;
+                contributions.TryGetValue(reducer.ReductionArrayIndex(), out count);
+                if (count < reducer.MaxNumberContributions())
+                {
+                    contributions[reducer.ReductionArrayIndex()] = count + 1;
+                    reduction += reducer.PercentageReduction();
+                }
+            }
+            return reduction;
         }
 
         /// <summary>Puts another object on the lot: one of the classes by that name, else a plain

@@ -83,4 +83,34 @@ namespace Sims3.Gameplay.Interfaces
     {
         string GetTraitShortcutName(Sim actor, IGameObject target, InteractionObjectPair iop);
     }
+
+    /// <summary>An object that takes a share off its household's bills.</summary>
+    public interface IReduceBills
+    {
+        float PercentageReduction();
+        string TnsTextWhenPlaced();
+        int MaxNumberContributions();
+        int ReductionArrayIndex();
+    }
+
+    public interface IBuildBuyListener
+    {
+        void OnEnterBuildBuyMode();
+        void OnExitBuildBuyMode();
+    }
+
+    /// <summary>A carried object whose carry animations come with a product version.</summary>
+    public interface ICarryableHasProductVersion
+    {
+        ProductVersion CarryProductVersion { get; }
+    }
+
+    public interface IBaseCarryable
+    {
+    }
+
+    public interface IHasRouteRadius
+    {
+        float CarryRouteToObjectRadius { get; }
+    }
 }

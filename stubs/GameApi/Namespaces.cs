@@ -16,3 +16,4 @@ namespace Sims3.Gameplay.ObjectComponents.ComfortComponent { internal static cla
 namespace Sims3.Gameplay.Autonomy.InteractionObjectPairHandling { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Roles { internal static class NamespaceMarker { } }
 namespace Sims3.UI.Controller { internal static class NamespaceMarker { } }
+namespace Sims3.Metadata { internal static class NamespaceMarker { } }

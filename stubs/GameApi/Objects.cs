@@ -1,15 +1,56 @@
-// Part of the game stand-in: the game's own objects that the files look for or make (cars,
-// mirrors, dressers, computers, phones). The mirror's and the dresser's own interactions run plainly.
+// Part of the game stand-in: the game's own objects that the files look for, make or derive from
+// (cars, mirrors, dressers, computers, phones, fountains, chew toys, soils, cakes and their
+// cooking). Their own interactions run plainly; what the game reads of an object is traced.
+using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.InteractionsShared;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Objects.CookingObjects;
+using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using StandIn;
 
 namespace Sims3.Gameplay.Objects.Vehicles
 {
-    public class CarOwnable : GameObject
+    public class Vehicle : GameObject
+    {
+        public class CarTunables
+        {
+        }
+
+        public virtual CarTunables CarTuning
+        {
+            get { return null; }
+        }
+
+        protected virtual string CarAudioSuffix
+        {
+            get { return null; }
+        }
+
+        protected virtual string GetInChirpSoundName
+        {
+            get { return null; }
+        }
+
+        protected virtual string GetOutChirpSoundName
+        {
+            get { return null; }
+        }
+
+        protected virtual bool ShouldAddNewCarSmell
+        {
+            get { return false; }
+        }
+
+        public virtual Slot[] GetPassengerSlots() { return new Slot[0]; }
+    }
+
+    public class CarOwnable : Vehicle
     {
     }
 }
@@ -177,5 +218,186 @@ namespace Sims3.Gameplay.RealEstate
     public static class RealEstateManager
     {
         public static List<PropertyData> AllPropertiesFromAllHouseholds() { return new List<PropertyData>(); }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.Environment
+{
+    public class LookAtTuning
+    {
+    }
+
+    /// <summary>The game's fountain: it runs its effect and sound, and sims view it from its
+    /// viewing distance.</summary>
+    public class Fountain : GameObject, IViewable
+    {
+        public virtual LookAtTuning LookAtTuning
+        {
+            get { return null; }
+        }
+
+        protected virtual string VfxName
+        {
+            get { return null; }
+        }
+
+        protected virtual string SoundName
+        {
+            get { return null; }
+        }
+
+        protected virtual float MinViewingDistance
+        {
+            get { return 0f; }
+        }
+
+        protected virtual float MaxViewingDistance
+        {
+            get { return 0f; }
+        }
+
+        public override void OnStartup()
+        {
+            AddInteraction(ViewObjects.Singleton);
+            Host.Log(this + " runs effect " + VfxName + " and sound " + SoundName);
+        }
+
+        public string GetViewInteractionName(Sim actor) { return ViewObjects.DefaultInteractionName; }
+
+        public float MinDistanceFromObjectToView
+        {
+            get { return MinViewingDistance; }
+        }
+
+        public float MaxDistanceFromObjectToView
+        {
+            get { return MaxViewingDistance; }
+        }
+
+        public bool IsViewable(Sim viewingSim) { return true; }
+
+        public void OnView(Sim viewingSim) { }
+
+        public GameObject GetViewRouteTarget() { return this; }
+
+        public bool ArtisticObjectSpecificEffects(Sim actor, ref string jazzState) { return false; }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.Pets
+{
+    /// <summary>The game's chew toy: a pet picks it up and chews it.</summary>
+    public class ChewToy : GameObject, ICarryable
+    {
+        public override void OnStartup()
+        {
+            AddInteraction(ChewOn.Singleton);
+        }
+
+        public sealed class ChewOn : Interaction<Sim, ChewToy>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, ChewToy, ChewOn>
+            {
+                protected override bool Test(Sim actor, ChewToy target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                {
+                    return !actor.SimDescription.IsHuman;
+                }
+            }
+
+            protected override bool Run()
+            {
+                ICarryableHasProductVersion carried = Target as ICarryableHasProductVersion;
+                Host.Log(Actor.FullName + " carries " + Target + " (" + (carried != null ? carried.CarryProductVersion : ProductVersion.BaseGame) + ")");
+                return Actor.RouteToObjectRadius(Target, 0.5f);
+            }
+        }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.Gardening
+{
+    /// <summary>The game's soil that plants its crop by itself when it is placed.</summary>
+    public class SoilAutoPlant : GameObject
+    {
+        public virtual string GetPlantableNameKey() { return null; }
+
+        public override void OnStartup()
+        {
+            Host.Log(this + " plants " + GetPlantableNameKey());
+        }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.CookingObjects
+{
+    public class Recipe
+    {
+        public enum MealDestination
+        {
+        }
+
+        public enum MealQuantity
+        {
+        }
+
+        public enum MealRepetition
+        {
+        }
+
+        public static readonly Dictionary<string, Recipe> NameToRecipeHash = new Dictionary<string, Recipe>();
+        public string Key;
+
+        /// <summary>Registers each row of the data's Recipe table under its Key.</summary>
+        public static void LoadRecipeData(XmlDbData data, bool isStore)
+        {
+            foreach (XmlDbRow row in data.Tables["Recipe"].Rows)
+            {
+                Recipe recipe = new Recipe { Key = row.GetString("Key") };
+                NameToRecipeHash[recipe.Key] = recipe;
+            }
+        }
+    }
+
+    /// <summary>What is cooked, of which recipe and quantity, into which container.</summary>
+    public class CookingProcess
+    {
+        public Recipe Recipe;
+        public Recipe.MealQuantity Quantity;
+        public IGameObject Container;
+        public Quality Quality;
+        public int FoodPoints;
+
+        public CookingProcess() { }
+
+        public CookingProcess(Recipe recipe, object a, object b, object c, Recipe.MealDestination destination, Recipe.MealQuantity quantity, Recipe.MealRepetition repetition, object d, object e, IGameObject container, object f)
+        {
+            Recipe = recipe;
+            Quantity = quantity;
+            Container = container;
+        }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.FoodObjects
+{
+    /// <summary>The game's wedding cake: a serving container that spoils after a while.</summary>
+    public class WeddingCake : GameObject
+    {
+        public static int NumFoodPointsForCake = 8;
+        public static float kHoursUntilSpoiled = 24f;
+        public bool BeingUsedAsServingContainer;
+        public CookingProcess CookingProcess;
+        public bool Spoiled;
+
+        public void AddSpoilageAlarm()
+        {
+            AddAlarm(kHoursUntilSpoiled, TimeUnit.Hours, delegate
+            {
+                Spoiled = true;
+                Host.Log(this + " spoiled");
+            }, "Spoilage", AlarmType.DeleteOnReset);
+        }
     }
 }

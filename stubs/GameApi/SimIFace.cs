@@ -2,6 +2,7 @@
 // Plain replacements: nothing is drawn or heard, and time and tasks run on StandIn.Host.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using StandIn;
 
 namespace Sims3.SimIFace
@@ -426,6 +427,11 @@ namespace Sims3.SimIFace
             RequestState(actorName, state);
         }
 
+        public void RequestState(bool wait, string actorName, string state)
+        {
+            RequestState(actorName, state);
+        }
+
         public void RequestState(string actorName, string state)
         {
             CurrentState = state;
@@ -506,6 +512,62 @@ namespace Sims3.SimIFace
             task.ObjectId = new ObjectGuid(sNextTask++);
             Host.Scheduler.Start(task.Simulate, null);
             return task.ObjectId;
+        }
+    }
+}
+
+namespace Sims3.SimIFace
+{
+    using System.Reflection;
+    using System.Xml;
+
+    /// <summary>A data file of the plug-in, read from its resources: each child of the root is a
+    /// row of the table named by its element name, and each child of a row a column.</summary>
+    public class XmlDbData
+    {
+        public readonly Dictionary<string, XmlDbTable> Tables = new Dictionary<string, XmlDbTable>();
+
+        public static XmlDbData ReadData(string name)
+        {
+            System.IO.Stream stream = Assembly.Load("StoreObjects").GetManifestResourceStream(name);
+            if (stream == null)
+            {
+                return null;
+            }
+            XmlDocument document = new XmlDocument();
+            document.Load(stream);
+            XmlDbData data = new XmlDbData();
+            foreach (XmlElement element in document.DocumentElement.ChildNodes.OfType<XmlElement>())
+            {
+                XmlDbTable table;
+                if (!data.Tables.TryGetValue(element.Name, out table))
+                {
+                    data.Tables[element.Name] = table = new XmlDbTable();
+                }
+                XmlDbRow row = new XmlDbRow();
+                foreach (XmlElement column in element.ChildNodes.OfType<XmlElement>())
+                {
+                    row.Columns[column.Name] = column.InnerText;
+                }
+                table.Rows.Add(row);
+            }
+            return data;
+        }
+    }
+
+    public class XmlDbTable
+    {
+        public readonly List<XmlDbRow> Rows = new List<XmlDbRow>();
+    }
+
+    public class XmlDbRow
+    {
+        public readonly Dictionary<string, string> Columns = new Dictionary<string, string>();
+
+        public string GetString(string column)
+        {
+            string value;
+            return Columns.TryGetValue(column, out value) ? value : string.Empty;
         }
     }
 }

@@ -1,0 +1,70 @@
+// Part of the game stand-in: Sims3.Gameplay.InteractionsShared (viewing an object). The game's
+// ViewObjects runs plainly: it calls the hooks of the IViewable that it views.
+using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
+using StandIn;
+
+namespace Sims3.Gameplay.InteractionsShared
+{
+    public interface IViewableBase : IGameObject
+    {
+        bool ArtisticObjectSpecificEffects(Sim actor, ref string jazzState);
+    }
+
+    public interface IViewable : IViewableBase
+    {
+        string GetViewInteractionName(Sim actor);
+        float MinDistanceFromObjectToView { get; }
+        float MaxDistanceFromObjectToView { get; }
+        bool IsViewable(Sim viewingSim);
+        void OnView(Sim viewingSim);
+        GameObject GetViewRouteTarget();
+    }
+
+    /// <summary>A sim views an object from its viewing distance; the object's own effects on the
+    /// viewer come from its hooks.</summary>
+    public sealed class ViewObjects : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        public static string DefaultInteractionName
+        {
+            get { return Localization.LocalizeString("Gameplay/Objects/ViewObjects:View"); }
+        }
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, ViewObjects>
+        {
+            protected override bool Test(Sim actor, GameObject target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+            {
+                IViewable viewable = target as IViewable;
+                return viewable != null && viewable.IsViewable(actor);
+            }
+
+            protected override string GetInteractionName(Sim actor, GameObject target, Sims3.Gameplay.Autonomy.InteractionObjectPair iop)
+            {
+                return ((IViewable)target).GetViewInteractionName(actor);
+            }
+        }
+
+        protected override bool Run()
+        {
+            IViewable viewable = (IViewable)Target;
+            if (!Actor.RouteToObjectRadius(viewable.GetViewRouteTarget(), viewable.MaxDistanceFromObjectToView))
+            {
+                return false;
+            }
+            Host.Log(Actor.FullName + " views " + Target + " from " + viewable.MinDistanceFromObjectToView + " to " + viewable.MaxDistanceFromObjectToView + " m");
+            string jazzState = null;
+            if (viewable.ArtisticObjectSpecificEffects(Actor, ref jazzState))
+            {
+                Host.Log(Actor.FullName + " reacts: " + jazzState);
+            }
+            viewable.OnView(Actor);
+            return true;
+        }
+    }
+}
