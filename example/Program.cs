@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -29,6 +29,7 @@ public static class Program
         List<string> seconds = new List<string>();
         int cap = 60;
         string venue = null;
+        bool debug = false;
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -44,11 +45,13 @@ public static class Program
                 case "--second": seconds.Add(args[++i]); break;
                 case "--cap": cap = int.Parse(args[++i]); break;
                 case "--venue": venue = args[++i]; break;
+                case "--debug": debug = true; break;
                 default: interactions.Add(args[i]); break;
             }
         }
         Host host = new Host(sims, funds, seed);
         host.CapMinutes = cap;
+        host.Debug = debug;
         if (venue != null)
         {
             host.Lot.VenueType = (MetaAutonomyVenueType)Enum.Parse(typeof(MetaAutonomyVenueType), venue, true);

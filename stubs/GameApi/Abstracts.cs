@@ -242,6 +242,16 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual void OnStartup() { }
 
+        /// <summary>The interactions that the object offers a player with testing cheats on.</summary>
+        protected virtual void AddDebugInteractions(List<InteractionDefinition> debugInteractions) { }
+
+        internal List<InteractionObjectPair> DebugInteractions()
+        {
+            List<InteractionDefinition> definitions = new List<InteractionDefinition>();
+            AddDebugInteractions(definitions);
+            return definitions.ConvertAll(delegate(InteractionDefinition d) { return new InteractionObjectPair(d, this); });
+        }
+
         public virtual void Dispose() { }
 
         protected virtual void DoReset(ResetInformation resetInformation) { }

@@ -297,6 +297,15 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool AddElement(ulong buffGuid, Origin origin) { return AddElement((BuffNames)buffGuid, origin); }
 
+        /// <summary>Adds the buff with the mood value that it gives.</summary>
+        public bool AddElement(BuffNames buff, int moodValue, Origin origin)
+        {
+            AddElement(buff, origin);
+            GetElement(buff).mEffectValue = moodValue;
+            Host.Log("mood value of " + Host.Name(buff) + " on " + mOwner.FullName + ": " + moodValue);
+            return true;
+        }
+
         public bool AddElement(BuffNames buff, MoodAxis axis, Origin origin) { return AddElement(buff, origin); }
 
         public void AddElementPaused(BuffNames buff, Origin origin)

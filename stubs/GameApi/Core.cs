@@ -5,6 +5,7 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Interfaces;
 using Sims3.SimIFace.CAS;
 using StandIn;
 
@@ -53,6 +54,8 @@ namespace Sims3.Gameplay.Core
         public static int GetInt(int min, int max) { return Host.Random.Next(min, max + 1); }
 
         /// <summary>An index drawn with the given weights.</summary>
+        public static T GetWeightedRandomObjectFromList<T>(float[] weights, T[] values) { return values[GetWeightedIndex(weights)]; }
+
         public static int GetWeightedIndex(float[] weights)
         {
             float total = 0f;
@@ -217,6 +220,29 @@ namespace Sims3.Gameplay.Core
         {
             mFamilyFunds += delta;
             Host.Log("funds" + (this == ActiveHousehold ? "" : " of " + Name) + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + mFamilyFunds + ")");
+        }
+    }
+
+    /// <summary>The world's ground; sims go places on it with others.</summary>
+    public class Terrain : GameObject
+    {
+        public class GoHereWith
+        {
+            /// <summary>The sims that may go along with the actor: the other humans of its
+            /// household on its lot.</summary>
+            public static List<Sim> GetValidFollowers(IActor leader, CASAGSAvailabilityFlags flags, bool includePets)
+            {
+                Sim actor = (Sim)leader;
+                List<Sim> followers = new List<Sim>();
+                foreach (Sim sim in actor.LotCurrent.GetSims())
+                {
+                    if (sim != actor && sim.Household == actor.Household && sim.SimDescription.IsHuman)
+                    {
+                        followers.Add(sim);
+                    }
+                }
+                return followers;
+            }
         }
     }
 }

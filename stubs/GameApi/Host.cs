@@ -253,6 +253,8 @@ namespace StandIn
         public readonly Lot Lot = new Lot();
         public readonly Household Household = new Household();
         public int CapMinutes = 60;
+        /// <summary>Whether the player has testing cheats on: the objects offer their debug lists.</summary>
+        public bool Debug;
         public int BoundMinutes = 1440;
 
         public Host() : this(2, 1000, 0) { }
@@ -481,6 +483,11 @@ namespace StandIn
         private List<InteractionObjectPair> Entries(GameObject obj, List<InteractionObjectPair> interactions)
         {
             List<InteractionObjectPair> entries = new List<InteractionObjectPair>();
+            if (Debug && interactions == obj.Interactions)
+            {
+                interactions = new List<InteractionObjectPair>(interactions);
+                interactions.AddRange(obj.DebugInteractions());
+            }
             foreach (InteractionObjectPair iop in interactions)
             {
                 iop.InteractionDefinition.AddInteractions(iop, Actor, entries);
@@ -633,6 +640,14 @@ namespace StandIn
                 return null;
             }
             InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, sim, false);
+            List<ObjectPicker.TabInfo> tabs;
+            List<ObjectPicker.HeaderInfo> headers;
+            int rows;
+            iop.InteractionDefinition.PopulatePieMenuPicker(ref parameters, out tabs, out headers, out rows);
+            if (tabs != null && tabs.Exists(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }))
+            {
+                parameters.SelectedObjects = new List<object> { tabs.Find(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }).RowInfo[0].Item };
+            }
             InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
             mParameters[instance] = parameters;
             sim.InteractionQueue.Add(instance);

@@ -43,6 +43,9 @@ namespace Sims3.Gameplay.Interactions
         public IGameObject Target;
         public bool Autonomous;
 
+        /// <summary>The rows that the player picked in the interaction's picker, if any.</summary>
+        public List<object> SelectedObjects;
+
         public override string ToString() { return Convert.ToString(Actor); }
 
         public InteractionInstanceParameters(InteractionObjectPair iop, IActor actor, bool autonomous)
@@ -117,6 +120,15 @@ namespace Sims3.Gameplay.Interactions
             }
             listObjs = new List<ObjectPicker.TabInfo>(new ObjectPicker.TabInfo[] { tab });
             headers = new List<ObjectPicker.HeaderInfo>();
+        }
+
+        protected void PopulateSimPicker(ref InteractionInstanceParameters parameters, out List<ObjectPicker.TabInfo> listObjs, out List<ObjectPicker.HeaderInfo> headers, List<Sim> sims, bool includeActor)
+        {
+            PopulateSimPicker(ref parameters, out listObjs, out headers, new List<SimDescription>(), includeActor);
+            foreach (Sim sim in sims)
+            {
+                listObjs[0].RowInfo.Add(new ObjectPicker.RowInfo(sim));
+            }
         }
 
         /// <summary>The menu entries that this definition offers; by default itself.</summary>
@@ -239,6 +251,7 @@ namespace Sims3.Gameplay.Interactions
         public virtual void Init(ref InteractionInstanceParameters parameters)
         {
             mParameters = parameters;
+            SelectedObjects = parameters.SelectedObjects;
             ConfigureInteraction();
         }
 

@@ -17,3 +17,4 @@ namespace Sims3.Gameplay.Autonomy.InteractionObjectPairHandling { internal stati
 namespace Sims3.Gameplay.Roles { internal static class NamespaceMarker { } }
 namespace Sims3.UI.Controller { internal static class NamespaceMarker { } }
 namespace Sims3.Metadata { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.HobbiesSkills { internal static class NamespaceMarker { } }

@@ -228,12 +228,23 @@ namespace Sims3.SimIFace
         public uint TypeId;
         public uint GroupId;
 
+        /// <summary>The name that the key was made of, for the trace.</summary>
+        public string Name;
+
         public ResourceKey(ulong instanceId, uint typeId, uint groupId)
         {
             InstanceId = instanceId;
             TypeId = typeId;
             GroupId = groupId;
+            Name = null;
         }
+
+        public static ResourceKey CreatePNGKey(string name, uint groupId)
+        {
+            return new ResourceKey(ResourceUtils.HashString64(name), 0x2F7D0004, groupId) { Name = name };
+        }
+
+        public override string ToString() { return Name ?? InstanceId.ToString("X16"); }
     }
 
     public enum ResourceKeyContentCategory
