@@ -94,7 +94,7 @@ namespace Sims3.Gameplay.Abstracts
         public static void AutoLightsOn(Sim sim) { }
     }
 
-    public class GameObject : IGameObject
+    public class GameObject : ScriptObject, IGameObject
     {
         public class ResetInformation
         {
@@ -120,14 +120,11 @@ namespace Sims3.Gameplay.Abstracts
             get { return GetComponent<CleanableComponent>(); }
         }
 
-        private static ulong sNextId = 1;
         private static readonly Dictionary<ObjectGuid, GameObject> sObjects = new Dictionary<ObjectGuid, GameObject>();
-        private readonly ObjectGuid mObjectId;
 
         public GameObject()
         {
-            mObjectId = new ObjectGuid(sNextId++);
-            sObjects[mObjectId] = this;
+            sObjects[ObjectId] = this;
         }
 
         /// <summary>The object of an id, if it is in the game.</summary>
@@ -142,11 +139,6 @@ namespace Sims3.Gameplay.Abstracts
         public readonly List<Sim> ActorsUsingMe = new List<Sim>();
         public string GeometryState;
         private string mInstanceName;
-
-        public ObjectGuid ObjectId
-        {
-            get { return mObjectId; }
-        }
 
         public Lot LotCurrent { get; set; }
 

@@ -135,6 +135,8 @@ namespace Sims3.Gameplay.ActorSystems
         HotHeaded = 0x44,
         FastLearner = 0x45,
         Musical = 0x46,
+        Lazy = 0x47,
+        Outgoing = 0x48,
     }
 
     public enum MoodAxis
@@ -242,8 +244,14 @@ namespace Sims3.Gameplay.ActorSystems
         public virtual BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
     }
 
+    /// <summary>A sim's elements (buffs, ...) by their ids.</summary>
+    public abstract class GenericManager<TGuid, TInstance, TStorage>
+    {
+        public abstract bool HasElement(ulong guid);
+    }
+
     /// <summary>A sim's buffs; a paused buff stays until it is unpaused.</summary>
-    public class BuffManager
+    public class BuffManager : GenericManager<BuffNames, BuffInstance, BuffInstance>
     {
         private static readonly Dictionary<BuffNames, Type> sBuffTypes = new Dictionary<BuffNames, Type>();
         /// <summary>The buffs that the game knows, by id.</summary>
@@ -324,7 +332,7 @@ namespace Sims3.Gameplay.ActorSystems
             return mBuffs.TryGetValue(buff, out instance) ? instance : null;
         }
 
-        public bool HasElement(ulong buffGuid) { return HasElement((BuffNames)buffGuid); }
+        public override bool HasElement(ulong buffGuid) { return HasElement((BuffNames)buffGuid); }
 
         public bool RemoveElement(ulong buffGuid) { return RemoveElement((BuffNames)buffGuid); }
 
@@ -468,10 +476,13 @@ namespace Sims3.Gameplay.ActorSystems
     {
         public static readonly AgingManager Singleton = new AgingManager();
 
-        /// <summary>Sets how far the sim is into its age; the host's sims do not age on their own.</summary>
+        /// <summary>One aging year for each sim day.</summary>
+        public float SimDaysToAgingYears(float days) { return days; }
+
+        /// <summary>Sets how far the sim is into its age stage.</summary>
         public void DEBUG_SetSimAge(SimDescription sim, float ageProgress)
         {
-            sim.AgeProgress = ageProgress;
+            sim.AgingYearsSinceLastAgeTransition = ageProgress;
             Host.Log("age progress of " + sim.FullName + " set to " + ageProgress);
         }
     }
@@ -515,9 +526,35 @@ namespace Sims3.Gameplay.ActorSystems
         public string GetSleepFXName() { return "zzz"; }
     }
 
+    /// <summary>The idles that sims play.</summary>
+    public class IdleManager
+    {
+        public static string ChooseTraitIdle(TraitNames trait, Sims3.SimIFace.CAS.CASAgeGenderFlags age, Sims3.SimIFace.CAS.CASAgeGenderFlags species, out bool closeLoop, out ProductVersion notAllowedInProductVersion)
+        {
+            closeLoop = false;
+            notAllowedInProductVersion = ProductVersion.Undefined;
+            return "idle_" + trait;
+        }
+    }
+
+    public class Trait
+    {
+        public TraitNames Guid;
+    }
+
     public class TraitManager
     {
+        /// <summary>The traits that a sim may hold at most.</summary>
+        public const int kMaxTraits = 5;
         private readonly HashSet<TraitNames> mTraits = new HashSet<TraitNames>();
+
+        public static Trait GetTraitFromDictionary(TraitNames trait) { return new Trait { Guid = trait }; }
+
+        public bool TraitsMaxed() { return mTraits.Count >= kMaxTraits; }
+
+        public Trait GetRandomElement() { return GetTraitFromDictionary(Sims3.Gameplay.Core.RandomUtil.GetRandomObjectFromList(new List<TraitNames>(mTraits))); }
+
+        public bool RemoveElement(TraitNames trait) { return mTraits.Remove(trait); }
 
         public bool HasElement(TraitNames trait) { return mTraits.Contains(trait); }
 

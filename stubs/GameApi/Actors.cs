@@ -303,6 +303,8 @@ namespace Sims3.Gameplay.Actors
 
         public bool RouteToObjectRadius(IGameObject target, float radius) { return true; }
 
+        public bool RouteToSlot(IGameObject target, Slot slot) { return true; }
+
         public bool RouteToObjectRadiusAndCheckInUse(IGameObject target, float radius) { return RouteToSlotAndCheckInUse(target, Slot.None); }
 
         public bool IsHuman
@@ -311,6 +313,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void PlaySoloAnimation(string animation, bool yield) { }
+
+        public void PlaySoloAnimation(string animation) { }
 
         /// <summary>The length of a nap, in sim-minutes.</summary>
         public static float NapLengthInMinutes = 60f;

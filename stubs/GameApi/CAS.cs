@@ -7,6 +7,7 @@ using StandIn;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Skills;
+using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace.CAS;
 
 namespace Sims3.Gameplay.CAS
@@ -28,7 +29,37 @@ namespace Sims3.Gameplay.CAS
         public bool IsRobot;
         public bool IsBonehilda;
         public bool IsGhost;
-        public float AgeProgress;
+        private float mAgingYearsAtStamp;
+        private long mAgingStamp = SimClock.CurrentTicks;
+
+        /// <summary>The aging years spent in the current age stage: they grow with the clock, and
+        /// the sim moves to no next stage on its own.</summary>
+        public float AgingYearsSinceLastAgeTransition
+        {
+            get { return mAgingYearsAtStamp + AgingManager.Singleton.SimDaysToAgingYears(SimClock.ConvertFromTicks(SimClock.CurrentTicks - mAgingStamp, TimeUnit.Days)); }
+            set
+            {
+                mAgingYearsAtStamp = value;
+                mAgingStamp = SimClock.CurrentTicks;
+            }
+        }
+
+        public float YearsSinceLastAgeTransition
+        {
+            get { return AgingYearsSinceLastAgeTransition; }
+        }
+
+        public void AddTrait(Trait trait)
+        {
+            TraitManager.AddElement(trait.Guid);
+            Host.Log("trait added: " + trait.Guid + " on " + FullName);
+        }
+
+        public void RemoveTrait(Trait trait)
+        {
+            TraitManager.RemoveElement(trait.Guid);
+            Host.Log("trait removed: " + trait.Guid + " on " + FullName);
+        }
         public bool IsPregnant;
         public bool Dead;
         public CASAgeGenderFlags Age = CASAgeGenderFlags.Adult;

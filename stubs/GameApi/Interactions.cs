@@ -552,7 +552,14 @@ namespace Sims3.Gameplay.Interactions
         }
     }
 
-    public abstract class Interaction<TActor, TTarget> : InteractionInstance
+    public abstract class Interaction<TActor, TTarget> : InteractionInstance<TActor, TTarget>
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+    {
+    }
+
+    /// <summary>An interaction of an actor on a target, typed.</summary>
+    public abstract class InteractionInstance<TActor, TTarget> : InteractionInstance
         where TActor : class, IActor
         where TTarget : class, IGameObject
     {

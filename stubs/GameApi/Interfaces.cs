@@ -43,14 +43,6 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
-    public interface IScriptLogic
-    {
-    }
-
-    public interface IHasScriptProxy
-    {
-    }
-
     public interface IObjectUI
     {
     }

@@ -18,3 +18,4 @@ namespace Sims3.Gameplay.Roles { internal static class NamespaceMarker { } }
 namespace Sims3.UI.Controller { internal static class NamespaceMarker { } }
 namespace Sims3.Metadata { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.HobbiesSkills { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.RabbitHoles { internal static class NamespaceMarker { } }

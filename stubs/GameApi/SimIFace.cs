@@ -7,6 +7,26 @@ using StandIn;
 
 namespace Sims3.SimIFace
 {
+    public interface IScriptLogic
+    {
+    }
+
+    /// <summary>An object of the engine, with its id.</summary>
+    public class ScriptObject
+    {
+        private static ulong sNextId = 1;
+        private readonly ObjectGuid mObjectId = new ObjectGuid(sNextId++);
+
+        public ObjectGuid ObjectId
+        {
+            get { return mObjectId; }
+        }
+    }
+
+    public interface IHasScriptProxy
+    {
+    }
+
     [AttributeUsage(AttributeTargets.All, AllowMultiple = true)]
     public sealed class PersistableAttribute : Attribute
     {
@@ -390,6 +410,8 @@ namespace Sims3.SimIFace
         public static uint StartObjectSound(ObjectGuid objectId, string name, bool loop) { return sNextHandle++; }
 
         public static void StopObjectSound(ObjectGuid objectId, uint handle) { }
+
+        public static void StartSound(string name) { }
     }
 
     /// <summary>An animation state machine. A state request finishes at once and raises the
