@@ -178,6 +178,11 @@ namespace Sims3.Gameplay.Abstracts
         /// <summary>Footprints are for routing, which succeeds at once: nothing to do.</summary>
         public void DisableFootprint(string name) { }
 
+        public void DisableFootprint(uint footprintHash) { }
+
+        /// <summary>Whether a sim stands in the way of the slot: routing finishes at once, so none does.</summary>
+        public bool IsRoutingSlotObstructed(Sim sim, Slot slot) { return false; }
+
         public void EnableFootprintAndPushSims(uint footprintHash, Sim exclude) { }
 
         public virtual void OnCreation() { }

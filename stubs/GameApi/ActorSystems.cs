@@ -49,6 +49,20 @@ namespace Sims3.Gameplay.ActorSystems
         GotWet = 0x40,
         ShopShamePurchase = 0x41,
         CantStand = 0x42,
+        Cleansed = 0x43,
+        ColdShower = 0x44,
+        DaredevilPerforming = 0x45,
+        DaredevilPerforming_CompleteStunt = 0x46,
+        EnvironmentallyConscious = 0x47,
+        Exhilarated = 0x48,
+        ExhileratingShower = 0x49,
+        Muddy = 0x4A,
+        OccupiedWithEnvironmentallyConscious = 0x4B,
+        OnFire = 0x4C,
+        PerformanceSinging = 0x4D,
+        SingedElectricity = 0x4E,
+        Soggy = 0x4F,
+        WetMummy = 0x50,
     }
 
     public enum Origin : ulong
@@ -75,6 +89,11 @@ namespace Sims3.Gameplay.ActorSystems
         FromSocialization = 0x112,
         FromStoreObject = 0x113,
         FromCantStandInteraction = 0x114,
+        FromColdShower = 0x115,
+        FromColdWater = 0x116,
+        FromNiceShower = 0x117,
+        FromShower = 0x118,
+        FromTakingShower = 0x119,
     }
 
     public enum TraitNames : ulong
@@ -137,6 +156,13 @@ namespace Sims3.Gameplay.ActorSystems
         Musical = 0x46,
         Lazy = 0x47,
         Outgoing = 0x48,
+        Daredevil = 0x49,
+        EnvironmentallyConscious = 0x4A,
+        Good = 0x4B,
+        NaturalBornPerformer = 0x4C,
+        NaughtyButNice = 0x4D,
+        Slob = 0x4E,
+        Virtuoso = 0x4F,
     }
 
     public enum MoodAxis
@@ -169,6 +195,10 @@ namespace Sims3.Gameplay.ActorSystems
         HappyReact,
         NiceCelebrationJigCelebrity,
         ReceiveGiftPositive,
+        CheerSimpleSolo,
+        Cry,
+        Shiver,
+        ShowerSinging,
     }
 
     public enum ReactionSpeed
@@ -305,6 +335,12 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool AddElement(ulong buffGuid, Origin origin) { return AddElement((BuffNames)buffGuid, origin); }
 
+        /// <summary>Adds a buff that belongs to a trait of a pack: only to a sim with the trait.</summary>
+        public bool AddElement(BuffNames buff, Origin origin, ProductVersion version, TraitNames trait)
+        {
+            return mOwner.HasTrait(trait) && AddElement(buff, origin);
+        }
+
         /// <summary>Adds the buff with the mood value that it gives.</summary>
         public bool AddElement(BuffNames buff, int moodValue, Origin origin)
         {
@@ -389,6 +425,8 @@ namespace Sims3.Gameplay.ActorSystems
         public enum WaitLocation
         {
             World,
+            FacingAwayFromTarget,
+            HangAroundNearObject,
         }
 
         private readonly List<InteractionInstance> mMembers = new List<InteractionInstance>();
@@ -514,10 +552,12 @@ namespace Sims3.Gameplay.ActorSystems
     {
         public bool HasAnyOccultType() { return false; }
 
+        public bool DisallowClothesChange() { return false; }
+
         public bool HasOccultType(Sims3.UI.Hud.OccultTypes type) { return false; }
 
-        /// <summary>The occult types that the installed game has: none beyond the base game.</summary>
-        public static bool IsOccultTypeSupportedWithCurrentInstall(Sims3.UI.Hud.OccultTypes type) { return false; }
+        /// <summary>The occult types that the installed game has: with every pack installed, each.</summary>
+        public static bool IsOccultTypeSupportedWithCurrentInstall(Sims3.UI.Hud.OccultTypes type) { return true; }
 
         public static Sims3.UI.Hud.OccultTypesAll ConvertOccultTypeToOccultTypesAll(Sims3.UI.Hud.OccultTypes type) { return (Sims3.UI.Hud.OccultTypesAll)(uint)type; }
 
@@ -594,5 +634,36 @@ namespace Sims3.Gameplay.ActorSystems
         {
             interaction.InstanceActor.BuffManager.AddElement(kHasElectricBuffKey, origin);
         }
+    }
+
+    public enum StartleType
+    {
+        Water,
+        MakingNoise,
+    }
+
+    /// <summary>Pets startled by an object: the host's pets take no notice.</summary>
+    public static class PetStartleBehavior
+    {
+        public static void CheckForStartle(GameObject obj, StartleType type) { }
+    }
+
+    /// <summary>The tips that a trait gives a player: the host shows none.</summary>
+    public static class TraitTipsManager
+    {
+        public enum TraitTipCounterIndex
+        {
+            SlobTrait,
+            DaredevilTrait,
+            DaredevilTookShowers,
+            SlobSimsWalkedAwayFromFullPuddle,
+        }
+
+        public const int kSlobTraitCountOfPuddles = 3;
+        public const int kDaredevilCountOfShowersTaken = 3;
+        public const ulong kDaredevilWalkAwayFromPoolOrHotTub = 13271263770231521888UL;
+        public const ulong kSlobTraitWalkAwayFromPuddle = 13271263770231522784UL;
+
+        public static void ShowTraitTip(ulong tip, Sim sim, TraitTipCounterIndex counter, int count) { }
     }
 }

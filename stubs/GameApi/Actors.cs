@@ -34,9 +34,11 @@ namespace Sims3.Gameplay.Actors
         EnvironmentBad = 0x100,
         FinishedOneTime = 0x800,
         PathPlanFailed = 0x1000,
+        MotiveMaxed = 0x2000,
         PassengerChanged = 0x200,
         MoveTo = 0x400,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed,
+        ExitNow = 0x2001,
     }
 
     public interface IOutfitChangeInteraction
@@ -136,6 +138,16 @@ namespace Sims3.Gameplay.Actors
 
         public bool IsMax(CommodityKind kind) { return GetValue(kind) >= 100f; }
 
+        public float GetMax(CommodityKind kind) { return 100f; }
+
+        public void SetMax(CommodityKind kind)
+        {
+            if (GetValue(kind) < GetMax(kind))
+            {
+                ChangeValue(kind, GetMax(kind) - GetValue(kind));
+            }
+        }
+
         public bool InMotiveDistress
         {
             get { return false; }
@@ -182,9 +194,71 @@ namespace Sims3.Gameplay.Actors
         public readonly OccultManager OccultManager = new OccultManager();
         public bool IsPerformingAService;
 
+        /// <summary>Changes the sim into the outfit that the reason calls for, when the
+        /// interaction's animation reaches its clothes change (at once here) or on ChangeOutfit.</summary>
         public class SwitchOutfitHelper
         {
+            private readonly Sim mSim;
+            private readonly OutfitCategories mCategory;
+            private bool mChanged;
+
+            public SwitchOutfitHelper() { }
+
+            public SwitchOutfitHelper(Sim sim, ClothesChangeReason reason)
+            {
+                mSim = sim;
+                mCategory = OutfitFor(reason);
+            }
+
+            public static OutfitCategories OutfitFor(ClothesChangeReason reason)
+            {
+                return reason == ClothesChangeReason.GoingToShower || reason == ClothesChangeReason.GoingToTakeShower ? OutfitCategories.Naked : OutfitCategories.Everyday;
+            }
+
+            public bool WillChange
+            {
+                get { return mSim.CurrentOutfitCategory != mCategory; }
+            }
+
+            public void Start() { }
+
+            public void Wait(bool changeNow) { }
+
+            public void AddScriptEventHandler(InteractionInstance interaction) { ChangeOutfit(); }
+
+            public void ChangeOutfit()
+            {
+                if (!mChanged && WillChange)
+                {
+                    mSim.SwitchToOutfitWithoutSpin(mCategory);
+                }
+                mChanged = true;
+            }
+
+            public void Abort() { mChanged = true; }
+
             public void Dispose() { }
+        }
+
+        public void SwitchToOutfitWithSpin(ClothesChangeReason reason) { SwitchToOutfitWithoutSpin(SwitchOutfitHelper.OutfitFor(reason)); }
+
+        public OutfitCategories GetCurrentOutfitCategoryFromOutfitInGameObject() { return CurrentOutfitCategory; }
+
+        /// <summary>Whether the sim is in a daredevil's performance.</summary>
+        public bool DaredevilPerforming
+        {
+            get { return BuffManager.HasElement(BuffNames.DaredevilPerforming); }
+        }
+
+        /// <summary>What the sim's autonomy reads: its motives.</summary>
+        public class SimAutonomy
+        {
+            public Motives Motives;
+        }
+
+        public SimAutonomy Autonomy
+        {
+            get { return new SimAutonomy { Motives = Motives }; }
         }
 
         public readonly InteractionQueue InteractionQueue;
@@ -399,6 +473,10 @@ namespace Sims3.Gameplay.Actors
         public enum ClothesChangeReason
         {
             GoHome,
+            ComingOutOfShower,
+            Exit,
+            GoingToShower,
+            GoingToTakeShower,
         }
 
         public bool IsAtWork;

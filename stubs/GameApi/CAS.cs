@@ -29,6 +29,7 @@ namespace Sims3.Gameplay.CAS
         public bool IsRobot;
         public bool IsBonehilda;
         public bool IsGhost;
+        public bool IsMummy;
         private float mAgingYearsAtStamp;
         private long mAgingStamp = SimClock.CurrentTicks;
 
@@ -334,6 +335,7 @@ namespace Sims3.SimIFace.CAS
         Skindiving,
         Swimwear,
         Naked,
+        Mummy,
     }
 
     [System.Flags]

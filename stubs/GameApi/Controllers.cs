@@ -6,6 +6,10 @@ namespace Sims3.Gameplay.Controllers
 {
     public static class PuddleManager
     {
+        public class FlowingPuddleTuning
+        {
+        }
+
         public static void AddPuddle(Sims3.SimIFace.Vector3 position) { StandIn.Host.Log("a puddle on the floor"); }
     }
 

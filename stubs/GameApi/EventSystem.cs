@@ -13,6 +13,11 @@ namespace Sims3.Gameplay.EventSystem
         kSocialKiss,
         FishingLoop,
         CaughtFish,
+        kInteractedWithObject,
+        kTookASelfBath,
+        kTookAShower,
+        kTookColdShower,
+        kUsedObject,
     }
 
     public class Event

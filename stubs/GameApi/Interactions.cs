@@ -21,13 +21,19 @@ namespace Sims3.Gameplay.Interactions
         Autonomous,
         High,
         HigherUserInitiated,
+        AutonomousSelf,
+        OnFire,
     }
 
     public struct InteractionPriority
     {
         public InteractionPriorityLevel Level;
 
-        public InteractionPriority(InteractionPriorityLevel level) { Level = level; }
+        public float Value;
+
+        public InteractionPriority(InteractionPriorityLevel level) { Level = level; Value = 0f; }
+
+        public InteractionPriority(InteractionPriorityLevel level, float value) { Level = level; Value = value; }
     }
 
     public enum InteractionTestResult
@@ -45,6 +51,7 @@ namespace Sims3.Gameplay.Interactions
 
         /// <summary>The rows that the player picked in the interaction's picker, if any.</summary>
         public List<object> SelectedObjects;
+        public InteractionPriority Priority;
 
         public override string ToString() { return Convert.ToString(Actor); }
 
@@ -181,7 +188,7 @@ namespace Sims3.Gameplay.Interactions
     /// <summary>Progress in a skill while the interaction runs; it sets no end.</summary>
     public class SkillStage : Stage
     {
-        public SkillStage(string name, Sims3.Gameplay.Skills.SkillNames skill, Sim actor, CommodityChange change, bool a, bool b) { Name = name; }
+        public SkillStage(string name, Sims3.Gameplay.Skills.SkillNames skill, Sim actor, float rate, bool a, bool b) { Name = name; }
 
         public override bool Complete(float elapsedMinutes) { return false; }
     }
@@ -197,6 +204,8 @@ namespace Sims3.Gameplay.Interactions
         }
 
         public override bool Complete(float elapsedMinutes) { return elapsedMinutes >= TimeToCompletion; }
+
+        public void ResetCompletionTime(float timeToCompletion) { TimeToCompletion = timeToCompletion; }
     }
 
     public abstract class InteractionInstance : IInteractionInstance
@@ -209,6 +218,7 @@ namespace Sims3.Gameplay.Interactions
         }
 
         protected InteractionInstanceParameters mParameters;
+        protected InteractionPriority mPriority;
         protected StateMachineClient mCurrentStateMachine;
         public List<Stage> Stages;
         private DateAndTime mStagesStart;
@@ -258,6 +268,13 @@ namespace Sims3.Gameplay.Interactions
         public virtual void ConfigureInteraction() { }
 
         public virtual void Cleanup() { }
+
+        /// <summary>The wishes that this interaction does not fulfil; the host's sims have none.</summary>
+        protected virtual void AddExcludedDreams(ICollection<Sims3.Gameplay.DreamsAndPromises.DreamNames> excludedDreams) { }
+
+        protected void AddExcludedDream(Sims3.Gameplay.DreamsAndPromises.DreamNames dream) { }
+
+        public virtual ThumbnailKey GetIconKey() { return default(ThumbnailKey); }
 
         public virtual string GetInteractionName()
         {
@@ -310,13 +327,65 @@ namespace Sims3.Gameplay.Interactions
             }
         }
 
-        public void BeginCommodityUpdates() { }
+        /// <summary>The game's interaction tuning: the motive rates per hour that an
+        /// interaction's commodity updates give, for the interactions whose rates the files read.</summary>
+        private static readonly Dictionary<string, Dictionary<CommodityKind, float>> sCommodityRates = new Dictionary<string, Dictionary<CommodityKind, float>>
+        {
+            { "TakeShower", new Dictionary<CommodityKind, float> { { CommodityKind.Hygiene, 200f } } },
+        };
+        private readonly Dictionary<CommodityKind, float> mCommodityMultipliers = new Dictionary<CommodityKind, float>();
+        private Dictionary<CommodityKind, float> mCommodityStart;
+        private DateAndTime mCommodityApplied;
+
+        /// <summary>The motive's rate per hour in this interaction's tuning.</summary>
+        public float GetCommodityUpdate(CommodityKind kind)
+        {
+            Dictionary<CommodityKind, float> rates;
+            float rate;
+            return sCommodityRates.TryGetValue(GetType().Name, out rates) && rates.TryGetValue(kind, out rate) ? rate : 0f;
+        }
+
+        /// <summary>Starts the motive changes of the interaction's tuning; they accrue as its
+        /// loop runs, and EndCommodityUpdates traces them.</summary>
+        public void BeginCommodityUpdates()
+        {
+            Dictionary<CommodityKind, float> rates;
+            mCommodityStart = new Dictionary<CommodityKind, float>();
+            if (sCommodityRates.TryGetValue(GetType().Name, out rates))
+            {
+                foreach (CommodityKind kind in rates.Keys)
+                {
+                    mCommodityStart[kind] = InstanceActor.Motives.GetValue(kind);
+                }
+            }
+            mCommodityApplied = SimClock.CurrentTime();
+        }
+
+        private void UpdateCommodities()
+        {
+            if (mCommodityStart == null)
+            {
+                return;
+            }
+            float hours = SimClock.ElapsedTime(TimeUnit.Hours, mCommodityApplied);
+            foreach (CommodityKind kind in mCommodityStart.Keys)
+            {
+                float multiplier;
+                if (!mCommodityMultipliers.TryGetValue(kind, out multiplier))
+                {
+                    multiplier = 1f;
+                }
+                float value = InstanceActor.Motives.GetValue(kind) + GetCommodityUpdate(kind) * multiplier * hours;
+                InstanceActor.Motives.SetValue(kind, Math.Max(-100f, Math.Min(100f, value)));
+            }
+            mCommodityApplied = SimClock.CurrentTime();
+        }
 
         public void SetMotiveMultiplier(CommodityKind commodity, float multiplier) { }
 
         public void BeginCommodityUpdate(CommodityChange change, float multiplier) { }
 
-        public void BeginCommodityUpdate(CommodityKind commodity, float multiplier) { }
+        public void BeginCommodityUpdate(CommodityKind commodity, float multiplier) { mCommodityMultipliers[commodity] = multiplier; }
 
         /// <summary>The stage shown as under way.</summary>
         public Stage ActiveStage
@@ -401,7 +470,22 @@ namespace Sims3.Gameplay.Interactions
 
         public void EndCommodityUpdate(CommodityChange change, bool succeeded) { }
 
-        public void EndCommodityUpdates(bool succeeded) { }
+        public void EndCommodityUpdates(bool succeeded)
+        {
+            UpdateCommodities();
+            if (mCommodityStart != null)
+            {
+                foreach (KeyValuePair<CommodityKind, float> start in mCommodityStart)
+                {
+                    float value = InstanceActor.Motives.GetValue(start.Key);
+                    if (value != start.Value)
+                    {
+                        Host.Log("motive " + start.Key + ": " + (value >= start.Value ? "+" : "") + (value - start.Value) + " (now " + value + ")");
+                    }
+                }
+            }
+            mCommodityStart = null;
+        }
 
         public void EnterStateMachine(string stateMachineName, string startState, string actorName)
         {
@@ -469,10 +553,6 @@ namespace Sims3.Gameplay.Interactions
 
         public void SetStages(List<Stage> stages) { Stages = stages; }
 
-        public CommodityChange GetCommodityUpdate(CommodityKind kind)
-        {
-            return new CommodityChange(kind, 0f, false, 0f, OutputUpdateType.None, false, false, UpdateAboveAndBelowZeroType.Default);
-        }
 
         public List<object> SelectedObjects;
 
@@ -547,6 +627,7 @@ namespace Sims3.Gameplay.Interactions
                     }
                 }
                 Simulator.Sleep((uint)SimClock.ConvertToTicks(Math.Max(loopTime, 0.1f), TimeUnit.Minutes));
+                UpdateCommodities();
             }
             return !actor.HasExitReason(ExitReason.UserCanceled | ExitReason.Canceled);
         }

@@ -105,4 +105,19 @@ namespace Sims3.Gameplay.Interfaces
     {
         float CarryRouteToObjectRadius { get; }
     }
+
+    /// <summary>A shower that the game treats as one.</summary>
+    public interface IShower
+    {
+    }
+
+    /// <summary>A definition that a sim on fire may still run.</summary>
+    public interface IUsableWhileOnFire
+    {
+    }
+
+    /// <summary>A definition that may run while a fire burns on the lot.</summary>
+    public interface IUsableDuringFire
+    {
+    }
 }

@@ -4,7 +4,6 @@ namespace Sims3.Gameplay.Objects.Appliances { internal static class NamespaceMar
 namespace Sims3.Gameplay.Objects.Entertainment { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Socializing.SocialComponents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.DreamsAndPromises { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.RealEstate { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Gameobjects { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Lightning { internal static class NamespaceMarker { } }
@@ -19,3 +18,5 @@ namespace Sims3.UI.Controller { internal static class NamespaceMarker { } }
 namespace Sims3.Metadata { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.HobbiesSkills { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.RabbitHoles { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.GameEffects { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Upgrades { internal static class NamespaceMarker { } }

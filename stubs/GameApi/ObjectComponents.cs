@@ -175,6 +175,10 @@ namespace Sims3.Gameplay.ObjectComponents
         {
         }
 
+        public class BoobyTrapTuning
+        {
+        }
+
         public BoobyTrapComponent(GameObject owner, Tuning tuning) : base(owner) { }
     }
 

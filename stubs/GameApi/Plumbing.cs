@@ -6,6 +6,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Interactions;
+using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Scenarios;
 using Sims3.Gameplay.Skills;
@@ -22,6 +23,25 @@ namespace Sims3.Gameplay.Objects.Plumbing
     public class ToiletRepairable : RepairableComponent
     {
         public ToiletRepairable(GameObject owner, RepairableType type, Tuning tuning) : base(owner, type, tuning) { }
+    }
+
+    /// <summary>An object that a sim showers in.</summary>
+    public interface IShowerable : IGameObject
+    {
+        Shower.Tuning TuningShower { get; }
+        bool ShouldGetColdShower { get; }
+    }
+
+    /// <summary>The game's shower: here only its tuning, which other showers share.</summary>
+    public class Shower : GameObject
+    {
+        public class Tuning
+        {
+            [Tunable] public float ChanceOfExhileratingShowerBuff = 25f;
+            [Tunable] public float ChanceOfSinging = 25f;
+        }
+
+        [Tunable] public static float kTimeToWaitToEvict = 15f;
     }
 
     public class Sink : GameObject, IFloodWhenBroken

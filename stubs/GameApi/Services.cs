@@ -1,5 +1,6 @@
-// Part of the game stand-in: Sims3.Gameplay.Services and Sims3.Gameplay.Roles (service sims and roles).
+// Part of the game stand-in: Sims3.Gameplay.Services and Sims3.Gameplay.Roles (service sims, firefighters and roles).
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
 
 namespace Sims3.Gameplay.Services
 {
@@ -23,6 +24,18 @@ namespace Sims3.Gameplay.Services
 
     public class GrimReaper : Service
     {
+    }
+
+    /// <summary>The firefighters' part: a sim is on fire while it has the OnFire buff.</summary>
+    public static class FirefighterSituation
+    {
+        public static bool IsSimOnFire(Sim sim) { return sim.BuffManager.HasElement(BuffNames.OnFire); }
+
+        public static void PutFireOnSimOut(Sim sim)
+        {
+            sim.BuffManager.RemoveElement(BuffNames.OnFire);
+            StandIn.Host.Log("fire on " + sim.FullName + " put out");
+        }
     }
 }
 

@@ -75,6 +75,8 @@ namespace Sims3.SimIFace
         ParticleLocator13,
         ParticleLocator14,
         ParticleLocator15,
+        BridgeToWater_6,
+        FXHook3,
     }
 
     public enum ProductVersion : uint

@@ -54,6 +54,12 @@ namespace Sims3.Gameplay.Skills
         string Description { get; }
     }
 
+    public static class InventingSkill
+    {
+        /// <summary>Whether an invention is blowing the object up; the host's sims invent none.</summary>
+        public static bool IsBeingDetonated(Sims3.Gameplay.Abstracts.GameObject obj) { return false; }
+    }
+
     public class Skill
     {
         public const float kPointsPerLevel = 1000f;

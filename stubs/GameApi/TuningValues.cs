@@ -6,5 +6,6 @@ namespace Sims3.Gameplay.TuningValues
         public static float AmbitiousTraitAnxietyDays = 3f;
         public static float MeditativeTranceSleepEnergyGainMultiplier = 1.5f;
         public static float HagglerSalePercentAdd = 10f;
+        public static float SlobTraitChanceToLeavePuddle = 0.25f;
     }
 }
