@@ -230,6 +230,18 @@ namespace Sims3.Gameplay.Abstracts
 
         public Vector3 GetSlotPosition(Slot slot) { return Position; }
 
+        public Vector3 GetPositionOfSlot(Slot slot) { return Position; }
+
+        public Vector3 ForwardVector
+        {
+            get { return Vector3.UnitZ; }
+        }
+
+        public Vector3 UpVector
+        {
+            get { return Vector3.UnitY; }
+        }
+
         public List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor) { return new List<InteractionObjectPair>(Interactions); }
 
         public AlarmHandle AddAlarmRepeating(float time, TimeUnit unit, AlarmTimerCallback callback, float repeat, TimeUnit repeatUnit, string name, AlarmType type)
@@ -238,6 +250,11 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public virtual void OnStartup() { }
+
+        /// <summary>The game calls it when the object is placed on a lot.</summary>
+        public virtual void InternalOnSetLotCurrent(Lot lot) { }
+
+        public virtual bool HandToolAllowUserPickup() { return true; }
 
         /// <summary>The interactions that the object offers a player with testing cheats on.</summary>
         protected virtual void AddDebugInteractions(List<InteractionDefinition> debugInteractions) { }

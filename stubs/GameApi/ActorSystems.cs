@@ -163,6 +163,8 @@ namespace Sims3.Gameplay.ActorSystems
         NaughtyButNice = 0x4D,
         Slob = 0x4E,
         Virtuoso = 0x4F,
+        NPCFriendlyTowardsSim = 0x50,
+        PartyAnimal = 0x51,
     }
 
     public enum MoodAxis
@@ -247,6 +249,9 @@ namespace Sims3.Gameplay.ActorSystems
             return new BuffInstance(this, BuffGuid, EffectValue, TimeoutSimMinutes);
         }
 
+        /// <summary>Whether the buff may be added to the sim; the game asks before it adds one.</summary>
+        public virtual bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue) { return true; }
+
         public virtual void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition) { }
 
         public virtual void OnRemoval(BuffManager bm, BuffInstance bi) { }
@@ -322,6 +327,10 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool AddElement(BuffNames buff, Origin origin)
         {
+            if (!mBuffs.ContainsKey(buff) && !Instance(buff).mBuff.ShouldAdd(this, MoodAxis.None, 0))
+            {
+                return false;
+            }
             bool added = !mBuffs.ContainsKey(buff);
             Host.Log("buff " + (added ? "added" : "renewed") + ": " + Host.Name(buff) + " on " + mOwner.FullName);
             if (added)
@@ -490,18 +499,35 @@ namespace Sims3.Gameplay.ActorSystems
         {
         }
 
-        public ReactionBroadcaster(GameObject owner, ReactionBroadcasterParams parameters, BroadcastCallback callback, object exitCallback)
+        private readonly List<Sim> mReached = new List<Sim>();
+        private BroadcastCallback mExitCallback;
+
+        public ReactionBroadcaster(GameObject owner, ReactionBroadcasterParams parameters, BroadcastCallback callback, BroadcastCallback exitCallback)
         {
             BroadcastingObject = owner;
+            mExitCallback = exitCallback;
             foreach (Sim sim in owner.LotCurrent.GetSims())
             {
+                mReached.Add(sim);
                 callback(sim, this);
             }
         }
 
         public GameObject BroadcastingObject { get; private set; }
 
-        public void Dispose() { }
+        /// <summary>Stops broadcasting: the sims that it reached leave its range.</summary>
+        public void Dispose()
+        {
+            BroadcastCallback exit = mExitCallback;
+            mExitCallback = null;
+            if (exit != null)
+            {
+                foreach (Sim sim in mReached)
+                {
+                    exit(sim, this);
+                }
+            }
+        }
     }
 
     public static class OccultFrankenstein
@@ -580,6 +606,11 @@ namespace Sims3.Gameplay.ActorSystems
     public class Trait
     {
         public TraitNames Guid;
+
+        public TraitNames TraitGuid
+        {
+            get { return Guid; }
+        }
     }
 
     public class TraitManager
@@ -591,6 +622,13 @@ namespace Sims3.Gameplay.ActorSystems
         public static Trait GetTraitFromDictionary(TraitNames trait) { return new Trait { Guid = trait }; }
 
         public bool TraitsMaxed() { return mTraits.Count >= kMaxTraits; }
+
+        /// <summary>The sim's traits that the trait cannot be held with; the host knows of no such pairs.</summary>
+        public List<Trait> GetConflictingTraitsWithCurrentTraits(TraitNames trait) { return new List<Trait>(); }
+
+        public bool CanAddTrait(ulong trait) { return !HasElement((TraitNames)trait) && !TraitsMaxed(); }
+
+        public Trait GetRandomVisibleElement() { return mTraits.Count == 0 ? null : GetRandomElement(); }
 
         public Trait GetRandomElement() { return GetTraitFromDictionary(Sims3.Gameplay.Core.RandomUtil.GetRandomObjectFromList(new List<TraitNames>(mTraits))); }
 

@@ -81,6 +81,13 @@ namespace Sims3.Gameplay.Actors
 
         public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
 
+        public bool IsRunning(InteractionInstance instance, bool includeTransitions) { return GetCurrentInteraction() == instance && Host.Scheduler.HasTask(mSim); }
+
+        public bool CancelInteraction(ulong id)
+        {
+            return InteractionList.RemoveAll(delegate(InteractionInstance i) { return i.Id == id && i != GetCurrentInteraction(); }) > 0;
+        }
+
         public InteractionInstance GetCurrentInteraction()
         {
             return InteractionList.Count > 0 ? InteractionList[0] : null;
@@ -238,6 +245,29 @@ namespace Sims3.Gameplay.Actors
             public void Abort() { mChanged = true; }
 
             public void Dispose() { }
+        }
+
+        /// <summary>The sim changes into its outfit of the selected key.</summary>
+        public sealed class ChangeClothes : Interaction<Sim, Sim>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, Sim, ChangeClothes>
+            {
+            }
+
+            protected override bool Run()
+            {
+                string special;
+                OutfitCategories category = Actor.SimDescription.OutfitCategoryOf((ResourceKey)SelectedObjects[0], out special);
+                if (category == OutfitCategories.None)
+                {
+                    return false;
+                }
+                Actor.CurrentOutfitCategory = category;
+                Host.Log(Actor.FullName + " changed into " + (special ?? category.ToString()));
+                return true;
+            }
         }
 
         public void SwitchToOutfitWithSpin(ClothesChangeReason reason) { SwitchToOutfitWithoutSpin(SwitchOutfitHelper.OutfitFor(reason)); }

@@ -81,6 +81,7 @@ namespace Sims3.Gameplay.CAS
             SkillManager = new SkillManager(this);
             Genealogy = new Genealogy(this);
             SimDescriptionId = MakeUniqueId();
+            AddDefaultOutfits();
         }
 
         public ulong MakeUniqueId() { return sNextId++; }
@@ -116,6 +117,48 @@ namespace Sims3.Gameplay.CAS
         }
 
         private readonly Dictionary<OutfitCategories, ArrayList> mOutfits = new Dictionary<OutfitCategories, ArrayList>();
+        private readonly Dictionary<string, SimOutfit> mSpecialOutfits = new Dictionary<string, SimOutfit>();
+
+        /// <summary>A new sim has one outfit of each everyday category, as CAS gives it.</summary>
+        private void AddDefaultOutfits()
+        {
+            foreach (OutfitCategories category in new OutfitCategories[] { OutfitCategories.Everyday, OutfitCategories.Formal, OutfitCategories.Sleepwear, OutfitCategories.Swimwear })
+            {
+                AddOutfit(new SimOutfit(ResourceKey.CreateOutfitKey(category.ToString(), 0u)), category);
+            }
+        }
+
+        public bool HasSpecialOutfit(string name) { return mSpecialOutfits.ContainsKey(name); }
+
+        public void AddSpecialOutfit(SimOutfit outfit, string name) { mSpecialOutfits[name] = outfit; }
+
+        public void RemoveSpecialOutfit(string name) { mSpecialOutfits.Remove(name); }
+
+        /// <summary>The category of the sim's outfit of the key (and the name of a special one);
+        /// None when the sim has no such outfit.</summary>
+        public OutfitCategories OutfitCategoryOf(ResourceKey key, out string specialName)
+        {
+            specialName = null;
+            foreach (KeyValuePair<string, SimOutfit> special in mSpecialOutfits)
+            {
+                if (special.Value.Key == key)
+                {
+                    specialName = special.Key;
+                    return OutfitCategories.Special;
+                }
+            }
+            foreach (KeyValuePair<OutfitCategories, ArrayList> outfits in mOutfits)
+            {
+                foreach (SimOutfit outfit in outfits.Value)
+                {
+                    if (outfit.Key == key)
+                    {
+                        return outfits.Key;
+                    }
+                }
+            }
+            return OutfitCategories.None;
+        }
 
         public ArrayList GetOutfits(OutfitCategories category)
         {
@@ -123,7 +166,11 @@ namespace Sims3.Gameplay.CAS
             return mOutfits.TryGetValue(category, out outfits) ? outfits : new ArrayList();
         }
 
-        public SimOutfit GetOutfit(OutfitCategories category, int index) { return (SimOutfit)GetOutfits(category)[index]; }
+        public SimOutfit GetOutfit(OutfitCategories category, int index)
+        {
+            ArrayList outfits = GetOutfits(category);
+            return index < outfits.Count ? (SimOutfit)outfits[index] : null;
+        }
 
         public void RemoveOutfits(OutfitCategories category, bool all) { mOutfits.Remove(category); }
 
@@ -302,6 +349,20 @@ namespace Sims3.Gameplay.CAS
 
     public static class OutfitUtils
     {
+        /// <summary>Makes the outfit of a key from the game's outfit resources.</summary>
+        public static bool TryGenerateSimOutfit(ResourceKey key, out SimOutfit outfit)
+        {
+            outfit = new SimOutfit(key);
+            return true;
+        }
+
+        /// <summary>Puts a uniform over an outfit: the result is the uniform worn by that sim.</summary>
+        public static bool TryApplyUniformToOutfit(SimOutfit source, SimOutfit uniform, SimDescription sim, string name, out SimOutfit result)
+        {
+            result = new SimOutfit(uniform.Key);
+            return true;
+        }
+
         public static void SetOutfit(SimBuilder builder, SimOutfit outfit, SimDescription sim) { }
     }
 }
@@ -336,6 +397,9 @@ namespace Sims3.SimIFace.CAS
         Swimwear,
         Naked,
         Mummy,
+        Formal,
+        Sleepwear,
+        Special,
     }
 
     [System.Flags]

@@ -100,6 +100,12 @@ namespace Sims3.Gameplay.Core
 
         public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
 
+        /// <summary>Whether this is the world's own lot, which holds no household's objects.</summary>
+        public bool IsWorldLot
+        {
+            get { return false; }
+        }
+
         public IList<Sim> GetSims() { return GetObjects<Sim>(); }
 
         public T[] GetObjects<T>() where T : class

@@ -61,6 +61,18 @@ namespace Sims3.Gameplay
         }
     }
 
+    /// <summary>Calls its function once, at once, on a task of its own.</summary>
+    public class OneShotFunctionTask : ITask
+    {
+        private readonly Function mFunction;
+
+        public OneShotFunctionTask(Function function) { mFunction = function; }
+
+        public ObjectGuid ObjectId { get; set; }
+
+        public void Simulate() { mFunction(); }
+    }
+
     public static class Queries
     {
         public static T[] GetObjects<T>(Sims3.Gameplay.Core.Lot lot) where T : class { return lot.GetObjects<T>(); }

@@ -371,6 +371,7 @@ namespace StandIn
             Lot.Objects.Add(obj);
             obj.OnCreation();
             obj.OnStartup();
+            obj.InternalOnSetLotCurrent(Lot);
             Log("created: " + className);
             IReduceBills reducer = obj as IReduceBills;
             if (reducer != null)

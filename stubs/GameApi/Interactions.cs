@@ -217,8 +217,11 @@ namespace Sims3.Gameplay.Interactions
             public float mLifeTime;
         }
 
+        private static ulong sNextId = 1;
         protected InteractionInstanceParameters mParameters;
         protected InteractionPriority mPriority;
+
+        public readonly ulong Id = sNextId++;
         protected StateMachineClient mCurrentStateMachine;
         public List<Stage> Stages;
         private DateAndTime mStagesStart;

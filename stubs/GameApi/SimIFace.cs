@@ -261,6 +261,21 @@ namespace Sims3.SimIFace
             Name = null;
         }
 
+        public static readonly ResourceKey kInvalidResourceKey = new ResourceKey(0, 0, 0);
+
+        public static bool operator ==(ResourceKey a, ResourceKey b) { return a.InstanceId == b.InstanceId && a.TypeId == b.TypeId && a.GroupId == b.GroupId; }
+
+        public static bool operator !=(ResourceKey a, ResourceKey b) { return !(a == b); }
+
+        public override bool Equals(object obj) { return obj is ResourceKey && this == (ResourceKey)obj; }
+
+        public override int GetHashCode() { return InstanceId.GetHashCode(); }
+
+        public static ResourceKey CreateOutfitKey(string name, uint groupId)
+        {
+            return new ResourceKey(ResourceUtils.HashString64(name), 0x025ED6F4, groupId) { Name = name };
+        }
+
         public static ResourceKey CreatePNGKey(string name, uint groupId)
         {
             return new ResourceKey(ResourceUtils.HashString64(name), 0x2F7D0004, groupId) { Name = name };
@@ -366,6 +381,8 @@ namespace Sims3.SimIFace
     public static class Slots
     {
         public static Slot Hash(string name) { return (Slot)(uint)name.GetHashCode(); }
+
+        public static readonly Slot HeadSlot = Hash("HeadSlot");
     }
 
     public static class ResourceUtils
@@ -508,6 +525,7 @@ namespace Sims3.SimIFace
         {
             Standard,
             HardTransition,
+            SoftTransition,
         }
 
         public static void FireOneShotEffect(string name, object parent, Slot slot, TransitionType transition) { }

@@ -63,14 +63,17 @@ namespace Sims3.UI
         }
     }
 
-    /// <summary>The game's UI: the host shows none, so its HUD model is empty.</summary>
+    /// <summary>The game's UI: the host shows none.</summary>
     public class Responder
     {
         public static readonly Responder Instance = new Responder();
 
+        private static readonly Sims3.Gameplay.UI.HudModel sHudModel = new Sims3.Gameplay.UI.HudModel();
+
+        /// <summary>The HUD's model: the host shows no HUD, so it does nothing.</summary>
         public object HudModel
         {
-            get { return null; }
+            get { return sHudModel; }
         }
     }
 
