@@ -19,7 +19,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using Sims3.UI;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using Sims3.UI.Controller;
 using Sims3.UI.CAS;
 using Sims3.UI.Hud;
@@ -466,9 +466,9 @@ namespace Sims3.Store.Objects
                 ChildUtils.UpdateRelationshipWithChild(Actor, child, kBathingRelationshipPerSimMinute * ld.mDeltaTime);
                 if (child.Motives.HasMotive(CommodityKind.Hygiene))
                 {
-                    // Rate is max hygiene divided by kBathDuration times 60; with a max of 100 and
-                    // 0.3, that is 100 / 0.3 * 60 = 20000 per unit of mDeltaTime.
-                    float rate = child.Motives.GetMax(CommodityKind.Hygiene) / kBathDuration * 60f;
+                    // Rate is max hygiene over kBathDuration in minutes; with a max of 100 and
+                    // 0.3 hours, that is 100 / 18 per minute of mDeltaTime.
+                    float rate = child.Motives.GetMax(CommodityKind.Hygiene) / (kBathDuration * 60f);
                     child.Motives.ChangeValue(CommodityKind.Hygiene, rate * ld.mDeltaTime);
                     child.Motives.ChangeValue(CommodityKind.Fun, kBathingFunForChildPerSimMinute * ld.mDeltaTime);
 

@@ -37,8 +37,9 @@ namespace Sims3.Gameplay.Actors
         MotiveMaxed = 0x2000,
         PassengerChanged = 0x200,
         MoveTo = 0x400,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed,
-        ExitNow = 0x2001,
+        ExitNow = 0x4000,
+        RouteFailed = 0x8000,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow,
     }
 
     public interface IOutfitChangeInteraction
@@ -94,9 +95,28 @@ namespace Sims3.Gameplay.Actors
         }
     }
 
-    public class CarryingChildPosture
+    /// <summary>A sim standing on its own feet.</summary>
+    public class StandingPosture : IPosture
+    {
+        public IGameObject Container
+        {
+            get { return null; }
+        }
+    }
+
+    /// <summary>A sim holding a baby or toddler in its arms.</summary>
+    public class CarryingChildPosture : IPosture
     {
         public Sim Child;
+        public readonly StateMachineClient CurrentStateMachine = StateMachineClient.Acquire(null, "carry");
+
+        public IGameObject Container
+        {
+            get { return Child; }
+        }
+
+        /// <summary>Sets a toddler down into the object's slot for an interaction there.</summary>
+        public void SnapToddler(GameObject target) { }
     }
 
     public class CarryingPetPosture
@@ -131,8 +151,11 @@ namespace Sims3.Gameplay.Actors
 
         public void ChangeValue(CommodityKind kind, float delta)
         {
-            SetValue(kind, Math.Max(-100f, Math.Min(100f, GetValue(kind) + delta)));
-            Host.Log("motive " + kind + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + GetValue(kind) + ")");
+            float old = GetValue(kind);
+            SetValue(kind, Math.Max(-100f, Math.Min(100f, old + delta)));
+            delta = GetValue(kind) - old;
+            if (delta != 0f)
+                Host.Log("motive " + kind + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + GetValue(kind) + ")");
         }
 
         /// <summary>Fills the motive as the interaction runs its minutes: full when it is done.</summary>
@@ -175,6 +198,7 @@ namespace Sims3.Gameplay.Actors
         {
             None,
             BathroomFunctions,
+            FullBody,
         }
 
         public bool IsCat
@@ -487,7 +511,19 @@ namespace Sims3.Gameplay.Actors
         public Sims3.Gameplay.Services.Service Service;
 
         /// <summary>The child or pet that the sim carries, if any: the host's sims carry none.</summary>
-        public CarryingChildPosture CarryingChildPosture;
+        public IPosture Posture = new StandingPosture();
+
+        IPosture IActor.Posture
+        {
+            get { return Posture; }
+        }
+
+        public CarryingChildPosture CarryingChildPosture
+        {
+            get { return Posture as CarryingChildPosture; }
+        }
+
+        public void LoopIdle() { }
         public CarryingPetPosture CarryingPetPosture;
 
         public float GetDistanceToObject(IGameObject obj) { return 1f; }

@@ -23,6 +23,9 @@ namespace Sims3.Gameplay.Autonomy
         SkillFishing,
         MotherInfantPosture,
         Hold,
+        BeingChanged,
+        CarryingChild,
+        MustBePoseNeutralToPickUpChild,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

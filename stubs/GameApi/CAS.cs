@@ -231,6 +231,11 @@ namespace Sims3.Gameplay.CAS
             get { return Age == CASAgeGenderFlags.Toddler; }
         }
 
+        public bool Baby
+        {
+            get { return Age == CASAgeGenderFlags.Baby; }
+        }
+
         public bool Teen
         {
             get { return Age == CASAgeGenderFlags.Teen; }

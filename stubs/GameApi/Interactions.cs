@@ -64,8 +64,19 @@ namespace Sims3.Gameplay.Interactions
         }
     }
 
+    /// <summary>Called when a pushed interaction fails to route.</summary>
+    public delegate void Callback(Sim actor, float x);
+
+    public static class InteractionDefinitionUtilities
+    {
+        public static bool IsPass(InteractionTestResult result) { return result == InteractionTestResult.Pass; }
+
+        public static InteractionTestResult FromBool(bool pass) { return pass ? InteractionTestResult.Pass : InteractionTestResult.Def_TestFailed; }
+    }
+
     public interface InteractionDefinition
     {
+        InteractionInstance CreateInstanceWithCallbacks(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer, Callback started, Callback completed, Callback failed);
         InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters);
         InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback);
         string GetInteractionName(ref InteractionInstanceParameters parameters);
@@ -161,6 +172,12 @@ namespace Sims3.Gameplay.Interactions
             return CreateInstance(ref parameters);
         }
 
+        /// <summary>Routing succeeds at once here, so the failure callback is never called.</summary>
+        public InteractionInstance CreateInstanceWithCallbacks(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer, Callback started, Callback completed, Callback failed)
+        {
+            return CreateInstance(target, actor, priority, isAutonomous, cancellableByPlayer);
+        }
+
         public InteractionInstance CreateInstance(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer)
         {
             InteractionInstanceParameters parameters = new InteractionInstanceParameters(new InteractionObjectPair(this, target), actor, isAutonomous);
@@ -215,6 +232,8 @@ namespace Sims3.Gameplay.Interactions
         public class LoopData
         {
             public float mLifeTime;
+            /// <summary>The sim-minutes since the last step.</summary>
+            public float mDeltaTime;
         }
 
         private static ulong sNextId = 1;
@@ -433,10 +452,14 @@ namespace Sims3.Gameplay.Interactions
             mCurrentStateMachine = StateMachineClient.Acquire(InstanceActor, name);
         }
 
-        /// <summary>The row that the player picks in the interaction's picker: the host's answer,
-        /// the first row offered.</summary>
+        /// <summary>The row that the player picked, or that the code set in SelectedObjects; else
+        /// the host's answer in the interaction's picker, the first row offered.</summary>
         public object GetSelectedObject()
         {
+            if (SelectedObjects != null && SelectedObjects.Count > 0)
+            {
+                return SelectedObjects[0];
+            }
             List<ObjectPicker.TabInfo> tabs;
             List<ObjectPicker.HeaderInfo> headers;
             int rows;
@@ -620,7 +643,9 @@ namespace Sims3.Gameplay.Interactions
                 {
                     break;
                 }
-                data.mLifeTime = SimClock.ElapsedTime(TimeUnit.Minutes, loopStart);
+                float lifeTime = SimClock.ElapsedTime(TimeUnit.Minutes, loopStart);
+                data.mDeltaTime = lifeTime - data.mLifeTime;
+                data.mLifeTime = lifeTime;
                 if (loopFunction != null)
                 {
                     loopFunction(smc, data);
@@ -712,7 +737,8 @@ namespace Sims3.Gameplay.Interactions
 
 namespace Sims3.Gameplay.Interactions
 {
-    /// <summary>The game's move of a sim into a posture (picking up a baby, say): it runs plainly.</summary>
+    /// <summary>The game's move of a sim into a posture: here picking up the baby or toddler
+    /// that it targets.</summary>
     public sealed class PostureTransitionProxyInteraction : Interaction<Sim, Sim>
     {
         public static readonly InteractionDefinition Singleton = new Definition();
@@ -721,16 +747,73 @@ namespace Sims3.Gameplay.Interactions
         {
         }
 
-        protected override bool Run() { return true; }
+        protected override bool Run()
+        {
+            if (Target != Actor && Target.SimDescription.ToddlerOrBelow)
+            {
+                Actor.Posture = new CarryingChildPosture { Child = Target };
+                Host.Log(Actor.FullName + " picked up " + Target.FullName);
+            }
+            return true;
+        }
     }
 }
 
 namespace Sims3.Gameplay.ActorSystems.Children
 {
+    using System.Linq;
     using Sims3.Gameplay.Interactions;
 
     public static class ChildUtils
     {
         public static void SetPosturePrecondition(InteractionInstance interaction, CommodityKind posture, CommodityKind[] preconditions) { }
+
+        public static string Localize(bool isFemale, string name, params object[] parameters)
+        {
+            return Sims3.Gameplay.Utilities.Localization.LocalizeString(isFemale, "Gameplay/ActorSystems/Children:" + name, parameters);
+        }
+
+        /// <summary>The child takes its part in the object interaction; here it always does.</summary>
+        public static bool StartObjectInteractionWithChild(InteractionInstance interaction, Sim child, CommodityKind childPosture, string childInteractionName) { return true; }
+
+        public static void UpdateRelationshipWithChild(Sim actor, Sim child, float liking)
+        {
+            actor.GetRelationship(child, true).LTR.UpdateLiking(liking);
+        }
+    }
+
+    /// <summary>The game's picking up of a baby or toddler.</summary>
+    public static class PickUpChild
+    {
+        public static class Definition
+        {
+            /// <summary>Whether the actor may pick up the child: a teen or older, and no one holds it.</summary>
+            public static bool CanPickUpBabyOrToddlerObjectInteraction(Sim child, ref InteractionInstanceParameters parameters)
+            {
+                Sim actor = parameters.Actor as Sim;
+                return actor != null && actor.SimDescription.TeenOrAbove && child.SimDescription.ToddlerOrBelow
+                    && !Host.World.GetSims().Any(delegate(Sim s) { return s.Posture.Container == child; });
+            }
+        }
+    }
+
+    /// <summary>The game's putting down of the child that the sim holds.</summary>
+    public sealed class PutDownChild : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, Sim, PutDownChild>
+        {
+        }
+
+        protected override bool Run()
+        {
+            if (Actor.CarryingChildPosture != null)
+            {
+                Actor.Posture = new StandingPosture();
+                Host.Log(Actor.FullName + " put down " + Target.FullName);
+            }
+            return true;
+        }
     }
 }

@@ -24,6 +24,14 @@ namespace Sims3.Gameplay.Interfaces
 
     public interface IActor : IGameObject
     {
+        IPosture Posture { get; }
+        bool IsFemale { get; }
+    }
+
+    /// <summary>How a sim stands, sits or holds: Container is what it is in or holds.</summary>
+    public interface IPosture
+    {
+        IGameObject Container { get; }
     }
 
     /// <summary>An object that a fairy may repair; the game calls its hooks.</summary>

@@ -20,3 +20,6 @@ namespace Sims3.Gameplay.Objects.HobbiesSkills { internal static class Namespace
 namespace Sims3.Gameplay.Objects.RabbitHoles { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.GameEffects { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Upgrades { internal static class NamespaceMarker { } }
+namespace Sims3.UI.GameEntry { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Kitchenware { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Abstracts.TSNUtilities { internal static class NamespaceMarker { } }

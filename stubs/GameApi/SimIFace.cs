@@ -77,6 +77,7 @@ namespace Sims3.SimIFace
         ParticleLocator15,
         BridgeToWater_6,
         FXHook3,
+        ChangingSimPosition,
     }
 
     public enum ProductVersion : uint

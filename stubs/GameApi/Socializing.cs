@@ -44,7 +44,8 @@ namespace Sims3.Gameplay.Socializing
         public void UpdateLiking(float delta)
         {
             Liking += delta;
-            Host.Log("relationship: " + mRelationship.SimA.FullName + " and " + mRelationship.SimB.FullName + " liking " + (delta >= 0 ? "+" : "") + delta + " (now " + Liking + ")");
+            if (delta != 0f)
+                Host.Log("relationship: " + mRelationship.SimA.FullName + " and " + mRelationship.SimB.FullName + " liking " + (delta >= 0 ? "+" : "") + delta + " (now " + Liking + ")");
         }
     }
 
