@@ -227,6 +227,55 @@ namespace Sims3.Store.Objects
                 this.mQueuedTrick.Enqueue(queueTrick);
             }
 
+            /// <summary>
+            /// The Sim surfs on a board from its inventory, else on a prop board, with the tricks
+            /// and the wave of its surfing level, until SurfLoop ends the session.
+            /// </summary>
+            protected override bool Run()
+            {
+                this.mSurfBoard = base.Actor.Inventory.FindAll<SurfBoard>(false).Find(delegate(SurfBoard b) { return !b.Broken; });
+                this.mPropSurfBoard = (this.mSurfBoard == null) || !base.Actor.Inventory.TryToRemove(this.mSurfBoard);
+                if (this.mPropSurfBoard)
+                {
+                    this.mSurfBoard = GlobalFunctions.CreateObjectOutOfWorld("SurfBoard") as SurfBoard;
+                }
+                int slotIndex;
+                if (!base.Actor.RouteToSlotList(base.Target, base.Target.mRoutingSlots.ToArray(), out slotIndex))
+                {
+                    return false;
+                }
+                base.StandardEntry();
+                this.mSurfBoard.AddToUseList(base.Actor);
+                this.mActorsSkillLevel = Math.Max(0, base.Actor.SkillManager.GetSkillLevel((Sims3.Gameplay.Skills.SkillNames)SurfArea.kSurfingSkillStoreGUID));
+                // The wave grows a level at each of kSkillLevelForNewWave: 1 to 3.
+                this.mSkillInt = 1 + Array.FindAll(SurfArea.kSkillLevelForNewWave, delegate(float level) { return this.mActorsSkillLevel >= level; }).Length;
+                for (SurfArea.Trick trick = SurfArea.Trick.Aerial; trick < SurfArea.Trick.Count; trick++)
+                {
+                    this.mAvaliableTricks.Add(trick);
+                }
+                this.mSeal = GlobalFunctions.CreateObjectOutOfWorld("Seal") as GameObject;
+                this.mSeal.SetOpacity(0f, 0f);
+                this.mSeal.AddToUseList(base.Actor);
+                base.EnterStateMachine("surfarea_store", "Enter", "x");
+                base.SetActor("surfboard", this.mSurfBoard);
+                base.SetActor("surfarea", base.Target);
+                base.AddOneShotScriptEventHandler(100u, this.StartWave);
+                base.AddOneShotScriptEventHandler(101u, this.SetBoardInvisible);
+                base.AddPersistentScriptEventHandler(102u, this.SetSimVisible);
+                base.AddPersistentScriptEventHandler(500u, this.SetupSeal);
+                base.AddPersistentScriptEventHandler(501u, this.SetupSeal);
+                base.AnimateSim("SurfReady");
+                base.AnimateSim("SurfIdle");
+                this.mSurfState = SurfArea.SurfState.Surfing;
+                this.ShowTrickInteractions(true);
+                base.BeginCommodityUpdates();
+                bool succeeded = base.DoLoop(ExitReason.Default, new InteractionInstance.InsideLoopFunction(this.SurfLoop), base.mCurrentStateMachine);
+                base.EndCommodityUpdates(succeeded);
+                base.AnimateSim("Exit");
+                base.StandardExit();
+                return succeeded;
+            }
+
             private void SurfLoop(StateMachineClient smc, InteractionInstance.LoopData ld)
             {
                 // Zero means no trick has been scheduled yet. The first loop tick sets the first
@@ -482,6 +531,15 @@ namespace Sims3.Store.Objects
             private SocialJigOnePerson mJig;
 
             /// <summary>
+            /// The Sim routes away from the water, between the tuned distances.
+            /// </summary>
+            protected override bool Run()
+            {
+                base.Actor.RouteAway(SurfArea.kMinRouteAwayDistance, SurfArea.kMaxRouteAwayDistance, false, base.GetPriority(), true, true, true, RouteDistancePreference.NoPreference);
+                return true;
+            }
+
+            /// <summary>
             /// The jig is destroyed before base cleanup and the field is cleared, so a second call
             /// does nothing.
             /// </summary>
@@ -596,6 +654,14 @@ namespace Sims3.Store.Objects
         private sealed class ProxyInteractions : Interaction<Sim, Sim>
         {
             public static readonly InteractionDefinition Singleton = new Definition();
+
+            /// <summary>
+            /// Only the entries that AddInteractions lists are run, never the proxy itself.
+            /// </summary>
+            protected override bool Run()
+            {
+                return false;
+            }
 
             [DoesntRequireTuning]
             private sealed class Definition : InteractionDefinition<Sim, Sim, SurfArea.ProxyInteractions>

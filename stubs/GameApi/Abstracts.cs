@@ -136,7 +136,12 @@ namespace Sims3.Gameplay.Abstracts
         private readonly List<ObjectComponent> mComponents = new List<ObjectComponent>();
         public readonly List<InteractionObjectPair> Interactions = new List<InteractionObjectPair>();
         public readonly List<InteractionObjectPair> InventoryInteractions = new List<InteractionObjectPair>();
-        public readonly List<Sim> ActorsUsingMe = new List<Sim>();
+        protected readonly List<Sim> mActorsUsingMe = new List<Sim>();
+
+        public List<Sim> ActorsUsingMe
+        {
+            get { return mActorsUsingMe; }
+        }
         public string GeometryState;
         private string mInstanceName;
 
@@ -279,6 +284,13 @@ namespace Sims3.Gameplay.Abstracts
             Interactions.Add(new InteractionObjectPair(definition, this));
         }
 
+        public void RemoveInteractionByType(InteractionDefinition definition)
+        {
+            Interactions.RemoveAll(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition.GetType() == definition.GetType(); });
+        }
+
+        public bool IsActorUsingMe(Sim sim) { return ActorsUsingMe.Contains(sim); }
+
         /// <summary>Adds an interaction offered while the object is in a sim's inventory.</summary>
         public void AddInventoryInteraction(InteractionDefinition definition)
         {
@@ -298,6 +310,8 @@ namespace Sims3.Gameplay.Abstracts
         public void FadeOut(bool wait) { }
 
         public void SetOpacity(float opacity, float time) { }
+
+        public void ResetBindPose() { }
 
         /// <summary>Builds the component with this object as its owner, followed by args.</summary>
         public bool AddComponent<T>(params object[] args) where T : ObjectComponent

@@ -63,6 +63,7 @@ namespace Sims3.Gameplay.ActorSystems
         SingedElectricity = 0x4E,
         Soggy = 0x4F,
         WetMummy = 0x50,
+        TooTired = 0x51,
     }
 
     public enum Origin : ulong
@@ -165,6 +166,7 @@ namespace Sims3.Gameplay.ActorSystems
         Virtuoso = 0x4F,
         NPCFriendlyTowardsSim = 0x50,
         PartyAnimal = 0x51,
+        Uncomfortable = 0x52,
     }
 
     public enum MoodAxis
@@ -343,6 +345,17 @@ namespace Sims3.Gameplay.ActorSystems
         }
 
         public bool AddElement(ulong buffGuid, Origin origin) { return AddElement((BuffNames)buffGuid, origin); }
+
+        /// <summary>Adds the buff for the minutes given.</summary>
+        public bool AddElement(ulong buffGuid, float minutes, Origin origin)
+        {
+            bool added = AddElement((BuffNames)buffGuid, origin);
+            if (added)
+            {
+                GetElement((BuffNames)buffGuid).mTimeoutCount = minutes;
+            }
+            return added;
+        }
 
         /// <summary>Adds a buff that belongs to a trait of a pack: only to a sim with the trait.</summary>
         public bool AddElement(BuffNames buff, Origin origin, ProductVersion version, TraitNames trait)

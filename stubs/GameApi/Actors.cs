@@ -39,7 +39,8 @@ namespace Sims3.Gameplay.Actors
         MoveTo = 0x400,
         ExitNow = 0x4000,
         RouteFailed = 0x8000,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow,
+        StuffToDo = 0x10000,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo,
     }
 
     public interface IOutfitChangeInteraction
@@ -589,6 +590,15 @@ namespace Sims3.Gameplay.Actors
         public void RegisterGroupTalk() { }
 
         public void UnregisterGroupTalk() { }
+
+        public bool RouteTurnToFace(Vector3 position) { return true; }
+
+        /// <summary>The game's watching of an object, that watchers derive from.</summary>
+        public abstract class GenericWatch : Interaction<Sim, GameObject>, IGenericWatchInteraction
+        {
+            /// <summary>What the watcher does as it starts to watch: here nothing to see.</summary>
+            public void PerformOnWatchEvent() { }
+        }
 
         public void TryGroupTalk() { }
 

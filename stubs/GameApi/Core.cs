@@ -251,4 +251,13 @@ namespace Sims3.Gameplay.Core
             }
         }
     }
+
+    /// <summary>The spot that the game sets out for sims to stand at in a social: nothing is drawn.</summary>
+    public class SocialJig : GameObject
+    {
+    }
+
+    public class SocialJigOnePerson : SocialJig
+    {
+    }
 }

@@ -144,6 +144,8 @@ namespace Sims3.Gameplay
 
         public void SetNotInUse(GameObject obj) { }
 
+        public bool TryToRemove(GameObject obj) { return RemoveByForce(obj); }
+
         public bool RemoveByForce(GameObject obj)
         {
             sContaining.Remove(obj);

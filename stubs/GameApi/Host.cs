@@ -548,6 +548,25 @@ namespace StandIn
         /// <summary>Runs the named interaction for the sim, as Run does for the first sim.</summary>
         public bool Run(GameObject obj, string interaction, Sim sim)
         {
+            if (mRunning)
+            {
+                return Queue(obj, interaction, sim) != null;
+            }
+            mRunning = true;
+            try
+            {
+                return RunQueued(obj, interaction, sim);
+            }
+            finally
+            {
+                mRunning = false;
+            }
+        }
+
+        private bool mRunning;
+
+        private bool RunQueued(GameObject obj, string interaction, Sim sim)
+        {
             Dictionary<string, string> before = State(obj);
             InteractionInstance instance = Queue(obj, interaction, sim);
             RunAll();
@@ -558,9 +577,18 @@ namespace StandIn
 
         /// <summary>Runs one item of the host's list: wait=MINUTES lets the clock run on, pass@N
         /// routes the Nth sim of the lot through the door, and Name@N runs the interaction for the
-        /// Nth sim (the first without @N). A sim that is gone is said so on one line.</summary>
+        /// Nth sim (the first without @N); Name~MINUTES picks it that many minutes into the next
+        /// item. A sim that is gone is said so on one line.</summary>
         public void RunItem(GameObject obj, string item)
         {
+            int tilde = item.IndexOf('~');
+            if (tilde > 0)
+            {
+                // Picked that many minutes into what runs next, as a player would pick it then.
+                string later = item.Substring(0, tilde);
+                mScheduler.AddAlarm(SimClock.ConvertToTicks(float.Parse(item.Substring(tilde + 1)), TimeUnit.Minutes), 0, delegate { RunItem(obj, later); }, "pick");
+                return;
+            }
             string[] parts = item.Split('@');
             if (parts[0].StartsWith("wait="))
             {
@@ -651,6 +679,12 @@ namespace StandIn
             }
             InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
             mParameters[instance] = parameters;
+            if (IsImmediate(instance) && sim.InteractionQueue.Count > 0)
+            {
+                // The game runs an immediate interaction at once, beside what the sim is doing.
+                RunOne(sim, instance);
+                return instance;
+            }
             sim.InteractionQueue.Add(instance);
             return instance;
         }
@@ -686,37 +720,54 @@ namespace StandIn
             }
         }
 
+        private static bool IsImmediate(InteractionInstance instance)
+        {
+            for (Type t = instance.GetType(); t != null; t = t.BaseType)
+            {
+                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(ImmediateInteraction<,>))
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         private void RunQueue(Sim sim)
         {
             while (sim.InteractionQueue.Count > 0)
             {
-                InteractionInstance instance = sim.InteractionQueue.GetCurrentInteraction();
-                string name = instance.GetInteractionName();
-                InteractionInstanceParameters parameters;
-                GreyedOutTooltipCallback tooltip = null;
-                if (mParameters.TryGetValue(instance, out parameters) && instance.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
+                RunOne(sim, sim.InteractionQueue.GetCurrentInteraction());
+            }
+        }
+
+        /// <summary>Tests and runs one interaction of the sim, and takes it off its queue.</summary>
+        private void RunOne(Sim sim, InteractionInstance instance)
+        {
+            string name = instance.GetInteractionName();
+            InteractionInstanceParameters parameters;
+            GreyedOutTooltipCallback tooltip = null;
+            if (mParameters.TryGetValue(instance, out parameters) && instance.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
+            {
+                Log("refused: " + name + (tooltip != null ? " (" + tooltip() + ")" : ""));
+                sim.InteractionQueue.InteractionList.Remove(instance);
+                return;
+            }
+            Log("started: " + name + " (" + sim.FullName + ")");
+            bool result = false;
+            try
+            {
+                result = instance.RunInteraction();
+            }
+            finally
+            {
+                mResults[instance] = result;
+                sim.InteractionQueue.InteractionList.Remove(instance);
+                Log("ended: " + name + (result ? " (succeeded)" : " (failed)"));
+                // The game ends an interaction's linked one with it.
+                InteractionInstance linked = instance.LinkedInteractionInstance;
+                if (linked != null && linked.InstanceActor.CurrentInteraction == linked)
                 {
-                    Log("refused: " + name + (tooltip != null ? " (" + tooltip() + ")" : ""));
-                    sim.InteractionQueue.InteractionList.Remove(instance);
-                    continue;
-                }
-                Log("started: " + name + " (" + sim.FullName + ")");
-                bool result = false;
-                try
-                {
-                    result = instance.RunInteraction();
-                }
-                finally
-                {
-                    mResults[instance] = result;
-                    sim.InteractionQueue.InteractionList.Remove(instance);
-                    Log("ended: " + name + (result ? " (succeeded)" : " (failed)"));
-                    // The game ends an interaction's linked one with it.
-                    InteractionInstance linked = instance.LinkedInteractionInstance;
-                    if (linked != null && linked.InstanceActor.CurrentInteraction == linked)
-                    {
-                        linked.InstanceActor.AddExitReason(ExitReason.Finished);
-                    }
+                    linked.InstanceActor.AddExitReason(ExitReason.Finished);
                 }
             }
         }

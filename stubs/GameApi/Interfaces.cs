@@ -128,4 +128,17 @@ namespace Sims3.Gameplay.Interfaces
     public interface IUsableDuringFire
     {
     }
+
+    /// <summary>A watching interaction that an object keeps track of.</summary>
+    public interface IGenericWatchInteraction
+    {
+    }
+
+    /// <summary>An object that sims watch while it is in use.</summary>
+    public interface IWatchable
+    {
+        bool RouteToWatch(Sim sim);
+        void RegisterWatcher(IGenericWatchInteraction watchInteraction);
+        void UnregisterWatcher(IGenericWatchInteraction watchInteraction);
+    }
 }

@@ -23,3 +23,4 @@ namespace Sims3.Gameplay.Objects.Upgrades { internal static class NamespaceMarke
 namespace Sims3.UI.GameEntry { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Kitchenware { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Abstracts.TSNUtilities { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.StoryProgression { internal static class NamespaceMarker { } }

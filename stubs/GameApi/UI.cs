@@ -191,6 +191,7 @@ namespace Sims3.UI.Hud
         Frankenstein = 0x40,
         Unicorn = 0x80,
         PlantSim = 0x100,
+        Mermaid = 0x200,
     }
 
     public enum OccultTypesAll : uint
