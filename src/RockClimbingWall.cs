@@ -10,7 +10,7 @@ using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Controllers;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Interfaces;
-using Sims3.Gameplay.Queries;
+using static Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.UI;
@@ -26,7 +26,7 @@ using Sims3.SimIFace.Socializing;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Hud;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using Sims3.UI.Socializing;
 
 namespace Sims3.Store.Objects

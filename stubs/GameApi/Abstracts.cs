@@ -291,6 +291,16 @@ namespace Sims3.Gameplay.Abstracts
 
         public bool IsActorUsingMe(Sim sim) { return ActorsUsingMe.Contains(sim); }
 
+        /// <summary>The distance between the two objects' positions.</summary>
+        public float GetDistanceToObject(IGameObject obj)
+        {
+            GameObject other = obj as GameObject;
+            return other == null ? 0f : (float)Math.Sqrt(Math.Pow(Position.x - other.Position.x, 2) + Math.Pow(Position.y - other.Position.y, 2) + Math.Pow(Position.z - other.Position.z, 2));
+        }
+
+        /// <summary>Moves the sims standing in the footprint away: routing finishes at once, so none stand there.</summary>
+        public void PushSimsFromFootprint(Slot slot, Sim exclude, object a, bool b) { }
+
         /// <summary>Adds an interaction offered while the object is in a sim's inventory.</summary>
         public void AddInventoryInteraction(InteractionDefinition definition)
         {

@@ -64,6 +64,9 @@ namespace Sims3.Gameplay.ActorSystems
         Soggy = 0x4F,
         WetMummy = 0x50,
         TooTired = 0x51,
+        AthleticUp = 0x52,
+        ExerciseMoteOne = 0x53,
+        Fatigued = 0x54,
     }
 
     public enum Origin : ulong
@@ -95,6 +98,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromNiceShower = 0x117,
         FromShower = 0x118,
         FromTakingShower = 0x119,
+        FromFatiguedEnvironment = 0x11A,
     }
 
     public enum TraitNames : ulong

@@ -40,7 +40,8 @@ namespace Sims3.Gameplay.Actors
         ExitNow = 0x4000,
         RouteFailed = 0x8000,
         StuffToDo = 0x10000,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo,
+        MaxSkillGain = 0x20000,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain,
     }
 
     public interface IOutfitChangeInteraction
@@ -244,7 +245,17 @@ namespace Sims3.Gameplay.Actors
 
             public static OutfitCategories OutfitFor(ClothesChangeReason reason)
             {
-                return reason == ClothesChangeReason.GoingToShower || reason == ClothesChangeReason.GoingToTakeShower ? OutfitCategories.Naked : OutfitCategories.Everyday;
+                switch (reason)
+                {
+                    case ClothesChangeReason.GoingToShower:
+                    case ClothesChangeReason.GoingToTakeShower:
+                        return OutfitCategories.Naked;
+                    case ClothesChangeReason.Exercise:
+                    case ClothesChangeReason.GoingToWorkOut:
+                        return OutfitCategories.Athletic;
+                    default:
+                        return OutfitCategories.Everyday;
+                }
             }
 
             public bool WillChange
@@ -525,6 +536,13 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void LoopIdle() { }
+
+        /// <summary>The body shape that a workout moves the sim toward: nothing is drawn.</summary>
+        public void AddCardioDelta(float daysToReachShape) { }
+
+        public void AddMuscleDelta(float daysToReachShape) { }
+
+        public void ResetShapeDelta() { }
         public CarryingPetPosture CarryingPetPosture;
 
         public float GetDistanceToObject(IGameObject obj) { return 1f; }
@@ -544,6 +562,8 @@ namespace Sims3.Gameplay.Actors
             Exit,
             GoingToShower,
             GoingToTakeShower,
+            Exercise,
+            GoingToWorkOut,
         }
 
         public bool IsAtWork;

@@ -26,6 +26,7 @@ namespace Sims3.Gameplay.Autonomy
         BeingChanged,
         CarryingChild,
         MustBePoseNeutralToPickUpChild,
+        AthleticSkill,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -122,7 +122,7 @@ namespace Sims3.Gameplay.CAS
         /// <summary>A new sim has one outfit of each everyday category, as CAS gives it.</summary>
         private void AddDefaultOutfits()
         {
-            foreach (OutfitCategories category in new OutfitCategories[] { OutfitCategories.Everyday, OutfitCategories.Formal, OutfitCategories.Sleepwear, OutfitCategories.Swimwear })
+            foreach (OutfitCategories category in new OutfitCategories[] { OutfitCategories.Everyday, OutfitCategories.Formal, OutfitCategories.Sleepwear, OutfitCategories.Swimwear, OutfitCategories.Athletic })
             {
                 AddOutfit(new SimOutfit(ResourceKey.CreateOutfitKey(category.ToString(), 0u)), category);
             }
@@ -405,6 +405,7 @@ namespace Sims3.SimIFace.CAS
         Formal,
         Sleepwear,
         Special,
+        Athletic,
     }
 
     [System.Flags]

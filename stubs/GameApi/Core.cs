@@ -100,6 +100,11 @@ namespace Sims3.Gameplay.Core
 
         public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
 
+        public bool IsCommunityLot
+        {
+            get { return VenueType != MetaAutonomyVenueType.Residential; }
+        }
+
         /// <summary>Whether this is the world's own lot, which holds no household's objects.</summary>
         public bool IsWorldLot
         {

@@ -18,6 +18,7 @@ namespace Sims3.Gameplay.EventSystem
         kTookAShower,
         kTookColdShower,
         kUsedObject,
+        kWorkoutForHealth,
     }
 
     public class Event
@@ -30,6 +31,11 @@ namespace Sims3.Gameplay.EventSystem
     public class SocialEvent : Event
     {
         public SocialEvent(EventTypeId id, Sim actor, Sim target, string social, bool a, bool b, bool c, CommodityTypes commodity) : base(id) { }
+    }
+
+    public class IncrementalEvent : Event
+    {
+        public IncrementalEvent(EventTypeId id, Sim actor, object target, float amount) : base(id) { }
     }
 
     public class FishingLoopEvent : Event

@@ -55,6 +55,12 @@ namespace Sims3.Gameplay.Interactions
 
         public override string ToString() { return Convert.ToString(Actor); }
 
+        public InteractionInstanceParameters(InteractionObjectPair iop, IActor actor, InteractionPriority priority, bool autonomous, bool cancellableByPlayer)
+            : this(iop, actor, autonomous)
+        {
+            Priority = priority;
+        }
+
         public InteractionInstanceParameters(InteractionObjectPair iop, IActor actor, bool autonomous)
         {
             InteractionObjectPair = iop;
@@ -62,6 +68,27 @@ namespace Sims3.Gameplay.Interactions
             Target = iop.Target;
             Autonomous = autonomous;
         }
+    }
+
+    public delegate string StringDelegate();
+
+    /// <summary>A way of doing an interaction that the player may pick while it runs; the
+    /// host's player keeps the interaction's default tone.</summary>
+    public abstract class Tone
+    {
+        public virtual string Name() { return GetType().Name; }
+
+        public virtual string Description() { return string.Empty; }
+
+        public virtual bool Test(InteractionInstance inst, out StringDelegate reason)
+        {
+            reason = null;
+            return true;
+        }
+
+        public virtual void OnSelectionBegin(InteractionInstance interactionInstance) { }
+
+        public virtual void OnSelectionEnd(InteractionInstance interactionInstance) { }
     }
 
     /// <summary>Called when a pushed interaction fails to route.</summary>
@@ -76,6 +103,7 @@ namespace Sims3.Gameplay.Interactions
 
     public interface InteractionDefinition
     {
+        InteractionInstance CreateInstanceFromParameters(ref InteractionInstanceParameters parameters);
         InteractionInstance CreateInstanceWithCallbacks(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer, Callback started, Callback completed, Callback failed);
         InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters);
         InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback);
@@ -170,6 +198,12 @@ namespace Sims3.Gameplay.Interactions
         InteractionInstance InteractionDefinition.CreateInstance(ref InteractionInstanceParameters parameters)
         {
             return CreateInstance(ref parameters);
+        }
+
+        /// <summary>Makes the interaction of the parameters' pair (its own definition, not this one).</summary>
+        public InteractionInstance CreateInstanceFromParameters(ref InteractionInstanceParameters parameters)
+        {
+            return parameters.InteractionObjectPair.InteractionDefinition.CreateInstance(ref parameters);
         }
 
         /// <summary>Routing succeeds at once here, so the failure callback is never called.</summary>
@@ -298,6 +332,21 @@ namespace Sims3.Gameplay.Interactions
 
         public virtual ThumbnailKey GetIconKey() { return default(ThumbnailKey); }
 
+        /// <summary>The tones that the player may pick while the interaction runs.</summary>
+        public List<Tone> AvailableTones = new List<Tone>();
+
+        public void SetAvailableTones(List<Tone> tones) { AvailableTones = tones; }
+
+        public virtual string DefaultToneText
+        {
+            get { return string.Empty; }
+        }
+
+        public virtual string DefaultToneDescription
+        {
+            get { return string.Empty; }
+        }
+
         public virtual string GetInteractionName()
         {
             return InteractionDefinition.GetInteractionName(ref mParameters);
@@ -408,6 +457,8 @@ namespace Sims3.Gameplay.Interactions
         public void BeginCommodityUpdate(CommodityChange change, float multiplier) { }
 
         public void BeginCommodityUpdate(CommodityKind commodity, float multiplier) { mCommodityMultipliers[commodity] = multiplier; }
+
+        public void ModifyCommodityUpdate(CommodityKind commodity, float multiplier) { mCommodityMultipliers[commodity] = multiplier; }
 
         /// <summary>The stage shown as under way.</summary>
         public Stage ActiveStage

@@ -24,3 +24,6 @@ namespace Sims3.UI.GameEntry { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Kitchenware { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Abstracts.TSNUtilities { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.StoryProgression { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Family { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Socializing { internal static class NamespaceMarker { } }
+namespace Sims3.UI.Socializing { internal static class NamespaceMarker { } }

@@ -379,6 +379,20 @@ namespace Sims3.SimIFace
         void Simulate();
     }
 
+    public static class ParserFunctions
+    {
+        /// <summary>Parses an enum value by name; the default and false when the text names none.</summary>
+        public static bool TryParseEnum<T>(string text, out T value, T defaultValue) where T : struct
+        {
+            if (Enum.TryParse<T>(text, out value))
+            {
+                return true;
+            }
+            value = defaultValue;
+            return false;
+        }
+    }
+
     public static class Slots
     {
         public static Slot Hash(string name) { return (Slot)(uint)name.GetHashCode(); }
