@@ -19,7 +19,7 @@ using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Controller;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 
 namespace Sims3.Store.Objects
 {
@@ -326,21 +326,26 @@ namespace Sims3.Store.Objects
 						// challenge results.
 						Simulator.Sleep(60u);
 						
-						LongTermRelationshipTypes origLTR = Relationship.GetLongTermRelationship(Actor, freeThrowInteraction.Actor);
-						// Passing true creates the relationship if there is none yet, so the
-						// liking bump always has a target.
-						Relationship relationship3 = Actor.GetRelationship(freeThrowInteraction.Actor, true);
+						// Both games reach this point; only the leader's applies the shared results, so
+						// each is given once.
+						if (mRaceLead)
+						{
+							LongTermRelationshipTypes origLTR = Relationship.GetLongTermRelationship(Actor, freeThrowInteraction.Actor);
+							// Passing true creates the relationship if there is none yet, so the
+							// liking bump always has a target.
+							Relationship relationship3 = Actor.GetRelationship(freeThrowInteraction.Actor, true);
 						
-						relationship3.LTR.UpdateLiking(kChallengeGameRelationshipBoost);
+							relationship3.LTR.UpdateLiking(kChallengeGameRelationshipBoost);
 						
-						LongTermRelationshipTypes newLTR = relationship3.CurrentLTR;
+							LongTermRelationshipTypes newLTR = relationship3.CurrentLTR;
 						
-						SocialComponent.SetSocialFeedbackForActorAndTarget((CommodityTypes.BBthrowing), Actor, freeThrowInteraction.Actor, true, 0, origLTR, newLTR);
+							SocialComponent.SetSocialFeedbackForActorAndTarget((CommodityTypes.BBthrowing), Actor, freeThrowInteraction.Actor, true, 0, origLTR, newLTR);
 						
-						freeThrowInteraction.Actor.Motives.ChangeValue(CommodityKind.Socializing, kChallengeGameSocialBoost);
-						Actor.Motives.ChangeValue(CommodityKind.Socializing, kChallengeGameSocialBoost);
-						EventTracker.SendEvent(EventTypeId.kBasketballArcadeGameFinished, Actor, freeThrowInteraction.Actor);
-						EventTracker.SendEvent(EventTypeId.kBasketballArcadeGameFinished, freeThrowInteraction.Actor, Actor);
+							freeThrowInteraction.Actor.Motives.ChangeValue(CommodityKind.Socializing, kChallengeGameSocialBoost);
+							Actor.Motives.ChangeValue(CommodityKind.Socializing, kChallengeGameSocialBoost);
+							EventTracker.SendEvent(EventTypeId.kBasketballArcadeGameFinished, Actor, freeThrowInteraction.Actor);
+							EventTracker.SendEvent(EventTypeId.kBasketballArcadeGameFinished, freeThrowInteraction.Actor, Actor);
+						}
 						
 						// A tie counts as a defeat for this sim.
 						if(mScore > freeThrowInteraction.mScore)

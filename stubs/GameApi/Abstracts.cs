@@ -261,6 +261,9 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual bool HandToolAllowUserPickup() { return true; }
 
+        /// <summary>The game calls it when a player replaces the object in build mode.</summary>
+        public virtual void OnReplace() { }
+
         /// <summary>The interactions that the object offers a player with testing cheats on.</summary>
         protected virtual void AddDebugInteractions(List<InteractionDefinition> debugInteractions) { }
 
@@ -290,6 +293,22 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public bool IsActorUsingMe(Sim sim) { return ActorsUsingMe.Contains(sim); }
+
+        public bool Charred;
+
+        public int UseCount
+        {
+            get { return ActorsUsingMe.Count; }
+        }
+
+        /// <summary>What the object is parented to; the host's objects stand on their own.</summary>
+        public GameObject Parent
+        {
+            get { return null; }
+        }
+
+        /// <summary>The object of an id, if it is in the game (a prop is not).</summary>
+        public static GameObject GetObject(ObjectGuid id) { return Find(id); }
 
         /// <summary>The distance between the two objects' positions.</summary>
         public float GetDistanceToObject(IGameObject obj)

@@ -48,6 +48,8 @@ namespace Sims3.Gameplay.ActorSystems
         Pampered = 0x3F,
         GotWet = 0x40,
         ShopShamePurchase = 0x41,
+        /// <summary>The store's own buff, under its id in the plug-in's data.</summary>
+        BBArcade_OnFire = 11132721365296021537,
         CantStand = 0x42,
         Cleansed = 0x43,
         ColdShower = 0x44,
@@ -385,6 +387,8 @@ namespace Sims3.Gameplay.ActorSystems
         }
 
         public void UnpauseBuff(BuffNames buff) { mPaused.Remove(buff); }
+
+        public void UnpauseBuff(ulong buffGuid) { UnpauseBuff((BuffNames)buffGuid); }
 
         public bool HasElement(BuffNames buff) { return mBuffs.ContainsKey(buff); }
 

@@ -84,6 +84,10 @@ namespace Sims3.Gameplay.Actors
 
         public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
 
+        public bool HasInteractionOfType(Type type) { return InteractionList.Exists(delegate(InteractionInstance i) { return type.IsInstanceOfType(i); }); }
+
+        public bool HasInteractionOfType(InteractionDefinition definition) { return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition.GetType() == definition.GetType(); }); }
+
         public bool IsRunning(InteractionInstance instance, bool includeTransitions) { return GetCurrentInteraction() == instance && Host.Scheduler.HasTask(mSim); }
 
         public bool CancelInteraction(ulong id)
@@ -550,7 +554,6 @@ namespace Sims3.Gameplay.Actors
         public string GetLocalizedName() { return FullName; }
 
         public void RouteAway(float min, float max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference) { }
-        public bool Charred;
         public OutfitCategories CurrentOutfitCategory = OutfitCategories.Everyday;
 
         public void ParentToRightHand(GameObject obj) { }

@@ -27,6 +27,7 @@ namespace Sims3.Gameplay.Autonomy
         CarryingChild,
         MustBePoseNeutralToPickUpChild,
         AthleticSkill,
+        Socializing,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -19,6 +19,10 @@ namespace Sims3.Gameplay.EventSystem
         kTookColdShower,
         kUsedObject,
         kWorkoutForHealth,
+        kBasketballArcadeDefeat,
+        kBasketballArcadeGameFinished,
+        kBasketballArcadeVictory,
+        kWonBasketballArcadeChallenge,
     }
 
     public class Event

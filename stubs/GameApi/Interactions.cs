@@ -460,13 +460,13 @@ namespace Sims3.Gameplay.Interactions
 
         public void ModifyCommodityUpdate(CommodityKind commodity, float multiplier) { mCommodityMultipliers[commodity] = multiplier; }
 
-        /// <summary>The stage shown as under way.</summary>
+        /// <summary>The stage shown as under way: the first that is not complete, else the last.</summary>
         public Stage ActiveStage
         {
             get
             {
                 float elapsed = mStagesStarted ? SimClock.ElapsedTime(TimeUnit.Minutes, mStagesStart) : 0f;
-                return mActiveStage ?? (Stages == null ? null : Stages.Find(delegate(Stage s) { return !s.Complete(elapsed); }));
+                return mActiveStage ?? (Stages == null || Stages.Count == 0 ? null : Stages.Find(delegate(Stage s) { return !s.Complete(elapsed); }) ?? Stages[Stages.Count - 1]);
             }
             set { mActiveStage = value; }
         }
@@ -602,10 +602,26 @@ namespace Sims3.Gameplay.Interactions
             mCurrentStateMachine.SetParameter(name, value);
         }
 
+        /// <summary>Plays the state. An animation finishes at once; but an interaction that keeps
+        /// playing states without the clock moving is looping on its animations, which take time
+        /// in the game, so past kAnimationsAtOnce each further state takes a tick.</summary>
         public void AnimateSim(string state)
         {
             mCurrentStateMachine.RequestState(mActorName, state);
+            if (SimClock.CurrentTicks != mAnimationTicks)
+            {
+                mAnimationTicks = SimClock.CurrentTicks;
+                mAnimationsAtOnce = 0;
+            }
+            if (++mAnimationsAtOnce > kAnimationsAtOnce)
+            {
+                Simulator.Sleep(1);
+            }
         }
+
+        private const int kAnimationsAtOnce = 20;
+        private long mAnimationTicks;
+        private int mAnimationsAtOnce;
 
         public void AddOneShotScriptEventHandler(uint eventId, SacsEventHandler handler)
         {

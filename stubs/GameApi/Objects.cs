@@ -53,6 +53,15 @@ namespace Sims3.Gameplay.Objects.Vehicles
     public class CarOwnable : Vehicle
     {
     }
+
+    /// <summary>The game's carpools to work and school.</summary>
+    public static class CarpoolManager
+    {
+        public sealed class GetInCarpool : Interaction<Sim, Sim>
+        {
+            protected override bool Run() { return true; }
+        }
+    }
 }
 
 namespace Sims3.Gameplay.Objects.Decorations

@@ -93,11 +93,13 @@ namespace Sims3.SimIFace
         EP8,
         EP9,
         Undefined = 0xFFFFFFFE,
+        StoreLifestyle = 0xFFFFFFFF,
     }
 
     public struct Vector3
     {
         public static readonly Vector3 OutOfWorld = new Vector3(0f, -1000f, 0f);
+        public static readonly Vector3 Zero = new Vector3(0f, 0f, 0f);
         public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
         public static readonly Vector3 UnitY = new Vector3(0f, 1f, 0f);
         public float x;
@@ -379,6 +381,12 @@ namespace Sims3.SimIFace
         void Simulate();
     }
 
+    public enum TransformParentingReturnCode
+    {
+        Success,
+        Failure,
+    }
+
     public static class ParserFunctions
     {
         /// <summary>Parses an enum value by name; the default and false when the text names none.</summary>
@@ -398,6 +406,12 @@ namespace Sims3.SimIFace
         public static Slot Hash(string name) { return (Slot)(uint)name.GetHashCode(); }
 
         public static readonly Slot HeadSlot = Hash("HeadSlot");
+
+        /// <summary>Attaches an effect to an object's bone: nothing is drawn, so it always takes.</summary>
+        public static TransformParentingReturnCode AttachToBone(ObjectGuid child, ObjectGuid parent, uint bone, bool a, ref Vector3 offset, ref Vector3 direction, float scale)
+        {
+            return TransformParentingReturnCode.Success;
+        }
     }
 
     public static class ResourceUtils
@@ -534,7 +548,7 @@ namespace Sims3.SimIFace
     }
 
     /// <summary>A visual effect: nothing is drawn.</summary>
-    public class VisualEffect
+    public class VisualEffect : ScriptObject
     {
         public enum TransitionType
         {

@@ -23,6 +23,7 @@ namespace Sims3.Gameplay.Skills
         Handiness = 0x15,
         VideoGaming = 0x16,
         Fishing = 0x17,
+        Logic = 0x18,
     }
 
     public class Handiness : Skill

@@ -17,6 +17,7 @@ namespace Sims3.Gameplay.Socializing
         Undefined,
         Amorous,
         Friendly,
+        BBthrowing,
     }
 
     public static class SocialComponent
@@ -57,6 +58,18 @@ namespace Sims3.Gameplay.Socializing
             SimA = a;
             SimB = b;
             LTR = new LongTermRelationship(this);
+        }
+
+        /// <summary>The long-term state of the two sims' relationship; the default when they have none.</summary>
+        public static LongTermRelationshipTypes GetLongTermRelationship(Sim a, Sim b)
+        {
+            Relationship relationship = a.GetRelationship(b, false);
+            return relationship == null ? default(LongTermRelationshipTypes) : relationship.CurrentLTR;
+        }
+
+        public LongTermRelationshipTypes CurrentLTR
+        {
+            get { return LTR.CurrentLTR; }
         }
 
         public Sim SimA { get; private set; }
