@@ -16,12 +16,13 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
         List<string> interactions = new List<string>();
         List<string> traits = new List<string>();
+        List<string> buffs = new List<string>();
         List<string> skills = new List<string>();
         List<string> ages = new List<string>();
         List<string> places = new List<string>();
@@ -38,6 +39,7 @@ public static class Program
                 case "--funds": funds = int.Parse(args[++i]); break;
                 case "--seed": seed = int.Parse(args[++i]); break;
                 case "--trait": traits.Add(args[++i]); break;
+                case "--buff": buffs.Add(args[++i]); break;
                 case "--skill": skills.Add(args[++i]); break;
                 case "--with": ages.Add(args[++i]); break;
                 case "--place": places.Add(args[++i]); break;
@@ -70,6 +72,10 @@ public static class Program
         foreach (string trait in traits)
         {
             host.Actor.TraitManager.AddElement((TraitNames)Enum.Parse(typeof(TraitNames), trait));
+        }
+        foreach (string buff in buffs)
+        {
+            host.Actor.BuffManager.AddElement((BuffNames)Enum.Parse(typeof(BuffNames), buff), Origin.None);
         }
         foreach (string skill in skills)
         {

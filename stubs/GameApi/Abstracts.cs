@@ -280,6 +280,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual void RemoveFromWorld() { }
 
+        public virtual void AddToWorld() { }
+
         protected virtual void OnCharredChanged(bool charred) { }
 
         public void AddInteraction(InteractionDefinition definition)
@@ -309,6 +311,12 @@ namespace Sims3.Gameplay.Abstracts
 
         /// <summary>The object of an id, if it is in the game (a prop is not).</summary>
         public static GameObject GetObject(ObjectGuid id) { return Find(id); }
+
+        public float GetDistanceToObjectSquared(IGameObject obj)
+        {
+            float distance = GetDistanceToObject(obj);
+            return distance * distance;
+        }
 
         /// <summary>The distance between the two objects' positions.</summary>
         public float GetDistanceToObject(IGameObject obj)
@@ -415,6 +423,11 @@ namespace Sims3.Gameplay.Abstracts
         public AlarmHandle AddAlarm(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)
         {
             return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), 0, callback, name);
+        }
+
+        public AlarmHandle AddAlarmRepeating(float time, TimeUnit unit, AlarmTimerCallback callback, string name)
+        {
+            return AddAlarmRepeating(time, unit, callback, name, AlarmType.DeleteOnReset);
         }
 
         public AlarmHandle AddAlarmRepeating(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)

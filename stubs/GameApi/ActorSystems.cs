@@ -50,6 +50,8 @@ namespace Sims3.Gameplay.ActorSystems
         ShopShamePurchase = 0x41,
         /// <summary>The store's own buff, under its id in the plug-in's data.</summary>
         BBArcade_OnFire = 11132721365296021537,
+        /// <summary>The store's Here Comes the Sun buff, under its id in the plug-in's data.</summary>
+        HappyMagic = 0x9A3E30B66742912C,
         CantStand = 0x42,
         Cleansed = 0x43,
         ColdShower = 0x44,
@@ -69,6 +71,9 @@ namespace Sims3.Gameplay.ActorSystems
         AthleticUp = 0x52,
         ExerciseMoteOne = 0x53,
         Fatigued = 0x54,
+        Nauseous = 0x55,
+        Unicorn_UnicornInfected = 0x56,
+        Unicorn_Vampire = 0x57,
     }
 
     public enum Origin : ulong
@@ -101,6 +106,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromShower = 0x118,
         FromTakingShower = 0x119,
         FromFatiguedEnvironment = 0x11A,
+        FromPlant = 0x11B,
     }
 
     public enum TraitNames : ulong
@@ -173,6 +179,7 @@ namespace Sims3.Gameplay.ActorSystems
         NPCFriendlyTowardsSim = 0x50,
         PartyAnimal = 0x51,
         Uncomfortable = 0x52,
+        Fairy = 0x53,
     }
 
     public enum MoodAxis
@@ -379,6 +386,13 @@ namespace Sims3.Gameplay.ActorSystems
         }
 
         public bool AddElement(BuffNames buff, MoodAxis axis, Origin origin) { return AddElement(buff, origin); }
+
+        /// <summary>Adds the buff paused, with the mood value that it gives.</summary>
+        public void AddElementPaused(BuffNames buff, int moodValue, Origin origin, uint a, bool b)
+        {
+            AddElement(buff, moodValue, origin);
+            mPaused.Add(buff);
+        }
 
         public void AddElementPaused(BuffNames buff, Origin origin)
         {

@@ -41,7 +41,8 @@ namespace Sims3.Gameplay.Actors
         RouteFailed = 0x8000,
         StuffToDo = 0x10000,
         MaxSkillGain = 0x20000,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain,
+        MaximumTimeReached = 0x40000,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached,
     }
 
     public interface IOutfitChangeInteraction
@@ -448,6 +449,8 @@ namespace Sims3.Gameplay.Actors
         public bool RouteToObjectRadius(IGameObject target, float radius) { return true; }
 
         public bool RouteToSlot(IGameObject target, Slot slot) { return true; }
+
+        public bool CanRouteToPoint(Vector3 point) { return true; }
 
         public bool RouteToObjectRadiusAndCheckInUse(IGameObject target, float radius) { return RouteToSlotAndCheckInUse(target, Slot.None); }
 

@@ -23,6 +23,7 @@ namespace Sims3.Gameplay.EventSystem
         kBasketballArcadeGameFinished,
         kBasketballArcadeVictory,
         kWonBasketballArcadeChallenge,
+        kWouldBeNice,
     }
 
     public class Event

@@ -17,7 +17,7 @@ namespace Sims3.Gameplay
 
         /// <summary>Creates an object by its instance name, off the lot: one of the classes by that
         /// name, else a plain object of that instance name.</summary>
-        public static object CreateObjectOutOfWorld(string name)
+        public static IGameObject CreateObjectOutOfWorld(string name)
         {
             return Host.CreateOutOfWorld(name);
         }
@@ -25,6 +25,17 @@ namespace Sims3.Gameplay
         public static GameObject CreateObjectOutOfWorld(string name, ProductVersion version)
         {
             return Host.CreateOutOfWorld(name);
+        }
+
+        /// <summary>Puts the object on the host's lot at the spot: the spot is always good.</summary>
+        public static bool PlaceAtGoodLocation(IGameObject obj, FindGoodLocationParams parameters, bool a)
+        {
+            GameObject placed = (GameObject)obj;
+            placed.Position = parameters.StartPosition;
+            placed.LotCurrent = Host.World;
+            Host.World.Objects.Add(placed);
+            Host.Log(placed + " placed on the lot");
+            return true;
         }
 
         /// <summary>Creates an object by its instance name, off the lot.</summary>

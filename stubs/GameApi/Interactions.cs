@@ -666,16 +666,22 @@ namespace Sims3.Gameplay.Interactions
             }
         }
 
-        /// <summary>Waits out the minutes, as DoLoop does, unless an exit reason in the mask comes.</summary>
+        public bool DoTimedLoop(float minutes) { return DoTimedLoop(minutes, ExitReason.Default); }
+
+        /// <summary>Waits out the minutes, as DoLoop does, unless an exit reason in the mask or a
+        /// cancel comes first; returns whether the minutes ran out.</summary>
         public bool DoTimedLoop(float minutes, ExitReason exitReasons)
         {
-            return DoLoop(exitReasons, delegate(StateMachineClient smc, LoopData data)
+            bool ranOut = false;
+            DoLoop(exitReasons | ExitReason.MaximumTimeReached | ExitReason.UserCanceled | ExitReason.Canceled, delegate(StateMachineClient smc, LoopData data)
             {
                 if (data.mLifeTime >= minutes)
                 {
-                    InstanceActor.AddExitReason(ExitReason.Finished);
+                    ranOut = true;
+                    InstanceActor.AddExitReason(ExitReason.MaximumTimeReached);
                 }
             }, null, 1f);
+            return ranOut;
         }
 
         public bool DoLoop(ExitReason exitReasons)

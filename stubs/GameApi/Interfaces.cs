@@ -12,6 +12,7 @@ namespace Sims3.Gameplay.Interfaces
         Lot LotCurrent { get; }
         bool InUse { get; }
         void Destroy();
+        void AddToWorld();
         System.Collections.Generic.List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor);
     }
 

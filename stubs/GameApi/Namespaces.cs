@@ -27,3 +27,10 @@ namespace Sims3.Gameplay.StoryProgression { internal static class NamespaceMarke
 namespace Sims3.Gameplay.Family { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.Socializing { internal static class NamespaceMarker { } }
 namespace Sims3.UI.Socializing { internal static class NamespaceMarker { } }
+namespace Sims3.UI.Camera { internal static class NamespaceMarker { } }
+namespace Sims3.Collections { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.GameContent { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Gameflow { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Reactionlets { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.RenderServices { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.World { internal static class NamespaceMarker { } }

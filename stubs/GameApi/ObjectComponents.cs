@@ -34,6 +34,7 @@ namespace Sims3.Gameplay.ObjectComponents
             eStandard,
             ToiletSink,
             FairyRepair,
+            HandyManOnly,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the
@@ -107,6 +108,11 @@ namespace Sims3.Gameplay.ObjectComponents
         protected virtual void OnBroken(Sim actor, bool startFx) { }
 
         protected virtual void OnRepaired(IActor actor) { }
+
+        public virtual bool CanBeRepairedByHandyman() { return true; }
+
+        /// <summary>Whether a player may replace the object with a new one.</summary>
+        public virtual bool TestReplace() { return false; }
 
         public void ConfigureStages(InteractionInstance interaction)
         {
@@ -228,6 +234,19 @@ namespace Sims3.Gameplay.ObjectComponents
             {
                 OnRemoveFromInventoryEvent(obj, inventory);
             }
+        }
+    }
+
+    /// <summary>Makes the object a fertilizer of that strength for the days given.</summary>
+    public class FertilizerComponent : ObjectComponent
+    {
+        public readonly float Strength;
+        public readonly float Days;
+
+        public FertilizerComponent(GameObject owner, float strength, int days) : base(owner)
+        {
+            Strength = strength;
+            Days = days;
         }
     }
 

@@ -78,6 +78,7 @@ namespace Sims3.SimIFace
         BridgeToWater_6,
         FXHook3,
         ChangingSimPosition,
+        FXHead,
     }
 
     public enum ProductVersion : uint
@@ -168,6 +169,11 @@ namespace Sims3.SimIFace
         public ulong Value;
 
         public ObjectGuid(ulong value) { Value = value; }
+
+        public bool IsValid
+        {
+            get { return Value != 0; }
+        }
 
         public bool Equals(ObjectGuid other) { return Value == other.Value; }
         public override bool Equals(object obj) { return obj is ObjectGuid && Equals((ObjectGuid)obj); }
@@ -313,6 +319,7 @@ namespace Sims3.SimIFace
     {
         kAPIdle,
         kAPNormal,
+        kAPAutoNormal,
     }
 
     /// <summary>The objects of the game: an id is valid when it names an object.</summary>
@@ -379,6 +386,19 @@ namespace Sims3.SimIFace
     {
         ObjectGuid ObjectId { get; set; }
         void Simulate();
+    }
+
+    public enum SacsEventSubTypes
+    {
+        kSacsEventLoopComplete,
+    }
+
+    /// <summary>Where to look for a good spot to put an object.</summary>
+    public class FindGoodLocationParams
+    {
+        public Vector3 StartPosition;
+
+        public FindGoodLocationParams(Vector3 startPosition) { StartPosition = startPosition; }
     }
 
     public enum TransformParentingReturnCode
@@ -534,6 +554,10 @@ namespace Sims3.SimIFace
 
         public void AddPersistentScriptEventHandler(uint eventId, SacsEventHandler handler) { AddHandler(eventId, handler, false); }
 
+        /// <summary>A handler of the machine's own events (a loop of its animation complete, ...):
+        /// an animation here loops in no time, so none is raised.</summary>
+        public void AddPersistentSacsEventHandler(SacsEventSubTypes subType, SacsEventHandler handler) { }
+
         private void AddHandler(uint eventId, SacsEventHandler handler, bool oneShot)
         {
             List<KeyValuePair<SacsEventHandler, bool>> handlers;
@@ -662,6 +686,8 @@ namespace Sims3.SimIFace.SACS
         NodeOptOut,
         AbortExisting,
         CanBeCanceled,
+        RequestOnlyOnReset,
+        UrgentPush,
     }
 }
 
