@@ -185,6 +185,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public void DisableFootprint(uint footprintHash) { }
 
+        public void EnableFootprint(uint footprintHash) { }
+
         /// <summary>Whether a sim stands in the way of the slot: routing finishes at once, so none does.</summary>
         public bool IsRoutingSlotObstructed(Sim sim, Slot slot) { return false; }
 
@@ -360,6 +362,13 @@ namespace Sims3.Gameplay.Abstracts
             return true;
         }
 
+        /// <summary>Adds a component built by the caller.</summary>
+        public bool AddComponent(ObjectComponent component)
+        {
+            mComponents.Add(component);
+            return true;
+        }
+
         public T GetComponent<T>() where T : ObjectComponent
         {
             foreach (ObjectComponent component in mComponents)
@@ -438,6 +447,8 @@ namespace Sims3.Gameplay.Abstracts
 
         /// <summary>Called as the object is placed on a lot by hand.</summary>
         public virtual void OnHandToolPlacement() { }
+
+        public virtual void OnHandToolPickup(ePickupTypeHandTool pickupType) { }
 
         public virtual bool ExportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamWriter writer) { return true; }
 

@@ -74,6 +74,8 @@ namespace Sims3.Gameplay.ActorSystems
         Nauseous = 0x55,
         Unicorn_UnicornInfected = 0x56,
         Unicorn_Vampire = 0x57,
+        Zombied = 0x58,
+        ZombifyCured = 0x59,
     }
 
     public enum Origin : ulong
@@ -107,6 +109,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromTakingShower = 0x119,
         FromFatiguedEnvironment = 0x11A,
         FromPlant = 0x11B,
+        FromVersusPlantsNauseous = 0x11C,
     }
 
     public enum TraitNames : ulong
@@ -264,6 +267,9 @@ namespace Sims3.Gameplay.ActorSystems
             return new BuffInstance(this, BuffGuid, EffectValue, TimeoutSimMinutes);
         }
 
+        /// <summary>Whether this buff keeps the other from being added; none does here.</summary>
+        public virtual bool ShouldBlock(Buff other) { return false; }
+
         /// <summary>Whether the buff may be added to the sim; the game asks before it adds one.</summary>
         public virtual bool ShouldAdd(BuffManager bm, MoodAxis axisEffected, int moodValue) { return true; }
 
@@ -319,6 +325,12 @@ namespace Sims3.Gameplay.ActorSystems
         }
 
         public BuffManager(Sim owner) { mOwner = owner; }
+
+        /// <summary>The sim's buffs.</summary>
+        public IEnumerable<BuffInstance> List
+        {
+            get { return mBuffs.Values; }
+        }
 
         public Sim Actor
         {
@@ -464,6 +476,7 @@ namespace Sims3.Gameplay.ActorSystems
         public enum WaitBehavior
         {
             Default,
+            DefaultEvict,
         }
 
         public enum WaitLocation
@@ -738,5 +751,30 @@ namespace Sims3.Gameplay.ActorSystems
         public const ulong kSlobTraitWalkAwayFromPuddle = 13271263770231522784UL;
 
         public static void ShowTraitTip(ulong tip, Sim sim, TraitTipCounterIndex counter, int count) { }
+    }
+
+    /// <summary>The buff of an exhausted sim; its PassOut is the game's fainting where the sim stands.</summary>
+    public class BuffExhausted
+    {
+        [Tunable] public static float kPassOutMinutes = 30f;
+
+        public sealed class PassOut : Interaction<Sim, Sim>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+            public bool IgnoreExhaustedBuff;
+            public bool SkipCollapseJig;
+
+            private sealed class Definition : InteractionDefinition<Sim, Sim, PassOut>
+            {
+            }
+
+            /// <summary>The sim lies out cold for the tuned minutes.</summary>
+            protected override bool Run()
+            {
+                Host.Log(Actor.FullName + " passed out");
+                Simulator.Sleep((uint)SimClock.ConvertToTicks(kPassOutMinutes, TimeUnit.Minutes));
+                return true;
+            }
+        }
     }
 }

@@ -42,6 +42,8 @@ namespace Sims3.Gameplay.Actors
         StuffToDo = 0x10000,
         MaxSkillGain = 0x20000,
         MaximumTimeReached = 0x40000,
+        MaxRoutingFailures = 0x80000,
+        UnexpectedCondition = 0x100000,
         Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached,
     }
 
@@ -452,6 +454,27 @@ namespace Sims3.Gameplay.Actors
 
         public bool CanRouteToPoint(Vector3 point) { return true; }
 
+        /// <summary>Routing finishes at once: the sim stands at the point.</summary>
+        public bool RouteToPoint(Vector3 point)
+        {
+            Position = point;
+            return true;
+        }
+
+        /// <summary>The sim that the player controls.</summary>
+        public static Sim ActiveActor
+        {
+            get { return PlumbBob.SelectedActor; }
+        }
+
+        public static class FXJoints
+        {
+            public static readonly Slot Pelvis = Slots.Hash("Pelvis");
+        }
+
+        /// <summary>Whether the sim is under a buff that transforms it: the host knows the zombie's.</summary>
+        public bool DoesSimHaveTransformationBuff() { return BuffManager.HasElement(BuffNames.Zombied); }
+
         public bool RouteToObjectRadiusAndCheckInUse(IGameObject target, float radius) { return RouteToSlotAndCheckInUse(target, Slot.None); }
 
         public bool IsHuman
@@ -556,7 +579,10 @@ namespace Sims3.Gameplay.Actors
 
         public string GetLocalizedName() { return FullName; }
 
-        public void RouteAway(float min, float max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference) { }
+        public void RouteAway(float min, float max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference)
+        {
+            Host.Log(FullName + " routes away " + min + "-" + max + " m");
+        }
         public OutfitCategories CurrentOutfitCategory = OutfitCategories.Everyday;
 
         public void ParentToRightHand(GameObject obj) { }
@@ -611,7 +637,10 @@ namespace Sims3.Gameplay.Actors
 
         public void SetPosition(Vector3 position) { Position = position; }
 
-        public void RouteAway(int min, int max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference) { }
+        public void RouteAway(int min, int max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference)
+        {
+            RouteAway((float)min, (float)max, a, priority, b, c, d, preference);
+        }
 
         public void RegisterGroupTalk() { }
 

@@ -49,6 +49,8 @@ namespace Sims3.Gameplay.Autonomy
     /// <summary>The game's autonomy: the host runs no autonomy, so every interaction scores alike.</summary>
     public class Autonomy
     {
+        public Sims3.Gameplay.Actors.Sim Actor;
+
         public float CalculateScoreForObjectInteraction(InteractionObjectPair iop) { return 1f; }
     }
 

@@ -30,6 +30,15 @@ namespace Sims3.Gameplay.CAS
         public bool IsBonehilda;
         public bool IsGhost;
         public bool IsMummy;
+        public bool IsImaginaryFriend;
+        /// <summary>The role the sim plays on a lot for the game (a detective, a burglar); the host's sims have none.</summary>
+        public Sims3.Gameplay.Roles.Role AssignedRole;
+
+        /// <summary>A sim under the Zombied buff is a zombie.</summary>
+        public bool IsZombie
+        {
+            get { return CreatedSim != null && CreatedSim.BuffManager.HasElement(BuffNames.Zombied); }
+        }
         private float mAgingYearsAtStamp;
         private long mAgingStamp = SimClock.CurrentTicks;
 

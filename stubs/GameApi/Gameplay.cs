@@ -87,6 +87,12 @@ namespace Sims3.Gameplay
     public static class Queries
     {
         public static T[] GetObjects<T>(Sims3.Gameplay.Core.Lot lot) where T : class { return lot.GetObjects<T>(); }
+
+        /// <summary>The objects of the host's lot within the radius of the position.</summary>
+        public static T[] GetObjects<T>(Vector3 position, float radius) where T : GameObject
+        {
+            return System.Array.FindAll(Host.World.GetObjects<T>(), delegate(T obj) { return (obj.Position - position).LengthSqr() <= radius * radius; });
+        }
     }
 
     /// <summary>The objects that a sim carries; an item's component hears of its coming and going.</summary>

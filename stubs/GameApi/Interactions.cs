@@ -23,6 +23,8 @@ namespace Sims3.Gameplay.Interactions
         HigherUserInitiated,
         AutonomousSelf,
         OnFire,
+        HighPriority,
+        MaxNPCPriority,
     }
 
     public struct InteractionPriority
@@ -323,6 +325,13 @@ namespace Sims3.Gameplay.Interactions
 
         public virtual void ConfigureInteraction() { }
 
+        /// <summary>Whether the interaction's Test passes for its actor and target.</summary>
+        public virtual bool Test()
+        {
+            GreyedOutTooltipCallback tooltip = null;
+            return InteractionDefinition.Test(ref mParameters, ref tooltip) == InteractionTestResult.Pass;
+        }
+
         public virtual void Cleanup() { }
 
         /// <summary>The wishes that this interaction does not fulfil; the host's sims have none.</summary>
@@ -605,9 +614,11 @@ namespace Sims3.Gameplay.Interactions
         /// <summary>Plays the state. An animation finishes at once; but an interaction that keeps
         /// playing states without the clock moving is looping on its animations, which take time
         /// in the game, so past kAnimationsAtOnce each further state takes a tick.</summary>
-        public void AnimateSim(string state)
+        public void AnimateSim(string state) { Animate(mActorName, state); }
+
+        public void Animate(string actorName, string state)
         {
-            mCurrentStateMachine.RequestState(mActorName, state);
+            mCurrentStateMachine.RequestState(actorName, state);
             if (SimClock.CurrentTicks != mAnimationTicks)
             {
                 mAnimationTicks = SimClock.CurrentTicks;
@@ -706,7 +717,7 @@ namespace Sims3.Gameplay.Interactions
             {
                 if (StagesComplete)
                 {
-                    actor.AddExitReason(ExitReason.StageComplete);
+                    actor.AddExitReason(ExitReason.StageComplete | ExitReason.Finished);
                 }
                 if (SimClock.ElapsedTime(TimeUnit.Minutes, mStartTime) >= Host.TimeCapMinutes)
                 {

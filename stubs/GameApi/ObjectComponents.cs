@@ -35,6 +35,7 @@ namespace Sims3.Gameplay.ObjectComponents
             ToiletSink,
             FairyRepair,
             HandyManOnly,
+            Handyman,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the

@@ -14,6 +14,11 @@ namespace Sims3.Gameplay.Services
         ServiceTreatment,
         PetSitting,
         GrimReaper,
+        Gardener,
+        Maid,
+        MovingHelp,
+        Paparazzi,
+        Repairman,
     }
 
     /// <summary>A service sim's job.</summary>
@@ -41,6 +46,27 @@ namespace Sims3.Gameplay.Services
 
 namespace Sims3.Gameplay.Roles
 {
+    public class Role
+    {
+        public enum RoleType
+        {
+            Detective,
+            Guest,
+            LovePotionHelper,
+            Mayor,
+            Burglar,
+            Celebrity,
+            Photographer,
+            SocialGadfly,
+            SocialButterfly,
+            TrickLiquorConsumer,
+            Zombie,
+        }
+
+        public RoleType Type;
+        public bool IsActive;
+    }
+
     public static class RolePaparazzi
     {
         /// <summary>Whether the sim has the paparazzo's role; the host's sims have none.</summary>

@@ -101,6 +101,10 @@ namespace Sims3.SimIFace
     {
         public static readonly Vector3 OutOfWorld = new Vector3(0f, -1000f, 0f);
         public static readonly Vector3 Zero = new Vector3(0f, 0f, 0f);
+
+        public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+
+        public float LengthSqr() { return x * x + y * y + z * z; }
         public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
         public static readonly Vector3 UnitY = new Vector3(0f, 1f, 0f);
         public float x;
@@ -313,6 +317,7 @@ namespace Sims3.SimIFace
     public enum RouteDistancePreference
     {
         NoPreference,
+        ISeekPreferredDistances,
     }
 
     public enum AnimationPriority
@@ -320,6 +325,7 @@ namespace Sims3.SimIFace
         kAPIdle,
         kAPNormal,
         kAPAutoNormal,
+        EventAnimation,
     }
 
     /// <summary>The objects of the game: an id is valid when it names an object.</summary>
@@ -386,6 +392,17 @@ namespace Sims3.SimIFace
     {
         ObjectGuid ObjectId { get; set; }
         void Simulate();
+    }
+
+    /// <summary>Animation of objects off screen: nothing is drawn.</summary>
+    public static class Animation
+    {
+        public static void ForceAnimation(ObjectGuid id, bool force) { }
+    }
+
+    public enum ePickupTypeHandTool
+    {
+        Pickup,
     }
 
     public enum SacsEventSubTypes
@@ -515,7 +532,66 @@ namespace Sims3.SimIFace
 
         public void SetPropActor(string name, ObjectGuid prop) { Actors[name] = prop; }
 
-        public void SetParameter(string name, object value) { }
+        public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
+
+        public void SetParameter(string name, object value) { Parameters[name] = value; }
+
+        /// <summary>The game's clips whose script events hang on their state and the parameters
+        /// they are played with: for a state machine, the order its events play in, the states
+        /// whose clips raise each event, and the parameter value that an event needs. A state of
+        /// such a machine plays for a tick.</summary>
+        private sealed class Clips
+        {
+            public uint[] Order;
+            public Dictionary<uint, string[]> States;
+            public Dictionary<uint, KeyValuePair<string, object>> Conditions;
+        }
+
+        private static readonly Dictionary<string, Clips> sClips = new Dictionary<string, Clips>
+        {
+            { "peashooter_store", new Clips
+                {
+                    Order = new uint[] { 101u, 103u, 104u, 102u },
+                    States = new Dictionary<uint, string[]>
+                    {
+                        { 101u, new string[] { "Attack" } },
+                        { 102u, new string[] { "Attack" } },
+                        { 103u, new string[] { "Attack", "PlayCatch" } },
+                        { 104u, new string[] { "Attack", "PlayCatch" } },
+                    },
+                    Conditions = new Dictionary<uint, KeyValuePair<string, object>>
+                    {
+                        { 101u, new KeyValuePair<string, object>("shouldTransform", true) },
+                        { 102u, new KeyValuePair<string, object>("shouldFaint", false) },
+                    },
+                } },
+        };
+
+        private Clips MyClips
+        {
+            get
+            {
+                Clips clips;
+                return Name != null && sClips.TryGetValue(Name, out clips) ? clips : null;
+            }
+        }
+
+        private bool Raises(uint eventId, string state)
+        {
+            string[] states;
+            KeyValuePair<string, object> condition;
+            object value;
+            if (MyClips == null)
+            {
+                return true;
+            }
+            if (MyClips.States.TryGetValue(eventId, out states) && Array.IndexOf(states, state) < 0)
+            {
+                return false;
+            }
+            return !MyClips.Conditions.TryGetValue(eventId, out condition)
+                || (Parameters.TryGetValue(condition.Key, out value) && Equals(value, condition.Value));
+        }
 
         public void AddInterest(object interest) { }
 
@@ -536,8 +612,17 @@ namespace Sims3.SimIFace
         public void RequestState(string actorName, string state)
         {
             CurrentState = state;
-            foreach (uint id in new List<uint>(mHandlers.Keys))
+            List<uint> ids = new List<uint>(mHandlers.Keys);
+            if (MyClips != null)
             {
+                ids.Sort(delegate(uint a, uint b) { return Array.IndexOf(MyClips.Order, a).CompareTo(Array.IndexOf(MyClips.Order, b)); });
+            }
+            foreach (uint id in ids)
+            {
+                if (!Raises(id, state))
+                {
+                    continue;
+                }
                 List<KeyValuePair<SacsEventHandler, bool>> handlers = mHandlers[id];
                 foreach (KeyValuePair<SacsEventHandler, bool> handler in handlers.ToArray())
                 {
@@ -547,6 +632,10 @@ namespace Sims3.SimIFace
                     }
                     handler.Key(this, new ScriptEvent { EventId = id });
                 }
+            }
+            if (MyClips != null)
+            {
+                Simulator.Sleep(1);
             }
         }
 
@@ -582,6 +671,8 @@ namespace Sims3.SimIFace
         }
 
         public static void FireOneShotEffect(string name, object parent, Slot slot, TransitionType transition) { }
+
+        public static void FireOneShotEffect(string name, object parent, Slot slot) { }
 
         public void Stop(TransitionType transition) { }
 
@@ -688,6 +779,7 @@ namespace Sims3.SimIFace.SACS
         CanBeCanceled,
         RequestOnlyOnReset,
         UrgentPush,
+        PushOnStack,
     }
 }
 
