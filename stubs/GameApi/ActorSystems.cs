@@ -219,6 +219,7 @@ namespace Sims3.Gameplay.ActorSystems
         Cry,
         Shiver,
         ShowerSinging,
+        Laugh,
     }
 
     public enum ReactionSpeed

@@ -44,7 +44,8 @@ namespace Sims3.Gameplay.Actors
         MaximumTimeReached = 0x40000,
         MaxRoutingFailures = 0x80000,
         UnexpectedCondition = 0x100000,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached,
+        CarryAlongPermission = 0x200000,
+        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed,
     }
 
     public interface IOutfitChangeInteraction

@@ -21,6 +21,7 @@ namespace Sims3.Gameplay.CAS
             Electrocution,
             Burn,
             Drown,
+            AwayFromHome,
         }
 
         public string FirstName;

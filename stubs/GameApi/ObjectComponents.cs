@@ -36,6 +36,7 @@ namespace Sims3.Gameplay.ObjectComponents
             FairyRepair,
             HandyManOnly,
             Handyman,
+            Major,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the
@@ -67,6 +68,8 @@ namespace Sims3.Gameplay.ObjectComponents
         {
             [Tunable] public float BreakageChance = 5f;
             [Tunable] public float RepairMinutes = 30f;
+            /// <summary>The percent chance that starting a repair shocks the repairer instead.</summary>
+            [Tunable] public float ShockChance = 10f;
         }
 
         private readonly Tuning mTuning;
@@ -120,8 +123,14 @@ namespace Sims3.Gameplay.ObjectComponents
             interaction.Stages = new List<Stage>(new Stage[] { new TimedStage("Repair", mTuning.RepairMinutes, false, true, true) });
         }
 
+        /// <summary>Starts the repair, unless the repairer is shocked by the tuning's chance.</summary>
         public bool StartRepair(InteractionInstance interaction)
         {
+            if (RandomUtil.RandomChance(mTuning.ShockChance))
+            {
+                Host.Log(interaction.InstanceActor.FullName + " shocked by " + Owner);
+                return false;
+            }
             interaction.StartStages();
             return true;
         }

@@ -19,9 +19,11 @@ namespace Sims3.Gameplay.Skills
         Mechanical = 0x11,
         Computer = 0x12,
         Gambling = 0x13,
-        Fairy = 0x14,
+        Fairy = 0x19,
         Handiness = 0x15,
-        VideoGaming = 0x16,
+        /// <summary>The video game skill, that the files also name by its number, 20.</summary>
+        VideoGaming = 0x14,
+        VideoGame = VideoGaming,
         Fishing = 0x17,
         Logic = 0x18,
     }
