@@ -8,7 +8,7 @@ using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.CustomContent;
 using Sims3.SimIFace.GameContent;
 using Sims3.SimIFace.SACS;
-using Sims3.SimIFace.World;
+using static Sims3.SimIFace.World;
 using Sims3.UI.Hud;
 using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;

@@ -14,7 +14,7 @@ namespace Sims3.Store.Objects
   using Sims3.Gameplay.Utilities;
   using Sims3.SimIFace;
   using Sims3.UI;
-  using Sims3.UI.ObjectPicker;
+  using static Sims3.UI.ObjectPicker;
   using System;
   using System.Collections.Generic;
 
@@ -608,7 +608,7 @@ namespace Sims3.Store.Objects
     }
 
     private void AcquireTreeStateMachine() {
-      if((this.mStateMachine == null) && Objects.IsValid(this.ObjectId)) {
+      if((this.mStateMachine == null) && Sims3.SimIFace.Objects.IsValid(this.ObjectId)) {
         this.mStateMachine = StateMachineClient.Acquire(this.ObjectId, "treeofprosperity_store");
         if(this.mStateMachine != null) {
           this.mStateMachine.SetActor(kActorName, this);
@@ -635,10 +635,10 @@ namespace Sims3.Store.Objects
         // On re-entry, the existing machine jumps straight to the matching loop without
         // transitions, so the visuals match the stored fruit.
         if(this.mCurrentFruitType == FruitType.Empty) {
-          this.mStateMachine.RequestState(false, kActorName, "EmptyLoop", SACS.DriverRequestFlags.IgnoreTransitions);
+          this.mStateMachine.RequestState(false, kActorName, "EmptyLoop", Sims3.SimIFace.SACS.DriverRequestFlags.IgnoreTransitions);
         }
         else {
-          this.mStateMachine.RequestState(false, kActorName, this.mNewFruitType.ToString() + "Loop", SACS.DriverRequestFlags.IgnoreTransitions);
+          this.mStateMachine.RequestState(false, kActorName, this.mNewFruitType.ToString() + "Loop", Sims3.SimIFace.SACS.DriverRequestFlags.IgnoreTransitions);
         }
       }
     }

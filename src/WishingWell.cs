@@ -35,7 +35,7 @@ using Sims3.Gameplay.Actors;
 namespace Sims3.Store.Objects
 {
   [RuntimeExport]
-  public class WishingWell : GameObject, ISetObject, INotHauntable
+  public class WishingWell : GameObject, ISetObject, INotHauntable, IWishingWell
   {
     private const uint kObjectIdentifier = 1;
     private const uint kSetIdentifier = 6;

@@ -94,6 +94,10 @@ namespace Sims3.Gameplay.Abstracts
         public static void AutoLightsOn(Sim sim) { }
     }
 
+    public class LookAtTuning
+    {
+    }
+
     public class GameObject : ScriptObject, IGameObject
     {
         public class ResetInformation
@@ -106,6 +110,12 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public virtual EnvironmentMotive EnvironmentTuning
+        {
+            get { return null; }
+        }
+
+        /// <summary>How sims look at the object as they pass.</summary>
+        public virtual LookAtTuning LookAtTuning
         {
             get { return null; }
         }
@@ -262,6 +272,13 @@ namespace Sims3.Gameplay.Abstracts
         public virtual void InternalOnSetLotCurrent(Lot lot) { }
 
         public virtual bool HandToolAllowUserPickup() { return true; }
+
+        /// <summary>The game resets an object whose task failed.</summary>
+        public void SetObjectToReset()
+        {
+            Host.Log(this + " reset");
+            DoReset(new ResetInformation());
+        }
 
         /// <summary>The game calls it when a player replaces the object in build mode.</summary>
         public virtual void OnReplace() { }

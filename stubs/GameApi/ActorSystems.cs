@@ -76,6 +76,8 @@ namespace Sims3.Gameplay.ActorSystems
         Unicorn_Vampire = 0x57,
         Zombied = 0x58,
         ZombifyCured = 0x59,
+        CantStandArt = 0x5A,
+        Fascinated = 0x5B,
     }
 
     public enum Origin : ulong
@@ -183,6 +185,21 @@ namespace Sims3.Gameplay.ActorSystems
         PartyAnimal = 0x51,
         Uncomfortable = 0x52,
         Fairy = 0x53,
+        Artistic = 0x54,
+        BigBrained = 0x55,
+        CantStandArt = 0x56,
+        Clumsy = 0x57,
+        Die_HardRomantic = 0x58,
+        Eccentric = 0x59,
+        FamilyOriented = 0x5A,
+        Foodie = 0x5B,
+        Freespirited = 0x5C,
+        LovesTheOutdoors = 0x5D,
+        NaturalBrewer = 0x5E,
+        NaturalCook = 0x5F,
+        NaturalWinemaker = 0x60,
+        Pessimistic = 0x61,
+        SmartPetsFish = 0x62,
     }
 
     public enum MoodAxis
@@ -466,9 +483,26 @@ namespace Sims3.Gameplay.ActorSystems
         public static void GrantMilestoneBuff(Sim sim, BuffNames buff, Origin origin, bool paused, bool a, bool b) { }
     }
 
+    /// <summary>One motive of a sim's motives.</summary>
     public class Motive
     {
+        private readonly Motives mMotives;
+        private readonly Sims3.Gameplay.Autonomy.CommodityKind mKind;
         public bool PotionBladderDecayOverride;
+
+        public Motive(Motives motives, Sims3.Gameplay.Autonomy.CommodityKind kind)
+        {
+            mMotives = motives;
+            mKind = kind;
+        }
+
+        public float Value
+        {
+            get { return mMotives.GetValue(mKind); }
+        }
+
+        /// <summary>Sets the motive as it changes over time: not traced at each step.</summary>
+        public void SetValue(Sim sim, float value, float deltaTime) { mMotives.SetValue(mKind, System.Math.Max(-100f, System.Math.Min(100f, value))); }
     }
 
     /// <summary>A line of sims waiting for an object; each waits, until its timeout in minutes, for the ones before it to be done.</summary>

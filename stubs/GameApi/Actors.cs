@@ -174,7 +174,9 @@ namespace Sims3.Gameplay.Actors
             ChangeValue(kind, 100f - GetValue(kind));
         }
 
-        public Motive GetMotive(CommodityKind kind) { return new Motive(); }
+        public Motive GetMotive(CommodityKind kind) { return new Motive(this, kind); }
+
+        public float GetMin(CommodityKind kind) { return -100f; }
 
         public bool IsMax(CommodityKind kind) { return GetValue(kind) >= 100f; }
 
@@ -516,6 +518,8 @@ namespace Sims3.Gameplay.Actors
         {
             ShowTNSIfSelectable(text, style);
         }
+
+        public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style, ObjectGuid objectId) { ShowTNSIfSelectable(text, style); }
 
         public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style)
         {

@@ -32,6 +32,7 @@ namespace Sims3.Gameplay.CAS
         public bool IsGhost;
         public bool IsMummy;
         public bool IsImaginaryFriend;
+        public bool IsFairy;
         /// <summary>The role the sim plays on a lot for the game (a detective, a burglar); the host's sims have none.</summary>
         public Sims3.Gameplay.Roles.Role AssignedRole;
 

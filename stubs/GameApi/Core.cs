@@ -113,6 +113,8 @@ namespace Sims3.Gameplay.Core
 
         public IList<Sim> GetSims() { return GetObjects<Sim>(); }
 
+        public uint CountObjects<T>() where T : class { return (uint)GetObjects<T>().Length; }
+
         public T[] GetObjects<T>() where T : class
         {
             List<T> found = new List<T>();

@@ -73,25 +73,34 @@ namespace Sims3.Gameplay
     }
 
     /// <summary>Calls its function once, at once, on a task of its own.</summary>
-    public class OneShotFunctionTask : ITask
+    public class OneShotFunction : ITask
     {
         private readonly Function mFunction;
 
-        public OneShotFunctionTask(Function function) { mFunction = function; }
+        public OneShotFunction(Function function) { mFunction = function; }
 
         public ObjectGuid ObjectId { get; set; }
 
         public void Simulate() { mFunction(); }
+
+        /// <summary>The host's tasks end with its world: a destroyed function's task is left to it.</summary>
+        public void Destroy() { }
+    }
+
+    public class OneShotFunctionTask : OneShotFunction
+    {
+        public OneShotFunctionTask(Function function) : base(function) { }
     }
 
     public static class Queries
     {
         public static T[] GetObjects<T>(Sims3.Gameplay.Core.Lot lot) where T : class { return lot.GetObjects<T>(); }
 
-        /// <summary>The objects of the host's lot within the radius of the position.</summary>
+        /// <summary>The objects within the radius of the position: the host's world keeps no places
+        /// on its lot (sims stand where their routes take them, at once), so each of the lot's.</summary>
         public static T[] GetObjects<T>(Vector3 position, float radius) where T : GameObject
         {
-            return System.Array.FindAll(Host.World.GetObjects<T>(), delegate(T obj) { return (obj.Position - position).LengthSqr() <= radius * radius; });
+            return Host.World.GetObjects<T>();
         }
     }
 

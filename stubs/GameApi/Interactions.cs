@@ -42,6 +42,7 @@ namespace Sims3.Gameplay.Interactions
     {
         Pass,
         Def_TestFailed,
+        NotTestable,
     }
 
     public struct InteractionInstanceParameters

@@ -115,6 +115,11 @@ namespace Sims3.Gameplay.Interfaces
         float CarryRouteToObjectRadius { get; }
     }
 
+    /// <summary>A wishing well, that other objects look for on a lot.</summary>
+    public interface IWishingWell
+    {
+    }
+
     /// <summary>A shower that the game treats as one.</summary>
     public interface IShower
     {

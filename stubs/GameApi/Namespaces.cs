@@ -33,7 +33,6 @@ namespace Sims3.SimIFace.GameContent { internal static class NamespaceMarker { }
 namespace Sims3.Gameplay.Gameflow { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Reactionlets { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.RenderServices { internal static class NamespaceMarker { } }
-namespace Sims3.SimIFace.World { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Academics { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Moodlets { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Opportunities { public class Opportunity { } }

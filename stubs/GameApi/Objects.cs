@@ -232,19 +232,10 @@ namespace Sims3.Gameplay.RealEstate
 
 namespace Sims3.Gameplay.Objects.Environment
 {
-    public class LookAtTuning
-    {
-    }
-
     /// <summary>The game's fountain: it runs its effect and sound, and sims view it from its
     /// viewing distance.</summary>
     public class Fountain : GameObject, IViewable
     {
-        public virtual LookAtTuning LookAtTuning
-        {
-            get { return null; }
-        }
-
         protected virtual string VfxName
         {
             get { return null; }

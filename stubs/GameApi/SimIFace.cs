@@ -394,6 +394,17 @@ namespace Sims3.SimIFace
         void Simulate();
     }
 
+    /// <summary>The world's rendering of objects: nothing is drawn.</summary>
+    public static class World
+    {
+        public static void ObjectSetMaterial(ObjectGuid id, string material, float time, bool b) { }
+    }
+
+    /// <summary>Thrown in a task that the game resets.</summary>
+    public class ResetException : Exception
+    {
+    }
+
     /// <summary>Animation of objects off screen: nothing is drawn.</summary>
     public static class Animation
     {
@@ -683,8 +694,11 @@ namespace Sims3.SimIFace
         public void SetFloatParams(int index, float[] values) { }
         public void SetNeverHide(bool neverHide) { }
         public void SubmitOneShotEffect(TransitionType transition) { }
-        public static VisualEffect Create(string name) { return new VisualEffect(); }
+        public string EffectName;
+
+        public static VisualEffect Create(string name) { return new VisualEffect { EffectName = name }; }
         public void ParentTo(object parent, Slot slot) { }
+        public void ParentTo(object parent, Slot slot, ref Vector3 offset) { }
         public void Start() { }
         public void SetAutoDestroy(bool autoDestroy) { }
         public void Stop() { }
@@ -704,6 +718,9 @@ namespace Sims3.SimIFace
         public static void Sleep(uint ticks) { Host.Scheduler.Sleep(ticks); }
 
         /// <summary>Starts the task as a cooperative task of its own.</summary>
+        /// <summary>Destroys a prop or task by its id: props are not drawn, and the host's tasks end with its world.</summary>
+        public static void DestroyObject(ObjectGuid id) { }
+
         public static ObjectGuid AddObject(ITask task)
         {
             task.ObjectId = new ObjectGuid(sNextTask++);
@@ -780,6 +797,7 @@ namespace Sims3.SimIFace.SACS
         RequestOnlyOnReset,
         UrgentPush,
         PushOnStack,
+        IgnoreTransitions,
     }
 }
 

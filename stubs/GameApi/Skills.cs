@@ -26,6 +26,20 @@ namespace Sims3.Gameplay.Skills
         VideoGame = VideoGaming,
         Fishing = 0x17,
         Logic = 0x18,
+        Charisma = 0x1A,
+        Cooking = 0x1B,
+        Dancing = 0x1C,
+        FaeRiding = 0x1D,
+        FairyKindness = 0x1E,
+        FairyMischief = 0x1F,
+        Gardening = 0x20,
+        Herbalism = 0x21,
+        Piano = 0x22,
+        Programming = 0x23,
+        Render = 0x24,
+        Slackbottery = 0x25,
+        ToddlerLanguages = 0x26,
+        VampireLore = 0x27,
     }
 
     public class Handiness : Skill
@@ -100,6 +114,30 @@ namespace Sims3.Gameplay.Skills
 
         public bool ReachedMaxLevel() { return SkillLevel >= kMaxSkillLevel; }
 
+        /// <summary>The points a level takes to reach, by level: kPointsPerLevel each.</summary>
+        public float[] PointsForNextLevel
+        {
+            get
+            {
+                float[] points = new float[kMaxSkillLevel + 1];
+                for (int i = 0; i <= kMaxSkillLevel; i++)
+                {
+                    points[i] = (i + 1) * kPointsPerLevel;
+                }
+                return points;
+            }
+        }
+
+        /// <summary>Whether something keeps the skill from its next level; nothing does here.</summary>
+        public bool GatedFromLevelingUp
+        {
+            get { return false; }
+        }
+
+        public static float SkillLevelBumpMultiplierForFairies = 2f;
+
+        public bool IsFairySkill() { return Guid == SkillNames.FaeRiding || Guid == SkillNames.FairyKindness || Guid == SkillNames.FairyMischief; }
+
         public void PlayLevelUpSting(bool maxLevel) { }
 
         public void ShowTNSWindow(string text)
@@ -165,6 +203,15 @@ namespace Sims3.Gameplay.Skills
         }
 
         public bool HasElement(SkillNames name) { return mSkills.ContainsKey(name); }
+
+        /// <summary>Whether the skill is kept from the player's view: None is the only one.</summary>
+        public bool IsHiddenSkill(SkillNames name) { return name == SkillNames.None; }
+
+        /// <summary>Whether the sim may learn the skill: a fairy skill needs a fairy.</summary>
+        public static bool SimCanLearnSkill(SkillNames name, SimDescription sim)
+        {
+            return sim.IsFairy || (name != SkillNames.FaeRiding && name != SkillNames.FairyKindness && name != SkillNames.FairyMischief);
+        }
 
         /// <summary>The skill's level, or -1 when the sim has not the skill.</summary>
         public int GetSkillLevel(SkillNames name)

@@ -49,17 +49,42 @@ namespace Sims3.UI
         public class RowInfo
         {
             public object Item;
+            public List<ColumnInfo> ColumnInfo;
 
             public RowInfo(object item) { Item = item; }
+
+            public RowInfo(object item, List<ColumnInfo> columns)
+            {
+                Item = item;
+                ColumnInfo = columns;
+            }
+        }
+
+        public abstract class ColumnInfo
+        {
+        }
+
+        public class TextColumn : ColumnInfo
+        {
+            public string Text;
+
+            public TextColumn(string text) { Text = text; }
         }
 
         public class TabInfo
         {
             public List<RowInfo> RowInfo = new List<RowInfo>();
+
+            public TabInfo() { }
+
+            public TabInfo(string icon, string name, List<RowInfo> rows) { RowInfo = rows; }
         }
 
         public class HeaderInfo
         {
+            public HeaderInfo() { }
+
+            public HeaderInfo(string name, string tooltip, int width) { }
         }
     }
 
