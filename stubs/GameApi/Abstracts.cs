@@ -369,6 +369,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public void ResetBindPose() { }
 
+        public void SetPosition(Vector3 position) { Position = position; }
+
         /// <summary>Builds the component with this object as its owner, followed by args.</summary>
         public bool AddComponent<T>(params object[] args) where T : ObjectComponent
         {
@@ -449,6 +451,19 @@ namespace Sims3.Gameplay.Abstracts
         public AlarmHandle AddAlarm(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type)
         {
             return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), 0, callback, name);
+        }
+
+        /// <summary>An alarm each day at the hour, from its next coming.</summary>
+        public AlarmHandle AddAlarmDay(float hour, DaysOfTheWeek days, AlarmTimerCallback callback, string name, AlarmType type)
+        {
+            long day = SimClock.ConvertToTicks(1f, TimeUnit.Days);
+            long now = SimClock.CurrentTicks;
+            long due = now - now % day + SimClock.ConvertToTicks(hour, TimeUnit.Hours);
+            if (due <= now)
+            {
+                due += day;
+            }
+            return Host.Scheduler.AddAlarm(due - now, day, callback, name);
         }
 
         public AlarmHandle AddAlarmRepeating(float time, TimeUnit unit, AlarmTimerCallback callback, string name)

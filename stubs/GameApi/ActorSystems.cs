@@ -78,6 +78,7 @@ namespace Sims3.Gameplay.ActorSystems
         ZombifyCured = 0x59,
         CantStandArt = 0x5A,
         Fascinated = 0x5B,
+        RottenEggSmell = 0x5C,
     }
 
     public enum Origin : ulong
@@ -566,6 +567,15 @@ namespace Sims3.Gameplay.ActorSystems
     /// <summary>An object that a sim can carry in its hands.</summary>
     public interface ICarryable
     {
+    }
+
+    public interface IBaseCarryable
+    {
+    }
+
+    public interface IHasRouteRadius
+    {
+        float CarryRouteToObjectRadius { get; }
     }
 
     public class ReactionBroadcasterParams

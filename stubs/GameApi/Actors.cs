@@ -151,16 +151,29 @@ namespace Sims3.Gameplay.Actors
         public bool HasMotive(CommodityKind kind) { return Array.IndexOf(sHumanMotives, kind) >= 0; }
 
         /// <summary>A motive's value; a new sim starts with each at 50.</summary>
+        /// <summary>The motive that a commodity of the motive's own (FunInternal, ...) stands for.</summary>
+        private static CommodityKind Motive(CommodityKind kind)
+        {
+            switch (kind)
+            {
+                case CommodityKind.FunInternal: return CommodityKind.Fun;
+                case CommodityKind.HygieneInternal: return CommodityKind.Hygiene;
+                default: return kind;
+            }
+        }
+
         public float GetValue(CommodityKind kind)
         {
+            kind = Motive(kind);
             float value;
             return mValues.TryGetValue(kind, out value) ? value : 50f;
         }
 
-        public void SetValue(CommodityKind kind, float value) { mValues[kind] = value; }
+        public void SetValue(CommodityKind kind, float value) { mValues[Motive(kind)] = value; }
 
         public void ChangeValue(CommodityKind kind, float delta)
         {
+            kind = Motive(kind);
             float old = GetValue(kind);
             SetValue(kind, Math.Max(-100f, Math.Min(100f, old + delta)));
             delta = GetValue(kind) - old;
@@ -521,6 +534,13 @@ namespace Sims3.Gameplay.Actors
 
         public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style, ObjectGuid objectId) { ShowTNSIfSelectable(text, style); }
 
+        public void ShowTNSAndPlayStingIfSelectable(string text, StyledNotification.NotificationStyle style, ObjectGuid a, ObjectGuid b, string sting) { ShowTNSIfSelectable(text, style); }
+
+        public Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonManager ThoughtBalloonManager
+        {
+            get { return new Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonManager(this); }
+        }
+
         public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style)
         {
             if (IsSelectable)
@@ -640,7 +660,6 @@ namespace Sims3.Gameplay.Actors
 
         public void FadeIn() { }
 
-        public void SetPosition(Vector3 position) { Position = position; }
 
         public void RouteAway(int min, int max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference)
         {

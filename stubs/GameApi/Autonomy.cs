@@ -28,6 +28,9 @@ namespace Sims3.Gameplay.Autonomy
         MustBePoseNeutralToPickUpChild,
         AthleticSkill,
         Socializing,
+        /// <summary>The motives' own commodities: Motives keeps them as the motives themselves.</summary>
+        FunInternal,
+        HygieneInternal,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -32,6 +32,11 @@ namespace Sims3.Gameplay.CAS
         public bool IsGhost;
         public bool IsMummy;
         public bool IsImaginaryFriend;
+
+        public bool IsVisuallyPregnant
+        {
+            get { return IsPregnant; }
+        }
         public bool IsFairy;
         /// <summary>The role the sim plays on a lot for the game (a detective, a burglar); the host's sims have none.</summary>
         public Sims3.Gameplay.Roles.Role AssignedRole;

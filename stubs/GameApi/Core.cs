@@ -161,6 +161,12 @@ namespace Sims3.Gameplay.Core
 
         public const int kMaxMembers = 8;
 
+        /// <summary>Whether the player plays this household.</summary>
+        public bool IsActive
+        {
+            get { return this == ActiveHousehold; }
+        }
+
         /// <summary>The money that the household's bill reducers of that index have saved; the
         /// host's world sends no bills, so none is saved.</summary>
         public int TotalMoneySaved(int index) { return 0; }

@@ -11,6 +11,28 @@ namespace Sims3.Gameplay
 {
     public delegate void Function();
 
+    /// <summary>The game's states: the host plays in live mode.</summary>
+    public static class GameStates
+    {
+        public static InWorldState.SubState GetCurrentSubState() { return InWorldState.SubState.LiveMode; }
+    }
+
+    public class InWorldState
+    {
+        public enum SubState
+        {
+            LiveMode,
+            CAS,
+            BuildMode,
+            BuyMode,
+        }
+    }
+
+    /// <summary>An item that the game never takes out of an NPC's inventory.</summary>
+    public interface INonPurgeableFromNPCInventory
+    {
+    }
+
     public static class GlobalFunctions
     {
         private static ulong sNextProp = 0x100000;

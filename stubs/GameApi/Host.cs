@@ -235,6 +235,7 @@ namespace StandIn
             { "recyclingPile", "TrashPile" },
             { "accessoryLuckyCoin", "LuckyCoin" },
             { "accessoryTicket", "TurnstileTicket" },
+            { "accessoryCoopGoldenEgg", "GoldenEgg" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },
             { "CarPickup2door", "CarOwnable" },

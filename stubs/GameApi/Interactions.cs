@@ -617,6 +617,9 @@ namespace Sims3.Gameplay.Interactions
         /// in the game, so past kAnimationsAtOnce each further state takes a tick.</summary>
         public void AnimateSim(string state) { Animate(mActorName, state); }
 
+        /// <summary>Plays the state without waiting for it: here as AnimateSim.</summary>
+        public void AnimateSimNoYield(string state) { AnimateSim(state); }
+
         public void Animate(string actorName, string state)
         {
             mCurrentStateMachine.RequestState(actorName, state);

@@ -64,7 +64,11 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
-    public interface INonPurgeableFromNPCInventory
+    public interface ICannotBeDestroyedByMeteor
+    {
+    }
+
+    public interface ICantBeDetonated
     {
     }
 
@@ -106,14 +110,6 @@ namespace Sims3.Gameplay.Interfaces
         ProductVersion CarryProductVersion { get; }
     }
 
-    public interface IBaseCarryable
-    {
-    }
-
-    public interface IHasRouteRadius
-    {
-        float CarryRouteToObjectRadius { get; }
-    }
 
     /// <summary>A wishing well, that other objects look for on a lot.</summary>
     public interface IWishingWell

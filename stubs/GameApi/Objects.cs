@@ -167,11 +167,26 @@ namespace Sims3.Gameplay.Objects
     using Sims3.SimIFace;
     using Sims3.UI;
 
+    /// <summary>The game's scale of quality, worst to best after Any.</summary>
     public enum Quality
     {
         Any,
-        Normal,
+        Horrifying,
+        Putrid,
+        Disgusting,
+        Terrible,
+        Bad,
+        Poor,
+        Neutral,
         Nice,
+        VeryNice,
+        Great,
+        Excellent,
+        Amazing,
+        Outstanding,
+        Spectacular,
+        Perfect,
+        Normal = Neutral,
     }
 
     /// <summary>A store's buy dialog: the host's player buys one of the first item offered, paying
@@ -318,6 +333,53 @@ namespace Sims3.Gameplay.Objects.Pets
 
 namespace Sims3.Gameplay.Objects.Gardening
 {
+    /// <summary>What a plant or seed grows, and how well the player knows it.</summary>
+    public class Plantable
+    {
+        public float QualityLevel;
+        public PlayerDisclosure PlayerKnowledgeOfPlantableType;
+    }
+
+    public enum PlayerDisclosure
+    {
+        Unknown,
+        Exposed,
+    }
+
+    public class Plant : GameObject
+    {
+        /// <summary>The plant quality level in the middle of the quality's band: one level a step.</summary>
+        public static float GetQualityLevelMedian(Quality quality) { return (float)quality; }
+    }
+
+    /// <summary>An ingredient of the game's data, by its key.</summary>
+    public class IngredientData
+    {
+        public string Key;
+
+        /// <summary>The game's ingredients that the files name.</summary>
+        public static readonly Dictionary<string, IngredientData> NameToDataMap = new Dictionary<string, IngredientData>
+        {
+            { "Egg", new IngredientData { Key = "Egg" } },
+        };
+    }
+
+    /// <summary>A food ingredient, in a sim's inventory or on a plate.</summary>
+    public class Ingredient : GameObject
+    {
+        public IngredientData Data;
+        public Plantable Plantable;
+        public bool IsFresh;
+        public Quality Quality;
+
+        public static Ingredient Create(IngredientData data)
+        {
+            return new Ingredient { Data = data, Plantable = new Plantable(), ObjectInstanceName = data.Key };
+        }
+
+        public void SetQuality(Quality quality) { Quality = quality; }
+    }
+
     /// <summary>The game's soil that plants its crop by itself when it is placed.</summary>
     public class SoilAutoPlant : GameObject
     {

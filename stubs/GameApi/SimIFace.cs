@@ -95,6 +95,7 @@ namespace Sims3.SimIFace
         EP9,
         Undefined = 0xFFFFFFFE,
         StoreLifestyle = 0xFFFFFFFF,
+        StoreContent = 0xFFFFFFFD,
     }
 
     public struct Vector3
@@ -326,6 +327,7 @@ namespace Sims3.SimIFace
         kAPNormal,
         kAPAutoNormal,
         EventAnimation,
+        kAPOutOfWorld,
     }
 
     /// <summary>The objects of the game: an id is valid when it names an object.</summary>
@@ -411,6 +413,20 @@ namespace Sims3.SimIFace
         public static void ForceAnimation(ObjectGuid id, bool force) { }
     }
 
+    [Flags]
+    public enum DaysOfTheWeek
+    {
+        None = 0,
+        Sunday = 0x1,
+        Monday = 0x2,
+        Tuesday = 0x4,
+        Wednesday = 0x8,
+        Thursday = 0x10,
+        Friday = 0x20,
+        Saturday = 0x40,
+        All = 0x7F,
+    }
+
     public enum ePickupTypeHandTool
     {
         Pickup,
@@ -493,6 +509,7 @@ namespace Sims3.SimIFace
     public class ObjectSound
     {
         public ObjectSound(ObjectGuid objectId, string name) { }
+        public void Start() { }
         public void StartLoop() { }
         public void Stop() { }
         public void Dispose() { }
@@ -544,6 +561,11 @@ namespace Sims3.SimIFace
         public void SetPropActor(string name, ObjectGuid prop) { Actors[name] = prop; }
 
         public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
+
+        public bool IsValid
+        {
+            get { return true; }
+        }
 
         public void SetParameter(string name, object value) { Parameters[name] = value; }
 

@@ -14,6 +14,7 @@ namespace Sims3.UI
             kSystemMessage,
             kGameSpecific,
             kAddToGameplayHistory,
+            kMessageTypeNotification,
         }
 
         public struct Format
@@ -25,6 +26,11 @@ namespace Sims3.UI
             {
                 mTNSText = text;
                 mStyle = style;
+            }
+
+            public Format(string text, Sims3.SimIFace.ObjectGuid objectA, NotificationStyle style)
+                : this(text, style)
+            {
             }
 
             public Format(string text, Sims3.SimIFace.ObjectGuid objectA, Sims3.SimIFace.ObjectGuid objectB, NotificationStyle style)
