@@ -23,7 +23,7 @@ using Sims3.SimIFace.CAS;
 using Sims3.UI;
 using Sims3.UI.CAS;
 using Sims3.UI.Controller;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using Vector3 = Sims3.SimIFace.Vector3;
 namespace Sims3.Store.Objects
 {

@@ -308,6 +308,15 @@ namespace Sims3.Gameplay.Abstracts
             Interactions.Add(new InteractionObjectPair(definition, this));
         }
 
+        /// <summary>Adds the interaction, once only when asked.</summary>
+        public void AddInteraction(InteractionDefinition definition, bool once)
+        {
+            if (!once || !Interactions.Exists(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition == definition; }))
+            {
+                AddInteraction(definition);
+            }
+        }
+
         public void RemoveInteractionByType(InteractionDefinition definition)
         {
             Interactions.RemoveAll(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition.GetType() == definition.GetType(); });
@@ -364,6 +373,19 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public void FadeOut(bool wait) { }
+
+        public void FadeOut(bool wait, bool a, float time) { }
+
+        public void FadeIn(bool wait, float time) { }
+
+        public Vector3 GetUpOfSlot(Slot slot) { return Vector3.UnitY; }
+
+        public void SetForward(Vector3 forward) { }
+
+        public Vector3 PositionOnFloor
+        {
+            get { return Position; }
+        }
 
         public void SetOpacity(float opacity, float time) { }
 

@@ -317,6 +317,14 @@ namespace Sims3.Gameplay.ActorSystems
         public int mEffectValue;
 
         public virtual BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
+
+        public float TimeoutCount
+        {
+            get { return mTimeoutCount; }
+        }
+
+        /// <summary>The game calls it on a buff as a saved sim loads.</summary>
+        public virtual bool OnLoadFixup(Sim actor) { return true; }
     }
 
     /// <summary>A sim's elements (buffs, ...) by their ids.</summary>

@@ -88,6 +88,10 @@ namespace Sims3.Gameplay.Actors
 
         public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
 
+        public bool HasInteraction(InteractionInstance instance) { return InteractionList.Contains(instance); }
+
+        public InteractionInstance GetHeadInteraction() { return GetCurrentInteraction(); }
+
         public bool HasInteractionOfType(Type type) { return InteractionList.Exists(delegate(InteractionInstance i) { return type.IsInstanceOfType(i); }); }
 
         public bool HasInteractionOfType(InteractionDefinition definition) { return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition.GetType() == definition.GetType(); }); }
@@ -449,7 +453,24 @@ namespace Sims3.Gameplay.Actors
             return relationship;
         }
 
+        /// <summary>The sim's relationships with other sims.</summary>
+        public ICollection<Relationship> Relationships
+        {
+            get { return mRelationships.Values; }
+        }
+
         public Route CreateRoute() { return new Route(); }
+
+        /// <summary>The sim greets a visitor to its lot: a social, traced.</summary>
+        public void GreetSimOnMyLotIfPossible(Sim visitor)
+        {
+            if (visitor.Household != Household)
+            {
+                ForceSocial(this, visitor, "Greet", InteractionPriorityLevel.UserDirected, false, false, false);
+            }
+        }
+
+        public void SwitchToOutfitWithHiding(OutfitCategories category, object outfit, int index) { SwitchToOutfitWithoutSpin(category); }
 
         public bool DoRoute(Route route) { return true; }
 

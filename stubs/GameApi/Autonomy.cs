@@ -17,7 +17,6 @@ namespace Sims3.Gameplay.Autonomy
         Hunger,
         Energy,
         Fun,
-        Bladder,
         Social,
         LotSpecificCommodity21,
         SkillFishing,
@@ -31,6 +30,8 @@ namespace Sims3.Gameplay.Autonomy
         /// <summary>The motives' own commodities: Motives keeps them as the motives themselves.</summary>
         FunInternal,
         HygieneInternal,
+        /// <summary>The bladder, under the number that the files also name it by.</summary>
+        Bladder = 17774806,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

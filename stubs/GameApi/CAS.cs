@@ -12,7 +12,29 @@ using Sims3.SimIFace.CAS;
 
 namespace Sims3.Gameplay.CAS
 {
-    public class SimDescription
+    /// <summary>What the game knows of a sim, in the world or not.</summary>
+    public interface IMiniSimDescription
+    {
+        bool IsDead { get; }
+        bool IsPlayableGhost { get; }
+        bool IsContactable { get; }
+        bool ChildOrBelow { get; }
+        ulong SimDescriptionId { get; }
+    }
+
+    /// <summary>A sim's name, which every kind of sim description holds.</summary>
+    public class SimDescriptionCore
+    {
+        public string FirstName;
+        public string LastName;
+
+        public string FullName
+        {
+            get { return FirstName + " " + LastName; }
+        }
+    }
+
+    public class SimDescription : SimDescriptionCore, IMiniSimDescription
     {
         public enum DeathType
         {
@@ -24,8 +46,6 @@ namespace Sims3.Gameplay.CAS
             AwayFromHome,
         }
 
-        public string FirstName;
-        public string LastName;
         public bool IsFemale;
         public bool IsRobot;
         public bool IsBonehilda;
@@ -79,6 +99,22 @@ namespace Sims3.Gameplay.CAS
         }
         public bool IsPregnant;
         public bool Dead;
+
+        public bool IsDead
+        {
+            get { return Dead; }
+        }
+
+        public bool IsPlayableGhost
+        {
+            get { return IsGhost; }
+        }
+
+        /// <summary>Whether the sim can be reached (phoned, summoned): any sim alive in the world.</summary>
+        public bool IsContactable
+        {
+            get { return !Dead; }
+        }
         public CASAgeGenderFlags Age = CASAgeGenderFlags.Adult;
         public Sim CreatedSim;
         public List<BuffInstance> TravelBuffs;
@@ -88,7 +124,17 @@ namespace Sims3.Gameplay.CAS
         public Household Household;
         public bool WasAdopted;
         public bool IsFrankenstein;
-        public ulong SimDescriptionId;
+        public ulong SimDescriptionId { get; set; }
+
+        /// <summary>The service that made the sim (the grim reaper, ...); the host's sims none.</summary>
+        public Sims3.Gameplay.Services.Service CreatedByService;
+
+        public bool IsEnrolledInBoardingSchool() { return false; }
+
+        public bool IsValidDescription
+        {
+            get { return true; }
+        }
         private SimDescription mFirstKiss;
         private static ulong sNextId = 1;
 
@@ -317,10 +363,6 @@ namespace Sims3.Gameplay.CAS
             get { return Species == CASAgeGenderFlags.Cat; }
         }
 
-        public string FullName
-        {
-            get { return FirstName + " " + LastName; }
-        }
     }
 }
 

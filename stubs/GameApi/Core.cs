@@ -6,6 +6,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interfaces;
+using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using StandIn;
 
@@ -115,6 +116,11 @@ namespace Sims3.Gameplay.Core
 
         public uint CountObjects<T>() where T : class { return (uint)GetObjects<T>().Length; }
 
+        public List<T> GetObjectsInRoom<T>(int roomId) where T : GameObject
+        {
+            return new List<T>(System.Array.FindAll(GetObjects<T>(), delegate(T obj) { return obj.RoomId == roomId; }));
+        }
+
         public T[] GetObjects<T>() where T : class
         {
             List<T> found = new List<T>();
@@ -160,6 +166,22 @@ namespace Sims3.Gameplay.Core
         public static Household Find(ulong id) { return sAll.Find(delegate(Household h) { return h.HouseholdId == id; }); }
 
         public const int kMaxMembers = 8;
+
+        public bool IsTouristHousehold
+        {
+            get { return false; }
+        }
+
+        /// <summary>Every sim of the world's households that lives in it.</summary>
+        public static List<SimDescription> AllSimsLivingInWorld()
+        {
+            List<SimDescription> sims = new List<SimDescription>();
+            foreach (Household household in sAll)
+            {
+                sims.AddRange(household.SimDescriptions);
+            }
+            return sims;
+        }
 
         /// <summary>Whether the player plays this household.</summary>
         public bool IsActive
@@ -245,6 +267,14 @@ namespace Sims3.Gameplay.Core
     /// <summary>The world's ground; sims go places on it with others.</summary>
     public class Terrain : GameObject
     {
+        /// <summary>Puts the sim at the place at once.</summary>
+        public static bool Teleport(Sim sim, Vector3 position, object a, bool b, bool c, bool d, bool e, bool f)
+        {
+            sim.Position = position;
+            Host.Log(sim.FullName + " teleported");
+            return true;
+        }
+
         public class GoHereWith
         {
             /// <summary>The sims that may go along with the actor: the other humans of its
@@ -272,5 +302,18 @@ namespace Sims3.Gameplay.Core
 
     public class SocialJigOnePerson : SocialJig
     {
+    }
+
+    /// <summary>A spot for two sims, A and B, facing each other.</summary>
+    public class SocialJigTwoPerson : SocialJig
+    {
+        /// <summary>The sim's route to its spot A: routes finish at once.</summary>
+        public Route RouteToJigA(Sim sim) { return sim.CreateRoute(); }
+
+        public static class RoutingSlots
+        {
+            public static readonly Slot SimA = Slots.Hash("SimA");
+            public static readonly Slot SimB = Slots.Hash("SimB");
+        }
     }
 }

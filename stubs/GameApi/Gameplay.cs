@@ -35,6 +35,20 @@ namespace Sims3.Gameplay
 
     public static class GlobalFunctions
     {
+        [System.Flags]
+        public enum FindGoodLocationStrategies
+        {
+            None = 0,
+        }
+
+        /// <summary>A good spot near the position: the position itself, in the host's world.</summary>
+        public static bool FindGoodLocationNearby(GameObject obj, ref Vector3 position, ref Vector3 forward, FindGoodLocationStrategies strategies, bool a) { return true; }
+
+        public static GameObject CreateObject(string name, Vector3 position, int level, Vector3 forward)
+        {
+            return CreateObject(name, position, level, forward, null, null);
+        }
+
         private static ulong sNextProp = 0x100000;
 
         /// <summary>Creates an object by its instance name, off the lot: one of the classes by that
@@ -117,6 +131,9 @@ namespace Sims3.Gameplay
     public static class Queries
     {
         public static T[] GetObjects<T>(Sims3.Gameplay.Core.Lot lot) where T : class { return lot.GetObjects<T>(); }
+
+        /// <summary>The objects of the world: the host's lot holds them.</summary>
+        public static T[] GetObjects<T>() where T : class { return Host.World.GetObjects<T>(); }
 
         /// <summary>The objects within the radius of the position: the host's world keeps no places
         /// on its lot (sims stand where their routes take them, at once), so each of the lot's.</summary>

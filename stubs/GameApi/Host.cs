@@ -236,6 +236,7 @@ namespace StandIn
             { "accessoryLuckyCoin", "LuckyCoin" },
             { "accessoryTicket", "TurnstileTicket" },
             { "accessoryCoopGoldenEgg", "GoldenEgg" },
+            { "SocialJigTwoPerson_3Unit", "SocialJigTwoPerson" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },
             { "CarPickup2door", "CarOwnable" },
@@ -578,8 +579,9 @@ namespace StandIn
 
         /// <summary>Runs one item of the host's list: wait=MINUTES lets the clock run on, pass@N
         /// routes the Nth sim of the lot through the door, and Name@N runs the interaction for the
-        /// Nth sim (the first without @N); Name~MINUTES picks it that many minutes into the next
-        /// item. A sim that is gone is said so on one line.</summary>
+        /// Nth sim (the first without @N); self:Name runs an interaction that the sim itself offers;
+        /// Name~MINUTES picks it that many minutes into the next item. A sim that is gone is said
+        /// so on one line.</summary>
         public void RunItem(GameObject obj, string item)
         {
             int tilde = item.IndexOf('~');
@@ -605,6 +607,10 @@ namespace StandIn
             else if (parts[0] == "pass")
             {
                 ((Door)obj).RouteThrough(sims[index]);
+            }
+            else if (parts[0].StartsWith("self:"))
+            {
+                Run(sims[index], parts[0].Substring(5), sims[index]);
             }
             else
             {

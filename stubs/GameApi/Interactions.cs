@@ -25,6 +25,7 @@ namespace Sims3.Gameplay.Interactions
         OnFire,
         HighPriority,
         MaxNPCPriority,
+        RequiredNPCBehavior,
     }
 
     public struct InteractionPriority
@@ -665,6 +666,8 @@ namespace Sims3.Gameplay.Interactions
         public List<object> SelectedObjects;
 
         public void SetPriority(InteractionPriorityLevel level) { }
+
+        public void LowerPriority() { }
 
         public void SetEffectActor(string name, string effect) { }
 

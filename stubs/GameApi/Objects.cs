@@ -164,8 +164,27 @@ namespace Sims3.Gameplay.Objects
     using System.Collections.Generic;
     using Sims3.Gameplay.Abstracts;
     using Sims3.Gameplay.Actors;
+    using Sims3.Gameplay.CAS;
+    using Sims3.Gameplay.Core;
     using Sims3.SimIFace;
     using Sims3.UI;
+
+    /// <summary>A dead sim's tombstone; its ghost can come out of it.</summary>
+    public class Urnstone : GameObject
+    {
+        public SimDescription DeadSimsDescription;
+        public Sim MyGhost;
+
+        public bool GhostSpawn(bool a, Vector3 position, Lot lot, bool b) { return GhostSpawn(a, position, lot, b, 0f); }
+
+        /// <summary>The dead sim's ghost appears at the place.</summary>
+        public bool GhostSpawn(bool a, Vector3 position, Lot lot, bool b, float hauntMinutes)
+        {
+            MyGhost = DeadSimsDescription.CreatedSim ?? DeadSimsDescription.Instantiate(position);
+            Host.Log("ghost of " + DeadSimsDescription.FullName + " appears");
+            return true;
+        }
+    }
 
     /// <summary>The game's scale of quality, worst to best after Any.</summary>
     public enum Quality

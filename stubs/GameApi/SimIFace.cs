@@ -166,6 +166,7 @@ namespace Sims3.SimIFace
     {
         public static int Clamp(int value, int min, int max) { return Math.Max(min, Math.Min(max, value)); }
         public static float Clamp(float value, float min, float max) { return Math.Max(min, Math.Min(max, value)); }
+        public static float Floor(float value) { return (float)Math.Floor(value); }
     }
 
     public struct ObjectGuid : IEquatable<ObjectGuid>
@@ -319,6 +320,7 @@ namespace Sims3.SimIFace
     {
         NoPreference,
         ISeekPreferredDistances,
+        PreferNearestToRouteDestination,
     }
 
     public enum AnimationPriority
@@ -361,8 +363,16 @@ namespace Sims3.SimIFace
 
     public class Route
     {
+        public enum RouteOption
+        {
+            WaterOK,
+        }
+
         public void AddDestination(object destination) { }
         public bool Plan() { return true; }
+        public void SetOption(RouteOption option, bool value) { }
+        public bool PlanToPointRadialRange(Vector3 point, float min, float max, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return true; }
+        public bool PlanToPointRadialRange(Vector3 point, float min, float max, Vector3 direction, float angle, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return true; }
     }
 
     public interface IEvent
@@ -372,6 +382,8 @@ namespace Sims3.SimIFace
 
     public interface IPropertyStreamWriter
     {
+        IPropertyStreamWriter CreateChild(uint key);
+        bool WriteByte(uint key, byte value);
         void AdoptChild(uint key, PropertyStreamWriter child);
         void CommitChild();
         bool WriteInt32(uint key, int value);
@@ -382,6 +394,8 @@ namespace Sims3.SimIFace
 
     public interface IPropertyStreamReader
     {
+        IPropertyStreamReader GetChild(uint key);
+        bool ReadByte(uint key, out byte value, byte defaultValue);
         void AdoptChild(uint key, PropertyStreamReader child);
         bool ReadInt32(uint key, out int value, int defaultValue);
         bool ReadFloat(uint key, out float value, float defaultValue);
@@ -425,6 +439,12 @@ namespace Sims3.SimIFace
         Friday = 0x20,
         Saturday = 0x40,
         All = 0x7F,
+    }
+
+    /// <summary>An interaction that keeps its sim from being socialized with.</summary>
+    public interface IPreventSocialization
+    {
+        bool SocializationAllowed(object actor, object target);
     }
 
     public enum ePickupTypeHandTool

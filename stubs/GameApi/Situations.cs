@@ -42,4 +42,10 @@ namespace Sims3.Gameplay.Situations
 
         public void AddBonusPointsToPartyScore(float points) { Score += points; }
     }
+
+    /// <summary>Children left home while their parents travel: none in the host's world.</summary>
+    public static class ParentsLeavingTownSituation
+    {
+        public static bool IsSimOnFreeVacation(ulong simDescriptionId) { return false; }
+    }
 }

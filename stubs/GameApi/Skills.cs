@@ -112,6 +112,14 @@ namespace Sims3.Gameplay.Skills
 
         public virtual void SkillLeveledUp() { }
 
+        /// <summary>The sim's own copy of this skill.</summary>
+        public virtual Skill Clone(SimDescription owner)
+        {
+            Skill skill = (Skill)MemberwiseClone();
+            skill.SkillOwner = owner;
+            return skill;
+        }
+
         public bool ReachedMaxLevel() { return SkillLevel >= kMaxSkillLevel; }
 
         /// <summary>The points a level takes to reach, by level: kPointsPerLevel each.</summary>
@@ -181,15 +189,17 @@ namespace Sims3.Gameplay.Skills
             if (!mSkills.TryGetValue(name, out skill))
             {
                 Type type;
-                skill = sSkillTypes.TryGetValue(name, out type)
+                // The game gives a sim its own copy of the skill's master.
+                skill = (sSkillTypes.TryGetValue(name, out type)
                     ? (Skill)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { name }, null)
-                    : new Skill(name);
-                skill.SkillOwner = mOwner;
+                    : new Skill(name)).Clone(mOwner);
                 mSkills[name] = skill;
                 Host.Log("skill added: " + skill.Name + " to " + mOwner.FullName);
             }
             return skill;
         }
+
+        public Skill GetElement(ulong name) { return GetElement((SkillNames)name); }
 
         public Skill GetElement(SkillNames name)
         {
@@ -203,6 +213,8 @@ namespace Sims3.Gameplay.Skills
         }
 
         public bool HasElement(SkillNames name) { return mSkills.ContainsKey(name); }
+
+        public bool HasElement(ulong name) { return HasElement((SkillNames)name); }
 
         /// <summary>Whether the skill is kept from the player's view: None is the only one.</summary>
         public bool IsHiddenSkill(SkillNames name) { return name == SkillNames.None; }

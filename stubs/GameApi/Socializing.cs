@@ -1,5 +1,7 @@
 // Part of the game stand-in: Sims3.Gameplay.Socializing (relationships between sims).
+using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.CAS;
 using StandIn;
 
 namespace Sims3.Gameplay.Socializing
@@ -23,6 +25,8 @@ namespace Sims3.Gameplay.Socializing
     public static class SocialComponent
     {
         /// <summary>The social's feedback above the sims' heads: nothing is drawn.</summary>
+        public static void SetSocialFeedback(CommodityTypes commodity, Sim sim, bool positive, int level, LongTermRelationshipTypes previousLtr, LongTermRelationshipTypes currentLtr) { }
+
         public static void SetSocialFeedbackForActorAndTarget(CommodityTypes commodity, Sim actor, Sim target, bool positive, int level, LongTermRelationshipTypes actorLtr, LongTermRelationshipTypes targetLtr) { }
     }
 
@@ -59,6 +63,21 @@ namespace Sims3.Gameplay.Socializing
             SimB = b;
             LTR = new LongTermRelationship(this);
         }
+
+        /// <summary>The two sims' relationship; a sim has none with itself.</summary>
+        public static Relationship Get(Sim a, Sim b, bool create) { return a == b ? null : a.GetRelationship(b, create); }
+
+        public static Relationship Get(SimDescription a, SimDescription b, bool create) { return Get(a.CreatedSim, b.CreatedSim, create); }
+
+        /// <summary>The relationships of the sim with the others in the world.</summary>
+        public static Relationship[] GetRelationships(SimDescription sim)
+        {
+            return sim.CreatedSim == null ? new Relationship[0] : GetRelationships(sim.CreatedSim);
+        }
+
+        public static Relationship[] GetRelationships(Sim sim) { return new List<Relationship>(sim.Relationships).ToArray(); }
+
+        public SimDescription GetOtherSimDescription(SimDescription sim) { return (SimA.SimDescription == sim ? SimB : SimA).SimDescription; }
 
         /// <summary>The long-term state of the two sims' relationship; the default when they have none.</summary>
         public static LongTermRelationshipTypes GetLongTermRelationship(Sim a, Sim b)

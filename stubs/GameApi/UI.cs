@@ -70,6 +70,13 @@ namespace Sims3.UI
         {
         }
 
+        public class ThumbAndTextColumn : ColumnInfo
+        {
+            public string Text;
+
+            public ThumbAndTextColumn(Sims3.SimIFace.ThumbnailKey thumbnail, string text) { Text = text; }
+        }
+
         public class TextColumn : ColumnInfo
         {
             public string Text;
@@ -108,12 +115,21 @@ namespace Sims3.UI
         }
     }
 
+    /// <summary>The meter over a sim's head: traced when it shows and hides.</summary>
     public static class ProgressMeter
     {
+        public static void ShowProgressMeter(Sims3.Gameplay.Actors.Sim sim, float progress, GlowType glow) { Host.Log("progress of " + sim.FullName + ": " + (int)(progress * 100) + " %"); }
+
+        public static void UpdateProgressMeter(Sims3.Gameplay.Actors.Sim sim, float progress, GlowType glow) { }
+
+        public static void HideProgressMeter(Sims3.Gameplay.Actors.Sim sim, bool a) { Host.Log("progress of " + sim.FullName + " hidden"); }
+
         public enum GlowType
         {
             None,
             Positive,
+            BlinkToValue,
+            GlowToValue,
         }
     }
 
