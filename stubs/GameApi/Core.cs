@@ -172,13 +172,13 @@ namespace Sims3.Gameplay.Core
             get { return false; }
         }
 
-        /// <summary>Every sim of the world's households that lives in it.</summary>
+        /// <summary>Every sim that lives in the host's world: the sims on its lot.</summary>
         public static List<SimDescription> AllSimsLivingInWorld()
         {
             List<SimDescription> sims = new List<SimDescription>();
-            foreach (Household household in sAll)
+            foreach (Sim sim in Host.World.GetSims())
             {
-                sims.AddRange(household.SimDescriptions);
+                sims.Add(sim.SimDescription);
             }
             return sims;
         }
