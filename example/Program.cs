@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -31,6 +31,7 @@ public static class Program
         int cap = 60;
         string venue = null;
         bool debug = false;
+        int chairs = 0;
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -48,6 +49,7 @@ public static class Program
                 case "--cap": cap = int.Parse(args[++i]); break;
                 case "--venue": venue = args[++i]; break;
                 case "--debug": debug = true; break;
+                case "--chairs": chairs = int.Parse(args[++i]); break;
                 default: interactions.Add(args[i]); break;
             }
         }
@@ -93,6 +95,7 @@ public static class Program
             host.Carry(item);
         }
         GameObject obj = host.Create(args[0]);
+        host.AddChairs(obj, chairs);
         foreach (string interaction in seconds)
         {
             host.Queue(obj, interaction, host.Household.Sims[1]);

@@ -331,10 +331,23 @@ namespace Sims3.Gameplay.Abstracts
             get { return ActorsUsingMe.Count; }
         }
 
-        /// <summary>What the object is parented to; the host's objects stand on their own.</summary>
-        public GameObject Parent
+        private readonly Dictionary<Slot, GameObject> mContained = new Dictionary<Slot, GameObject>();
+
+        /// <summary>The object that this one is parented to (a chair to its table), if any.</summary>
+        public GameObject Parent { get; private set; }
+
+        /// <summary>Parents the object into the slot of the container.</summary>
+        public void ParentToSlot(GameObject container, Slot slot)
         {
-            get { return null; }
+            Parent = container;
+            container.mContained[slot] = this;
+        }
+
+        /// <summary>The object parented into the slot, if any.</summary>
+        public IGameObject GetContainedObject(Slot slot)
+        {
+            GameObject contained;
+            return mContained.TryGetValue(slot, out contained) ? contained : null;
         }
 
         /// <summary>The object of an id, if it is in the game (a prop is not).</summary>
@@ -439,7 +452,20 @@ namespace Sims3.Gameplay.Abstracts
             }
         }
 
-        public void UnParent() { }
+        public void UnParent()
+        {
+            if (Parent != null)
+            {
+                foreach (Slot slot in new List<Slot>(Parent.mContained.Keys))
+                {
+                    if (Parent.mContained[slot] == this)
+                    {
+                        Parent.mContained.Remove(slot);
+                    }
+                }
+                Parent = null;
+            }
+        }
 
         /// <summary>Takes the object out of the world: off its lot and out of any inventory.</summary>
         public virtual void Destroy()

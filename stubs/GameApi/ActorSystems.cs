@@ -473,6 +473,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool HasUnluckyBuff() { return HasElement(BuffNames.Unlucky); }
 
+        public bool HasLuckyBuff() { return HasElement(BuffNames.Lucky); }
+
         public bool HasAnyElement(BuffNames[] buffs) { return Array.Exists(buffs, HasElement); }
 
         /// <summary>Adds the buffs that the sim brings back from a trip.</summary>

@@ -45,7 +45,8 @@ namespace Sims3.Gameplay.Actors
         MaxRoutingFailures = 0x80000,
         UnexpectedCondition = 0x100000,
         CarryAlongPermission = 0x200000,
-        Default = Finished | StageComplete | UserCanceled | Canceled | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed,
+        /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed,
     }
 
     public interface IOutfitChangeInteraction
@@ -490,6 +491,12 @@ namespace Sims3.Gameplay.Actors
         public bool RouteToSlot(IGameObject target, Slot slot) { return true; }
 
         public bool CanRouteToPoint(Vector3 point) { return true; }
+
+        /// <summary>Whether the sim has left the world (died, moved out).</summary>
+        public bool HasBeenDestroyed
+        {
+            get { return LotCurrent == null; }
+        }
 
         /// <summary>Routing finishes at once: the sim stands at the point.</summary>
         public bool RouteToPoint(Vector3 point)

@@ -101,6 +101,11 @@ namespace Sims3.Gameplay.Core
 
         public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
 
+        public bool IsResidentialLot
+        {
+            get { return VenueType == MetaAutonomyVenueType.Residential; }
+        }
+
         public bool IsCommunityLot
         {
             get { return VenueType != MetaAutonomyVenueType.Residential; }
@@ -166,6 +171,8 @@ namespace Sims3.Gameplay.Core
         public static Household Find(ulong id) { return sAll.Find(delegate(Household h) { return h.HouseholdId == id; }); }
 
         public const int kMaxMembers = 8;
+
+        public bool Contains(SimDescription sim) { return SimDescriptions.Contains(sim); }
 
         public bool IsTouristHousehold
         {

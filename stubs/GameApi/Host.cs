@@ -418,6 +418,17 @@ namespace StandIn
             return obj;
         }
 
+        /// <summary>Sets dining chairs into the table's first seat slots (ContainmentSlot_0, ...), as a
+        /// player pulls chairs up to it.</summary>
+        public void AddChairs(GameObject table, int count)
+        {
+            Slot[] seats = { Slot.ContainmentSlot_0, Slot.ContainmentSlot_1, Slot.ContainmentSlot_2, Slot.ContainmentSlot_3 };
+            for (int i = 0; i < count && i < seats.Length; i++)
+            {
+                Place("ChairDining").ParentToSlot(table, seats[i]);
+            }
+        }
+
         /// <summary>Puts an item into the first sim's inventory: one of the classes by that name,
         /// else a plain object whose instance name is that name.</summary>
         public GameObject Carry(string name)

@@ -669,6 +669,15 @@ namespace Sims3.Gameplay.Interactions
 
         public void LowerPriority() { }
 
+        /// <summary>Wakes the interaction's loop for its next step: the loop runs a step each minute anyway.</summary>
+        public void UpdateLoop() { }
+
+        /// <summary>The tone that the player picked: the host's player keeps the default, none.</summary>
+        public Tone CurrentTone
+        {
+            get { return null; }
+        }
+
         public void SetEffectActor(string name, string effect) { }
 
         public bool StagesComplete
@@ -713,7 +722,7 @@ namespace Sims3.Gameplay.Interactions
         }
 
         /// <summary>Calls the loop function once a step until the actor has an exit reason in
-        /// the mask; the stages' completion and the host's time cap add theirs. Returns false
+        /// the mask, or is cancelled; the stages' completion and the host's time cap add theirs. Returns false
         /// when the loop was cancelled.</summary>
         public bool DoLoop(ExitReason exitReasons, InsideLoopFunction loopFunction, StateMachineClient smc, float loopTime)
         {
@@ -730,7 +739,7 @@ namespace Sims3.Gameplay.Interactions
                 {
                     actor.AddExitReason(ExitReason.UserCanceled);
                 }
-                if (actor.HasExitReason(exitReasons))
+                if (actor.HasExitReason(exitReasons | ExitReason.UserCanceled | ExitReason.Canceled))
                 {
                     break;
                 }
@@ -740,7 +749,7 @@ namespace Sims3.Gameplay.Interactions
                 if (loopFunction != null)
                 {
                     loopFunction(smc, data);
-                    if (actor.HasExitReason(exitReasons))
+                    if (actor.HasExitReason(exitReasons | ExitReason.UserCanceled | ExitReason.Canceled))
                     {
                         break;
                     }

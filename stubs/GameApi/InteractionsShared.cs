@@ -33,7 +33,7 @@ namespace Sims3.Gameplay.InteractionsShared
 
         public static string DefaultInteractionName
         {
-            get { return Localization.LocalizeString("Gameplay/Objects/ViewObjects:View"); }
+            get { return Utilities.Localization.LocalizeString("Gameplay/Objects/ViewObjects:View"); }
         }
 
         private sealed class Definition : InteractionDefinition<Sim, GameObject, ViewObjects>
@@ -64,6 +64,28 @@ namespace Sims3.Gameplay.InteractionsShared
                 Host.Log(Actor.FullName + " reacts: " + jazzState);
             }
             viewable.OnView(Actor);
+            return true;
+        }
+    }
+
+    /// <summary>The game's sitting down in a chair: the sim sits at once.</summary>
+    public sealed class Sit : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, Sit>
+        {
+        }
+
+        protected override bool Run()
+        {
+            if (Target.InUse && !Target.IsActorUsingMe(Actor))
+            {
+                return false;
+            }
+            Target.AddToUseList(Actor);
+            Actor.Posture = new Sims3.Gameplay.ObjectComponents.SittingPosture { Chair = Target };
+            Host.Log(Actor.FullName + " sat down in " + Target);
             return true;
         }
     }

@@ -336,7 +336,7 @@ namespace Sims3.Gameplay.ObjectComponents
 
         public string GetInteractionName(Upgrade upgrade)
         {
-            return Localization.LocalizeString("Gameplay/ObjectComponents/UpgradableComponent:" + upgrade);
+            return Utilities.Localization.LocalizeString("Gameplay/ObjectComponents/UpgradableComponent:" + upgrade);
         }
 
         public string GetInteractionQueueName(Upgrade upgrade) { return GetInteractionName(upgrade); }
@@ -382,8 +382,15 @@ namespace Sims3.Gameplay.ObjectComponents
         Normal,
     }
 
-    public class SittingPosture
+    /// <summary>A sim sitting in a chair.</summary>
+    public class SittingPosture : IPosture
     {
+        public GameObject Chair;
+
+        public IGameObject Container
+        {
+            get { return Chair; }
+        }
     }
 
     public class SitData

@@ -482,3 +482,60 @@ namespace Sims3.Gameplay.Objects.FoodObjects
         }
     }
 }
+
+namespace Sims3.Gameplay.Objects.Seating
+{
+    /// <summary>The game's dining chair: a sim sits in it through the game's Sit.</summary>
+    public class ChairDining : GameObject
+    {
+        public enum State
+        {
+            Upright,
+            Twisted,
+        }
+
+        public State ChairState;
+
+        public bool BeingUsed
+        {
+            get { return InUse; }
+        }
+
+        /// <summary>The turn a seated sim makes to face the table: none is needed here.</summary>
+        public InteractionInstance GetSitAngleTransition(InteractionInstance interaction) { return null; }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.Tables
+{
+    public class SurfaceAddOn
+    {
+    }
+
+    /// <summary>The surface of a table and what it carries.</summary>
+    public class SurfacePair
+    {
+        public SurfaceAddOn AddOn;
+        public GameObject Owner;
+
+        public SurfacePair(SurfaceAddOn addOn, GameObject owner)
+        {
+            AddOn = addOn;
+            Owner = owner;
+        }
+    }
+
+    /// <summary>The game's desk and table: chairs stand in its containment slots.</summary>
+    public class Desk : GameObject
+    {
+        public virtual SurfacePair Surface
+        {
+            get { return null; }
+        }
+
+        /// <summary>Whether the object is placed in front of this one (a chair at it).</summary>
+        public virtual bool IsObjectInFrontOfMe(IGameObject gameObject) { return false; }
+
+        public virtual Vector3[] GetFirePositions() { return new Vector3[] { Position }; }
+    }
+}

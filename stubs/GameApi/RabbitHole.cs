@@ -166,7 +166,7 @@ namespace Sims3.Gameplay.Abstracts
 
                 protected override string GetInteractionName(Sim actor, ComboRabbitHole target, InteractionObjectPair iop)
                 {
-                    return Localization.LocalizeString(target.Pieces.Find(delegate(KeyValuePair<string, string> p) { return p.Key == Piece; }).Value);
+                    return Utilities.Localization.LocalizeString(target.Pieces.Find(delegate(KeyValuePair<string, string> p) { return p.Key == Piece; }).Value);
                 }
             }
 

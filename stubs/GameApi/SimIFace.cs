@@ -79,6 +79,9 @@ namespace Sims3.SimIFace
         FXHook3,
         ChangingSimPosition,
         FXHead,
+        ContainmentSlot_1,
+        ContainmentSlot_2,
+        ContainmentSlot_3,
     }
 
     public enum ProductVersion : uint
@@ -169,8 +172,10 @@ namespace Sims3.SimIFace
         public static float Floor(float value) { return (float)Math.Floor(value); }
     }
 
-    public struct ObjectGuid : IEquatable<ObjectGuid>
+    public struct ObjectGuid : IEquatable<ObjectGuid>, IComparable<ObjectGuid>
     {
+        public int CompareTo(ObjectGuid other) { return Value.CompareTo(other.Value); }
+
         public static readonly ObjectGuid InvalidObjectGuid = new ObjectGuid(0);
         public ulong Value;
 
@@ -414,6 +419,8 @@ namespace Sims3.SimIFace
     public static class World
     {
         public static void ObjectSetMaterial(ObjectGuid id, string material, float time, bool b) { }
+
+        public static void ObjectSetGeometryVisibilityState(ObjectGuid id, string state) { }
     }
 
     /// <summary>Thrown in a task that the game resets.</summary>
