@@ -395,6 +395,13 @@ namespace Sims3.Gameplay.Abstracts
 
         public void SetForward(Vector3 forward) { }
 
+        public void SetRotation(float rotation) { }
+
+        public Vector3 SideVector
+        {
+            get { return new Vector3(1f, 0f, 0f); }
+        }
+
         public Vector3 PositionOnFloor
         {
             get { return Position; }

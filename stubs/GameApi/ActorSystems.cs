@@ -79,6 +79,11 @@ namespace Sims3.Gameplay.ActorSystems
         CantStandArt = 0x5A,
         Fascinated = 0x5B,
         RottenEggSmell = 0x5C,
+        Chagrined = 0x5D,
+        LuckyAtGames = 0x5E,
+        Shocked = 0x5F,
+        UnluckyAtGames = 0x60,
+        WetnessShock = 0x61,
     }
 
     public enum Origin : ulong
@@ -113,6 +118,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromFatiguedEnvironment = 0x11A,
         FromPlant = 0x11B,
         FromVersusPlantsNauseous = 0x11C,
+        FromWetnessShock = 0x11D,
     }
 
     public enum TraitNames : ulong
@@ -201,6 +207,18 @@ namespace Sims3.Gameplay.ActorSystems
         NaturalWinemaker = 0x60,
         Pessimistic = 0x61,
         SmartPetsFish = 0x62,
+        BadWinner = 0x63,
+        CaptainGeek = 0x64,
+        ComputerSavvy = 0x65,
+        FaceOfTheOpposition = 0x66,
+        GoodLoser = 0x67,
+        HighTolerance = 0x68,
+        NaughtyActor = 0x69,
+        Saboteur = 0x6A,
+        ScaredKids = 0x6B,
+        Spark = 0x6C,
+        Troublemaker = 0x6D,
+        Verbose = 0x6E,
     }
 
     public enum MoodAxis
@@ -238,6 +256,12 @@ namespace Sims3.Gameplay.ActorSystems
         Shiver,
         ShowerSinging,
         Laugh,
+        EmbarrassedBladder,
+        ErpReaction2,
+        MildPanic,
+        Panic,
+        SmallNegative,
+        SmallPositive,
     }
 
     public enum ReactionSpeed
@@ -251,6 +275,8 @@ namespace Sims3.Gameplay.ActorSystems
         ImmediateWithoutOverlay,
         ImmediateWithoutDirection,
         ImmediateWithoutIntro,
+        Delayed,
+        Short,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -831,5 +857,11 @@ namespace Sims3.Gameplay.ActorSystems
                 return true;
             }
         }
+    }
+
+    /// <summary>Buffs that the game gives sims from no actor's doing.</summary>
+    public static class NonActorBuffs
+    {
+        public const BuffNames wetFormWetNessShockBuff = BuffNames.WetnessShock;
     }
 }

@@ -43,6 +43,8 @@ namespace Sims3.Gameplay.Actors
         MaxSkillGain = 0x20000,
         MaximumTimeReached = 0x40000,
         MaxRoutingFailures = 0x80000,
+        MaxSimsReached = 0x400000,
+        Unconditional = 0x800000,
         UnexpectedCondition = 0x100000,
         CarryAlongPermission = 0x200000,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>

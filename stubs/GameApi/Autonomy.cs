@@ -32,6 +32,10 @@ namespace Sims3.Gameplay.Autonomy
         HygieneInternal,
         /// <summary>The bladder, under the number that the files also name it by.</summary>
         Bladder = 17774806,
+        Motive_ChairsAvailable,
+        Motive_HasOwnPlayArea,
+        Motive_SpaceToSit,
+        SimEnergy,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

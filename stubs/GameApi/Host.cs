@@ -418,11 +418,14 @@ namespace StandIn
             return obj;
         }
 
-        /// <summary>Sets dining chairs into the table's first seat slots (ContainmentSlot_0, ...), as a
-        /// player pulls chairs up to it.</summary>
+        /// <summary>Sets dining chairs into the table's first seat slots, as a player pulls chairs up
+        /// to it: the seats that its model has, as its code names them (kPlayerSlots), else
+        /// ContainmentSlot_0 to 3.</summary>
         public void AddChairs(GameObject table, int count)
         {
-            Slot[] seats = { Slot.ContainmentSlot_0, Slot.ContainmentSlot_1, Slot.ContainmentSlot_2, Slot.ContainmentSlot_3 };
+            FieldInfo field = table.GetType().GetField("kPlayerSlots", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.FlattenHierarchy);
+            Slot[] seats = field != null && field.FieldType == typeof(Slot[]) ? (Slot[])field.GetValue(null)
+                : new Slot[] { Slot.ContainmentSlot_0, Slot.ContainmentSlot_1, Slot.ContainmentSlot_2, Slot.ContainmentSlot_3 };
             for (int i = 0; i < count && i < seats.Length; i++)
             {
                 Place("ChairDining").ParentToSlot(table, seats[i]);

@@ -39,3 +39,4 @@ namespace Sims3.Gameplay.Opportunities { public class Opportunity { } }
 namespace Sims3.Gameplay.Abstracts.Opportunities { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Seasons { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Localization { internal static class NamespaceMarker { } }
+namespace Sims3.ThumbnailCreation { internal static class NamespaceMarker { } }

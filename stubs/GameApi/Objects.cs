@@ -492,6 +492,7 @@ namespace Sims3.Gameplay.Objects.Seating
         {
             Upright,
             Twisted,
+            Closed,
         }
 
         public State ChairState;

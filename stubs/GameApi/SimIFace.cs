@@ -99,6 +99,7 @@ namespace Sims3.SimIFace
         Undefined = 0xFFFFFFFE,
         StoreLifestyle = 0xFFFFFFFF,
         StoreContent = 0xFFFFFFFD,
+        MaxValue = 0xFFFFFFFF,
     }
 
     public struct Vector3
@@ -107,6 +108,10 @@ namespace Sims3.SimIFace
         public static readonly Vector3 Zero = new Vector3(0f, 0f, 0f);
 
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
+
+        public static Vector3 operator +(Vector3 a, Vector3 b) { return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z); }
+
+        public static Vector3 operator *(Vector3 a, float f) { return new Vector3(a.x * f, a.y * f, a.z * f); }
 
         public float LengthSqr() { return x * x + y * y + z * z; }
         public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
