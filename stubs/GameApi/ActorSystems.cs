@@ -84,6 +84,9 @@ namespace Sims3.Gameplay.ActorSystems
         Shocked = 0x5F,
         UnluckyAtGames = 0x60,
         WetnessShock = 0x61,
+        HadBadPokerRun = 0x62,
+        HadGoodPokerRun = 0x63,
+        Open_Curcuit = 0x64,
     }
 
     public enum Origin : ulong
@@ -119,6 +122,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromPlant = 0x11B,
         FromVersusPlantsNauseous = 0x11C,
         FromWetnessShock = 0x11D,
+        FromOpenCircuit = 0x11E,
     }
 
     public enum TraitNames : ulong
@@ -219,6 +223,11 @@ namespace Sims3.Gameplay.ActorSystems
         Spark = 0x6C,
         Troublemaker = 0x6D,
         Verbose = 0x6E,
+        ComputerWhiz = 0x6F,
+        Inappropriate = 0x70,
+        Loser = 0x71,
+        Maven = 0x72,
+        NoSenseOfHumor = 0x73,
     }
 
     public enum MoodAxis
@@ -262,6 +271,12 @@ namespace Sims3.Gameplay.ActorSystems
         Panic,
         SmallNegative,
         SmallPositive,
+        PlayPokerTableCheer,
+        PlayPokerTableDisappoint,
+        PlayPokerTableGasp,
+        PlayPokerTableHappySurprise,
+        Sad,
+        SimShowsEmotion_Bored,
     }
 
     public enum ReactionSpeed
@@ -277,6 +292,7 @@ namespace Sims3.Gameplay.ActorSystems
         ImmediateWithoutIntro,
         Delayed,
         Short,
+        ImmediateButInterruptable,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>

@@ -47,8 +47,9 @@ namespace Sims3.Gameplay.Actors
         Unconditional = 0x800000,
         UnexpectedCondition = 0x100000,
         CarryAlongPermission = 0x200000,
+        TimeoutExceeded = 0x1000000,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded,
     }
 
     public interface IOutfitChangeInteraction
@@ -74,6 +75,16 @@ namespace Sims3.Gameplay.Actors
             InteractionList.Add(instance);
             Host.StartQueue(mSim);
             return true;
+        }
+
+        /// <summary>Queues the interaction unless one of its kind on the same target is queued already.</summary>
+        public bool AddAfterCheckingForDuplicates(InteractionInstance instance)
+        {
+            if (InteractionList.Exists(delegate(InteractionInstance i) { return i.GetType() == instance.GetType() && i.Target == instance.Target; }))
+            {
+                return false;
+            }
+            return Add(instance);
         }
 
         /// <summary>Queues the interaction right after the current one.</summary>
@@ -350,7 +361,11 @@ namespace Sims3.Gameplay.Actors
         public class SimAutonomy
         {
             public Motives Motives;
+            public bool AutonomyDisabled;
         }
+
+        /// <summary>Every sim on a lot has been greeted there by the host's household.</summary>
+        public bool IsGreetedOnLot(Lot lot) { return LotCurrent == lot; }
 
         public SimAutonomy Autonomy
         {

@@ -36,6 +36,9 @@ namespace Sims3.Gameplay.Autonomy
         Motive_HasOwnPlayArea,
         Motive_SpaceToSit,
         SimEnergy,
+        HighSitAngle,
+        MediumSitAngle,
+        Sit,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -94,5 +97,19 @@ namespace Sims3.Gameplay.Autonomy
         {
             return InteractionDefinition.GetType().FullName;
         }
+    }
+
+    /// <summary>The player's autonomy setting: the game's default, full autonomy.</summary>
+    public static class AutonomyRestrictions
+    {
+        public enum Level
+        {
+            Off,
+            Low,
+            Medium,
+            Full,
+        }
+
+        public static Level GetLevel() { return Level.Full; }
     }
 }

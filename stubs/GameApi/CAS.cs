@@ -276,6 +276,12 @@ namespace Sims3.Gameplay.CAS
         public bool IsAlien;
         public readonly OccultManager OccultManager = new OccultManager();
 
+        public static SimDescription Find(ulong id)
+        {
+            Sim sim = GetCreatedSim(id);
+            return sim != null ? sim.SimDescription : null;
+        }
+
         public static Sim GetCreatedSim(ulong id)
         {
             foreach (Sim sim in Host.World.GetSims())

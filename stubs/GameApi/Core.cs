@@ -33,7 +33,7 @@ namespace Sims3.Gameplay.Core
 
         public static T GetRandomObjectFromList<T>(IList<T> list) { return list[Host.Random.Next(list.Count)]; }
 
-        public static string GetRandomStringFromList(string[] list) { return GetRandomObjectFromList(list); }
+        public static string GetRandomStringFromList(params string[] list) { return GetRandomObjectFromList(list); }
 
         public static float GetFloat(float min, float max) { return min + (float)(Host.Random.NextDouble() * (max - min)); }
 

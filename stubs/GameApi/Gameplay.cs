@@ -81,6 +81,11 @@ namespace Sims3.Gameplay
         }
 
         /// <summary>A prop for an animation: nothing is drawn, it only gets an id.</summary>
+        public static ObjectGuid CreateProp(string name)
+        {
+            return new ObjectGuid(sNextProp++);
+        }
+
         public static ObjectGuid CreateProp(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
         {
             return new ObjectGuid(sNextProp++);

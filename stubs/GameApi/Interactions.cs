@@ -314,6 +314,7 @@ namespace Sims3.Gameplay.Interactions
         public bool Cancelled
         {
             get { return InstanceActor.HasExitReason(ExitReason.UserCanceled | ExitReason.Canceled); }
+            set { if (value) InstanceActor.AddExitReason(ExitReason.Canceled); }
         }
 
         public bool UpdateCaption { get; set; }

@@ -13,6 +13,10 @@ namespace Sims3.Gameplay.Interfaces
         bool InUse { get; }
         void Destroy();
         void AddToWorld();
+        void RemoveFromWorld();
+        void SetOpacity(float opacity, float time);
+        void UnParent();
+        ThumbnailKey GetThumbnailKey();
         System.Collections.Generic.List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor);
     }
 

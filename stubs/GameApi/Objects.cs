@@ -493,6 +493,7 @@ namespace Sims3.Gameplay.Objects.Seating
             Upright,
             Twisted,
             Closed,
+            Standing,
         }
 
         public State ChairState;

@@ -113,7 +113,11 @@ namespace Sims3.SimIFace
 
         public static Vector3 operator *(Vector3 a, float f) { return new Vector3(a.x * f, a.y * f, a.z * f); }
 
+        /// <summary>The dot product.</summary>
+        public static float operator *(Vector3 a, Vector3 b) { return a.x * b.x + a.y * b.y + a.z * b.z; }
+
         public float LengthSqr() { return x * x + y * y + z * z; }
+        public static readonly Vector3 UnitX = new Vector3(1f, 0f, 0f);
         public static readonly Vector3 UnitZ = new Vector3(0f, 0f, 1f);
         public static readonly Vector3 UnitY = new Vector3(0f, 1f, 0f);
         public float x;
@@ -425,6 +429,8 @@ namespace Sims3.SimIFace
     {
         public static void ObjectSetMaterial(ObjectGuid id, string material, float time, bool b) { }
 
+        public static void ObjectSetOpacity(ObjectGuid id, float opacity, float time) { }
+
         public static void ObjectSetGeometryVisibilityState(ObjectGuid id, string state) { }
     }
 
@@ -604,12 +610,13 @@ namespace Sims3.SimIFace
         /// <summary>The game's clips whose script events hang on their state and the parameters
         /// they are played with: for a state machine, the order its events play in, the states
         /// whose clips raise each event, and the parameter value that an event needs. A state of
-        /// such a machine plays for a tick.</summary>
+        /// such a machine plays for a tick, or for the sim-minutes that its clips last.</summary>
         private sealed class Clips
         {
-            public uint[] Order;
-            public Dictionary<uint, string[]> States;
-            public Dictionary<uint, KeyValuePair<string, object>> Conditions;
+            public uint[] Order = new uint[0];
+            public Dictionary<uint, string[]> States = new Dictionary<uint, string[]>();
+            public Dictionary<uint, KeyValuePair<string, object>> Conditions = new Dictionary<uint, KeyValuePair<string, object>>();
+            public float Minutes;
         }
 
         private static readonly Dictionary<string, Clips> sClips = new Dictionary<string, Clips>
@@ -630,6 +637,8 @@ namespace Sims3.SimIFace
                         { 102u, new KeyValuePair<string, object>("shouldFaint", false) },
                     },
                 } },
+            // A poker table's clips last about a second each, a sim-minute at normal speed.
+            { "PokerTable_store", new Clips { Minutes = 1f } },
         };
 
         private Clips MyClips
@@ -678,7 +687,7 @@ namespace Sims3.SimIFace
         {
             CurrentState = state;
             List<uint> ids = new List<uint>(mHandlers.Keys);
-            if (MyClips != null)
+            if (MyClips != null && MyClips.Order.Length > 0)
             {
                 ids.Sort(delegate(uint a, uint b) { return Array.IndexOf(MyClips.Order, a).CompareTo(Array.IndexOf(MyClips.Order, b)); });
             }
@@ -700,7 +709,7 @@ namespace Sims3.SimIFace
             }
             if (MyClips != null)
             {
-                Simulator.Sleep(1);
+                Simulator.Sleep(MyClips.Minutes > 0f ? (uint)Sims3.Gameplay.Utilities.SimClock.ConvertToTicks(MyClips.Minutes, TimeUnit.Minutes) : 1u);
             }
         }
 

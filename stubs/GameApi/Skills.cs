@@ -40,6 +40,7 @@ namespace Sims3.Gameplay.Skills
         Slackbottery = 0x25,
         ToddlerLanguages = 0x26,
         VampireLore = 0x27,
+        Painting = 0x28,
     }
 
     public class Handiness : Skill

@@ -11,21 +11,38 @@ namespace Sims3.Gameplay.ThoughtBalloons
         kColorOverlayIdeaBalloon,
     }
 
+    public enum ThoughtBalloonPriority
+    {
+        Low,
+        High,
+    }
+
+    public enum ThoughtBalloonCooldown
+    {
+        None,
+        ShortTime,
+    }
+
     /// <summary>The balloons over a sim's head: traced, as a player sees them.</summary>
     public class ThoughtBalloonManager
     {
         public class BalloonData
         {
             public Sims3.SimIFace.ThumbnailKey Key;
+            public string Icon;
             public ThoughtBalloonTypes BalloonType;
+            public ThoughtBalloonPriority mPriority;
+            public ThoughtBalloonCooldown mCoolDown;
 
             public BalloonData(Sims3.SimIFace.ThumbnailKey key) { Key = key; }
+
+            public BalloonData(string icon) { Icon = icon; }
         }
 
         private readonly Sims3.Gameplay.Actors.Sim mSim;
 
         public ThoughtBalloonManager(Sims3.Gameplay.Actors.Sim sim) { mSim = sim; }
 
-        public void ShowBalloon(BalloonData balloon) { StandIn.Host.Log("balloon over " + mSim.FullName + ": " + balloon.BalloonType); }
+        public void ShowBalloon(BalloonData balloon) { StandIn.Host.Log("balloon over " + mSim.FullName + ": " + (balloon.Icon ?? balloon.BalloonType.ToString())); }
     }
 }

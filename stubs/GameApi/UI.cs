@@ -15,6 +15,7 @@ namespace Sims3.UI
             kGameSpecific,
             kAddToGameplayHistory,
             kMessageTypeNotification,
+            kDebugAlert,
         }
 
         public struct Format

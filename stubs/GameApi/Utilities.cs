@@ -49,7 +49,14 @@ namespace Sims3.Gameplay.Utilities
             get { return (int)(SimClock.ConvertFromTicks(Ticks, TimeUnit.Hours) % 24); }
         }
 
+        /// <summary>The minute of the hour.</summary>
+        public int Minute
+        {
+            get { return (int)(SimClock.ConvertFromTicks(Ticks, TimeUnit.Minutes) % 60); }
+        }
+
         public static DateAndTime operator +(DateAndTime a, DateAndTime b) { return new DateAndTime(a.Ticks + b.Ticks); }
+        public static DateAndTime operator -(DateAndTime a, DateAndTime b) { return new DateAndTime(a.Ticks - b.Ticks); }
         public static bool operator <(DateAndTime a, DateAndTime b) { return a.Ticks < b.Ticks; }
         public static bool operator >(DateAndTime a, DateAndTime b) { return a.Ticks > b.Ticks; }
 
