@@ -77,7 +77,9 @@ public static class Program
         }
         foreach (string buff in buffs)
         {
-            host.Actor.BuffManager.AddElement((BuffNames)Enum.Parse(typeof(BuffNames), buff), Origin.None);
+            string[] parts = buff.Split('@');
+            Sim sim = parts.Length > 1 ? host.Lot.GetSims()[int.Parse(parts[1]) - 1] : host.Actor;
+            sim.BuffManager.AddElement((BuffNames)Enum.Parse(typeof(BuffNames), parts[0]), Origin.None);
         }
         foreach (string skill in skills)
         {

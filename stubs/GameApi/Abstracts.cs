@@ -217,6 +217,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual bool StacksWith(IGameObject other) { return false; }
 
+        public ThumbnailKey GetThoughtBalloonThumbnailKey() { return GetThumbnailKey(); }
+
         public virtual ThumbnailKey GetThumbnailKey() { return new ThumbnailKey(new ResourceKey(ResourceUtils.HashString64(ObjectInstanceName), 0, 0), ThumbnailSize.Medium, 0, 0); }
 
         public virtual string GetLocalizedName() { return ObjectInstanceName; }

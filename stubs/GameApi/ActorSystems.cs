@@ -87,6 +87,7 @@ namespace Sims3.Gameplay.ActorSystems
         HadBadPokerRun = 0x62,
         HadGoodPokerRun = 0x63,
         Open_Curcuit = 0x64,
+        NeedsChange = 0x65,
     }
 
     public enum Origin : ulong
@@ -277,6 +278,7 @@ namespace Sims3.Gameplay.ActorSystems
         PlayPokerTableHappySurprise,
         Sad,
         SimShowsEmotion_Bored,
+        LostPromotion,
     }
 
     public enum ReactionSpeed
@@ -293,6 +295,7 @@ namespace Sims3.Gameplay.ActorSystems
         Delayed,
         Short,
         ImmediateButInterruptable,
+        NormalWithNoIntro,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -740,6 +743,19 @@ namespace Sims3.Gameplay.ActorSystems
     /// <summary>The idles that sims play.</summary>
     public class IdleManager
     {
+        [Flags]
+        public enum CryingReasons
+        {
+            None = 0,
+            Hungry = 1,
+            DiaperNeedsChange = 2,
+            Lonely = 4,
+        }
+
+        /// <summary>A baby cries only where a run makes it.</summary>
+        public bool IsCrying;
+        public CryingReasons cryingCauses;
+
         public static string ChooseTraitIdle(TraitNames trait, Sims3.SimIFace.CAS.CASAgeGenderFlags age, Sims3.SimIFace.CAS.CASAgeGenderFlags species, out bool closeLoop, out ProductVersion notAllowedInProductVersion)
         {
             closeLoop = false;

@@ -48,8 +48,9 @@ namespace Sims3.Gameplay.Actors
         UnexpectedCondition = 0x100000,
         CarryAlongPermission = 0x200000,
         TimeoutExceeded = 0x1000000,
+        FinalExitStatement = 0x2000000,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement,
     }
 
     public interface IOutfitChangeInteraction
@@ -86,6 +87,8 @@ namespace Sims3.Gameplay.Actors
             }
             return Add(instance);
         }
+
+        public bool AddNextIfPossible(InteractionInstance instance) { return AddNext(instance); }
 
         /// <summary>Queues the interaction right after the current one.</summary>
         public bool PushAsContinuation(InteractionInstance instance, bool b)
@@ -156,6 +159,8 @@ namespace Sims3.Gameplay.Actors
     {
         public void DisableLookAts() { }
         public void EnableLookAts() { }
+        public void SetInteractionLookAt(IGameObject target, int priority) { }
+        public void ClearInteractionLookAt() { }
     }
 
     /// <summary>A sim's motives, from -100 to 100; the host changes none on its own.</summary>
@@ -362,7 +367,12 @@ namespace Sims3.Gameplay.Actors
         {
             public Motives Motives;
             public bool AutonomyDisabled;
+
+            /// <summary>The social that autonomy would pick toward the sim: the host's autonomy picks none.</summary>
+            public InteractionInstance FindBestSocial(Sim target) { return null; }
         }
+
+        public readonly IdleManager IdleManager = new IdleManager();
 
         /// <summary>Every sim on a lot has been greeted there by the host's household.</summary>
         public bool IsGreetedOnLot(Lot lot) { return LotCurrent == lot; }

@@ -39,6 +39,8 @@ namespace Sims3.Gameplay.Autonomy
         HighSitAngle,
         MediumSitAngle,
         Sit,
+        RockingInRockingChair,
+        Sitting,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -105,11 +107,18 @@ namespace Sims3.Gameplay.Autonomy
         public enum Level
         {
             Off,
+            LimitedToSocials,
             Low,
             Medium,
             Full,
         }
 
         public static Level GetLevel() { return Level.Full; }
+    }
+
+    /// <summary>The levels of the setting, under the names that some callers use.</summary>
+    public static class AutonomyRestrictionLevel
+    {
+        public const AutonomyRestrictions.Level LimitedToSocialsLevel = AutonomyRestrictions.Level.LimitedToSocials;
     }
 }

@@ -175,6 +175,10 @@ namespace Sims3.Gameplay.CAS
             sim.LotCurrent = Host.World;
             sim.LotHome = Household == Household.ActiveHousehold ? Host.World : null;
             Host.World.Objects.Add(sim);
+            if (ToddlerOrBelow)
+            {
+                Sims3.Gameplay.ActorSystems.Children.ChildUtils.AddChildInteractions(sim);
+            }
             return sim;
         }
 

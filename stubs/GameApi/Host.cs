@@ -592,8 +592,8 @@ namespace StandIn
         }
 
         /// <summary>Runs one item of the host's list: wait=MINUTES lets the clock run on, pass@N
-        /// routes the Nth sim of the lot through the door, and Name@N runs the interaction for the
-        /// Nth sim (the first without @N); self:Name runs an interaction that the sim itself offers;
+        /// routes the Nth sim of the lot through the door, and Name@N selects the Nth sim (the
+        /// first without @N) and runs the interaction for it; self:Name runs an interaction that the sim itself offers;
         /// Name~MINUTES picks it that many minutes into the next item. A sim that is gone is said
         /// so on one line.</summary>
         public void RunItem(GameObject obj, string item)
@@ -628,6 +628,8 @@ namespace StandIn
             }
             else
             {
+                // A player directs a sim by selecting it first.
+                PlumbBob.SelectedActor = sims[index];
                 Run(obj, parts[0], sims[index]);
             }
         }

@@ -26,6 +26,7 @@ namespace Sims3.Gameplay.Interactions
         HighPriority,
         MaxNPCPriority,
         RequiredNPCBehavior,
+        HuntingPrey,
     }
 
     public struct InteractionPriority
@@ -619,6 +620,23 @@ namespace Sims3.Gameplay.Interactions
         /// in the game, so past kAnimationsAtOnce each further state takes a tick.</summary>
         public void AnimateSim(string state) { Animate(mActorName, state); }
 
+        /// <summary>Plays the state for the sims joined in the machine: here as AnimateSim.</summary>
+        public void AnimateJoinSims(string state) { AnimateSim(state); }
+
+        /// <summary>Ends the linked interaction of the other sim with this one.</summary>
+        public void FinishLinkedInteraction(bool b)
+        {
+            if (LinkedInteractionInstance != null)
+            {
+                LinkedInteractionInstance.InstanceActor.AddExitReason(ExitReason.Finished);
+            }
+        }
+
+        /// <summary>Waits for the linked sim to be done too: the host's sims are in step.</summary>
+        public void WaitForSyncComplete() { }
+
+        public static readonly InteractionPriority PriorityHigh = new InteractionPriority(InteractionPriorityLevel.High);
+
         /// <summary>Plays the state without waiting for it: here as AnimateSim.</summary>
         public void AnimateSimNoYield(string state) { AnimateSim(state); }
 
@@ -867,7 +885,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
 
     public static class ChildUtils
     {
-        public static void SetPosturePrecondition(InteractionInstance interaction, CommodityKind posture, CommodityKind[] preconditions) { }
+        public static void SetPosturePrecondition(InteractionInstance interaction, CommodityKind posture, params CommodityKind[] preconditions) { }
 
         public static string Localize(bool isFemale, string name, params object[] parameters)
         {
@@ -881,6 +899,91 @@ namespace Sims3.Gameplay.ActorSystems.Children
         {
             actor.GetRelationship(child, true).LTR.UpdateLiking(liking);
         }
+
+        public enum Return
+        {
+            Successful,
+            Failure,
+            Continue,
+        }
+
+        /// <summary>Brings the sims together on the floor for the interaction: here they are, and the
+        /// interaction plays it itself.</summary>
+        public static Return StartInteractionWithChildOnFloor(InteractionInstance interaction, string childInteractionName) { return Return.Continue; }
+
+        /// <summary>Whether the actor may play with the child on the floor: both are free to.</summary>
+        public static bool TestInteractionWithChildOnFloor(Sim actor, Sim child, bool autonomous) { return actor != child; }
+
+        /// <summary>A toddler walks or talks once taught; none has been here.</summary>
+        public static bool ToddlerCanWalk(Sim toddler) { return false; }
+
+        public static bool ToddlerCanTalk(Sim toddler) { return false; }
+
+        /// <summary>The interactions that the game gives a baby or toddler, for grown sims to run on it.</summary>
+        public static void AddChildInteractions(Sim child)
+        {
+            foreach (InteractionDefinition definition in new InteractionDefinition[] { TossInAir.Singleton, Snuggle.Singleton, Chat.Singleton, TeachToTalk.Singleton, TeachToWalk.Singleton, ChangeDiaper.Singleton, GiveBottle.Singleton, FeedOnFloor.Singleton })
+            {
+                child.AddInteraction(definition);
+            }
+        }
+    }
+
+    /// <summary>The game's interactions of a grown sim with a baby or toddler: each runs plainly.</summary>
+    public sealed class TossInAir : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, TossInAir> { }
+        protected override bool Run() { return true; }
+    }
+
+    public sealed class Snuggle : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, Snuggle> { }
+        protected override bool Run() { return true; }
+    }
+
+    public sealed class Chat : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, Chat> { }
+        protected override bool Run() { return true; }
+    }
+
+    public sealed class TeachToTalk : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, TeachToTalk> { }
+        protected override bool Run() { return true; }
+    }
+
+    public sealed class TeachToWalk : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, TeachToWalk> { }
+        protected override bool Run() { return true; }
+    }
+
+    public sealed class ChangeDiaper : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, ChangeDiaper> { }
+        protected override bool Run() { return true; }
+    }
+
+    public sealed class GiveBottle : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, GiveBottle> { }
+        protected override bool Run() { return true; }
+    }
+
+    public sealed class FeedOnFloor : Interaction<Sim, Sim>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public sealed class Definition : InteractionDefinition<Sim, Sim, FeedOnFloor> { }
+        protected override bool Run() { return true; }
     }
 
     /// <summary>The game's picking up of a baby or toddler.</summary>

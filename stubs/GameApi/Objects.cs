@@ -506,6 +506,28 @@ namespace Sims3.Gameplay.Objects.Seating
         /// <summary>The turn a seated sim makes to face the table: none is needed here.</summary>
         public InteractionInstance GetSitAngleTransition(InteractionInstance interaction) { return null; }
     }
+
+    /// <summary>The game's rocking chair, in which a grown sim rocks a baby.</summary>
+    public class RockingChair : GameObject
+    {
+        public override void OnStartup()
+        {
+            base.OnStartup();
+            AddInteraction(RockWith.Singleton);
+        }
+
+        /// <summary>The game's rocking of the child given in SelectedObjects: runs plainly.</summary>
+        public sealed class RockWith : Interaction<Sim, RockingChair>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            public sealed class Definition : InteractionDefinition<Sim, RockingChair, RockWith>
+            {
+            }
+
+            protected override bool Run() { return true; }
+        }
+    }
 }
 
 namespace Sims3.Gameplay.Objects.Tables

@@ -82,6 +82,7 @@ namespace Sims3.SimIFace
         ContainmentSlot_1,
         ContainmentSlot_2,
         ContainmentSlot_3,
+        LoudSpeakerLow,
     }
 
     public enum ProductVersion : uint

@@ -2,6 +2,7 @@
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
+using Sims3.Gameplay.Interactions;
 using StandIn;
 
 namespace Sims3.Gameplay.Socializing
@@ -77,6 +78,11 @@ namespace Sims3.Gameplay.Socializing
 
         public static Relationship[] GetRelationships(Sim sim) { return new List<Relationship>(sim.Relationships).ToArray(); }
 
+        public float CurrentLTRLiking
+        {
+            get { return LTR.Liking; }
+        }
+
         public SimDescription GetOtherSimDescription(SimDescription sim) { return (SimA.SimDescription == sim ? SimB : SimA).SimDescription; }
 
         /// <summary>The long-term state of the two sims' relationship; the default when they have none.</summary>
@@ -94,5 +100,15 @@ namespace Sims3.Gameplay.Socializing
         public Sim SimA { get; private set; }
         public Sim SimB { get; private set; }
         public LongTermRelationship LTR { get; private set; }
+    }
+
+    /// <summary>An interaction of a sim with another sim.</summary>
+    public abstract class SocialInteraction : Interaction<Sim, Sim>
+    {
+    }
+
+    public abstract class SocialInteractionDefinition<TInteraction> : InteractionDefinition<Sim, Sim, TInteraction>
+        where TInteraction : InteractionInstance, new()
+    {
     }
 }

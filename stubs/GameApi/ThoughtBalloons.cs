@@ -11,6 +11,12 @@ namespace Sims3.Gameplay.ThoughtBalloons
         kColorOverlayIdeaBalloon,
     }
 
+    public enum ThoughtBalloonAxis
+    {
+        kNeutral,
+        kDistress,
+    }
+
     public enum ThoughtBalloonPriority
     {
         Low,
@@ -33,6 +39,7 @@ namespace Sims3.Gameplay.ThoughtBalloons
             public ThoughtBalloonTypes BalloonType;
             public ThoughtBalloonPriority mPriority;
             public ThoughtBalloonCooldown mCoolDown;
+            public ThoughtBalloonAxis LowAxis;
 
             public BalloonData(Sims3.SimIFace.ThumbnailKey key) { Key = key; }
 
