@@ -25,7 +25,7 @@ using Sims3.UI.Controller;
 using Sims3.UI.Hud;
 using Queries = Sims3.Gameplay.Queries;
 using Sims3.UI.CAS;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.ActiveCareer.ActiveCareers;
 
 namespace Sims3.Store.Objects

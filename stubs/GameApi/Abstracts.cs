@@ -219,6 +219,27 @@ namespace Sims3.Gameplay.Abstracts
 
         public ThumbnailKey GetThoughtBalloonThumbnailKey() { return GetThumbnailKey(); }
 
+        public Lot GetOwnerLot() { return LotCurrent; }
+
+        /// <summary>The object's key in the game's catalog.</summary>
+        public ResourceKey GetResourceKey() { return Host.CatalogKey(this); }
+
+        public FertilizerComponent FertilizerComp
+        {
+            get { return GetComponent<FertilizerComponent>(); }
+        }
+
+        public InventoryComponent InventoryComp
+        {
+            get { return GetComponent<InventoryComponent>(); }
+        }
+
+        /// <summary>The object's own inventory, if it has one.</summary>
+        public Inventory Inventory
+        {
+            get { return InventoryComp != null ? InventoryComp.Inventory : null; }
+        }
+
         public virtual ThumbnailKey GetThumbnailKey() { return new ThumbnailKey(new ResourceKey(ResourceUtils.HashString64(ObjectInstanceName), 0, 0), ThumbnailSize.Medium, 0, 0); }
 
         public virtual string GetLocalizedName() { return ObjectInstanceName; }
@@ -269,6 +290,9 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public virtual void OnStartup() { }
+
+        /// <summary>The player moves the object with the hand tool.</summary>
+        public virtual void OnHandToolDragDrop() { }
 
         /// <summary>The game calls it when the object is placed on a lot.</summary>
         public virtual void InternalOnSetLotCurrent(Lot lot) { }
@@ -477,7 +501,7 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         /// <summary>Takes the object out of the world: off its lot and out of any inventory.</summary>
-        public virtual void Destroy()
+        public override void Destroy()
         {
             if (LotCurrent != null)
             {

@@ -279,6 +279,8 @@ namespace Sims3.Gameplay.ActorSystems
         Sad,
         SimShowsEmotion_Bored,
         LostPromotion,
+        Afraid,
+        Surprised,
     }
 
     public enum ReactionSpeed
@@ -296,6 +298,7 @@ namespace Sims3.Gameplay.ActorSystems
         Short,
         ImmediateButInterruptable,
         NormalWithNoIntro,
+        ImmediateWithoutIntendedObject,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>

@@ -155,11 +155,17 @@ namespace Sims3.Gameplay.Actors
         public Sim CarriedPet;
     }
 
+    public enum LookAtJointFilter
+    {
+        Head,
+    }
+
     public class LookAtManager
     {
         public void DisableLookAts() { }
         public void EnableLookAts() { }
         public void SetInteractionLookAt(IGameObject target, int priority) { }
+        public void ConsiderReactionLookAt(IGameObject target, int priority, LookAtJointFilter filter) { }
         public void ClearInteractionLookAt() { }
     }
 
@@ -374,6 +380,15 @@ namespace Sims3.Gameplay.Actors
 
         public readonly IdleManager IdleManager = new IdleManager();
 
+        /// <summary>The sim's job where it is a skill-based career (a writer, a gardener, ...).</summary>
+        public SkillBasedCareer OccupationAsSkillBasedCareer
+        {
+            get { return CareerManager.Occupation as SkillBasedCareer; }
+        }
+
+        /// <summary>Moves the sims within the radius out of the way: nothing stands in the way here.</summary>
+        public void PushSims(Vector3 position, float radius, bool b) { }
+
         /// <summary>Every sim on a lot has been greeted there by the host's household.</summary>
         public bool IsGreetedOnLot(Lot lot) { return LotCurrent == lot; }
 
@@ -385,7 +400,7 @@ namespace Sims3.Gameplay.Actors
         public readonly InteractionQueue InteractionQueue;
         public readonly LookAtManager LookAtManager = new LookAtManager();
         public readonly Motives Motives = new Motives();
-        public readonly Inventory Inventory;
+        public new readonly Inventory Inventory;
         public ExitReason ExitReason;
         public AlarmHandle AmbitiousToAdvanceHandle = AlarmHandle.kInvalidHandle;
 

@@ -24,6 +24,22 @@ namespace Sims3.Gameplay.Careers
         }
     }
 
+    public enum OccupationNames : ulong
+    {
+        Undefined = 0,
+    }
+
+    /// <summary>A job whose level follows a skill.</summary>
+    public class SkillBasedCareer : Occupation
+    {
+        public OccupationNames Guid;
+
+        public int CareerLevel
+        {
+            get { return Level; }
+        }
+    }
+
     public class Career : Occupation
     {
         /// <summary>Whether the sim may look for a job: a sim with no job may.</summary>

@@ -79,6 +79,9 @@ namespace Sims3.Gameplay.Core
 
     public static class LotManager
     {
+        /// <summary>Whether the player is in build or buy mode: the host plays in live mode.</summary>
+        public static bool sIsBuildBuyModeOn;
+
         /// <summary>The lots of the world: the host's one lot.</summary>
         public static List<Lot> AllLots
         {
@@ -160,6 +163,13 @@ namespace Sims3.Gameplay.Core
         public static Sim SelectedActor;
     }
 
+    public class SharedFamilyInventory
+    {
+        public readonly Inventory Inventory;
+
+        public SharedFamilyInventory() { Inventory = new Inventory(this); }
+    }
+
     public class Household
     {
         private static ulong sNextId = 1;
@@ -167,6 +177,9 @@ namespace Sims3.Gameplay.Core
         private static readonly List<Household> sAll = new List<Household>();
 
         public Household() { sAll.Add(this); }
+
+        /// <summary>The household's inventory that build mode keeps objects in.</summary>
+        public readonly SharedFamilyInventory SharedFamilyInventory = new SharedFamilyInventory();
 
         public static Household Find(ulong id) { return sAll.Find(delegate(Household h) { return h.HouseholdId == id; }); }
 

@@ -24,6 +24,9 @@ namespace Sims3.Gameplay.EventSystem
         kBasketballArcadeVictory,
         kWonBasketballArcadeChallenge,
         kWouldBeNice,
+        kSprayPlant,
+        kUsedMotivationalDevice,
+        kWateredPlant,
     }
 
     public class Event
@@ -31,6 +34,11 @@ namespace Sims3.Gameplay.EventSystem
         public Event(EventTypeId id) { Id = id; }
 
         public EventTypeId Id { get; private set; }
+    }
+
+    public class FertilizePlantEvent : Event
+    {
+        public FertilizePlantEvent(EventTypeId id, Sims3.Gameplay.Actors.Sim actor, Sims3.Gameplay.Objects.Gardening.Plant plant, Sims3.Gameplay.Interfaces.IGameObject fertilizer) : base(id) { }
     }
 
     public class SocialEvent : Event

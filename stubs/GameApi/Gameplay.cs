@@ -80,6 +80,11 @@ namespace Sims3.Gameplay
             return Host.CreateOutOfWorld(name);
         }
 
+        public static GameObject CreateObject(string name, ProductVersion version, Vector3 position, int level, Vector3 forward, string scriptClass, object initParameters)
+        {
+            return Host.CreateOutOfWorld(name);
+        }
+
         /// <summary>A prop for an animation: nothing is drawn, it only gets an id.</summary>
         public static ObjectGuid CreateProp(string name)
         {
@@ -148,6 +153,8 @@ namespace Sims3.Gameplay
         }
     }
 
+    public delegate bool ItemTestFunction(IGameObject obj, object customData);
+
     /// <summary>The objects that a sim carries; an item's component hears of its coming and going.</summary>
     public class Inventory
     {
@@ -197,17 +204,60 @@ namespace Sims3.Gameplay
 
         public GameObject[] GetTopStackItems() { return mItems.ToArray(); }
 
-        public List<T> FindAll<T>(bool checkStacks) where T : GameObject
+        public List<T> FindAll<T>(bool checkStacks) where T : class
+        {
+            return FindAll<T>(checkStacks, null);
+        }
+
+        public List<T> FindAll<T>(bool checkStacks, ItemTestFunction test) where T : class
         {
             List<T> found = new List<T>();
             foreach (GameObject obj in mItems)
             {
-                if (obj is T)
+                if (obj is T && (test == null || test(obj, null)))
                 {
-                    found.Add((T)obj);
+                    found.Add(obj as T);
                 }
             }
             return found;
+        }
+
+        public T Find<T>() where T : class { return Find<T>(null); }
+
+        public T Find<T>(ItemTestFunction test) where T : class
+        {
+            List<T> found = FindAll<T>(false, test);
+            return found.Count > 0 ? found[0] : null;
+        }
+
+        /// <summary>Whether items go in whatever they are, unchecked.</summary>
+        public bool IgnoreInventoryValidation;
+
+        public int NumItemsStored
+        {
+            get { return mItems.Count; }
+        }
+
+        public bool IsEmpty
+        {
+            get { return mItems.Count == 0; }
+        }
+
+        public void MoveObjectsTo(Inventory other)
+        {
+            foreach (GameObject obj in mItems.ToArray())
+            {
+                RemoveByForce(obj);
+                other.TryToAdd(obj);
+            }
+        }
+
+        public void DestroyItems()
+        {
+            foreach (GameObject obj in mItems.ToArray())
+            {
+                obj.Destroy();
+            }
         }
 
         public void SetInUse(GameObject obj) { }

@@ -441,6 +441,27 @@ namespace StandIn
             return item;
         }
 
+        /// <summary>Puts an object of the name into the object's own inventory, as a player drags it in.</summary>
+        public GameObject PutInto(GameObject obj, string name)
+        {
+            GameObject item = CreateOutOfWorld(name);
+            obj.Inventory.TryToAdd(item);
+            return item;
+        }
+
+        /// <summary>The game catalog's keys of the store's objects that the files name.</summary>
+        private static readonly Dictionary<string, ResourceKey> sCatalogKeys = new Dictionary<string, ResourceKey>
+        {
+            { "PvZSun", new ResourceKey(0xf5888, 0x319e4f1d, 0x1000000) },
+        };
+
+        /// <summary>The object's catalog key: the store's own, else one made of its instance name.</summary>
+        public static ResourceKey CatalogKey(GameObject obj)
+        {
+            ResourceKey key;
+            return sCatalogKeys.TryGetValue(obj.GetType().Name, out key) ? key : new ResourceKey(ResourceUtils.HashString64(obj.ObjectInstanceName ?? obj.GetType().Name), 0x319e4f1d, 0);
+        }
+
         /// <summary>An object made off the lot: one of the classes by that name, else a plain
         /// object of that instance name.</summary>
         public static GameObject CreateOutOfWorld(string name)

@@ -17,6 +17,8 @@ namespace Sims3.Gameplay.Interfaces
         void SetOpacity(float opacity, float time);
         void UnParent();
         ThumbnailKey GetThumbnailKey();
+        ResourceKey GetResourceKey();
+        Sims3.Gameplay.ObjectComponents.FertilizerComponent FertilizerComp { get; }
         System.Collections.Generic.List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor);
     }
 

@@ -40,3 +40,4 @@ namespace Sims3.Gameplay.Abstracts.Opportunities { internal static class Namespa
 namespace Sims3.Gameplay.Seasons { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Localization { internal static class NamespaceMarker { } }
 namespace Sims3.ThumbnailCreation { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ActiveCareer.ActiveCareers { internal static class NamespaceMarker { } }

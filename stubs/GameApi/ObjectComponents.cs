@@ -248,15 +248,32 @@ namespace Sims3.Gameplay.ObjectComponents
     }
 
     /// <summary>Makes the object a fertilizer of that strength for the days given.</summary>
+    /// <summary>An object's own inventory, of a number of slots.</summary>
+    public class InventoryComponent : ObjectComponent
+    {
+        public readonly Inventory Inventory;
+
+        public InventoryComponent(GameObject owner, int slots) : base(owner)
+        {
+            Inventory = new Inventory(owner);
+        }
+
+        /// <summary>What the HUD shows of the inventory: the inventory itself.</summary>
+        public object InventoryUIModel
+        {
+            get { return Inventory; }
+        }
+    }
+
     public class FertilizerComponent : ObjectComponent
     {
-        public readonly float Strength;
-        public readonly float Days;
+        public readonly float FertilizerValue;
+        public readonly int FertilizerDays;
 
         public FertilizerComponent(GameObject owner, float strength, int days) : base(owner)
         {
-            Strength = strength;
-            Days = days;
+            FertilizerValue = strength;
+            FertilizerDays = days;
         }
     }
 

@@ -353,7 +353,7 @@ namespace Sims3.Gameplay.Objects.Pets
 namespace Sims3.Gameplay.Objects.Gardening
 {
     /// <summary>What a plant or seed grows, and how well the player knows it.</summary>
-    public class Plantable
+    public class PlantableComponent
     {
         public float QualityLevel;
         public PlayerDisclosure PlayerKnowledgeOfPlantableType;
@@ -365,10 +365,78 @@ namespace Sims3.Gameplay.Objects.Gardening
         Exposed,
     }
 
+    /// <summary>The game's object that spawns others on its lot now and then; here it spawns none.</summary>
+    public class ObjectSpawner : GameObject
+    {
+    }
+
+    public class SeedSpawnerRarity : ObjectSpawner
+    {
+        public class SeedSpawnerTuning
+        {
+        }
+
+        public virtual SeedSpawnerTuning TuningSeedSpawner
+        {
+            get { return null; }
+        }
+    }
+
+    public enum PlantGrowthState
+    {
+        Planted,
+        Sprout,
+        Young,
+        Mature,
+        Harvest,
+        Dead,
+    }
+
+    /// <summary>A plant in the garden: its water, quality, weeds, fertilizer and growth.</summary>
     public class Plant : GameObject
     {
+        public float WaterLevel;
+        public float QualityLevel;
+        public bool HasWeeds;
+        public PlantGrowthState GrowthState;
+
         /// <summary>The plant quality level in the middle of the quality's band: one level a step.</summary>
         public static float GetQualityLevelMedian(Quality quality) { return (float)quality; }
+
+        public void ApplyFertilizer(float strength, int days)
+        {
+            Host.Log(this + " fertilized: " + strength + " for " + days + " days");
+        }
+
+        public void SetGrowthState(PlantGrowthState state)
+        {
+            Host.Log(this + " grows: " + GrowthState + " -> " + state);
+            GrowthState = state;
+        }
+
+        /// <summary>The game's growth step: a plant grows a state until it can be harvested.</summary>
+        public void EvaluatePlantGrowth()
+        {
+            if (GrowthState < PlantGrowthState.Harvest)
+            {
+                SetGrowthState(GrowthState + 1);
+            }
+        }
+    }
+
+    public class OmniPlant : Plant
+    {
+    }
+
+    public class MoneyTree : Plant
+    {
+    }
+
+    /// <summary>A seed that is not food, in a sim's inventory.</summary>
+    public class PlantableNonIngredient : GameObject
+    {
+        public bool IsSeed = true;
+        public PlantableComponent Plantable = new PlantableComponent();
     }
 
     /// <summary>An ingredient of the game's data, by its key.</summary>
@@ -387,13 +455,14 @@ namespace Sims3.Gameplay.Objects.Gardening
     public class Ingredient : GameObject
     {
         public IngredientData Data;
-        public Plantable Plantable;
+        public PlantableComponent Plantable;
+        public bool IsSeed;
         public bool IsFresh;
         public Quality Quality;
 
         public static Ingredient Create(IngredientData data)
         {
-            return new Ingredient { Data = data, Plantable = new Plantable(), ObjectInstanceName = data.Key };
+            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key };
         }
 
         public void SetQuality(Quality quality) { Quality = quality; }

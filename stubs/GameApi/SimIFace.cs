@@ -21,6 +21,8 @@ namespace Sims3.SimIFace
         {
             get { return mObjectId; }
         }
+
+        public virtual void Destroy() { }
     }
 
     public interface IHasScriptProxy
