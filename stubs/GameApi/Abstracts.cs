@@ -569,4 +569,113 @@ namespace Sims3.Gameplay.Abstracts
 
         public override string ToString() { return ObjectInstanceName; }
     }
+
+    /// <summary>The game's workout equipment: its WorkOut drives a session through the hooks
+    /// that each object overrides.</summary>
+    public abstract class AthleticGameObject : GameObject
+    {
+        public class Tuning
+        {
+            public float DelayFatiguePercentagePerAthleticSkillLevel = 0.05f;
+            public float kLookAtThresholdForTrain = 10f;
+        }
+
+        public abstract Tuning AthleticTuning { get; }
+
+        protected abstract string StateMachineName { get; }
+
+        protected abstract string StateMachineTargetName { get; }
+
+        public virtual bool Strength
+        {
+            get { return false; }
+        }
+
+        /// <summary>Whether a sim can train another on the object: one that builds strength can.</summary>
+        public bool CanObjectTrainSim() { return Strength; }
+
+        /// <summary>The other sim working out on the object.</summary>
+        public Sim OtherActor(Sim actor)
+        {
+            return ActorsUsingMe.Find(delegate(Sim sim) { return sim != actor; });
+        }
+
+        protected abstract string JazzStateName(Sim actor, InteractionDefinition definition);
+
+        protected abstract string GetWorkoutStrengthName(Sim actor);
+
+        protected abstract bool SimRouteToAthleticObject(Sim actor, out IGameObject workoutJig);
+
+        protected abstract StateMachineClient EnterStateMachineAndInitParameters(Sim actor, bool needClothingChange);
+
+        protected abstract void RequestWorkOutExit(StateMachineClient smc);
+
+        protected abstract void WorkOutLoopParameters(StateMachineClient smc, Sim actor);
+
+        protected abstract Stage ConfigureFatigueStage(Sim actor, Sims3.Gameplay.Skills.Athletic athleticSkill, AthleticGameObject target, InteractionInstance inst);
+
+        protected abstract string GreyedInteractionName(Sim actor);
+
+        protected abstract void StartFitness(InteractionInstance instance);
+
+        protected abstract void StopFitness(InteractionInstance instance, float hoursPassed);
+
+        /// <summary>The game's workout: the sim routes to the object, works out in its state until
+        /// fatigue ends the stage or the sim stops, and the object's hooks count the time.</summary>
+        public class WorkOut : Interaction<Sim, AthleticGameObject>
+        {
+            public class StrengthDefinition : InteractionDefinition<Sim, AthleticGameObject, WorkOut>
+            {
+                public string[] MenuPath;
+
+                protected override string GetInteractionName(Sim actor, AthleticGameObject target, InteractionObjectPair iop)
+                {
+                    return target.GetWorkoutStrengthName(actor);
+                }
+            }
+
+            public static string GetFatigueStageName(bool isFemale)
+            {
+                return Sims3.Gameplay.Utilities.Localization.LocalizeString(isFemale, "Gameplay/Abstracts/AthleticGameObject/WorkOut:FatigueStage");
+            }
+
+            protected override bool Run()
+            {
+                AthleticGameObject target = Target;
+                IGameObject jig;
+                if (!target.SimRouteToAthleticObject(Actor, out jig))
+                {
+                    return false;
+                }
+                StandardEntry();
+                mCurrentStateMachine = target.EnterStateMachineAndInitParameters(Actor, true);
+                Sims3.Gameplay.Skills.Athletic athletic = Actor.SkillManager.AddElement(Sims3.Gameplay.Skills.SkillNames.Athletic) as Sims3.Gameplay.Skills.Athletic;
+                Stage fatigue = target.ConfigureFatigueStage(Actor, athletic, target, this);
+                if (fatigue != null)
+                {
+                    Stages = new List<Stage> { fatigue };
+                    StartStages();
+                }
+                BeginCommodityUpdates();
+                mCurrentStateMachine.RequestState("x", target.JazzStateName(Actor, InteractionDefinition));
+                target.StartFitness(this);
+                DateAndTime start = SimClock.CurrentTime();
+                bool result = DoLoop(ExitReason.Default, delegate { target.WorkOutLoopParameters(mCurrentStateMachine, Actor); }, mCurrentStateMachine);
+                target.StopFitness(this, SimClock.ElapsedTime(TimeUnit.Hours, start));
+                target.RequestWorkOutExit(mCurrentStateMachine);
+                EndCommodityUpdates(result);
+                StandardExit();
+                return result;
+            }
+        }
+
+        /// <summary>The game's training of the sim working out on the object by another.</summary>
+        public abstract class TrainSim : Interaction<Sim, AthleticGameObject>
+        {
+            /// <summary>The Athletic level that a trainer needs.</summary>
+            public const int AthleticSkillLevelGate = 3;
+
+            public Sim Trainee;
+        }
+    }
 }

@@ -88,6 +88,9 @@ namespace Sims3.Gameplay.ActorSystems
         HadGoodPokerRun = 0x63,
         Open_Curcuit = 0x64,
         NeedsChange = 0x65,
+        Balance = 0x66,
+        Coordination = 0x67,
+        JustExercised = 0x68,
     }
 
     public enum Origin : ulong
@@ -229,6 +232,8 @@ namespace Sims3.Gameplay.ActorSystems
         Loser = 0x71,
         Maven = 0x72,
         NoSenseOfHumor = 0x73,
+        Athletic = 0x74,
+        CouchPotato = 0x75,
     }
 
     public enum MoodAxis

@@ -49,6 +49,8 @@ namespace Sims3.Gameplay.Actors
         CarryAlongPermission = 0x200000,
         TimeoutExceeded = 0x1000000,
         FinalExitStatement = 0x2000000,
+        /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
+        MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
         Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement,
     }
@@ -165,6 +167,7 @@ namespace Sims3.Gameplay.Actors
         public void DisableLookAts() { }
         public void EnableLookAts() { }
         public void SetInteractionLookAt(IGameObject target, int priority) { }
+        public void SetInteractionLookAtThreshold(float threshold) { }
         public void ConsiderReactionLookAt(IGameObject target, int priority, LookAtJointFilter filter) { }
         public void ClearInteractionLookAt() { }
     }
@@ -661,6 +664,53 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void LoopIdle() { }
+
+        public const float kWaitForExitReasonDefaultTime = 1f;
+
+        /// <summary>Waits the sim-minutes for the sim to get an exit reason in the mask.</summary>
+        public bool WaitForExitReason(float minutes, ExitReason mask)
+        {
+            Simulator.Sleep((uint)Sims3.Gameplay.Utilities.SimClock.ConvertToTicks(minutes, TimeUnit.Minutes));
+            return HasExitReason(mask);
+        }
+
+        /// <summary>The sim's mood: the sum of its buffs' mood values.</summary>
+        public class SimMoodManager
+        {
+            private readonly Sim mSim;
+
+            public SimMoodManager(Sim sim) { mSim = sim; }
+
+            public float MoodValue
+            {
+                get
+                {
+                    float mood = 0f;
+                    foreach (BuffInstance buff in mSim.BuffManager.List)
+                    {
+                        mood += buff.mEffectValue;
+                    }
+                    return mood;
+                }
+            }
+        }
+
+        public SimMoodManager MoodManager
+        {
+            get { return new SimMoodManager(this); }
+        }
+
+        /// <summary>The game's fright of a sim at an object that scares it: runs plainly.</summary>
+        public sealed class FreakOutAtObject : Interaction<Sim, GameObject>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, GameObject, FreakOutAtObject>
+            {
+            }
+
+            protected override bool Run() { return true; }
+        }
 
         /// <summary>The body shape that a workout moves the sim toward: nothing is drawn.</summary>
         public void AddCardioDelta(float daysToReachShape) { }

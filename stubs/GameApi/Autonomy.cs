@@ -41,6 +41,7 @@ namespace Sims3.Gameplay.Autonomy
         Sit,
         RockingInRockingChair,
         Sitting,
+        WorkoutMaintenance,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -93,6 +94,9 @@ namespace Sims3.Gameplay.Autonomy
 
         public InteractionDefinition InteractionDefinition { get; private set; }
         public IGameObject Target { get; private set; }
+
+        /// <summary>Whether the pair may be offered: the host offers every one.</summary>
+        public bool CheckIfInteractionValid() { return true; }
 
         /// <summary>Names the interaction by its definition's class, as the files match it.</summary>
         public override string ToString()

@@ -58,6 +58,10 @@ namespace Sims3.Gameplay.CAS
             get { return IsPregnant; }
         }
         public bool IsFairy;
+        public bool IsVampire;
+
+        /// <summary>How fast the sim's body shape changes: nothing is drawn here.</summary>
+        public void UpdateShapeDeltaMultiplier(float delta) { }
         /// <summary>The role the sim plays on a lot for the game (a detective, a burglar); the host's sims have none.</summary>
         public Sims3.Gameplay.Roles.Role AssignedRole;
 

@@ -120,7 +120,7 @@ namespace Sims3.Gameplay.Core
             get { return false; }
         }
 
-        public IList<Sim> GetSims() { return GetObjects<Sim>(); }
+        public List<Sim> GetSims() { return new List<Sim>(GetObjects<Sim>()); }
 
         public uint CountObjects<T>() where T : class { return (uint)GetObjects<T>().Length; }
 

@@ -27,6 +27,7 @@ namespace Sims3.Gameplay.EventSystem
         kSprayPlant,
         kUsedMotivationalDevice,
         kWateredPlant,
+        kEvaluatingSkillTrainingWithAnotherSim,
     }
 
     public class Event
@@ -39,6 +40,11 @@ namespace Sims3.Gameplay.EventSystem
     public class FertilizePlantEvent : Event
     {
         public FertilizePlantEvent(EventTypeId id, Sims3.Gameplay.Actors.Sim actor, Sims3.Gameplay.Objects.Gardening.Plant plant, Sims3.Gameplay.Interfaces.IGameObject fertilizer) : base(id) { }
+    }
+
+    public class TimePassedEvent : Event
+    {
+        public TimePassedEvent(EventTypeId id, Sims3.Gameplay.Actors.Sim actor, Sims3.Gameplay.Actors.Sim target, float minutes) : base(id) { }
     }
 
     public class SocialEvent : Event

@@ -249,6 +249,46 @@ namespace Sims3.Gameplay.Interactions
         public override bool Complete(float elapsedMinutes) { return false; }
     }
 
+    public class DeltaStage : Stage
+    {
+        public enum Direction
+        {
+            isIn,
+            isOut,
+        }
+
+        public override bool Complete(float elapsedMinutes) { return false; }
+    }
+
+    /// <summary>A stage that fills at its rate a sim-hour (out of 100) and then gives the sim the buff.</summary>
+    public class BuffStage : DeltaStage
+    {
+        private readonly Sims3.Gameplay.ActorSystems.BuffNames mBuff;
+        private readonly Sim mActor;
+        private readonly float mRatePerHour;
+
+        public BuffStage(string name, CommodityKind commodity, Sims3.Gameplay.ActorSystems.BuffNames buff, Direction direction, bool b, Sim actor, float ratePerHour, bool c, bool d)
+        {
+            Name = name;
+            mBuff = buff;
+            mActor = actor;
+            mRatePerHour = ratePerHour;
+        }
+
+        public override bool Complete(float elapsedMinutes)
+        {
+            if (mRatePerHour <= 0f || mRatePerHour * elapsedMinutes / 60f < 100f)
+            {
+                return false;
+            }
+            if (!mActor.BuffManager.HasElement(mBuff))
+            {
+                mActor.BuffManager.AddElement(mBuff, Sims3.Gameplay.ActorSystems.Origin.None);
+            }
+            return true;
+        }
+    }
+
     public class TimedStage : Stage
     {
         public float TimeToCompletion;
@@ -416,17 +456,25 @@ namespace Sims3.Gameplay.Interactions
         private static readonly Dictionary<string, Dictionary<CommodityKind, float>> sCommodityRates = new Dictionary<string, Dictionary<CommodityKind, float>>
         {
             { "TakeShower", new Dictionary<CommodityKind, float> { { CommodityKind.Hygiene, 200f } } },
+            { "WorkOut", new Dictionary<CommodityKind, float> { { CommodityKind.WorkoutMaintenance, 100f } } },
         };
         private readonly Dictionary<CommodityKind, float> mCommodityMultipliers = new Dictionary<CommodityKind, float>();
         private Dictionary<CommodityKind, float> mCommodityStart;
         private DateAndTime mCommodityApplied;
 
-        /// <summary>The motive's rate per hour in this interaction's tuning.</summary>
+        /// <summary>The motive's rate per hour in this interaction's tuning, or its game base class's.</summary>
         public float GetCommodityUpdate(CommodityKind kind)
         {
             Dictionary<CommodityKind, float> rates;
             float rate;
-            return sCommodityRates.TryGetValue(GetType().Name, out rates) && rates.TryGetValue(kind, out rate) ? rate : 0f;
+            for (Type type = GetType(); type != null; type = type.BaseType)
+            {
+                if (sCommodityRates.TryGetValue(type.Name, out rates) && rates.TryGetValue(kind, out rate))
+                {
+                    return rate;
+                }
+            }
+            return 0f;
         }
 
         /// <summary>Starts the motive changes of the interaction's tuning; they accrue as its

@@ -50,6 +50,11 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    /// <summary>An object of a gym, which the game's gym venues look for.</summary>
+    public interface IGymObject
+    {
+    }
+
     public interface ISittable
     {
     }

@@ -41,3 +41,6 @@ namespace Sims3.Gameplay.Seasons { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Localization { internal static class NamespaceMarker { } }
 namespace Sims3.ThumbnailCreation { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.ActiveCareer.ActiveCareers { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Enums { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Fitness { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Passport { internal static class NamespaceMarker { } }

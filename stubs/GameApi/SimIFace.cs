@@ -338,6 +338,7 @@ namespace Sims3.SimIFace
         NoPreference,
         ISeekPreferredDistances,
         PreferNearestToRouteDestination,
+        PreferAnywhere,
     }
 
     public enum AnimationPriority
@@ -347,6 +348,7 @@ namespace Sims3.SimIFace
         kAPAutoNormal,
         EventAnimation,
         kAPOutOfWorld,
+        kAPDefault,
     }
 
     /// <summary>The objects of the game: an id is valid when it names an object.</summary>
@@ -581,6 +583,8 @@ namespace Sims3.SimIFace
         public readonly Dictionary<string, object> Actors = new Dictionary<string, object>();
         public string Name;
         public string CurrentState;
+
+        public static StateMachineClient Acquire(object owner, string name, AnimationPriority priority) { return Acquire(owner, name); }
 
         public static StateMachineClient Acquire(object owner, string name)
         {

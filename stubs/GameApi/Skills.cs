@@ -41,6 +41,8 @@ namespace Sims3.Gameplay.Skills
         ToddlerLanguages = 0x26,
         VampireLore = 0x27,
         Painting = 0x28,
+        Ballet = 0x29,
+        Exercise = 0x2A,
     }
 
     public class Handiness : Skill
@@ -168,6 +170,23 @@ namespace Sims3.Gameplay.Skills
         }
     }
 
+    /// <summary>The game's Athletic skill, which also counts the hours spent building strength.</summary>
+    public class Athletic : Skill
+    {
+        public float StrengthHours;
+
+        public Athletic(SkillNames guid) : base(guid) { }
+
+        /// <summary>Whether the sim has met the skill's body builder challenge: none here has.</summary>
+        public bool IsBodyBuilder() { return false; }
+
+        public void AddStrengthTime(float hours)
+        {
+            StrengthHours += hours;
+            Host.Log("athletic strength time: +" + hours + " h for " + SkillOwner.FullName);
+        }
+    }
+
     public class SkillManager
     {
         /// <summary>The class of each skill: the game's own, and those that the plug-in's data names.</summary>
@@ -175,11 +194,25 @@ namespace Sims3.Gameplay.Skills
         {
             { SkillNames.Handiness, typeof(Handiness) },
             { SkillNames.Fishing, typeof(Fishing) },
+            { SkillNames.Athletic, typeof(Athletic) },
         };
         private readonly SimDescription mOwner;
         private readonly Dictionary<SkillNames, Skill> mSkills = new Dictionary<SkillNames, Skill>();
 
         public SkillManager(SimDescription owner) { mOwner = owner; }
+
+        private readonly Dictionary<SkillNames, float> mGainModifiers = new Dictionary<SkillNames, float>();
+
+        /// <summary>Raises how fast the sim gains the skill, as a trainer does; traced.</summary>
+        public void AddToSkillGainModifier(SkillNames name, float delta)
+        {
+            float modifier;
+            mGainModifiers.TryGetValue(name, out modifier);
+            mGainModifiers[name] = modifier + delta;
+            Host.Log("skill gain: " + name + " of " + mOwner.FullName + " x" + (1f + modifier + delta));
+        }
+
+        public void SubtractFromSkillGainModifier(SkillNames name, float delta) { AddToSkillGainModifier(name, -delta); }
 
         /// <summary>The class that the game builds for a skill id, as the plug-in's data names it.</summary>
         public static void Register(SkillNames name, Type type) { sSkillTypes[name] = type; }

@@ -78,6 +78,9 @@ namespace Sims3.Gameplay.Socializing
 
         public static Relationship[] GetRelationships(Sim sim) { return new List<Relationship>(sim.Relationships).ToArray(); }
 
+        /// <summary>The short-term context of the two sims, moved outside a conversation: not kept here.</summary>
+        public void UpdateSTCFromOutsideConversation(Sim actor, Sim target, CommodityTypes commodity, float delta) { }
+
         public float CurrentLTRLiking
         {
             get { return LTR.Liking; }

@@ -7,5 +7,7 @@ namespace Sims3.Gameplay.TuningValues
         public static float MeditativeTranceSleepEnergyGainMultiplier = 1.5f;
         public static float HagglerSalePercentAdd = 10f;
         public static float SlobTraitChanceToLeavePuddle = 0.25f;
+        public static float CouchPotatoMoodForWorkOut = 50f;
+        public static float AthleticTraitSimFatigueMultiplier = 0.5f;
     }
 }

@@ -126,6 +126,9 @@ namespace Sims3.Gameplay.Utilities
             return ticks / (float)kTicksPerMinute / MinutesPer(unit);
         }
 
+        /// <summary>The time since the world began.</summary>
+        public static float ElapsedTime(TimeUnit unit) { return ConvertFromTicks(CurrentTicks, unit); }
+
         public static float ElapsedTime(TimeUnit unit, DateAndTime start)
         {
             return ConvertFromTicks(CurrentTicks - start.Ticks, unit);
