@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -29,6 +29,7 @@ public static class Program
         List<string> carried = new List<string>();
         List<string> seconds = new List<string>();
         List<string> into = new List<string>();
+        string on = null;
         int cap = 60;
         string venue = null;
         bool debug = false;
@@ -47,6 +48,7 @@ public static class Program
                 case "--place": places.Add(args[++i]); break;
                 case "--carry": carried.Add(args[++i]); break;
                 case "--into": into.Add(args[++i]); break;
+                case "--on": on = args[++i]; break;
                 case "--second": seconds.Add(args[++i]); break;
                 case "--cap": cap = int.Parse(args[++i]); break;
                 case "--venue": venue = args[++i]; break;
@@ -100,6 +102,10 @@ public static class Program
         }
         GameObject obj = host.Create(args[0]);
         host.AddChairs(obj, chairs);
+        if (on != null)
+        {
+            host.SetOn(obj, on);
+        }
         foreach (string item in into)
         {
             host.PutInto(obj, item);

@@ -20,6 +20,7 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.Utilities;
 using Slots = Sims3.SimIFace.Slots;
+using SACS = Sims3.SimIFace.SACS;
 using Sims3.UI;
 
 namespace Sims3.Store.Objects {

@@ -221,6 +221,19 @@ namespace Sims3.Gameplay.Abstracts
 
         public Lot GetOwnerLot() { return LotCurrent; }
 
+        public bool IsCleanable
+        {
+            get { return GetComponent<CleanableComponent>() != null; }
+        }
+
+        public NameComponent NameComponent
+        {
+            get { return GetComponent<NameComponent>(); }
+        }
+
+        /// <summary>Lets the alarm's callback yield as a task: the host's alarms run as tasks anyway.</summary>
+        public void AlarmWillYield(AlarmHandle handle) { }
+
         /// <summary>The object's key in the game's catalog.</summary>
         public ResourceKey GetResourceKey() { return Host.CatalogKey(this); }
 
@@ -290,6 +303,9 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public virtual void OnStartup() { }
+
+        /// <summary>Whether the player may set the object into the slot with the hand tool.</summary>
+        public virtual bool HandToolAllowPlacementInSlot(IGameObject objectToPlaceInSlot, Slot slot, AdditionalSlotPlacementCheckResults checks) { return true; }
 
         /// <summary>The player moves the object with the hand tool.</summary>
         public virtual void OnHandToolDragDrop() { }
@@ -500,9 +516,17 @@ namespace Sims3.Gameplay.Abstracts
             }
         }
 
+        private bool mDestroyed;
+
         /// <summary>Takes the object out of the world: off its lot and out of any inventory.</summary>
         public override void Destroy()
         {
+            // An object is destroyed once; destroying it again (from its Dispose, say) does nothing.
+            if (mDestroyed)
+            {
+                return;
+            }
+            mDestroyed = true;
             if (LotCurrent != null)
             {
                 LotCurrent.Objects.Remove(this);

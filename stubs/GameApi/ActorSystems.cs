@@ -91,6 +91,9 @@ namespace Sims3.Gameplay.ActorSystems
         Balance = 0x66,
         Coordination = 0x67,
         JustExercised = 0x68,
+        CoffeeHigh = 0x69,
+        JustSlurpedCoffeeFavor = 0x6A,
+        SpoiledFlavor = 0x6B,
     }
 
     public enum Origin : ulong
@@ -127,6 +130,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromVersusPlantsNauseous = 0x11C,
         FromWetnessShock = 0x11D,
         FromOpenCircuit = 0x11E,
+        FromUnswinnableFutureArcs = 0x11F,
     }
 
     public enum TraitNames : ulong
@@ -713,6 +717,17 @@ namespace Sims3.Gameplay.ActorSystems
         private static readonly Dictionary<Sim, GameObject> sHeld = new Dictionary<Sim, GameObject>();
 
         public static void EnterWhileHolding(Sim sim, GameObject obj) { sHeld[sim] = obj; }
+
+        public static void EnterWhileHolding(Sim sim, ICarryable obj, bool b) { EnterWhileHolding(sim, obj as GameObject); }
+
+        /// <summary>The sim puts down what it holds, and holds nothing.</summary>
+        public static void ExitCarry(Sim sim) { sHeld.Remove(sim); }
+
+        public static GameObject HeldBy(Sim sim)
+        {
+            GameObject held;
+            return sim != null && sHeld.TryGetValue(sim, out held) ? held : null;
+        }
 
         public static void PickUp(Sim sim, GameObject obj) { sHeld[sim] = obj; }
 

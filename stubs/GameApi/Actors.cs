@@ -49,10 +49,11 @@ namespace Sims3.Gameplay.Actors
         CarryAlongPermission = 0x200000,
         TimeoutExceeded = 0x1000000,
         FinalExitStatement = 0x2000000,
+        CancelledByGreyedOutUI = 0x4000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI,
     }
 
     public interface IOutfitChangeInteraction
@@ -91,6 +92,16 @@ namespace Sims3.Gameplay.Actors
         }
 
         public bool AddNextIfPossible(InteractionInstance instance) { return AddNext(instance); }
+
+        public bool PushAsContinuation(InteractionDefinition definition, IGameObject target, bool b)
+        {
+            return PushAsContinuation(definition.CreateInstance(target, mSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true), b);
+        }
+
+        public bool HasInteractionOfTypeAndTarget(InteractionDefinition definition, IGameObject target)
+        {
+            return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition == definition && i.Target == target; });
+        }
 
         /// <summary>Queues the interaction right after the current one.</summary>
         public bool PushAsContinuation(InteractionInstance instance, bool b)
@@ -277,7 +288,17 @@ namespace Sims3.Gameplay.Actors
         public static class ContainmentSlots
         {
             public const Slot Mouth = (Slot)0x2E5D1AB0;
+            public const Slot RightHand = (Slot)0x6D5A2D4B;
+            public const Slot LeftHand = (Slot)0x6D5A2D4C;
         }
+
+        /// <summary>The state machine of what the sim carries, while it carries something.</summary>
+        public StateMachineClient CarryStateMachine;
+
+        public GameObject GetObjectInRightHand() { return CarrySystem.HeldBy(this); }
+
+        /// <summary>The sim strolls a little way off: the host's lot has room everywhere.</summary>
+        public bool Wander(float min, float max, RouteDistancePreference preference, int[] rooms, bool b, object c, bool d) { return true; }
 
         public readonly OccultManager OccultManager = new OccultManager();
         public bool IsPerformingAService;

@@ -42,6 +42,7 @@ namespace Sims3.Gameplay.Autonomy
         RockingInRockingChair,
         Sitting,
         WorkoutMaintenance,
+        Censorship,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

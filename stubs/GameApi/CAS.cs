@@ -59,6 +59,13 @@ namespace Sims3.Gameplay.CAS
         }
         public bool IsFairy;
         public bool IsVampire;
+        public float LifetimeHappiness;
+
+        public void IncrementLifetimeHappiness(float points)
+        {
+            LifetimeHappiness += points;
+            Host.Log("lifetime happiness: +" + points + " for " + FullName);
+        }
 
         /// <summary>How fast the sim's body shape changes: nothing is drawn here.</summary>
         public void UpdateShapeDeltaMultiplier(float delta) { }

@@ -17,5 +17,8 @@ namespace Sims3.Gameplay.Controllers
     {
         /// <summary>The shock's sparks: nothing is drawn.</summary>
         public static void SimShockedBy(Sim sim, IGameObject source) { }
+
+        /// <summary>Whether the object is on fire: nothing burns on the host's lot.</summary>
+        public static bool IsObjectBurning(IGameObject obj) { return false; }
     }
 }

@@ -122,6 +122,9 @@ namespace Sims3.Gameplay.Core
 
         public List<Sim> GetSims() { return new List<Sim>(GetObjects<Sim>()); }
 
+        /// <summary>The sims on the lot that act: all of them.</summary>
+        public List<Sim> GetAllActors() { return GetSims(); }
+
         public uint CountObjects<T>() where T : class { return (uint)GetObjects<T>().Length; }
 
         public List<T> GetObjectsInRoom<T>(int roomId) where T : GameObject

@@ -28,13 +28,44 @@ namespace Sims3.Gameplay.EventSystem
         kUsedMotivationalDevice,
         kWateredPlant,
         kEvaluatingSkillTrainingWithAnotherSim,
+        kCleanUpPile,
     }
 
     public class Event
     {
         public Event(EventTypeId id) { Id = id; }
 
+        public Event(EventTypeId id, Sim actor, object target)
+        {
+            Id = id;
+            Actor = actor;
+            TargetObject = target as Sims3.Gameplay.Interfaces.IGameObject;
+        }
+
         public EventTypeId Id { get; private set; }
+        public Sim Actor { get; private set; }
+        public Sims3.Gameplay.Interfaces.IGameObject TargetObject { get; private set; }
+    }
+
+    public enum ListenerAction
+    {
+        Keep,
+        Remove,
+    }
+
+    public delegate ListenerAction ProcessEventDelegate(Event e);
+
+    /// <summary>A function that hears the events of one id.</summary>
+    public class EventListener
+    {
+        public readonly EventTypeId Id;
+        public readonly ProcessEventDelegate Process;
+
+        public EventListener(EventTypeId id, ProcessEventDelegate process)
+        {
+            Id = id;
+            Process = process;
+        }
     }
 
     public class FertilizePlantEvent : Event
@@ -71,14 +102,27 @@ namespace Sims3.Gameplay.EventSystem
     /// the loops' own ticks.</summary>
     public static class EventTracker
     {
+        private static readonly System.Collections.Generic.List<EventListener> sListeners = new System.Collections.Generic.List<EventListener>();
+
+        public static EventListener AddListener(EventTypeId id, ProcessEventDelegate process)
+        {
+            EventListener listener = new EventListener(id, process);
+            sListeners.Add(listener);
+            return listener;
+        }
+
+        public static void RemoveListener(EventListener listener) { sListeners.Remove(listener); }
+
         public static void SendEvent(EventTypeId id, object actor)
         {
             Host.Log("event: " + id + " (" + actor + ")");
+            Dispatch(new Event(id, actor as Sim, null));
         }
 
         public static void SendEvent(EventTypeId id, object actor, object target)
         {
             Host.Log("event: " + id + " (" + actor + ", " + target + ")");
+            Dispatch(new Event(id, actor as Sim, target));
         }
 
         public static void SendEvent(Event e)
@@ -86,6 +130,19 @@ namespace Sims3.Gameplay.EventSystem
             if (!(e is FishingLoopEvent))
             {
                 Host.Log("event: " + e.Id);
+            }
+            Dispatch(e);
+        }
+
+        /// <summary>Hands the event to the listeners of its id; one that answers Remove stops listening.</summary>
+        private static void Dispatch(Event e)
+        {
+            foreach (EventListener listener in sListeners.ToArray())
+            {
+                if (listener.Id == e.Id && listener.Process(e) == ListenerAction.Remove)
+                {
+                    sListeners.Remove(listener);
+                }
             }
         }
     }

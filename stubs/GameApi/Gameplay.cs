@@ -93,7 +93,8 @@ namespace Sims3.Gameplay
 
         public static ObjectGuid CreateProp(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
         {
-            return new ObjectGuid(sNextProp++);
+            GameObject prop = Host.CreateProp(name);
+            return prop != null ? prop.ObjectId : new ObjectGuid(sNextProp++);
         }
     }
 

@@ -236,6 +236,7 @@ namespace StandIn
             { "accessoryLuckyCoin", "LuckyCoin" },
             { "accessoryTicket", "TurnstileTicket" },
             { "accessoryCoopGoldenEgg", "GoldenEgg" },
+            { "IceCreamConeStore", "IceCreamCone" },
             { "SocialJigTwoPerson_3Unit", "SocialJigTwoPerson" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },
@@ -441,6 +442,15 @@ namespace StandIn
             return item;
         }
 
+        /// <summary>Sets the object on a surface of the class (a counter, a table) placed on the lot,
+        /// as a player places it there.</summary>
+        public GameObject SetOn(GameObject obj, string surfaceName)
+        {
+            GameObject surface = Place(surfaceName);
+            obj.ParentToSlot(surface, Slot.ContainmentSlot_0);
+            return surface;
+        }
+
         /// <summary>Puts an object of the name into the object's own inventory, as a player drags it in.</summary>
         public GameObject PutInto(GameObject obj, string name)
         {
@@ -460,6 +470,13 @@ namespace StandIn
         {
             ResourceKey key;
             return sCatalogKeys.TryGetValue(obj.GetType().Name, out key) ? key : new ResourceKey(ResourceUtils.HashString64(obj.ObjectInstanceName ?? obj.GetType().Name), 0x319e4f1d, 0);
+        }
+
+        /// <summary>A prop of the name: an object where the name is one of the classes, else none.</summary>
+        public static GameObject CreateProp(string name)
+        {
+            string className;
+            return FindType(sInstanceClasses.TryGetValue(name, out className) ? className : name) != null ? CreateOutOfWorld(name) : null;
         }
 
         /// <summary>An object made off the lot: one of the classes by that name, else a plain

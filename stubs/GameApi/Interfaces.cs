@@ -31,6 +31,7 @@ namespace Sims3.Gameplay.Interfaces
 
     public interface IActor : IGameObject
     {
+        string Name { get; }
         IPosture Posture { get; }
         bool IsFemale { get; }
     }
@@ -47,6 +48,16 @@ namespace Sims3.Gameplay.Interfaces
     }
 
     public interface INotHauntable
+    {
+    }
+
+    /// <summary>An appliance that stands on a counter.</summary>
+    public interface ICounterSurfaceAppliance
+    {
+    }
+
+    /// <summary>A carried object that is gone when the sim puts it down.</summary>
+    public interface ICarryDestroyOnPutDown
     {
     }
 

@@ -156,6 +156,11 @@ namespace Sims3.Gameplay.ObjectComponents
             [Tunable] public int UsesUntilDirty = 3;
         }
 
+        /// <summary>A definition that a sim may run on the object while it is dirty.</summary>
+        public interface INeatUsableWhileObjectIsDirty
+        {
+        }
+
         private readonly Tuning mTuning;
         private int mDirt;
 
@@ -248,6 +253,17 @@ namespace Sims3.Gameplay.ObjectComponents
     }
 
     /// <summary>Makes the object a fertilizer of that strength for the days given.</summary>
+    /// <summary>The name that the player may give an object.</summary>
+    public class NameComponent : ObjectComponent
+    {
+        public bool Enabled = true;
+        public string Name;
+
+        public NameComponent(GameObject owner) : base(owner) { }
+
+        public void SetName(string name) { Name = name; }
+    }
+
     /// <summary>An object's own inventory, of a number of slots.</summary>
     public class InventoryComponent : ObjectComponent
     {

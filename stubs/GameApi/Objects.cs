@@ -482,6 +482,29 @@ namespace Sims3.Gameplay.Objects.Gardening
 
 namespace Sims3.Gameplay.Objects.CookingObjects
 {
+    /// <summary>A dish that holds food for a sim to eat.</summary>
+    public class ServingContainer : GameObject, ICarryable
+    {
+    }
+
+    public class Plate : ServingContainer
+    {
+        /// <summary>The food on the plate.</summary>
+        public GameObject ThingToEat;
+    }
+
+    /// <summary>The game's eating of the food that the sim holds: runs plainly.</summary>
+    public sealed class EatHeldFood : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, EatHeldFood>
+        {
+        }
+
+        protected override bool Run() { return true; }
+    }
+
     public class Recipe
     {
         public enum MealDestination
@@ -630,5 +653,19 @@ namespace Sims3.Gameplay.Objects.Tables
         public virtual bool IsObjectInFrontOfMe(IGameObject gameObject) { return false; }
 
         public virtual Vector3[] GetFirePositions() { return new Vector3[] { Position }; }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.Counters
+{
+    /// <summary>The game's kitchen counter, on whose surface appliances stand.</summary>
+    public class Counter : GameObject
+    {
+    }
+
+    public static class SurfaceUtil
+    {
+        /// <summary>Routes the sim to the object on the surface: the host's sims are there.</summary>
+        public static bool RouteToObjectOnSurface(GameObject surface, Sim actor, GameObject obj) { return true; }
     }
 }

@@ -409,6 +409,7 @@ namespace Sims3.SimIFace
         bool WriteFloat(uint key, float value);
         bool WriteUint64(uint key, ulong value);
         bool WriteBool(uint key, bool value);
+        bool WriteString(uint key, string value);
     }
 
     public interface IPropertyStreamReader
@@ -420,6 +421,7 @@ namespace Sims3.SimIFace
         bool ReadFloat(uint key, out float value, float defaultValue);
         bool ReadUint64(uint key, out ulong value, ulong defaultValue);
         bool ReadBool(uint key, out bool value, bool defaultValue);
+        bool ReadString(uint key, out string value, string defaultValue);
     }
 
     /// <summary>A task that the simulator runs on its own, as a cooperative task.</summary>
@@ -429,9 +431,60 @@ namespace Sims3.SimIFace
         void Simulate();
     }
 
+    public class AdditionalSlotPlacementCheckResults
+    {
+    }
+
+    /// <summary>The game's save data of an object: the host saves no game.</summary>
+    public interface IPersistable
+    {
+        void Read(FastStreamReader reader, IPersistReader persistReader);
+        void Write(FastStreamWriter writer, IPersistWriter persistWriter);
+    }
+
+    public class FastStreamReader
+    {
+        private readonly System.IO.BinaryReader mStream;
+
+        public FastStreamReader(System.IO.Stream stream) { mStream = new System.IO.BinaryReader(stream); }
+
+        public int ReadInt32() { return mStream.ReadInt32(); }
+
+        public string ReadString() { return mStream.ReadString(); }
+    }
+
+    public class FastStreamWriter
+    {
+        private readonly System.IO.BinaryWriter mStream;
+
+        public FastStreamWriter(System.IO.Stream stream) { mStream = new System.IO.BinaryWriter(stream); }
+
+        public void Write(int value) { mStream.Write(value); }
+
+        public void Write(string value) { mStream.Write(value ?? string.Empty); }
+    }
+
+    public interface IPersistReader
+    {
+    }
+
+    public interface IPersistWriter
+    {
+    }
+
     /// <summary>The world's rendering of objects: nothing is drawn.</summary>
     public static class World
     {
+        public class OnObjectPlacedInLotEventArgs : EventArgs
+        {
+            public ObjectGuid ObjectId;
+        }
+
+        /// <summary>Raised when the player places an object on a lot in buy mode.</summary>
+        public static event EventHandler OnObjectPlacedInLotEventHandler;
+
+        public static event EventHandler OnWorldQuitEventHandler;
+
         public static void ObjectSetMaterial(ObjectGuid id, string material, float time, bool b) { }
 
         public static void ObjectSetOpacity(ObjectGuid id, float opacity, float time) { }
@@ -511,6 +564,13 @@ namespace Sims3.SimIFace
     public static class Slots
     {
         public static Slot Hash(string name) { return (Slot)(uint)name.GetHashCode(); }
+
+        /// <summary>The objects in the object's slot: the host keeps them in the sim's hands.</summary>
+        public static ObjectGuid[] GetChildren(ObjectGuid parent, Slot slot)
+        {
+            Sims3.Gameplay.Abstracts.GameObject held = Sims3.Gameplay.ActorSystems.CarrySystem.HeldBy(Sims3.Gameplay.Abstracts.GameObject.GetObject(parent) as Sims3.Gameplay.Actors.Sim);
+            return held != null && slot == Sims3.Gameplay.Actors.Sim.ContainmentSlots.RightHand ? new ObjectGuid[] { held.ObjectId } : new ObjectGuid[0];
+        }
 
         public static readonly Slot HeadSlot = Hash("HeadSlot");
 
@@ -744,6 +804,8 @@ namespace Sims3.SimIFace
     /// <summary>A visual effect: nothing is drawn.</summary>
     public class VisualEffect : ScriptObject
     {
+        public bool HasEffectStarted() { return false; }
+
         public enum TransitionType
         {
             Standard,
@@ -767,7 +829,7 @@ namespace Sims3.SimIFace
         public string EffectName;
 
         public static VisualEffect Create(string name) { return new VisualEffect { EffectName = name }; }
-        public void ParentTo(object parent, Slot slot) { }
+        public bool ParentTo(object parent, Slot slot) { return true; }
         public void ParentTo(object parent, Slot slot, ref Vector3 offset) { }
         public void Start() { }
         public void SetAutoDestroy(bool autoDestroy) { }
@@ -868,6 +930,8 @@ namespace Sims3.SimIFace.SACS
         UrgentPush,
         PushOnStack,
         IgnoreTransitions,
+        FinalStateImmediate,
+        RequireRunForStateChange,
     }
 }
 

@@ -15,6 +15,14 @@ namespace Sims3.Gameplay.ThoughtBalloons
     {
         kNeutral,
         kDistress,
+        kAngry,
+        kHappy,
+    }
+
+    public enum ThoughtBalloonDuration
+    {
+        kShort,
+        kMedium,
     }
 
     public enum ThoughtBalloonPriority
@@ -40,6 +48,7 @@ namespace Sims3.Gameplay.ThoughtBalloons
             public ThoughtBalloonPriority mPriority;
             public ThoughtBalloonCooldown mCoolDown;
             public ThoughtBalloonAxis LowAxis;
+            public ThoughtBalloonDuration Duration;
 
             public BalloonData(Sims3.SimIFace.ThumbnailKey key) { Key = key; }
 
@@ -49,6 +58,12 @@ namespace Sims3.Gameplay.ThoughtBalloons
         private readonly Sims3.Gameplay.Actors.Sim mSim;
 
         public ThoughtBalloonManager(Sims3.Gameplay.Actors.Sim sim) { mSim = sim; }
+
+        /// <summary>Whether a balloon shows over the sim: each shows for a moment only.</summary>
+        public bool HasBallon
+        {
+            get { return false; }
+        }
 
         public void ShowBalloon(BalloonData balloon) { StandIn.Host.Log("balloon over " + mSim.FullName + ": " + (balloon.Icon ?? balloon.BalloonType.ToString())); }
     }

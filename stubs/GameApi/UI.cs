@@ -208,6 +208,8 @@ namespace Sims3.UI
 
         public const string kHostAnswer = "Pip";
 
+        public static string Show(string title, string message, string defaultText) { return Show(title, message, defaultText, 0, Validation.None); }
+
         public static string Show(string title, string message, string defaultText, int maxLength, Validation validation)
         {
             Host.Log("dialog: " + title + ": " + message + " -> " + kHostAnswer);
