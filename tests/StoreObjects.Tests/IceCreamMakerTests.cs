@@ -44,6 +44,7 @@ namespace StoreObjects.Tests
             host.Run(maker, "MakeIceCream");
             Assert.True(host.Run(maker, "GetIceCream"));
             Assert.True(Has(host, "changed: IceCreamMaker.mAvailableServings 7 -> 6"));
+            Assert.False(host.Run(host.Create("IceCreamCone"), "InteractionProxy"));
         }
 
         [Fact]
