@@ -486,6 +486,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public void SetGeometryState(string state) { GeometryState = state; }
 
+        public void SetHiddenFlags(HiddenFlags flags) { }
+
         /// <summary>The name of the object's instance in the game's catalog; the class name here.</summary>
         public virtual string ObjectInstanceName
         {

@@ -94,6 +94,7 @@ namespace Sims3.Gameplay.ActorSystems
         CoffeeHigh = 0x69,
         JustSlurpedCoffeeFavor = 0x6A,
         SpoiledFlavor = 0x6B,
+        NotVegetarian = 0x6C,
     }
 
     public enum Origin : ulong
@@ -238,6 +239,11 @@ namespace Sims3.Gameplay.ActorSystems
         NoSenseOfHumor = 0x73,
         Athletic = 0x74,
         CouchPotato = 0x75,
+        Brave = 0x76,
+        Genius = 0x77,
+        Handy = 0x78,
+        Romantic = 0x79,
+        Vegetarian = 0x7A,
     }
 
     public enum MoodAxis
@@ -636,6 +642,11 @@ namespace Sims3.Gameplay.ActorSystems
     {
     }
 
+    /// <summary>A carried object with a carry of its own (a bag of trash).</summary>
+    public interface ICustomCarryable : ICarryable
+    {
+    }
+
     public interface IBaseCarryable
     {
     }
@@ -719,6 +730,8 @@ namespace Sims3.Gameplay.ActorSystems
         public static void EnterWhileHolding(Sim sim, GameObject obj) { sHeld[sim] = obj; }
 
         public static void EnterWhileHolding(Sim sim, ICarryable obj, bool b) { EnterWhileHolding(sim, obj as GameObject); }
+
+        public static void EnterWhileHolding(Sim sim, ICarryable obj) { EnterWhileHolding(sim, obj as GameObject); }
 
         /// <summary>The sim puts down what it holds, and holds nothing.</summary>
         public static void ExitCarry(Sim sim) { sHeld.Remove(sim); }

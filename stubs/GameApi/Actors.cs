@@ -50,6 +50,8 @@ namespace Sims3.Gameplay.Actors
         TimeoutExceeded = 0x1000000,
         FinalExitStatement = 0x2000000,
         CancelledByGreyedOutUI = 0x4000000,
+        MaxSituationDistance = 0x8000000,
+        RouteFailedAndExitOutsideSim = 0x10000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
@@ -97,6 +99,9 @@ namespace Sims3.Gameplay.Actors
         {
             return PushAsContinuation(definition.CreateInstance(target, mSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true), b);
         }
+
+        /// <summary>The interaction queued after the current one.</summary>
+        public InteractionInstance GetNextInteraction() { return InteractionList.Count > 1 ? InteractionList[1] : null; }
 
         public bool HasInteractionOfTypeAndTarget(InteractionDefinition definition, IGameObject target)
         {
@@ -751,7 +756,7 @@ namespace Sims3.Gameplay.Actors
         }
         public OutfitCategories CurrentOutfitCategory = OutfitCategories.Everyday;
 
-        public void ParentToRightHand(GameObject obj) { }
+        public void ParentToRightHand(IGameObject obj) { }
 
         public enum ClothesChangeReason
         {

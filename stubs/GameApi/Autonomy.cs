@@ -43,6 +43,7 @@ namespace Sims3.Gameplay.Autonomy
         Sitting,
         WorkoutMaintenance,
         Censorship,
+        AlienObsession,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

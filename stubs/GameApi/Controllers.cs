@@ -18,6 +18,9 @@ namespace Sims3.Gameplay.Controllers
         /// <summary>The shock's sparks: nothing is drawn.</summary>
         public static void SimShockedBy(Sim sim, IGameObject source) { }
 
+        /// <summary>A fire starts at the object: traced, nothing burns on the host's lot.</summary>
+        public static void AddFire(IGameObject obj) { StandIn.Host.Log("fire at " + obj); }
+
         /// <summary>Whether the object is on fire: nothing burns on the host's lot.</summary>
         public static bool IsObjectBurning(IGameObject obj) { return false; }
     }

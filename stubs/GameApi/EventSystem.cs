@@ -29,6 +29,8 @@ namespace Sims3.Gameplay.EventSystem
         kWateredPlant,
         kEvaluatingSkillTrainingWithAnotherSim,
         kCleanUpPile,
+        kEatMeal,
+        kOpenDishwasher,
     }
 
     public class Event
@@ -112,6 +114,8 @@ namespace Sims3.Gameplay.EventSystem
         }
 
         public static void RemoveListener(EventListener listener) { sListeners.Remove(listener); }
+
+        public static void RemoveAllListeners() { sListeners.Clear(); }
 
         public static void SendEvent(EventTypeId id, object actor)
         {

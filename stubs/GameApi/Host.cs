@@ -266,6 +266,8 @@ namespace StandIn
         {
             sCurrent = this;
             mRandom = new Random(seed);
+            // A new world: no object of an earlier one listens for its events.
+            Sims3.Gameplay.EventSystem.EventTracker.RemoveAllListeners();
             LoadPluginData();
             Household.Name = "Lane";
             Household.FamilyFunds = funds;

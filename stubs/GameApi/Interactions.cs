@@ -834,6 +834,13 @@ namespace Sims3.Gameplay.Interactions
     {
     }
 
+    /// <summary>An interaction on one part of a multi-part object: here as any other.</summary>
+    public abstract class PartInteraction<TActor, TTarget> : Interaction<TActor, TTarget>
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+    {
+    }
+
     /// <summary>An interaction of an actor on a target, typed.</summary>
     public abstract class InteractionInstance<TActor, TTarget> : InteractionInstance
         where TActor : class, IActor

@@ -52,8 +52,17 @@ namespace Sims3.Gameplay.Interfaces
     }
 
     /// <summary>An appliance that stands on a counter.</summary>
-    public interface ICounterSurfaceAppliance
+    public interface ICounterSurfaceAppliance : IGameObject
     {
+        Sims3.Gameplay.Abstracts.GameObject Parent { get; }
+    }
+
+    /// <summary>Food made ready to eat: a plate or a serving dish.</summary>
+    public interface IFoodContainer : IGameObject
+    {
+        void SetGeometryState(string state);
+        void SetHiddenFlags(HiddenFlags flags);
+        void CreateFinishedFoodFromRecipe(Sims3.Gameplay.Objects.CookingObjects.Recipe recipe, Sims3.Gameplay.Objects.CookingObjects.Recipe.MealQuantity quantity, Sims3.Gameplay.Objects.Quality quality, int a, Sim cook, bool b);
     }
 
     /// <summary>A carried object that is gone when the sim puts it down.</summary>

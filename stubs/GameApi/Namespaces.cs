@@ -44,3 +44,4 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareers { internal static class Name
 namespace Sims3.Gameplay.Enums { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Fitness { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Passport { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.GameObjects { internal static class NamespaceMarker { } }

@@ -187,6 +187,18 @@ namespace Sims3.Gameplay.ObjectComponents
             mDirt = 0;
             Host.Log(Owner + " cleaned");
         }
+
+        /// <summary>How dirty the object is: its uses since it was clean.</summary>
+        public int DirtyLevel
+        {
+            get { return mDirt; }
+        }
+
+        public void ForceDirty()
+        {
+            mDirt = System.Math.Max(mDirt, mTuning.UsesUntilDirty);
+            Host.Log(Owner + " dirty");
+        }
     }
 
     /// <summary>A trap set on an object; the host's sims set none.</summary>

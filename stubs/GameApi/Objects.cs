@@ -483,14 +483,92 @@ namespace Sims3.Gameplay.Objects.Gardening
 namespace Sims3.Gameplay.Objects.CookingObjects
 {
     /// <summary>A dish that holds food for a sim to eat.</summary>
-    public class ServingContainer : GameObject, ICarryable
+    public enum FoodCookState
     {
+        Raw,
+        Cooked,
+        Gourmet,
+        Burnt,
+    }
+
+    /// <summary>The food itself, on its plate or dish.</summary>
+    public class FoodProp : GameObject
+    {
+    }
+
+    /// <summary>A dish that holds food for a sim to eat: the food's recipe, state and quality.</summary>
+    public class ServingContainer : GameObject, ICarryable, IFoodContainer
+    {
+        public CookingProcess CookingProcess = new CookingProcess();
+        private FoodProp mFood;
+
+        public FoodProp GetContainedFood() { return mFood; }
+
+        public void DestroyContainedFood()
+        {
+            if (mFood != null)
+            {
+                mFood.Destroy();
+                mFood = null;
+            }
+        }
+
+        public void FoodCookStateChanged(FoodCookState state) { Host.Log(this + " food " + state); }
+
+        /// <summary>Fills the dish with the recipe's food of the quality.</summary>
+        public void CreateFinishedFoodFromRecipe(Recipe recipe, Recipe.MealQuantity quantity, Quality quality, int a, Sim cook, bool b)
+        {
+            CookingProcess = new CookingProcess { Recipe = recipe, Quantity = quantity, Quality = quality, Container = this };
+            mFood = (FoodProp)Host.CreateOutOfWorld("FoodProp");
+            Host.Log(this + " holds " + recipe.Key + " (" + quality + ")");
+        }
+
+        /// <summary>The game's scraping of the dish into the trash: the food and dish are gone.</summary>
+        public sealed class ServingContainer_CleanUp : Interaction<Sim, GameObject>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, GameObject, ServingContainer_CleanUp>
+            {
+            }
+
+            protected override bool Run()
+            {
+                CarrySystem.ExitCarry(Actor);
+                Target.Destroy();
+                return true;
+            }
+        }
     }
 
     public class Plate : ServingContainer
     {
         /// <summary>The food on the plate.</summary>
         public GameObject ThingToEat;
+    }
+
+    /// <summary>A serving dish for a group.</summary>
+    public class ServingContainerGroup : ServingContainer
+    {
+        /// <summary>The game's call of the sims to the meal: traced, each called sim named.</summary>
+        public sealed class CallToMeal : Interaction<Sim, ServingContainerGroup>
+        {
+            public sealed class Definition : InteractionDefinition<Sim, ServingContainerGroup, CallToMeal>
+            {
+                public readonly List<Sim> Sims;
+
+                public Definition(List<Sim> sims, string text, string[] path) { Sims = sims; }
+            }
+
+            protected override bool Run()
+            {
+                foreach (Sim sim in ((Definition)InteractionDefinition).Sims)
+                {
+                    Host.Log(sim.FullName + " called to the meal");
+                }
+                return true;
+            }
+        }
     }
 
     /// <summary>The game's eating of the food that the sim holds: runs plainly.</summary>
@@ -502,7 +580,14 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         {
         }
 
-        protected override bool Run() { return true; }
+        /// <summary>The sim eats the food in its hands; the meal's event is sent and the dish is done.</summary>
+        protected override bool Run()
+        {
+            Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kEatMeal, Actor, Target);
+            CarrySystem.ExitCarry(Actor);
+            Target.Destroy();
+            return true;
+        }
     }
 
     public class Recipe
@@ -513,6 +598,9 @@ namespace Sims3.Gameplay.Objects.CookingObjects
 
         public enum MealQuantity
         {
+            Single,
+            Multiple,
+            Family,
         }
 
         public enum MealRepetition
@@ -521,15 +609,24 @@ namespace Sims3.Gameplay.Objects.CookingObjects
 
         public static readonly Dictionary<string, Recipe> NameToRecipeHash = new Dictionary<string, Recipe>();
         public string Key;
+        public bool IsVegetarian;
 
         /// <summary>Registers each row of the data's Recipe table under its Key.</summary>
         public static void LoadRecipeData(XmlDbData data, bool isStore)
         {
             foreach (XmlDbRow row in data.Tables["Recipe"].Rows)
             {
-                Recipe recipe = new Recipe { Key = row.GetString("Key") };
+                Recipe recipe = new Recipe { Key = row.GetString("Key"), IsVegetarian = row.GetString("Vegetarian") == "True" };
                 NameToRecipeHash[recipe.Key] = recipe;
             }
+        }
+
+        /// <summary>The recipe's food, finished: on a plate for one, in a serving dish for more.</summary>
+        public IFoodContainer CreateFinishedFood(MealQuantity quantity, Quality quality, Sim cook)
+        {
+            ServingContainer container = (ServingContainer)Host.CreateOutOfWorld(quantity == MealQuantity.Single ? "Plate" : "ServingContainerGroup");
+            container.CreateFinishedFoodFromRecipe(this, quantity, quality, 0, cook, false);
+            return container;
         }
     }
 
@@ -540,6 +637,7 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         public Recipe.MealQuantity Quantity;
         public IGameObject Container;
         public Quality Quality;
+        public FoodCookState FoodState;
         public int FoodPoints;
 
         public CookingProcess() { }
@@ -658,14 +756,15 @@ namespace Sims3.Gameplay.Objects.Tables
 
 namespace Sims3.Gameplay.Objects.Counters
 {
-    /// <summary>The game's kitchen counter, on whose surface appliances stand.</summary>
+    /// <summary>The game's kitchen counter, on whose surface appliances stand; it gets dirty with use.</summary>
     public class Counter : GameObject
     {
+        public Counter() { AddComponent<Sims3.Gameplay.ObjectComponents.CleanableComponent>(new Sims3.Gameplay.ObjectComponents.CleanableComponent.Tuning()); }
     }
 
     public static class SurfaceUtil
     {
         /// <summary>Routes the sim to the object on the surface: the host's sims are there.</summary>
-        public static bool RouteToObjectOnSurface(GameObject surface, Sim actor, GameObject obj) { return true; }
+        public static bool RouteToObjectOnSurface(GameObject surface, Sim actor, IGameObject obj) { return true; }
     }
 }

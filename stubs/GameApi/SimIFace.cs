@@ -431,6 +431,13 @@ namespace Sims3.SimIFace
         void Simulate();
     }
 
+    /// <summary>What of an object the player cannot see.</summary>
+    public enum HiddenFlags
+    {
+        None,
+        Model,
+    }
+
     public class AdditionalSlotPlacementCheckResults
     {
     }
@@ -488,6 +495,10 @@ namespace Sims3.SimIFace
         public static void ObjectSetMaterial(ObjectGuid id, string material, float time, bool b) { }
 
         public static void ObjectSetOpacity(ObjectGuid id, float opacity, float time) { }
+
+        public static void ObjectSetMaterial(ObjectGuid id, string material) { ObjectSetMaterial(id, material, 0f, false); }
+
+        public static void ObjectSetMaterial(ObjectGuid id, string material, float time) { ObjectSetMaterial(id, material, time, false); }
 
         public static void ObjectSetGeometryVisibilityState(ObjectGuid id, string state) { }
     }
@@ -573,6 +584,7 @@ namespace Sims3.SimIFace
         }
 
         public static readonly Slot HeadSlot = Hash("HeadSlot");
+        public static readonly Slot Prop_Counter_Fx = Hash("Prop_Counter_Fx");
 
         /// <summary>Attaches an effect to an object's bone: nothing is drawn, so it always takes.</summary>
         public static TransformParentingReturnCode AttachToBone(ObjectGuid child, ObjectGuid parent, uint bone, bool a, ref Vector3 offset, ref Vector3 direction, float scale)

@@ -17,12 +17,14 @@ namespace Sims3.Gameplay.ThoughtBalloons
         kDistress,
         kAngry,
         kHappy,
+        kDislike,
+        kLike,
     }
 
     public enum ThoughtBalloonDuration
     {
         kShort,
-        kMedium,
+        Medium,
     }
 
     public enum ThoughtBalloonPriority
