@@ -85,12 +85,13 @@ namespace Sims3.Gameplay
             return Host.CreateOutOfWorld(name);
         }
 
-        /// <summary>A prop for an animation: nothing is drawn, it only gets an id.</summary>
         public static ObjectGuid CreateProp(string name)
         {
-            return new ObjectGuid(sNextProp++);
+            return CreateProp(name, ProductVersion.BaseGame, Vector3.OutOfWorld, 0, Vector3.UnitZ);
         }
 
+        /// <summary>A prop for an animation: nothing is drawn; one of the classes is made as that
+        /// object, any other prop only gets an id.</summary>
         public static ObjectGuid CreateProp(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
         {
             GameObject prop = Host.CreateProp(name);

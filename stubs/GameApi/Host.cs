@@ -477,19 +477,21 @@ namespace StandIn
         /// <summary>A prop of the name: an object where the name is one of the classes, else none.</summary>
         public static GameObject CreateProp(string name)
         {
+            return FindType(ClassOf(name)) != null ? CreateOutOfWorld(name) : null;
+        }
+
+        /// <summary>The class that the catalog makes for an instance name: its own, else the name.</summary>
+        private static string ClassOf(string name)
+        {
             string className;
-            return FindType(sInstanceClasses.TryGetValue(name, out className) ? className : name) != null ? CreateOutOfWorld(name) : null;
+            return sInstanceClasses.TryGetValue(name, out className) ? className : name;
         }
 
         /// <summary>An object made off the lot: one of the classes by that name, else a plain
         /// object of that instance name.</summary>
         public static GameObject CreateOutOfWorld(string name)
         {
-            string className;
-            if (!sInstanceClasses.TryGetValue(name, out className))
-            {
-                className = name;
-            }
+            string className = ClassOf(name);
             if (FindType(className) == null)
             {
                 return new GameObject { ObjectInstanceName = name };
