@@ -385,6 +385,25 @@ namespace Sims3.Gameplay.Abstracts
             container.mContained[slot] = this;
         }
 
+        public Slot[] GetContainmentSlots() { return new List<Slot>(mContained.Keys).ToArray(); }
+
+        /// <summary>The objects of the type parented into the slots.</summary>
+        public T[] GetContainedObjectList<T>(Slot[] slots) where T : class
+        {
+            List<T> found = new List<T>();
+            foreach (Slot slot in slots)
+            {
+                T obj = GetContainedObject(slot) as T;
+                if (obj != null)
+                {
+                    found.Add(obj);
+                }
+            }
+            return found.ToArray();
+        }
+
+        public void ResetParentingHierarchy(bool b) { }
+
         /// <summary>The object parented into the slot, if any.</summary>
         public IGameObject GetContainedObject(Slot slot)
         {

@@ -296,6 +296,12 @@ namespace Sims3.Gameplay.ActorSystems
         LostPromotion,
         Afraid,
         Surprised,
+        Admire,
+        FunnyReaction,
+        Applaud,
+        Wow,
+        ExcitedSqueal,
+        SpaceJump,
     }
 
     public enum ReactionSpeed
@@ -314,6 +320,7 @@ namespace Sims3.Gameplay.ActorSystems
         ImmediateButInterruptable,
         NormalWithNoIntro,
         ImmediateWithoutIntendedObject,
+        JogAroundNearTarget,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -339,6 +346,12 @@ namespace Sims3.Gameplay.ActorSystems
             get { return mInfo.mBuffGuid; }
         }
 
+        /// <summary>Whether the buff lasts until its cause is gone: it has no timeout.</summary>
+        public bool PermaMoodlet
+        {
+            get { return TimeoutSimMinutes <= 0f; }
+        }
+
         public int EffectValue
         {
             get { return 0; }
@@ -358,6 +371,33 @@ namespace Sims3.Gameplay.ActorSystems
         public virtual void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition) { }
 
         public virtual void OnRemoval(BuffManager bm, BuffInstance bi) { }
+    }
+
+    public class BuffHasToPee : Buff
+    {
+        public BuffHasToPee(BuffData info) : base(info) { }
+    }
+
+    public class BuffSleepy : Buff
+    {
+        public BuffSleepy(BuffData info) : base(info) { }
+    }
+
+    public class BuffTired : Buff
+    {
+        public BuffTired(BuffData info) : base(info) { }
+    }
+
+    /// <summary>The interaction in which a sim plays a reaction.</summary>
+    public sealed class ReactionInteraction : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, ReactionInteraction>
+        {
+        }
+
+        protected override bool Run() { return true; }
     }
 
     public class BuffInstance
@@ -420,6 +460,11 @@ namespace Sims3.Gameplay.ActorSystems
         public IEnumerable<BuffInstance> List
         {
             get { return mBuffs.Values; }
+        }
+
+        public IEnumerable<BuffInstance> Buffs
+        {
+            get { return List; }
         }
 
         public Sim Actor
@@ -573,6 +618,11 @@ namespace Sims3.Gameplay.ActorSystems
         public float Value
         {
             get { return mMotives.GetValue(mKind); }
+        }
+
+        public Sims3.Gameplay.Autonomy.CommodityKind Guid
+        {
+            get { return mKind; }
         }
 
         /// <summary>Sets the motive as it changes over time: not traced at each step.</summary>

@@ -52,10 +52,11 @@ namespace Sims3.Gameplay.Actors
         CancelledByGreyedOutUI = 0x4000000,
         MaxSituationDistance = 0x8000000,
         RouteFailedAndExitOutsideSim = 0x10000000,
+        MotiveFailed = 0x20000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed,
     }
 
     public interface IOutfitChangeInteraction
@@ -122,6 +123,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
+
+        public bool PushAsContinuation(InteractionInstance current, InteractionInstance next, bool a, bool b) { return PushAsContinuation(next, a); }
 
         public bool HasInteraction(InteractionInstance instance) { return InteractionList.Contains(instance); }
 
@@ -256,6 +259,12 @@ namespace Sims3.Gameplay.Actors
             get { return false; }
         }
 
+        /// <summary>The motive in distress, if any: as InMotiveDistress, none.</summary>
+        public Motive MotiveInDistress
+        {
+            get { return null; }
+        }
+
         public bool StressExitCheck() { return false; }
     }
 
@@ -322,6 +331,19 @@ namespace Sims3.Gameplay.Actors
             {
                 mSim = sim;
                 mCategory = OutfitFor(reason);
+            }
+
+            public SwitchOutfitHelper(Sim sim, ClothesChangeReason reason, OutfitCategories category)
+            {
+                mSim = sim;
+                mCategory = category;
+            }
+
+            public SwitchOutfitHelper(Sim sim, ResourceKey key)
+            {
+                string special;
+                mSim = sim;
+                mCategory = sim.SimDescription.OutfitCategoryOf(key, out special);
             }
 
             public static OutfitCategories OutfitFor(ClothesChangeReason reason)
@@ -767,6 +789,7 @@ namespace Sims3.Gameplay.Actors
             GoingToTakeShower,
             Exercise,
             GoingToWorkOut,
+            Unspecified,
         }
 
         public bool IsAtWork;
@@ -799,8 +822,61 @@ namespace Sims3.Gameplay.Actors
         public void SwitchToOutfitWithoutSpin(OutfitCategories category)
         {
             CurrentOutfitCategory = category;
+            CurrentOutfitIndex = 0;
             Host.Log(FullName + " changed into " + category);
         }
+
+        public void SwitchToOutfitWithoutSpin(ClothesChangeReason reason, OutfitCategories category) { SwitchToOutfitWithoutSpin(category); }
+
+        public void SwitchToOutfitWithoutSpin(OutfitCategories category, SimOutfit outfit, int index)
+        {
+            SwitchToOutfitWithoutSpin(category);
+            CurrentOutfitIndex = index;
+        }
+
+        /// <summary>The sim changes into its outfit of the key.</summary>
+        public void SwitchToOutfitWithSpin(ResourceKey key)
+        {
+            string special;
+            CurrentOutfitCategory = SimDescription.OutfitCategoryOf(key, out special);
+            CurrentOutfitIndex = SimDescription.HasOutfit(CurrentOutfitCategory, key);
+            Host.Log(FullName + " changed into " + (key.Name ?? CurrentOutfitCategory.ToString()));
+        }
+
+        public int CurrentOutfitIndex;
+
+        public SimOutfit CurrentOutfit
+        {
+            get { return SimDescription.GetOutfit(CurrentOutfitCategory, CurrentOutfitIndex); }
+        }
+
+        public delegate void PlayReactionCallback(Sim reactor, GameObject target, ReactionTypes reactionType, ReactionSpeed speed, bool succeeded);
+
+        /// <summary>The sim plays the reaction at once; the callback hears that it did.</summary>
+        public void PlayReaction(ReactionTypes reaction, ReactionSpeed speed, GameObject target, PlayReactionCallback callback)
+        {
+            callback(this, target, reaction, speed, true);
+        }
+
+        /// <summary>Whether the sim stands with nothing to do.</summary>
+        public bool IsStandingIdle
+        {
+            get { return CurrentInteraction == null; }
+        }
+
+        public bool CanSeeObject(GameObject obj) { return true; }
+
+        public bool IsSimBot
+        {
+            get { return SimDescription.IsRobot; }
+        }
+
+        public Occupation Occupation
+        {
+            get { return CareerManager.Occupation; }
+        }
+
+        public void ResetAllAnimation() { }
 
         public void FadeOut(bool a, bool b) { }
 

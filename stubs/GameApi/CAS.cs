@@ -199,7 +199,7 @@ namespace Sims3.Gameplay.CAS
         /// <summary>A new sim has one outfit of each everyday category, as CAS gives it.</summary>
         private void AddDefaultOutfits()
         {
-            foreach (OutfitCategories category in new OutfitCategories[] { OutfitCategories.Everyday, OutfitCategories.Formal, OutfitCategories.Sleepwear, OutfitCategories.Swimwear, OutfitCategories.Athletic })
+            foreach (OutfitCategories category in new OutfitCategories[] { OutfitCategories.Everyday, OutfitCategories.Formal, OutfitCategories.Sleepwear, OutfitCategories.Swimwear, OutfitCategories.Athletic, OutfitCategories.Singed })
             {
                 AddOutfit(new SimOutfit(ResourceKey.CreateOutfitKey(category.ToString(), 0u)), category);
             }
@@ -250,6 +250,29 @@ namespace Sims3.Gameplay.CAS
         }
 
         public void RemoveOutfits(OutfitCategories category, bool all) { mOutfits.Remove(category); }
+
+        public void RemoveOutfit(OutfitCategories category, int index, bool b)
+        {
+            ArrayList outfits = GetOutfits(category);
+            if (index < outfits.Count)
+            {
+                outfits.RemoveAt(index);
+            }
+        }
+
+        /// <summary>The index of the sim's outfit of the key in the category, or -1.</summary>
+        public int HasOutfit(OutfitCategories category, ResourceKey key)
+        {
+            ArrayList outfits = GetOutfits(category);
+            for (int i = 0; i < outfits.Count; i++)
+            {
+                if (((SimOutfit)outfits[i]).Key == key)
+                {
+                    return i;
+                }
+            }
+            return -1;
+        }
 
         public void AddOutfit(SimOutfit outfit, OutfitCategories category)
         {
@@ -448,6 +471,14 @@ namespace Sims3.Gameplay.CAS
         }
 
         public static void SetOutfit(SimBuilder builder, SimOutfit outfit, SimDescription sim) { }
+
+        /// <summary>Makes the sim's outfit of the key, in the category.</summary>
+        public static SimOutfit CreateOutfitForSim(SimDescription sim, ResourceKey key, OutfitCategories category, bool b)
+        {
+            SimOutfit outfit = new SimOutfit(key);
+            sim.AddOutfit(outfit, category);
+            return outfit;
+        }
     }
 }
 
@@ -485,6 +516,8 @@ namespace Sims3.SimIFace.CAS
         Sleepwear,
         Special,
         Athletic,
+        CareerSituation,
+        Singed,
     }
 
     [System.Flags]

@@ -17,6 +17,22 @@ namespace Sims3.Gameplay.Careers
             get { return Level >= kFinalLevel; }
         }
 
+        public OccupationNames mCareerGuid;
+        public float Performance;
+        public float Experience;
+
+        public void UpdatePerformanceOrExperience(float delta)
+        {
+            Performance += delta;
+            Host.Log(Name + " performance +" + delta);
+        }
+
+        public void UpdateCareer(float delta)
+        {
+            Experience += delta;
+            Host.Log(Name + " career +" + delta);
+        }
+
         public void PromoteSim()
         {
             Level++;

@@ -173,6 +173,14 @@ namespace Sims3.Gameplay.Core
         public SharedFamilyInventory() { Inventory = new Inventory(this); }
     }
 
+    /// <summary>The household's fridge, that its food ingredients are kept in.</summary>
+    public class SharedFridgeInventory
+    {
+        public readonly Inventory Inventory;
+
+        public SharedFridgeInventory() { Inventory = new Inventory(this); }
+    }
+
     public class Household
     {
         private static ulong sNextId = 1;
@@ -183,6 +191,7 @@ namespace Sims3.Gameplay.Core
 
         /// <summary>The household's inventory that build mode keeps objects in.</summary>
         public readonly SharedFamilyInventory SharedFamilyInventory = new SharedFamilyInventory();
+        public readonly SharedFridgeInventory SharedFridgeInventory = new SharedFridgeInventory();
 
         public static Household Find(ulong id) { return sAll.Find(delegate(Household h) { return h.HouseholdId == id; }); }
 

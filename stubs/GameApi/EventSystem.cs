@@ -9,6 +9,10 @@ namespace Sims3.Gameplay.EventSystem
     public enum EventTypeId
     {
         kEventNone,
+        kBurnedFestiveFood,
+        kClean,
+        kDoneEating,
+        kVotedChef,
         kAteGreatDog,
         kSocialKiss,
         FishingLoop,

@@ -80,6 +80,25 @@ namespace Sims3.Gameplay
             return Host.CreateOutOfWorld(name);
         }
 
+        public static GameObject CreateObject(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
+        {
+            return Host.CreateOutOfWorld(name);
+        }
+
+        /// <summary>The object of the type on the object's lot that is nearest to it.</summary>
+        public static T GetClosestObject<T>(GameObject from, bool a, bool b, object c, object d) where T : GameObject
+        {
+            T closest = null;
+            foreach (T obj in from.LotCurrent.GetObjects<T>())
+            {
+                if (closest == null || from.GetDistanceToObject(obj) < from.GetDistanceToObject(closest))
+                {
+                    closest = obj;
+                }
+            }
+            return closest;
+        }
+
         public static GameObject CreateObject(string name, ProductVersion version, Vector3 position, int level, Vector3 forward, string scriptClass, object initParameters)
         {
             return Host.CreateOutOfWorld(name);

@@ -237,6 +237,7 @@ namespace StandIn
             { "accessoryTicket", "TurnstileTicket" },
             { "accessoryCoopGoldenEgg", "GoldenEgg" },
             { "IceCreamConeStore", "IceCreamCone" },
+            { "accessoryFTray", "FoodTray" },
             { "SocialJigTwoPerson_3Unit", "SocialJigTwoPerson" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },

@@ -320,7 +320,16 @@ namespace Sims3.Gameplay.Interactions
         protected InteractionPriority mPriority;
 
         public readonly ulong Id = sNextId++;
-        protected StateMachineClient mCurrentStateMachine;
+        public StateMachineClient mCurrentStateMachine;
+        public bool Hidden;
+
+        public void SetActorAndEnter(string name, IGameObject actor, string state)
+        {
+            mCurrentStateMachine.SetActor(name, actor);
+            mCurrentStateMachine.EnterState(name, state);
+        }
+
+        public void UseAutoParameter(Sims3.Gameplay.ActorSystems.TraitNames trait) { }
         public List<Stage> Stages;
         private DateAndTime mStagesStart;
         private bool mStagesStarted;

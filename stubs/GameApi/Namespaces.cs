@@ -1,6 +1,5 @@
 // Part of the game stand-in: namespaces that the files import; their types come in with the files that call them.
 namespace Sims3.Gameplay.ObjectComponents.CookingEvents { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.Appliances { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Entertainment { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Socializing.SocialComponents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.WorldBuilder { internal static class NamespaceMarker { } }

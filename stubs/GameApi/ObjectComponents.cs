@@ -20,6 +20,11 @@ namespace Sims3.Gameplay.ObjectComponents
         protected ObjectComponent(GameObject owner) { Owner = owner; }
 
         public GameObject Owner { get; private set; }
+
+        protected GameObject mScriptObject
+        {
+            get { return Owner; }
+        }
     }
 
     /// <summary>Breakage and repair: an object breaks by chance after use, and a repair
@@ -182,7 +187,15 @@ namespace Sims3.Gameplay.ObjectComponents
             Host.Log(Owner + " dirtier (" + mDirt + ")");
         }
 
-        public void ForceClean()
+        /// <summary>A sim starts and stops scrubbing the object; ForceClean makes it clean.</summary>
+        public void CleanStart(InteractionInstance interaction) { }
+
+        public void CleanStop(InteractionInstance interaction) { }
+
+        /// <summary>The object cleans itself (a self-cleaning upgrade).</summary>
+        public virtual void SelfClean() { ForceClean(); }
+
+        public virtual void ForceClean()
         {
             mDirt = 0;
             Host.Log(Owner + " cleaned");

@@ -3,12 +3,16 @@
 // cooking). Their own interactions run plainly; what the game reads of an object is traced.
 using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
+using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.Interfaces;
 using Sims3.Gameplay.Objects.CookingObjects;
+using Sims3.Gameplay.Objects.FoodObjects;
+using Sims3.Gameplay.Objects.Gardening;
 using Sims3.Gameplay.Utilities;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
@@ -206,6 +210,7 @@ namespace Sims3.Gameplay.Objects
         Spectacular,
         Perfect,
         Normal = Neutral,
+        Gross = Horrifying,
     }
 
     /// <summary>A store's buy dialog: the host's player buys one of the first item offered, paying
@@ -439,35 +444,6 @@ namespace Sims3.Gameplay.Objects.Gardening
         public PlantableComponent Plantable = new PlantableComponent();
     }
 
-    /// <summary>An ingredient of the game's data, by its key.</summary>
-    public class IngredientData
-    {
-        public string Key;
-
-        /// <summary>The game's ingredients that the files name.</summary>
-        public static readonly Dictionary<string, IngredientData> NameToDataMap = new Dictionary<string, IngredientData>
-        {
-            { "Egg", new IngredientData { Key = "Egg" } },
-        };
-    }
-
-    /// <summary>A food ingredient, in a sim's inventory or on a plate.</summary>
-    public class Ingredient : GameObject
-    {
-        public IngredientData Data;
-        public PlantableComponent Plantable;
-        public bool IsSeed;
-        public bool IsFresh;
-        public Quality Quality;
-
-        public static Ingredient Create(IngredientData data)
-        {
-            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key };
-        }
-
-        public void SetQuality(Quality quality) { Quality = quality; }
-    }
-
     /// <summary>The game's soil that plants its crop by itself when it is placed.</summary>
     public class SoilAutoPlant : GameObject
     {
@@ -494,6 +470,12 @@ namespace Sims3.Gameplay.Objects.CookingObjects
     /// <summary>The food itself, on its plate or dish.</summary>
     public class FoodProp : GameObject
     {
+        public static FoodProp Create(string model)
+        {
+            FoodProp prop = (FoodProp)Host.CreateOutOfWorld("FoodProp");
+            prop.ObjectInstanceName = model;
+            return prop;
+        }
     }
 
     /// <summary>A dish that holds food for a sim to eat: the food's recipe, state and quality.</summary>
@@ -514,6 +496,8 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         }
 
         public void FoodCookStateChanged(FoodCookState state) { Host.Log(this + " food " + state); }
+
+        public void StartSmokeSteamVFX() { }
 
         /// <summary>Fills the dish with the recipe's food of the quality.</summary>
         public void CreateFinishedFoodFromRecipe(Recipe recipe, Recipe.MealQuantity quantity, Quality quality, int a, Sim cook, bool b)
@@ -590,10 +574,125 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         }
     }
 
+    /// <summary>A tray of food made ready to cook: the food's prop in a slot of the tray.</summary>
+    public class FoodTray : GameObject, ICarryable
+    {
+        public void CreateFoodProp(Slot slot, string model)
+        {
+            FoodProp.Create(model).ParentToSlot(this, slot);
+        }
+    }
+
+    /// <summary>The game's meals: the meal time, and whether a recipe can be made now.</summary>
+    public static class Food
+    {
+        public static Recipe.MealTime GetCurrentMealTime()
+        {
+            float hour = SimClock.ElapsedTime(TimeUnit.Hours) % 24f;
+            return hour < 11f ? Recipe.MealTime.Breakfast : (hour < 16f ? Recipe.MealTime.Lunch : Recipe.MealTime.Dinner);
+        }
+
+        public static string GetMealTimeString(Recipe.MealTime mealTime)
+        {
+            return Sims3.Gameplay.Utilities.Localization.LocalizeString("Gameplay/Objects/CookingObjects/Food:" + mealTime);
+        }
+
+        /// <summary>Whether the sim can make the recipe: with its ingredients at hand, when they are checked.</summary>
+        public static Recipe.CanMakeFoodTestResult CanMake(Recipe recipe, bool checkIngredients, bool checkForStovesCountersEtc, Recipe.MealTime mealTime, Recipe.MealRepetition repetition, Lot lotToMakeOn, Sim sim, Recipe.MealQuantity quantity, int cost, GameObject objectClickedOn)
+        {
+            if (checkIngredients && recipe.IngredientsAll.Exists(delegate(IngredientData data) { return recipe.FindIngredient(sim, data) == null; }))
+            {
+                return Recipe.CanMakeFoodTestResult.MissingIngredients;
+            }
+            return Recipe.CanMakeFoodTestResult.OK;
+        }
+
+        /// <summary>Whether the result lets the recipe be made; else the reason, as the menu's tooltip.</summary>
+        public static bool PrepareTestResultCheckAndGrayedOutPieMenuSet(Sim sim, Recipe recipe, Recipe.CanMakeFoodTestResult result, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+        {
+            if (result == Recipe.CanMakeFoodTestResult.OK)
+            {
+                return true;
+            }
+            greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(Sims3.Gameplay.Utilities.Localization.LocalizeString("Gameplay/Objects/CookingObjects/Food:" + result));
+            return false;
+        }
+    }
+
+    /// <summary>A menu entry that makes a recipe: one entry for each recipe that the object offers.</summary>
+    public abstract class FoodMenuInteractionDefinition<TTarget, TInteraction> : InteractionDefinition<Sim, TTarget, TInteraction>
+        where TTarget : class, IGameObject
+        where TInteraction : InteractionInstance, new()
+    {
+        public string MenuText;
+        public Recipe ChosenRecipe;
+        public string[] MenuPath;
+        public GameObject ObjectClickedOn;
+        public Recipe.MealDestination Destination;
+        public Recipe.MealQuantity Quantity;
+        public Recipe.MealRepetition Repetition;
+        public bool WasHaveSomething;
+        public int Cost;
+
+        protected FoodMenuInteractionDefinition() { }
+
+        protected FoodMenuInteractionDefinition(string menuText, Recipe recipe, string[] menuPath, GameObject objectClickedOn, Recipe.MealDestination destination, Recipe.MealQuantity quantity, Recipe.MealRepetition repetition, bool bWasHaveSomething, int cost)
+        {
+            MenuText = menuText;
+            ChosenRecipe = recipe;
+            MenuPath = menuPath;
+            ObjectClickedOn = objectClickedOn;
+            Destination = destination;
+            Quantity = quantity;
+            Repetition = repetition;
+            WasHaveSomething = bWasHaveSomething;
+            Cost = cost;
+        }
+
+        protected abstract FoodMenuInteractionDefinition<TTarget, TInteraction> Create(string menuText, Recipe recipe, string[] menuPath, GameObject objectClickedOn, Recipe.MealDestination destination, Recipe.MealQuantity quantity, Recipe.MealRepetition repetition, bool bWasHaveSomething, int cost);
+
+        protected abstract bool SpecificTest(Sim actor, TTarget target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback);
+
+        protected override bool Test(Sim actor, TTarget target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+        {
+            return SpecificTest(actor, target, isAutonomous, ref greyedOutTooltipCallback);
+        }
+
+        protected override string GetInteractionName(Sim actor, TTarget target, InteractionObjectPair iop)
+        {
+            return MenuText;
+        }
+
+        public override string[] GetPath(bool isFemale)
+        {
+            return MenuPath ?? new string[0];
+        }
+    }
+
     public class Recipe
     {
+        public enum MealTime
+        {
+            Breakfast,
+            Lunch,
+            Dinner,
+        }
+
+        public enum CanMakeFoodTestResult
+        {
+            OK,
+            MissingIngredients,
+        }
+
+        /// <summary>The recipe's models: the empty single serving's model and material, as "model#material".</summary>
+        public class ModelsAndMaterialsData
+        {
+            public string SingleServingEmpty;
+        }
+
         public enum MealDestination
         {
+            CurrentLot,
         }
 
         public enum MealQuantity
@@ -605,23 +704,93 @@ namespace Sims3.Gameplay.Objects.CookingObjects
 
         public enum MealRepetition
         {
+            OnlyOne,
         }
 
         public static readonly Dictionary<string, Recipe> NameToRecipeHash = new Dictionary<string, Recipe>();
+        public static readonly List<Recipe> Recipes = new List<Recipe>();
         public string Key;
         public bool IsVegetarian;
+        public int CookingSkillLevelRequired;
+        public int Cost;
+        public readonly List<IngredientData> IngredientsAll = new List<IngredientData>();
+        public readonly ModelsAndMaterialsData ModelsAndMaterials = new ModelsAndMaterialsData();
 
-        /// <summary>Registers each row of the data's Recipe table under its Key.</summary>
+        public string SpecificNameKey
+        {
+            get { return "Gameplay/Excel/RecipeMasterList/Data:" + Key; }
+        }
+
+        public string GenericName
+        {
+            get { return Sims3.Gameplay.Utilities.Localization.LocalizeString(SpecificNameKey); }
+        }
+
+        /// <summary>Registers each row of the data's Recipe table under its Key: its ingredients
+        /// (a comma list of ingredient keys), cost, cooking level and empty serving.</summary>
         public static void LoadRecipeData(XmlDbData data, bool isStore)
         {
             foreach (XmlDbRow row in data.Tables["Recipe"].Rows)
             {
                 Recipe recipe = new Recipe { Key = row.GetString("Key"), IsVegetarian = row.GetString("Vegetarian") == "True" };
+                int.TryParse(row.GetString("CookingSkillLevelRequired"), out recipe.CookingSkillLevelRequired);
+                int.TryParse(row.GetString("Cost"), out recipe.Cost);
+                recipe.ModelsAndMaterials.SingleServingEmpty = row.GetString("SingleServingEmpty");
+                foreach (string key in row.GetString("Ingredients").Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
+                {
+                    IngredientData ingredient;
+                    if (!IngredientData.NameToDataMap.TryGetValue(key, out ingredient))
+                    {
+                        ingredient = IngredientData.NameToDataMap[key] = new IngredientData { Key = key };
+                    }
+                    recipe.IngredientsAll.Add(ingredient);
+                }
                 NameToRecipeHash[recipe.Key] = recipe;
+                Recipes.Add(recipe);
+            }
+        }
+
+        /// <summary>The recipe's price when its ingredients are bought.</summary>
+        public int CalculateCost(Sim sim) { return Cost; }
+
+        /// <summary>The ingredients in the inventory that can be cooked.</summary>
+        public static List<Ingredient> GetCookableIngredients(Inventory inventory) { return inventory.FindAll<Ingredient>(false); }
+
+        /// <summary>An ingredient of the data at hand: in the sim's inventory, the family's, or the fridge.</summary>
+        public Ingredient FindIngredient(Sim sim, IngredientData data)
+        {
+            foreach (Inventory inventory in new Inventory[] { sim.Inventory, sim.Household.SharedFamilyInventory.Inventory, sim.Household.SharedFridgeInventory.Inventory })
+            {
+                Ingredient found = GetCookableIngredients(inventory).Find(delegate(Ingredient i) { return i.Key == data.Key; });
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+
+        /// <summary>Takes each of the recipe's ingredients that is at hand out of its inventory, into the list.</summary>
+        public void UseUpIngredientsFrom(Sim sim, ref List<Ingredient> ingredients, MealQuantity quantity)
+        {
+            foreach (IngredientData data in IngredientsAll)
+            {
+                Ingredient ingredient = FindIngredient(sim, data);
+                if (ingredient != null)
+                {
+                    Inventory.Containing(ingredient).TryToRemove(ingredient);
+                    ingredients.Add(ingredient);
+                    Host.Log(data.Key + " used up for " + Key);
+                }
             }
         }
 
         /// <summary>The recipe's food, finished: on a plate for one, in a serving dish for more.</summary>
+        public IFoodContainer CreateFinishedFood(MealQuantity quantity, Quality quality)
+        {
+            return CreateFinishedFood(quantity, quality, null);
+        }
+
         public IFoodContainer CreateFinishedFood(MealQuantity quantity, Quality quality, Sim cook)
         {
             ServingContainer container = (ServingContainer)Host.CreateOutOfWorld(quantity == MealQuantity.Single ? "Plate" : "ServingContainerGroup");
@@ -653,6 +822,51 @@ namespace Sims3.Gameplay.Objects.CookingObjects
 
 namespace Sims3.Gameplay.Objects.FoodObjects
 {
+    /// <summary>An ingredient of the game's data, by its key.</summary>
+    public class IngredientData
+    {
+        public string Key;
+        public string Type;
+
+        /// <summary>The game's ingredients that the files name.</summary>
+        public static readonly Dictionary<string, IngredientData> NameToDataMap = new Dictionary<string, IngredientData>
+        {
+            { "Egg", new IngredientData { Key = "Egg" } },
+        };
+    }
+
+    /// <summary>The game's item types: whether an ingredient is of a type (a fruit, a fish, ...).</summary>
+    public static class ItemTypes
+    {
+        public static bool IsOfType(string key, string type)
+        {
+            IngredientData data;
+            return IngredientData.NameToDataMap.TryGetValue(key, out data) && data.Type == type;
+        }
+    }
+
+    /// <summary>A food ingredient, in a sim's inventory or on a plate.</summary>
+    public class Ingredient : GameObject
+    {
+        public IngredientData Data;
+        public PlantableComponent Plantable;
+        public bool IsSeed;
+        public bool IsFresh;
+        public Quality Quality;
+
+        public string Key
+        {
+            get { return Data.Key; }
+        }
+
+        public static Ingredient Create(IngredientData data)
+        {
+            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key };
+        }
+
+        public void SetQuality(Quality quality) { Quality = quality; }
+    }
+
     /// <summary>The game's wedding cake: a serving container that spoils after a while.</summary>
     public class WeddingCake : GameObject
     {
@@ -670,6 +884,27 @@ namespace Sims3.Gameplay.Objects.FoodObjects
                 Host.Log(this + " spoiled");
             }, "Spoilage", AlarmType.DeleteOnReset);
         }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.Appliances
+{
+    /// <summary>The game's fridge: a sim opens it and takes out what it needs.</summary>
+    public class Fridge : GameObject
+    {
+        /// <summary>The sims waiting to open the fridge; here none waits.</summary>
+        public class SimLine
+        {
+            public void RemoveFromQueue(Sim sim) { }
+        }
+
+        public readonly SimLine Line = new SimLine();
+
+        public bool RouteToOpen(InteractionInstance interaction, bool b) { return true; }
+
+        public void SetCommonJazzGraphParams(StateMachineClient stateMachine) { }
+
+        public void PutOnFridgeShelf(GameObject obj) { obj.ParentToSlot(this, Slot.ContainmentSlot_0); }
     }
 }
 

@@ -308,6 +308,8 @@ namespace Sims3.SimIFace
             return new ResourceKey(ResourceUtils.HashString64(name), 0x025ED6F4, groupId) { Name = name };
         }
 
+        public static ResourceKey CreateOutfitKeyFromProductVersion(string name, ProductVersion version) { return CreateOutfitKey(name, 0u); }
+
         public static ResourceKey CreatePNGKey(string name, uint groupId)
         {
             return new ResourceKey(ResourceUtils.HashString64(name), 0x2F7D0004, groupId) { Name = name };
@@ -583,6 +585,13 @@ namespace Sims3.SimIFace
             return held != null && slot == Sims3.Gameplay.Actors.Sim.ContainmentSlots.RightHand ? new ObjectGuid[] { held.ObjectId } : new ObjectGuid[0];
         }
 
+        /// <summary>The object held in the slot itself, as GetChildren finds it.</summary>
+        public static ObjectGuid GetContainedObject(ObjectGuid parent, uint slot)
+        {
+            ObjectGuid[] children = GetChildren(parent, (Slot)slot);
+            return children.Length > 0 ? children[0] : ObjectGuid.InvalidObjectGuid;
+        }
+
         public static readonly Slot HeadSlot = Hash("HeadSlot");
         public static readonly Slot Prop_Counter_Fx = Hash("Prop_Counter_Fx");
 
@@ -714,6 +723,19 @@ namespace Sims3.SimIFace
                     {
                         { 101u, new KeyValuePair<string, object>("shouldTransform", true) },
                         { 102u, new KeyValuePair<string, object>("shouldFaint", false) },
+                    },
+                } },
+            { "teppanyakigrill_store", new Clips
+                {
+                    Order = new uint[] { 101u, 102u, 103u, 200u, 222u, 666u },
+                    States = new Dictionary<uint, string[]>
+                    {
+                        { 101u, new string[] { "ChopLoop" } },
+                        { 102u, new string[] { "cookLoop" } },
+                        { 103u, new string[] { "Exit" } },
+                        { 200u, new string[] { "Exit" } },
+                        { 222u, new string[] { "OnionStart", "OnionStartPractice" } },
+                        { 666u, new string[] { "OnionFail" } },
                     },
                 } },
             // A poker table's clips last about a second each, a sim-minute at normal speed.
@@ -953,6 +975,8 @@ namespace Sims3.SimIFace.Enums
     {
         no,
         yes,
+        No = no,
+        Yes = yes,
     }
 
     public enum SkillLevel
@@ -960,6 +984,11 @@ namespace Sims3.SimIFace.Enums
         Piano2,
         Piano3,
         Saxaphone2,
+        Novice,
+        Beginner,
+        Intermediate,
+        Proficient,
+        Expert,
     }
 }
 

@@ -170,6 +170,11 @@ namespace Sims3.Gameplay.Skills
         }
     }
 
+    public class Cooking : Skill
+    {
+        public Cooking(SkillNames guid) : base(guid) { }
+    }
+
     /// <summary>The game's Athletic skill, which also counts the hours spent building strength.</summary>
     public class Athletic : Skill
     {
@@ -195,6 +200,7 @@ namespace Sims3.Gameplay.Skills
             { SkillNames.Handiness, typeof(Handiness) },
             { SkillNames.Fishing, typeof(Fishing) },
             { SkillNames.Athletic, typeof(Athletic) },
+            { SkillNames.Cooking, typeof(Cooking) },
         };
         private readonly SimDescription mOwner;
         private readonly Dictionary<SkillNames, Skill> mSkills = new Dictionary<SkillNames, Skill>();

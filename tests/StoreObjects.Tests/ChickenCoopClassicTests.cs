@@ -2,7 +2,7 @@ using System.Linq;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
-using Sims3.Gameplay.Objects.Gardening;
+using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Store.Objects;
 using StandIn;
 using Xunit;
