@@ -539,6 +539,11 @@ namespace Sims3.Gameplay.Abstracts
 
         private bool mDestroyed;
 
+        public bool HasBeenDestroyed
+        {
+            get { return mDestroyed; }
+        }
+
         /// <summary>Takes the object out of the world: off its lot and out of any inventory.</summary>
         public override void Destroy()
         {
@@ -607,6 +612,12 @@ namespace Sims3.Gameplay.Abstracts
         public virtual void OnHandToolPlacement() { }
 
         public virtual void OnHandToolPickup(ePickupTypeHandTool pickupType) { }
+
+        public virtual void OnHandToolMovement() { }
+
+        public virtual void OnHandToolDeleted() { }
+
+        public virtual void OnHandToolHidden() { }
 
         public virtual bool ExportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamWriter writer) { return true; }
 

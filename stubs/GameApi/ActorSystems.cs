@@ -95,6 +95,11 @@ namespace Sims3.Gameplay.ActorSystems
         JustSlurpedCoffeeFavor = 0x6A,
         SpoiledFlavor = 0x6B,
         NotVegetarian = 0x6C,
+        AmazingMeal = 0x6D,
+        Bored = 0x6E,
+        GarlicBreath = 0x6F,
+        Uncomfortable = 0x70,
+        Uneasy = 0x71,
     }
 
     public enum Origin : ulong
@@ -132,6 +137,10 @@ namespace Sims3.Gameplay.ActorSystems
         FromWetnessShock = 0x11D,
         FromOpenCircuit = 0x11E,
         FromUnswinnableFutureArcs = 0x11F,
+        FromAmazingMeal = 0x120,
+        FromBurntFood = 0x121,
+        FromGarlic = 0x122,
+        FromMeat = 0x123,
     }
 
     public enum TraitNames : ulong
@@ -203,7 +212,7 @@ namespace Sims3.Gameplay.ActorSystems
         Virtuoso = 0x4F,
         NPCFriendlyTowardsSim = 0x50,
         PartyAnimal = 0x51,
-        Uncomfortable = 0x52,
+        Uncomfortable = 0x70,
         Fairy = 0x53,
         Artistic = 0x54,
         BigBrained = 0x55,
@@ -244,6 +253,8 @@ namespace Sims3.Gameplay.ActorSystems
         Handy = 0x78,
         Romantic = 0x79,
         Vegetarian = 0x7A,
+        AmazingCook = 0x7B,
+        OnlyChild = 0x7C,
     }
 
     public enum MoodAxis
@@ -344,6 +355,11 @@ namespace Sims3.Gameplay.ActorSystems
         public BuffNames BuffGuid
         {
             get { return mInfo.mBuffGuid; }
+        }
+
+        public BuffNames Guid
+        {
+            get { return BuffGuid; }
         }
 
         /// <summary>Whether the buff lasts until its cause is gone: it has no timeout.</summary>
@@ -534,6 +550,14 @@ namespace Sims3.Gameplay.ActorSystems
 
         public bool AddElement(BuffNames buff, MoodAxis axis, Origin origin) { return AddElement(buff, origin); }
 
+        /// <summary>Adds the buff with the mood value that it gives, for the minutes given.</summary>
+        public bool AddElement(BuffNames buff, int moodValue, float minutes, Origin origin)
+        {
+            AddElement(buff, moodValue, origin);
+            GetElement(buff).mTimeoutCount = minutes;
+            return true;
+        }
+
         /// <summary>Adds the buff paused, with the mood value that it gives.</summary>
         public void AddElementPaused(BuffNames buff, int moodValue, Origin origin, uint a, bool b)
         {
@@ -620,10 +644,6 @@ namespace Sims3.Gameplay.ActorSystems
             get { return mMotives.GetValue(mKind); }
         }
 
-        public Sims3.Gameplay.Autonomy.CommodityKind Guid
-        {
-            get { return mKind; }
-        }
 
         /// <summary>Sets the motive as it changes over time: not traced at each step.</summary>
         public void SetValue(Sim sim, float value, float deltaTime) { mMotives.SetValue(mKind, System.Math.Max(-100f, System.Math.Min(100f, value))); }

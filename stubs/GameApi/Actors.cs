@@ -20,7 +20,7 @@ using StandIn;
 namespace Sims3.Gameplay.Actors
 {
     [Flags]
-    public enum ExitReason
+    public enum ExitReason : long
     {
         None = 0,
         Finished = 0x1,
@@ -53,10 +53,12 @@ namespace Sims3.Gameplay.Actors
         MaxSituationDistance = 0x8000000,
         RouteFailedAndExitOutsideSim = 0x10000000,
         MotiveFailed = 0x20000000,
+        DistressMotiveAtMax = 0x40000000,
+        VeryUncomfortableMotive = 0x80000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive,
     }
 
     public interface IOutfitChangeInteraction
@@ -259,8 +261,8 @@ namespace Sims3.Gameplay.Actors
             get { return false; }
         }
 
-        /// <summary>The motive in distress, if any: as InMotiveDistress, none.</summary>
-        public Motive MotiveInDistress
+        /// <summary>The moodlet of the motive in distress, if any: as InMotiveDistress, none.</summary>
+        public Buff MotiveInDistress
         {
             get { return null; }
         }
@@ -865,6 +867,12 @@ namespace Sims3.Gameplay.Actors
         }
 
         public bool CanSeeObject(GameObject obj) { return true; }
+
+        /// <summary>Whether the sim is not of the player's household.</summary>
+        public bool IsNPC
+        {
+            get { return Household != Household.ActiveHousehold; }
+        }
 
         public bool IsSimBot
         {

@@ -35,6 +35,7 @@ namespace Sims3.Gameplay.EventSystem
         kCleanUpPile,
         kEatMeal,
         kOpenDishwasher,
+        kAteMeal,
     }
 
     public class Event
@@ -116,6 +117,8 @@ namespace Sims3.Gameplay.EventSystem
             sListeners.Add(listener);
             return listener;
         }
+
+        public static EventListener AddListener(EventTypeId id, ProcessEventDelegate process, object a, object b) { return AddListener(id, process); }
 
         public static void RemoveListener(EventListener listener) { sListeners.Remove(listener); }
 

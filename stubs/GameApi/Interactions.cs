@@ -27,6 +27,7 @@ namespace Sims3.Gameplay.Interactions
         MaxNPCPriority,
         RequiredNPCBehavior,
         HuntingPrey,
+        HighPriorityAutonomous,
     }
 
     public struct InteractionPriority

@@ -44,3 +44,5 @@ namespace Sims3.Gameplay.Enums { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Fitness { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Passport { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.GameObjects { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Diagnostics { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Customization { internal static class NamespaceMarker { } }

@@ -211,6 +211,9 @@ namespace Sims3.Gameplay.Objects
         Perfect,
         Normal = Neutral,
         Gross = Horrifying,
+        Fair = Neutral,
+        Good = Nice,
+        Burnt = Perfect + 1,
     }
 
     /// <summary>A store's buy dialog: the host's player buys one of the first item offered, paying
@@ -465,6 +468,7 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         Cooked,
         Gourmet,
         Burnt,
+        Burned = Burnt,
     }
 
     /// <summary>The food itself, on its plate or dish.</summary>
@@ -527,6 +531,11 @@ namespace Sims3.Gameplay.Objects.CookingObjects
 
     public class Plate : ServingContainer
     {
+        public Recipe Recipe
+        {
+            get { return CookingProcess.Recipe; }
+        }
+
         /// <summary>The food on the plate.</summary>
         public GameObject ThingToEat;
     }
@@ -534,7 +543,8 @@ namespace Sims3.Gameplay.Objects.CookingObjects
     /// <summary>A serving dish for a group.</summary>
     public class ServingContainerGroup : ServingContainer
     {
-        /// <summary>The game's call of the sims to the meal: traced, each called sim named.</summary>
+        /// <summary>The game's call of the sims to the meal: each called sim takes a plate of the
+        /// dish, while it is there, and eats it.</summary>
         public sealed class CallToMeal : Interaction<Sim, ServingContainerGroup>
         {
             public sealed class Definition : InteractionDefinition<Sim, ServingContainerGroup, CallToMeal>
@@ -549,6 +559,14 @@ namespace Sims3.Gameplay.Objects.CookingObjects
                 foreach (Sim sim in ((Definition)InteractionDefinition).Sims)
                 {
                     Host.Log(sim.FullName + " called to the meal");
+                    if (!Target.HasBeenDestroyed)
+                    {
+                        Plate plate = (Plate)Host.CreateOutOfWorld("Plate");
+                        plate.CookingProcess = Target.CookingProcess;
+                        Host.Log(sim.FullName + " eats a plate of " + plate.Recipe.Key);
+                        Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kAteMeal, sim, plate);
+                        plate.Destroy();
+                    }
                 }
                 return true;
             }
@@ -597,10 +615,11 @@ namespace Sims3.Gameplay.Objects.CookingObjects
             return Sims3.Gameplay.Utilities.Localization.LocalizeString("Gameplay/Objects/CookingObjects/Food:" + mealTime);
         }
 
-        /// <summary>Whether the sim can make the recipe: with its ingredients at hand, when they are checked.</summary>
+        /// <summary>Whether the sim can make the recipe: with its ingredients at hand, or the money to
+        /// buy them, when they are checked.</summary>
         public static Recipe.CanMakeFoodTestResult CanMake(Recipe recipe, bool checkIngredients, bool checkForStovesCountersEtc, Recipe.MealTime mealTime, Recipe.MealRepetition repetition, Lot lotToMakeOn, Sim sim, Recipe.MealQuantity quantity, int cost, GameObject objectClickedOn)
         {
-            if (checkIngredients && recipe.IngredientsAll.Exists(delegate(IngredientData data) { return recipe.FindIngredient(sim, data) == null; }))
+            if (checkIngredients && sim.FamilyFunds < cost && recipe.IngredientsAll.Exists(delegate(IngredientData data) { return recipe.FindIngredient(sim, data) == null; }))
             {
                 return Recipe.CanMakeFoodTestResult.MissingIngredients;
             }
@@ -682,6 +701,9 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         {
             OK,
             MissingIngredients,
+            NeedIngredients,
+            IncorrectMealTimeOfDay,
+            MakeNoReason = OK,
         }
 
         /// <summary>The recipe's models: the empty single serving's model and material, as "model#material".</summary>
@@ -693,6 +715,7 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         public enum MealDestination
         {
             CurrentLot,
+            ToGo,
         }
 
         public enum MealQuantity
@@ -700,11 +723,13 @@ namespace Sims3.Gameplay.Objects.CookingObjects
             Single,
             Multiple,
             Family,
+            AtLeastTwo,
         }
 
         public enum MealRepetition
         {
             OnlyOne,
+            One,
         }
 
         public static readonly Dictionary<string, Recipe> NameToRecipeHash = new Dictionary<string, Recipe>();
@@ -770,19 +795,33 @@ namespace Sims3.Gameplay.Objects.CookingObjects
             return null;
         }
 
-        /// <summary>Takes each of the recipe's ingredients that is at hand out of its inventory, into the list.</summary>
-        public void UseUpIngredientsFrom(Sim sim, ref List<Ingredient> ingredients, MealQuantity quantity)
+        /// <summary>Takes each of the recipe's ingredients that is at hand out of its inventory, into
+        /// the list; where one is missing, the household buys them at the recipe's cost. Whether the
+        /// sim has what the recipe needs.</summary>
+        public bool UseUpIngredientsFrom(Sim sim, ref List<Ingredient> ingredients, MealQuantity quantity)
         {
+            bool missing = false;
             foreach (IngredientData data in IngredientsAll)
             {
                 Ingredient ingredient = FindIngredient(sim, data);
-                if (ingredient != null)
+                if (ingredient == null)
                 {
-                    Inventory.Containing(ingredient).TryToRemove(ingredient);
-                    ingredients.Add(ingredient);
-                    Host.Log(data.Key + " used up for " + Key);
+                    missing = true;
+                    continue;
                 }
+                Inventory.Containing(ingredient).TryToRemove(ingredient);
+                ingredients.Add(ingredient);
+                Host.Log(data.Key + " used up for " + Key);
             }
+            if (missing)
+            {
+                if (sim.FamilyFunds < CalculateCost(sim))
+                {
+                    return false;
+                }
+                sim.ModifyFunds(-CalculateCost(sim));
+            }
+            return true;
         }
 
         /// <summary>The recipe's food, finished: on a plate for one, in a serving dish for more.</summary>
@@ -995,6 +1034,31 @@ namespace Sims3.Gameplay.Objects.Counters
     public class Counter : GameObject
     {
         public Counter() { AddComponent<Sims3.Gameplay.ObjectComponents.CleanableComponent>(new Sims3.Gameplay.ObjectComponents.CleanableComponent.Tuning()); }
+    }
+
+    /// <summary>An object that joins the counters beside it in build mode.</summary>
+    public interface ICabinetryExtender
+    {
+    }
+
+    /// <summary>A counter or cabinet piece that an extender joins.</summary>
+    public class Cabinetry : GameObject
+    {
+    }
+
+    /// <summary>The game's joining of counters around an object moved by hand: nothing is drawn,
+    /// so there is nothing to join here.</summary>
+    public static class CounterUtils
+    {
+        public static void OnHandToolPickup(GameObject obj, ref List<Cabinetry> counters) { }
+
+        public static void OnHandToolMovement(GameObject obj, ref List<Cabinetry> counters) { }
+
+        public static void OnHandToolPlacement(GameObject obj, ref List<Cabinetry> counters) { }
+
+        public static void OnHandToolDeleted(GameObject obj, ref List<Cabinetry> counters) { }
+
+        public static void OnHandToolHidden(GameObject obj, ref List<Cabinetry> counters) { }
     }
 
     public static class SurfaceUtil

@@ -103,6 +103,7 @@ namespace Sims3.SimIFace
         StoreLifestyle = 0xFFFFFFFF,
         StoreContent = 0xFFFFFFFD,
         MaxValue = 0xFFFFFFFF,
+        Undetermined = 0xFFFFFFFC,
     }
 
     public struct Vector3

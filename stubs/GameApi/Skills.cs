@@ -172,6 +172,13 @@ namespace Sims3.Gameplay.Skills
 
     public class Cooking : Skill
     {
+        /// <summary>The amazing meal buff of a meal cooked well: its mood and its minutes.</summary>
+        public static class AmazingMealBuffTuning
+        {
+            public static int kBuffThreshold = 30;
+            public static float kBuffDuration = 240f;
+        }
+
         public Cooking(SkillNames guid) : base(guid) { }
     }
 

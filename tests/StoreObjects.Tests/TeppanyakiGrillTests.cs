@@ -23,6 +23,7 @@ namespace StoreObjects.Tests
             GameObject grill;
             Host host = Grill(1000, 0, out grill);
             Assert.True(host.Run(grill, "TGCook:ChickenFriedRice"));
+            Assert.True(Has(host, "funds: -20 (now 980)"));
             Assert.True(Has(host, "Ada Lane changed into career_execchef_female"));
             Assert.True(Has(host, "ServingContainerGroup holds TGCookTeppanyakiChickenFriedRice (Poor)"));
             Assert.True(Has(host, "TeppanyakiGrill dirtier (1)"));
