@@ -47,8 +47,8 @@ using Sims3.UI.Hud;
 using Sims3.UI.Controller;
 using Sims3.UI.Dialogs;
 using Sims3.UI.Store;
-using Sims3.UI.StyledNotification;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.StyledNotification;
+using static Sims3.UI.ObjectPicker;
 using Sims3.UI.Socializing;
 using CommonSocials = Sims3.Gameplay.Socializing.Common;
 

@@ -452,6 +452,19 @@ namespace Sims3.Gameplay.Abstracts
 
         public void FadeIn(bool wait, float time) { }
 
+        public void FadeOut(bool a, bool b) { }
+
+        public void FadeIn() { }
+
+        /// <summary>The object offers no interactions until they are enabled again.</summary>
+        public void DisableInteractions() { Interactions.Clear(); }
+
+        /// <summary>Whether the sim lives in the household of the object's lot.</summary>
+        public bool SimIsInOwnerHousehold(Sim sim)
+        {
+            return LotCurrent != null && LotCurrent.Household != null && sim.Household == LotCurrent.Household;
+        }
+
         public Vector3 GetUpOfSlot(Slot slot) { return Vector3.UnitY; }
 
         public void SetForward(Vector3 forward) { }

@@ -141,6 +141,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromBurntFood = 0x121,
         FromGarlic = 0x122,
         FromMeat = 0x123,
+        FromVampireFaint = 0x124,
     }
 
     public enum TraitNames : ulong
@@ -402,6 +403,12 @@ namespace Sims3.Gameplay.ActorSystems
     public class BuffTired : Buff
     {
         public BuffTired(BuffData info) : base(info) { }
+    }
+
+    /// <summary>How the game routes a sim: how long a sim stands and waits for another.</summary>
+    public static class SimRoutingComponent
+    {
+        public static float DefaultStandAndWaitDuration = 30f;
     }
 
     /// <summary>The interaction in which a sim plays a reaction.</summary>
@@ -708,7 +715,12 @@ namespace Sims3.Gameplay.ActorSystems
     }
 
     /// <summary>An object that a sim can carry in its hands.</summary>
-    public interface ICarryable
+    public interface ICarryable : Sims3.Gameplay.Interfaces.IGameObject
+    {
+    }
+
+    /// <summary>A carried object that is gone when the sim puts it down.</summary>
+    public interface ICarryDestroyOnPutDown
     {
     }
 
@@ -797,7 +809,10 @@ namespace Sims3.Gameplay.ActorSystems
     {
         private static readonly Dictionary<Sim, GameObject> sHeld = new Dictionary<Sim, GameObject>();
 
-        public static void EnterWhileHolding(Sim sim, GameObject obj) { sHeld[sim] = obj; }
+        public static void EnterWhileHolding(Sim sim, Sims3.Gameplay.Interfaces.IGameObject obj) { sHeld[sim] = (GameObject)obj; }
+
+        /// <summary>Checks that the carried object is parented for the carry's animation: nothing is drawn.</summary>
+        public static void VerifyAnimationParent(Sims3.Gameplay.Interfaces.IGameObject obj, Sim sim) { }
 
         public static void EnterWhileHolding(Sim sim, ICarryable obj, bool b) { EnterWhileHolding(sim, obj as GameObject); }
 

@@ -55,10 +55,15 @@ namespace Sims3.Gameplay.Actors
         MotiveFailed = 0x20000000,
         DistressMotiveAtMax = 0x40000000,
         VeryUncomfortableMotive = 0x80000000,
+        MotiveFailure = 0x100000000,
+        StandardEjection = 0x200000000,
+        OverBudget = 0x400000000,
+        MoodFailure = 0x800000000,
+        NoProgress = 0x1000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress,
     }
 
     public interface IOutfitChangeInteraction
@@ -453,7 +458,7 @@ namespace Sims3.Gameplay.Actors
         public readonly InteractionQueue InteractionQueue;
         public readonly LookAtManager LookAtManager = new LookAtManager();
         public readonly Motives Motives = new Motives();
-        public new readonly Inventory Inventory;
+        public new Inventory Inventory { get; private set; }
         public ExitReason ExitReason;
         public AlarmHandle AmbitiousToAdvanceHandle = AlarmHandle.kInvalidHandle;
 
@@ -528,6 +533,17 @@ namespace Sims3.Gameplay.Actors
         public bool IsInAutonomousInteraction() { return CurrentInteraction != null && CurrentInteraction.Autonomous; }
 
         public void AddExitReason(ExitReason reason) { ExitReason |= reason; }
+
+        public bool HasInventory
+        {
+            get { return Inventory != null; }
+        }
+
+        /// <summary>A speech balloon over the sim: nothing is drawn.</summary>
+        public void CreateSpeechBalloon(string name) { }
+
+        /// <summary>The cane that the sim walks with: the host's sims have none.</summary>
+        public Sims3.Gameplay.Objects.Cane GetActiveCane() { return null; }
 
         public bool HasExitReason(ExitReason reason) { return (ExitReason & reason) != ExitReason.None; }
 
@@ -886,9 +902,6 @@ namespace Sims3.Gameplay.Actors
 
         public void ResetAllAnimation() { }
 
-        public void FadeOut(bool a, bool b) { }
-
-        public void FadeIn() { }
 
 
         public void RouteAway(int min, int max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference)

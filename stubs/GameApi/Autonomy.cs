@@ -44,6 +44,7 @@ namespace Sims3.Gameplay.Autonomy
         WorkoutMaintenance,
         Censorship,
         AlienObsession,
+        BladderControl,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -97,6 +97,11 @@ namespace Sims3.Gameplay.CAS
             get { return AgingYearsSinceLastAgeTransition; }
         }
 
+        public AgingState AgingState
+        {
+            get { return new AgingState(this); }
+        }
+
         public void AddTrait(Trait trait)
         {
             TraitManager.AddElement(trait.Guid);
@@ -452,6 +457,21 @@ namespace Sims3.Gameplay.CAS
         }
 
         public static void AssignRandomTraits(SimDescription pet) { }
+    }
+
+    /// <summary>The sim's aging through its age stage.</summary>
+    public class AgingState
+    {
+        private readonly SimDescription mSim;
+
+        public AgingState(SimDescription sim) { mSim = sim; }
+
+        /// <summary>The sim's current age stage lasts the days longer.</summary>
+        public void ExtendAgingState(float days)
+        {
+            mSim.AgingYearsSinceLastAgeTransition -= AgingManager.Singleton.SimDaysToAgingYears(days);
+            Host.Log("age stage of " + mSim.FullName + " extended by " + days + " days");
+        }
     }
 
     public static class OutfitUtils

@@ -289,10 +289,13 @@ namespace Sims3.Gameplay
 
         public bool RemoveByForce(GameObject obj)
         {
-            sContaining.Remove(obj);
             if (!mItems.Remove(obj))
             {
                 return false;
+            }
+            if (Containing(obj) == this)
+            {
+                sContaining.Remove(obj);
             }
             if (obj.ItemComp != null)
             {

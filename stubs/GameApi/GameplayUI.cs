@@ -1,8 +1,23 @@
 // Part of the game stand-in: Sims3.Gameplay.UI (the HUD's model).
 using Sims3.SimIFace;
 
+namespace Sims3.Gameplay.UI.Responder
+{
+    /// <summary>The game's side of the UI, as the files reach it (Sims3.Gameplay.UI.Responder.Instance.HudModel):
+    /// the HUD's model that the UI's responder holds. A namespace here, so that the files which
+    /// import Sims3.Gameplay.UI and Sims3.UI still find one Responder, the UI's.</summary>
+    public static class Instance
+    {
+        public static object HudModel
+        {
+            get { return Sims3.UI.Responder.Instance.HudModel; }
+        }
+    }
+}
+
 namespace Sims3.Gameplay.UI
 {
+
     public class HudModel
     {
         public void OnSimAgeChanged(ObjectGuid simId) { }

@@ -238,6 +238,7 @@ namespace StandIn
             { "accessoryCoopGoldenEgg", "GoldenEgg" },
             { "IceCreamConeStore", "IceCreamCone" },
             { "accessoryFTray", "FoodTray" },
+            { "accessoryJuiceCup", "JuiceCup" },
             { "SocialJigTwoPerson_3Unit", "SocialJigTwoPerson" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },
@@ -488,11 +489,16 @@ namespace StandIn
             return sInstanceClasses.TryGetValue(name, out className) ? className : name;
         }
 
-        /// <summary>An object made off the lot: one of the classes by that name, else a plain
-        /// object of that instance name.</summary>
+        /// <summary>An object made off the lot: the ingredient of that key, or one of the classes by
+        /// that name, else a plain object of that instance name.</summary>
         public static GameObject CreateOutOfWorld(string name)
         {
             string className = ClassOf(name);
+            Sims3.Gameplay.Objects.FoodObjects.IngredientData ingredient;
+            if (Sims3.Gameplay.Objects.FoodObjects.IngredientData.NameToDataMap.TryGetValue(name, out ingredient))
+            {
+                return Sims3.Gameplay.Objects.FoodObjects.Ingredient.Create(ingredient);
+            }
             if (FindType(className) == null)
             {
                 return new GameObject { ObjectInstanceName = name };

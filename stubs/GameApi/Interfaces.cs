@@ -20,6 +20,7 @@ namespace Sims3.Gameplay.Interfaces
         ResourceKey GetResourceKey();
         Sims3.Gameplay.ObjectComponents.FertilizerComponent FertilizerComp { get; }
         System.Collections.Generic.List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor);
+        Inventory Inventory { get; }
     }
 
     /// <summary>An object of a set whose pieces give a bonus together.</summary>
@@ -34,6 +35,8 @@ namespace Sims3.Gameplay.Interfaces
         string Name { get; }
         IPosture Posture { get; }
         bool IsFemale { get; }
+        bool HasInventory { get; }
+        void AddExitReason(ExitReason reason);
     }
 
     /// <summary>How a sim stands, sits or holds: Container is what it is in or holds.</summary>
@@ -57,17 +60,29 @@ namespace Sims3.Gameplay.Interfaces
         Sims3.Gameplay.Abstracts.GameObject Parent { get; }
     }
 
+    /// <summary>A food or drink that a sim eats: the game calls it before and after the eating.</summary>
+    public interface IEdible : IGameObject
+    {
+        void BeforeEatingCallback(Sim actor);
+        void FinishedEatingCallback(Sim actor);
+    }
+
+    /// <summary>A drink in a glass.</summary>
+    public interface IGlass
+    {
+    }
+
+    /// <summary>An object whose users may not play the animated sitting socials.</summary>
+    public interface ICantUseAnimatedSittingSocialsWhenUsing
+    {
+    }
+
     /// <summary>Food made ready to eat: a plate or a serving dish.</summary>
     public interface IFoodContainer : IGameObject
     {
         void SetGeometryState(string state);
         void SetHiddenFlags(HiddenFlags flags);
         void CreateFinishedFoodFromRecipe(Sims3.Gameplay.Objects.CookingObjects.Recipe recipe, Sims3.Gameplay.Objects.CookingObjects.Recipe.MealQuantity quantity, Sims3.Gameplay.Objects.Quality quality, int a, Sim cook, bool b);
-    }
-
-    /// <summary>A carried object that is gone when the sim puts it down.</summary>
-    public interface ICarryDestroyOnPutDown
-    {
     }
 
     /// <summary>An object of a gym, which the game's gym venues look for.</summary>

@@ -46,3 +46,22 @@ namespace Sims3.Gameplay.Passport { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.GameObjects { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.Diagnostics { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.Customization { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Alchemy { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.CameraSystem { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ChangeAppearance.ObjectModelSwap { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Cooking { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Counters { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Destruction { internal static class NamespaceMarker { } }
+namespace Sims3.UI.Dialogs { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.GroupActivity { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Lighting { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.MoodManager { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ActorSystems.ObjectUse { internal static class NamespaceMarker { } }
+namespace Sims3.UI.Store { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Core.ThoughtBalloons { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Utilities { /// <summary>The game's common helpers; the files name them only in an alias.</summary>
+    public static class Common { } }
+namespace Sims3.Gameplay.Socializing { /// <summary>The game's common social helpers; the files name them only in an alias.</summary>
+    public static class Common { } }
+namespace Sims3.Gameplay.Localization { /// <summary>The game's string tables; the files name them only in an alias.</summary>
+    public static class StringTableManager { } }

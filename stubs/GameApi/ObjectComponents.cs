@@ -299,6 +299,8 @@ namespace Sims3.Gameplay.ObjectComponents
             Inventory = new Inventory(owner);
         }
 
+        public InventoryComponent(GameObject owner) : this(owner, 0) { }
+
         /// <summary>What the HUD shows of the inventory: the inventory itself.</summary>
         public object InventoryUIModel
         {

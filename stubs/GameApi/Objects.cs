@@ -173,6 +173,24 @@ namespace Sims3.Gameplay.Objects
     using Sims3.SimIFace;
     using Sims3.UI;
 
+    /// <summary>The cane that an elder walks with, and the posture of holding it.</summary>
+    public class Cane : GameObject
+    {
+        public class HoldingCanePosture : IPosture
+        {
+            public IGameObject Container
+            {
+                get { return null; }
+            }
+        }
+    }
+
+    /// <summary>The game's taking of a child to school; the host's sims go to no school.</summary>
+    public sealed class GoToSchoolInRabbitHole : Interaction<Sim, GameObject>
+    {
+        protected override bool Run() { return true; }
+    }
+
     /// <summary>A dead sim's tombstone; its ghost can come out of it.</summary>
     public class Urnstone : GameObject
     {
@@ -474,6 +492,8 @@ namespace Sims3.Gameplay.Objects.CookingObjects
     /// <summary>The food itself, on its plate or dish.</summary>
     public class FoodProp : GameObject
     {
+        public static FoodProp Create(string model, ProductVersion version) { return Create(model); }
+
         public static FoodProp Create(string model)
         {
             FoodProp prop = (FoodProp)Host.CreateOutOfWorld("FoodProp");
@@ -573,6 +593,21 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         }
     }
 
+    public enum UtensilType
+    {
+        None,
+    }
+
+    /// <summary>The game's eating of a food: the food's definition, that drinks derive from.</summary>
+    public sealed class Eat : Interaction<Sim, IEdible>
+    {
+        public class Definition : InteractionDefinition<Sim, IEdible, Eat>
+        {
+        }
+
+        protected override bool Run() { return true; }
+    }
+
     /// <summary>The game's eating of the food that the sim holds: runs plainly.</summary>
     public sealed class EatHeldFood : Interaction<Sim, GameObject>
     {
@@ -585,6 +620,12 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         /// <summary>The sim eats the food in its hands; the meal's event is sent and the dish is done.</summary>
         protected override bool Run()
         {
+            IEdible edible = Target as IEdible;
+            if (edible != null)
+            {
+                edible.BeforeEatingCallback(Actor);
+                edible.FinishedEatingCallback(Actor);
+            }
             Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kEatMeal, Actor, Target);
             CarrySystem.ExitCarry(Actor);
             Target.Destroy();
@@ -871,7 +912,35 @@ namespace Sims3.Gameplay.Objects.FoodObjects
         public static readonly Dictionary<string, IngredientData> NameToDataMap = new Dictionary<string, IngredientData>
         {
             { "Egg", new IngredientData { Key = "Egg" } },
+            { "Lemon", new IngredientData { Key = "Lemon", Type = "Fruit" } },
+            { "Lime", new IngredientData { Key = "Lime", Type = "Fruit" } },
+            { "Apple", new IngredientData { Key = "Apple", Type = "Fruit" } },
+            { "Grapes", new IngredientData { Key = "Grapes", Type = "Fruit" } },
+            { "Carrot", new IngredientData { Key = "Carrot", Type = "Vegetable" } },
+            { "Tomato", new IngredientData { Key = "Tomato", Type = "Vegetable" } },
+            { "Potato", new IngredientData { Key = "Potato", Type = "Vegetable" } },
+            { "Watermelon", new IngredientData { Key = "Watermelon", Type = "Fruit" } },
+            { "EggPlant", new IngredientData { Key = "EggPlant", Type = "Vegetable" } },
+            { "Banana", new IngredientData { Key = "Banana", Type = "Fruit" } },
+            { "VampireFruit", new IngredientData { Key = "VampireFruit", Type = "Fruit" } },
+            { "Lifefruit", new IngredientData { Key = "Lifefruit", Type = "Fruit" } },
         };
+
+        /// <summary>A type's name rather than an ingredient (a fruit, a vegetable).</summary>
+        public bool IsAbstract;
+
+        public static List<IngredientData> IngredientDataList
+        {
+            get { return new List<IngredientData>(NameToDataMap.Values); }
+        }
+    }
+
+    /// <summary>A herb of the garden, that a food may have added.</summary>
+    public class Herb : GameObject
+    {
+        public class HerbData
+        {
+        }
     }
 
     /// <summary>The game's item types: whether an ingredient is of a type (a fruit, a fish, ...).</summary>
@@ -900,8 +969,10 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
         public static Ingredient Create(IngredientData data)
         {
-            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key };
+            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key, Quality = Quality.Neutral };
         }
+
+        public Quality GetQuality() { return Quality; }
 
         public void SetQuality(Quality quality) { Quality = quality; }
     }
@@ -928,6 +999,12 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
 namespace Sims3.Gameplay.Objects.Appliances
 {
+    /// <summary>The game's coffee and tea machine: how much a cup of it holds.</summary>
+    public class HotBeverageMachine : GameObject
+    {
+        public static int HotBeverageFoodUnits = 3;
+    }
+
     /// <summary>The game's fridge: a sim opens it and takes out what it needs.</summary>
     public class Fridge : GameObject
     {

@@ -104,6 +104,7 @@ namespace Sims3.SimIFace
         StoreContent = 0xFFFFFFFD,
         MaxValue = 0xFFFFFFFF,
         Undetermined = 0xFFFFFFFC,
+        Base = BaseGame,
     }
 
     public struct Vector3
@@ -990,6 +991,11 @@ namespace Sims3.SimIFace.Enums
         Intermediate,
         Proficient,
         Expert,
+        SkillLevel0,
+        SkillLevel1,
+        SkillLevel2,
+        SkillLevel3,
+        SkillLevel4,
     }
 }
 

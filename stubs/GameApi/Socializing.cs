@@ -21,6 +21,7 @@ namespace Sims3.Gameplay.Socializing
         Amorous,
         Friendly,
         BBthrowing,
+        Liking,
     }
 
     public static class SocialComponent
