@@ -17,7 +17,7 @@ using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.UI.Hud;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using System;
 using System.Collections.Generic;
 using System.Text;

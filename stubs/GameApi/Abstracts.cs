@@ -315,6 +315,11 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual bool HandToolAllowUserPickup() { return true; }
 
+        /// <summary>Whether the player may set the object in the slot of the other, or where it is.</summary>
+        public virtual bool HandToolChildAllowPlacementInSlot(IGameObject objectWithSlot, Slot slot) { return true; }
+
+        public virtual bool HandToolAllowPlacement(ref string errorStr) { return true; }
+
         /// <summary>The game resets an object whose task failed.</summary>
         public void SetObjectToReset()
         {
@@ -383,6 +388,27 @@ namespace Sims3.Gameplay.Abstracts
         {
             Parent = container;
             container.mContained[slot] = this;
+        }
+
+        private sealed class ScriptProxy : IScriptProxy
+        {
+            public GameObject Owner;
+
+            public ObjectGuid ObjectId
+            {
+                get { return Owner.ObjectId; }
+            }
+
+            public object Target
+            {
+                get { return Owner; }
+            }
+        }
+
+        /// <summary>The engine's side of the object.</summary>
+        public IScriptProxy Proxy
+        {
+            get { return new ScriptProxy { Owner = this }; }
         }
 
         public Slot[] GetContainmentSlots() { return new List<Slot>(mContained.Keys).ToArray(); }

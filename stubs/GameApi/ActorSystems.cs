@@ -256,6 +256,16 @@ namespace Sims3.Gameplay.ActorSystems
         Vegetarian = 0x7A,
         AmazingCook = 0x7B,
         OnlyChild = 0x7C,
+        DevilishFrankenstein = 0x7D,
+        DietHealthy = 0x7E,
+        FastFood = 0x7F,
+        Finicky = 0x80,
+        Frankenstein = 0x81,
+        GoodFrankenstein = 0x82,
+        MeanPlaymate = 0x83,
+        NicePlaymate = 0x84,
+        UnclassifiedSim2 = 0x85,
+        UnfriendlyStranger = 0x86,
     }
 
     public enum MoodAxis
@@ -314,6 +324,9 @@ namespace Sims3.Gameplay.ActorSystems
         Wow,
         ExcitedSqueal,
         SpaceJump,
+        Conversational,
+        Listening,
+        Wooed,
     }
 
     public enum ReactionSpeed

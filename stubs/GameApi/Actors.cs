@@ -625,6 +625,7 @@ namespace Sims3.Gameplay.Actors
         public static class FXJoints
         {
             public static readonly Slot Pelvis = Slots.Hash("Pelvis");
+            public static readonly Slot LowerLip = Slots.Hash("LowerLip");
         }
 
         /// <summary>Whether the sim is under a buff that transforms it: the host knows the zombie's.</summary>
@@ -688,7 +689,7 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        public void PlayReaction(ReactionTypes reaction, IGameObject target, ReactionSpeed speed) { }
+        public bool PlayReaction(ReactionTypes reaction, IGameObject target, ReactionSpeed speed) { return true; }
 
         public void PlayReaction(ReactionTypes reaction, ReactionSpeed speed) { }
 
@@ -888,6 +889,11 @@ namespace Sims3.Gameplay.Actors
         public bool IsNPC
         {
             get { return Household != Household.ActiveHousehold; }
+        }
+
+        public bool IsVampire
+        {
+            get { return OccultManager.HasOccultType(Sims3.UI.Hud.OccultTypes.Vampire); }
         }
 
         public bool IsSimBot

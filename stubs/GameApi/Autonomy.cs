@@ -45,6 +45,7 @@ namespace Sims3.Gameplay.Autonomy
         Censorship,
         AlienObsession,
         BladderControl,
+        SocialRelation,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -97,6 +97,17 @@ namespace Sims3.Gameplay.CAS
             get { return AgingYearsSinceLastAgeTransition; }
         }
 
+        /// <summary>The sim's body shape: its weight and fitness, from -1 to 1.</summary>
+        public float Weight;
+        public float Fitness;
+
+        public void ForceSetBodyShape(float weight, float fitness)
+        {
+            Weight = weight;
+            Fitness = fitness;
+            Host.Log("body shape of " + FullName + ": weight " + weight + ", fitness " + fitness);
+        }
+
         public AgingState AgingState
         {
             get { return new AgingState(this); }

@@ -36,6 +36,7 @@ namespace Sims3.Gameplay.EventSystem
         kEatMeal,
         kOpenDishwasher,
         kAteMeal,
+        kCleanedCounter,
     }
 
     public class Event

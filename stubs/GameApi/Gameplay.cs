@@ -15,6 +15,12 @@ namespace Sims3.Gameplay
     public static class GameStates
     {
         public static InWorldState.SubState GetCurrentSubState() { return InWorldState.SubState.LiveMode; }
+
+        /// <summary>The host plays in live mode.</summary>
+        public static bool IsLiveState
+        {
+            get { return true; }
+        }
     }
 
     public class InWorldState

@@ -239,6 +239,7 @@ namespace StandIn
             { "IceCreamConeStore", "IceCreamCone" },
             { "accessoryFTray", "FoodTray" },
             { "accessoryJuiceCup", "JuiceCup" },
+            { "skewer", "ChocolateFountainSkewer" },
             { "SocialJigTwoPerson_3Unit", "SocialJigTwoPerson" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },

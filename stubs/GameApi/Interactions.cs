@@ -716,6 +716,9 @@ namespace Sims3.Gameplay.Interactions
         private long mAnimationTicks;
         private int mAnimationsAtOnce;
 
+        /// <summary>As AddOneShotScriptEventHandler: the stand-in's events are raised in the request.</summary>
+        public void AddSynchronousOneShotScriptEventHandler(uint eventId, SacsEventHandler handler) { AddOneShotScriptEventHandler(eventId, handler); }
+
         public void AddOneShotScriptEventHandler(uint eventId, SacsEventHandler handler)
         {
             mCurrentStateMachine.AddOneShotScriptEventHandler(eventId, handler);

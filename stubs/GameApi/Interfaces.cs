@@ -21,6 +21,10 @@ namespace Sims3.Gameplay.Interfaces
         Sims3.Gameplay.ObjectComponents.FertilizerComponent FertilizerComp { get; }
         System.Collections.Generic.List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor);
         Inventory Inventory { get; }
+        Vector3 ForwardVector { get; }
+        Slot[] GetContainmentSlots();
+        IGameObject GetContainedObject(Slot slot);
+        Vector3 GetSlotPosition(Slot slot);
     }
 
     /// <summary>An object of a set whose pieces give a bonus together.</summary>
@@ -58,6 +62,12 @@ namespace Sims3.Gameplay.Interfaces
     public interface ICounterSurfaceAppliance : IGameObject
     {
         Sims3.Gameplay.Abstracts.GameObject Parent { get; }
+    }
+
+    /// <summary>An object with a surface that others stand on (a counter, a dining table).</summary>
+    public interface ISurface
+    {
+        Sims3.Gameplay.ObjectComponents.SurfacePair Surface { get; }
     }
 
     /// <summary>A food or drink that a sim eats: the game calls it before and after the eating.</summary>

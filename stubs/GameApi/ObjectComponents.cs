@@ -153,6 +153,51 @@ namespace Sims3.Gameplay.ObjectComponents
         }
     }
 
+    public class SurfaceAddOn
+    {
+    }
+
+    /// <summary>How high a surface holds what stands on it.</summary>
+    public enum SurfaceHeight
+    {
+        Floor,
+        Table,
+        Counter,
+    }
+
+    /// <summary>The spot of a surface that an object stands in.</summary>
+    public class SurfaceSlot
+    {
+        public SurfaceHeight Height;
+        /// <summary>The chairs' slots beside the spot, if the surface has any.</summary>
+        public Slot[] ChairSlots;
+    }
+
+    /// <summary>The surface of a table and what it carries.</summary>
+    public class SurfacePair
+    {
+        public SurfaceAddOn AddOn;
+        public GameObject Owner;
+
+        public SurfacePair(SurfaceAddOn addOn, GameObject owner)
+        {
+            AddOn = addOn;
+            Owner = owner;
+        }
+
+        /// <summary>The spot that the object stands in, if it stands on this surface: a counter's
+        /// at counter height, else at table height.</summary>
+        public SurfaceSlot GetSurfaceSlotFromContainedObject(IGameObject obj)
+        {
+            GameObject contained = obj as GameObject;
+            if (contained == null || contained.Parent != Owner)
+            {
+                return null;
+            }
+            return new SurfaceSlot { Height = Owner is Sims3.Gameplay.Objects.Counters.Counter ? SurfaceHeight.Counter : SurfaceHeight.Table };
+        }
+    }
+
     /// <summary>Dirt: each use makes the object dirtier; past the tuning's uses it needs cleaning.</summary>
     public class CleanableComponent : ObjectComponent
     {
@@ -161,7 +206,12 @@ namespace Sims3.Gameplay.ObjectComponents
             [Tunable] public int UsesUntilDirty = 3;
         }
 
-        /// <summary>A definition that a sim may run on the object while it is dirty.</summary>
+        /// <summary>The game's cleaning of a dirty object, that an object's own cleaning derives from.</summary>
+    public abstract class Clean<T> : Interaction<Sim, T> where T : GameObject
+    {
+    }
+
+    /// <summary>A definition that a sim may run on the object while it is dirty.</summary>
         public interface INeatUsableWhileObjectIsDirty
         {
         }
@@ -179,6 +229,12 @@ namespace Sims3.Gameplay.ObjectComponents
         public bool NeedsToBeCleaned
         {
             get { return mDirt >= mTuning.UsesUntilDirty; }
+        }
+
+        /// <summary>Whether the dirt shows: as soon as the object needs cleaning.</summary>
+        public bool VisuallyDirty
+        {
+            get { return NeedsToBeCleaned; }
         }
 
         public void DirtyInc(Sim actor)
@@ -243,6 +299,7 @@ namespace Sims3.Gameplay.ObjectComponents
     public class ItemComponent : ObjectComponent
     {
         public const int SimInventoryItem = 1;
+        public const int FamilyInventoryItem = 2;
 
         public delegate void OnAddToInventoryCallback(IGameObject obj, Inventory inventory);
         public delegate void OnRemoveFromInventoryCallback(IGameObject obj, Inventory inventory);

@@ -10,6 +10,7 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Interactions;
 using Sims3.Gameplay.InteractionsShared;
 using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.Gameplay.Objects.FoodObjects;
 using Sims3.Gameplay.Objects.Gardening;
@@ -172,6 +173,15 @@ namespace Sims3.Gameplay.Objects
     using Sims3.Gameplay.Core;
     using Sims3.SimIFace;
     using Sims3.UI;
+
+    /// <summary>The game's dining table, on whose surface objects stand.</summary>
+    public class TableDining : GameObject, ISurface
+    {
+        public Sims3.Gameplay.ObjectComponents.SurfacePair Surface
+        {
+            get { return new Sims3.Gameplay.ObjectComponents.SurfacePair(null, this); }
+        }
+    }
 
     /// <summary>The cane that an elder walks with, and the posture of holding it.</summary>
     public class Cane : GameObject
@@ -1073,23 +1083,6 @@ namespace Sims3.Gameplay.Objects.Seating
 
 namespace Sims3.Gameplay.Objects.Tables
 {
-    public class SurfaceAddOn
-    {
-    }
-
-    /// <summary>The surface of a table and what it carries.</summary>
-    public class SurfacePair
-    {
-        public SurfaceAddOn AddOn;
-        public GameObject Owner;
-
-        public SurfacePair(SurfaceAddOn addOn, GameObject owner)
-        {
-            AddOn = addOn;
-            Owner = owner;
-        }
-    }
-
     /// <summary>The game's desk and table: chairs stand in its containment slots.</summary>
     public class Desk : GameObject
     {
@@ -1108,8 +1101,13 @@ namespace Sims3.Gameplay.Objects.Tables
 namespace Sims3.Gameplay.Objects.Counters
 {
     /// <summary>The game's kitchen counter, on whose surface appliances stand; it gets dirty with use.</summary>
-    public class Counter : GameObject
+    public class Counter : GameObject, ISurface
     {
+        public SurfacePair Surface
+        {
+            get { return new SurfacePair(null, this); }
+        }
+
         public Counter() { AddComponent<Sims3.Gameplay.ObjectComponents.CleanableComponent>(new Sims3.Gameplay.ObjectComponents.CleanableComponent.Tuning()); }
     }
 

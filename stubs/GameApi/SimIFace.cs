@@ -111,6 +111,7 @@ namespace Sims3.SimIFace
     {
         public static readonly Vector3 OutOfWorld = new Vector3(0f, -1000f, 0f);
         public static readonly Vector3 Zero = new Vector3(0f, 0f, 0f);
+        public static readonly Vector3 Empty = Zero;
 
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 
@@ -389,6 +390,8 @@ namespace Sims3.SimIFace
         public enum RouteOption
         {
             WaterOK,
+            EmptyParameterFacingOverride,
+            HasPreferredFacingRelativeToObject,
         }
 
         public void AddDestination(object destination) { }
@@ -873,9 +876,23 @@ namespace Sims3.SimIFace
         public void Dispose() { }
     }
 
+    /// <summary>The engine's side of a script object: its id and the script object itself.</summary>
+    public interface IScriptProxy
+    {
+        ObjectGuid ObjectId { get; }
+        object Target { get; }
+    }
+
     /// <summary>The simulator's cooperative tasks, run by the host one at a time.</summary>
     public static class Simulator
     {
+        /// <summary>The proxy of an object of the world by its id, as the hand tool sees it.</summary>
+        public static IScriptProxy GetProxyPreInit(ObjectGuid id)
+        {
+            Sims3.Gameplay.Abstracts.GameObject obj = Sims3.Gameplay.Abstracts.GameObject.GetObject(id);
+            return obj != null ? obj.Proxy : null;
+        }
+
         /// <summary>What the game hands to the script of an object that it creates.</summary>
         public class ObjectInitParameters
         {

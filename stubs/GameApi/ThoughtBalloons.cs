@@ -17,6 +17,8 @@ namespace Sims3.Gameplay.ThoughtBalloons
         kDistress,
         kAngry,
         kHappy,
+        Angry = kAngry,
+        Happy = kHappy,
         kDislike,
         kLike,
     }
