@@ -22,7 +22,7 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
 using Sims3.SimIFace.CAS;
-using Sims3.SimIFace.RouteDestinations;
+using static Sims3.SimIFace.RouteDestinations;
 using Sims3.SimIFace.SACS;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ChildAndTeenUpdates;
@@ -2303,7 +2303,7 @@ namespace Sims3.Store.Objects
         public void SetIntensityRoom(LightGameObject.LightIntensity intensity)
         {
             int roomID = RoomId;
-            List<LightGameObject> lights = LotCurrent.GetObjects<LightGameObject>();
+            List<LightGameObject> lights = new List<LightGameObject>(LotCurrent.GetObjects<LightGameObject>());
 
             foreach (LightGameObject light in lights)
             {

@@ -71,6 +71,20 @@ namespace Sims3.Gameplay.Abstracts
             Host.Log(light + " colour " + color);
         }
 
+        public enum LightIntensity
+        {
+            Dim,
+            Max,
+        }
+
+        public LightIntensity Intensity = LightIntensity.Max;
+
+        public void SetLightIntensity(LightIntensity intensity)
+        {
+            Intensity = intensity;
+            Host.Log(this + " intensity " + intensity);
+        }
+
         public bool IsLightOn() { return mOn; }
 
         public void SwitchLight(bool on, bool autonomous)
@@ -96,9 +110,10 @@ namespace Sims3.Gameplay.Abstracts
 
     public class LookAtTuning
     {
+        public static LookAtTuning DefaultHighThreshold() { return new LookAtTuning(); }
     }
 
-    public class GameObject : ScriptObject, IGameObject
+    public class GameObject : ScriptObject, IGameObject, IAlarmOwner
     {
         public class ResetInformation
         {
@@ -314,6 +329,45 @@ namespace Sims3.Gameplay.Abstracts
         public virtual void InternalOnSetLotCurrent(Lot lot) { }
 
         public virtual bool HandToolAllowUserPickup() { return true; }
+
+        /// <summary>The interactions that build mode offers on the object.</summary>
+        protected virtual void AddBuildBuyInteractions(List<InteractionDefinition> buildBuyInteractions) { }
+
+        /// <summary>Whether sims look at the object, and how much it draws their eyes.</summary>
+        public virtual bool CanBeLookedAt
+        {
+            get { return false; }
+        }
+
+        public virtual int GetLookAtInterestingness(Sim watcher) { return 0; }
+
+        /// <summary>The game calls it when the object's video ends.</summary>
+        public virtual void InternalOnVideoStopped() { }
+
+        /// <summary>How much the other object faces this one, from 0 to 1.</summary>
+        public virtual float ObjectFacingMe(IGameObject gameObject) { return ObjectFacingMeBase(gameObject); }
+
+        /// <summary>How much the other object faces this one by their forward vectors.</summary>
+        protected float ObjectFacingMeBase(IGameObject gameObject) { return ((GameObject)gameObject).GetDotProductToObject(this); }
+
+        /// <summary>The cosine of the angle between the object's forward vector and the way to the other.</summary>
+        public float GetDotProductToObject(IGameObject other)
+        {
+            Vector3 to = ((GameObject)other).Position - Position;
+            float length = (float)Math.Sqrt(to * to);
+            return length > 0f ? (ForwardVector * to) / length : 1f;
+        }
+
+        /// <summary>How much the two face each other: the lesser of their facings.</summary>
+        public static float MutuallyFacing(GameObject a, GameObject b) { return Math.Min(a.GetDotProductToObject(b), b.GetDotProductToObject(a)); }
+
+        protected Lot mLotCurrent
+        {
+            get { return LotCurrent; }
+        }
+
+        /// <summary>How autonomy scores the object while another uses it.</summary>
+        public virtual float GetInUseAutonomyMultiplier(Sim actor) { return 1f; }
 
         /// <summary>Whether the player may set the object in the slot of the other, or where it is.</summary>
         public virtual bool HandToolChildAllowPlacementInSlot(IGameObject objectWithSlot, Slot slot) { return true; }

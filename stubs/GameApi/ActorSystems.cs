@@ -100,6 +100,10 @@ namespace Sims3.Gameplay.ActorSystems
         GarlicBreath = 0x6F,
         Uncomfortable = 0x70,
         Uneasy = 0x71,
+        AfraidDebuff = 0x72,
+        AntiTVDebuff = 0x73,
+        NightOwlBonus = 0x74,
+        NoFunTraitDebuff = 0x75,
     }
 
     public enum Origin : ulong
@@ -266,6 +270,9 @@ namespace Sims3.Gameplay.ActorSystems
         NicePlaymate = 0x84,
         UnclassifiedSim2 = 0x85,
         UnfriendlyStranger = 0x86,
+        AggressivePet = 0x87,
+        NightOwlTrait = 0x88,
+        Nocturnal = 0x89,
     }
 
     public enum MoodAxis
@@ -418,10 +425,31 @@ namespace Sims3.Gameplay.ActorSystems
         public BuffTired(BuffData info) : base(info) { }
     }
 
-    /// <summary>How the game routes a sim: how long a sim stands and waits for another.</summary>
-    public static class SimRoutingComponent
+    /// <summary>How the game routes a sim: how long a sim stands and waits for another, and the
+    /// routes away from a place.</summary>
+    public class SimRoutingComponent
     {
         public static float DefaultStandAndWaitDuration = 30f;
+        private readonly Sim mSim;
+
+        public SimRoutingComponent(Sim sim) { mSim = sim; }
+
+        /// <summary>The game's route away of the sim, the distance off, to queue.</summary>
+        public Sims3.Gameplay.Core.Terrain.RouteAway CreateRouteAway(float min, float max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference)
+        {
+            Sims3.Gameplay.Core.Terrain.RouteAway route = (Sims3.Gameplay.Core.Terrain.RouteAway)Sims3.Gameplay.Core.Terrain.RouteAway.Singleton.CreateInstance(mSim, mSim, priority, false, true);
+            route.MinDistance = min;
+            route.MaxDistance = max;
+            return route;
+        }
+    }
+
+    /// <summary>The game's reaction of sims to a disturbing noise: the host's sims take no notice.</summary>
+    public static class ReactToDisturbance
+    {
+        public static float kRouteRadiusForReaction = 5f;
+
+        public static void NoiseBroadcastCallback(Sim sim, ReactionBroadcaster broadcaster) { }
     }
 
     /// <summary>The interaction in which a sim plays a reaction.</summary>
@@ -973,6 +1001,7 @@ namespace Sims3.Gameplay.ActorSystems
     {
         Water,
         MakingNoise,
+        TvTurnedOn,
     }
 
     /// <summary>Pets startled by an object: the host's pets take no notice.</summary>
@@ -990,7 +1019,12 @@ namespace Sims3.Gameplay.ActorSystems
             DaredevilTrait,
             DaredevilTookShowers,
             SlobSimsWalkedAwayFromFullPuddle,
+            CouchPotatoWatchTVCount,
+            TechnophobeSkipTVCount,
         }
+
+        public const int kCouchPotatoCountOfWatchTvInteractions = 3;
+        public const int kTechnophobeTraitCountOfWatchTvInteractions = 3;
 
         public const int kSlobTraitCountOfPuddles = 3;
         public const int kDaredevilCountOfShowersTaken = 3;

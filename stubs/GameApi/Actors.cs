@@ -60,10 +60,13 @@ namespace Sims3.Gameplay.Actors
         OverBudget = 0x400000000,
         MoodFailure = 0x800000000,
         NoProgress = 0x1000000000,
+        Afraid = 0x2000000000,
+        PetFreakout = 0x4000000000,
+        TvTurnedOff = 0x8000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff,
     }
 
     public interface IOutfitChangeInteraction
@@ -131,6 +134,15 @@ namespace Sims3.Gameplay.Actors
 
         public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
 
+        /// <summary>Queues the next interaction right after the current one.</summary>
+        public bool TryPushAsContinuation(InteractionInstance current, InteractionInstance next)
+        {
+            int index = InteractionList.IndexOf(current);
+            InteractionList.Insert(index < 0 ? Math.Min(1, InteractionList.Count) : index + 1, next);
+            Host.StartQueue(mSim);
+            return true;
+        }
+
         public bool PushAsContinuation(InteractionInstance current, InteractionInstance next, bool a, bool b) { return PushAsContinuation(next, a); }
 
         public bool HasInteraction(InteractionInstance instance) { return InteractionList.Contains(instance); }
@@ -154,22 +166,34 @@ namespace Sims3.Gameplay.Actors
         }
     }
 
-    /// <summary>A sim standing on its own feet.</summary>
-    public class StandingPosture : IPosture
+    /// <summary>How a sim stands, sits, holds or lies: what it is in, and what it lets the sim do
+    /// from there (watch TV, relax, ...).</summary>
+    public abstract class Posture : IPosture
     {
-        public IGameObject Container
+        public virtual IGameObject Container
         {
             get { return null; }
         }
+
+        /// <summary>Whether the posture serves the commodity on the target: none serves one here,
+        /// so a sim does it standing.</summary>
+        public virtual bool Satisfies(CommodityKind kind, IGameObject target) { return false; }
+
+        /// <summary>The interaction that takes the sim out of the posture to standing: none for one
+        /// that stands.</summary>
+        public virtual InteractionInstance GetStandingTransition() { return null; }
+
+        /// <summary>The state machine that the posture's animation runs on.</summary>
+        public virtual StateMachineClient GetPostureStateMachine() { return null; }
     }
 
     /// <summary>A sim holding a baby or toddler in its arms.</summary>
-    public class CarryingChildPosture : IPosture
+    public class CarryingChildPosture : Posture
     {
         public Sim Child;
         public readonly StateMachineClient CurrentStateMachine = StateMachineClient.Acquire(null, "carry");
 
-        public IGameObject Container
+        public override IGameObject Container
         {
             get { return Child; }
         }
@@ -193,6 +217,7 @@ namespace Sims3.Gameplay.Actors
         public void DisableLookAts() { }
         public void EnableLookAts() { }
         public void SetInteractionLookAt(IGameObject target, int priority) { }
+        public void SetInteractionLookAt(IGameObject target, int priority, LookAtJointFilter filter) { }
         public void SetInteractionLookAtThreshold(float threshold) { }
         public void ConsiderReactionLookAt(IGameObject target, int priority, LookAtJointFilter filter) { }
         public void ClearInteractionLookAt() { }
@@ -434,6 +459,9 @@ namespace Sims3.Gameplay.Actors
 
             /// <summary>The social that autonomy would pick toward the sim: the host's autonomy picks none.</summary>
             public InteractionInstance FindBestSocial(Sim target) { return null; }
+
+            /// <summary>The best action for the commodity: the host's autonomy picks none.</summary>
+            public InteractionInstance FindBestActionForCommodity(CommodityKind kind, AutonomySearchType searchType) { return null; }
         }
 
         public readonly IdleManager IdleManager = new IdleManager();
@@ -718,7 +746,12 @@ namespace Sims3.Gameplay.Actors
         public Sims3.Gameplay.Services.Service Service;
 
         /// <summary>The child or pet that the sim carries, if any: the host's sims carry none.</summary>
-        public IPosture Posture = new StandingPosture();
+        /// <summary>A sim standing on its own feet.</summary>
+        public class StandingPosture : Posture
+        {
+        }
+
+        public Posture Posture = new StandingPosture();
 
         IPosture IActor.Posture
         {
@@ -889,6 +922,60 @@ namespace Sims3.Gameplay.Actors
         public bool IsNPC
         {
             get { return Household != Household.ActiveHousehold; }
+        }
+
+        public delegate void GroupTalkDelegate(bool isSpeaking);
+
+        /// <summary>Whether the sim talks with the others at what it does: while another sim's
+        /// interaction is one that talks too.</summary>
+        public bool ShouldDoGroupTalk()
+        {
+            foreach (Sim other in LotCurrent.GetSims())
+            {
+                if (other != this && other.CurrentInteraction is IGroupTalk)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
+        /// <summary>The sim talks with the others: nothing is heard.</summary>
+        public void DoGroupTalk(GroupTalkDelegate start, GroupTalkDelegate end, bool b) { }
+
+        /// <summary>The object that the sim's animation bridges from: none here.</summary>
+        public object BridgeOrigin
+        {
+            get { return null; }
+        }
+
+        /// <summary>Whether the sim could see the object from the position: the host's lot is open.</summary>
+        public bool CouldSeeObject(IGameObject obj, Vector3 position) { return true; }
+
+        public SimRoutingComponent SimRoutingComponent
+        {
+            get { return new SimRoutingComponent(this); }
+        }
+
+        public Sims3.Gameplay.Socializing.SocialComponent SocialComponent
+        {
+            get { return new Sims3.Gameplay.Socializing.SocialComponent(); }
+        }
+
+        /// <summary>The game's barking of a dog at an object: traced.</summary>
+        public sealed class DogBark : Interaction<Sim, GameObject>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, GameObject, DogBark>
+            {
+            }
+
+            protected override bool Run()
+            {
+                Host.Log(Actor.FullName + " barks at " + Target);
+                return true;
+            }
         }
 
         public bool IsVampire

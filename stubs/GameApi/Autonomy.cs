@@ -46,6 +46,14 @@ namespace Sims3.Gameplay.Autonomy
         AlienObsession,
         BladderControl,
         SocialRelation,
+        EmptyContainer,
+        ExerciseVideoGame,
+        JoinTheFestivities,
+        ToLoungeFromPosture,
+        ToRelaxFromPosture,
+        ToSitOnGroundFromPosture,
+        WatchTVFromPosture,
+        WatchTVSittingFromPosture,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -64,12 +72,26 @@ namespace Sims3.Gameplay.Autonomy
         Community,
     }
 
+    public enum AutonomySearchType
+    {
+        SimToObject,
+    }
+
+    /// <summary>Marks the function with which autonomy scores an interaction.</summary>
+    [System.AttributeUsage(System.AttributeTargets.Method)]
+    public class ScoringFunctionAttribute : System.Attribute
+    {
+    }
+
     /// <summary>The game's autonomy: the host runs no autonomy, so every interaction scores alike.</summary>
     public class Autonomy
     {
         public Sims3.Gameplay.Actors.Sim Actor;
 
         public float CalculateScoreForObjectInteraction(InteractionObjectPair iop) { return 1f; }
+
+        /// <summary>How much the sim wants to join the others: as much as to start alone.</summary>
+        public static float GetJoiningInAutonomyMultiplier(Sims3.Gameplay.Actors.Sim actor, System.Collections.Generic.List<Sims3.Gameplay.Actors.Sim> users) { return 1f; }
     }
 
     public enum OutputUpdateType

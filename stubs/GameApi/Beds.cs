@@ -13,6 +13,23 @@ namespace Sims3.Gameplay.Objects.Beds
         public void UpdateOversleepTime() { }
     }
 
+    /// <summary>A bed that a sim sleeps in.</summary>
+    public interface IBed
+    {
+    }
+
+    /// <summary>The game's loft bed, with a bunk above.</summary>
+    public class LoftBed : Sims3.Gameplay.Abstracts.GameObject, IBed
+    {
+    }
+
+    /// <summary>The upper bunk's slot and footprint.</summary>
+    public static class BunkBedContainer
+    {
+        public const Slot kSlotContainmentUpper = (Slot)0xA4;
+        public const uint kFootprintBunkBed = 0xA5;
+    }
+
     public class Bed
     {
         /// <summary>How long a sim sleeps until rested, in sim-minutes.</summary>

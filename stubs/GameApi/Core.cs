@@ -6,6 +6,7 @@ using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Interfaces;
+using Sims3.Gameplay.Interactions;
 using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using StandIn;
@@ -299,6 +300,24 @@ namespace Sims3.Gameplay.Core
     /// <summary>The world's ground; sims go places on it with others.</summary>
     public class Terrain : GameObject
     {
+        /// <summary>The game's walk of a sim away from where it is: traced, the distance off.</summary>
+        public sealed class RouteAway : Interaction<Sim, Sim>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+            public float MinDistance;
+            public float MaxDistance;
+
+            private sealed class Definition : InteractionDefinition<Sim, Sim, RouteAway>
+            {
+            }
+
+            protected override bool Run()
+            {
+                Host.Log(Actor.FullName + " routes away " + MinDistance + "-" + MaxDistance + " m");
+                return true;
+            }
+        }
+
         /// <summary>Puts the sim at the place at once.</summary>
         public static bool Teleport(Sim sim, Vector3 position, object a, bool b, bool c, bool d, bool e, bool f)
         {
@@ -334,6 +353,7 @@ namespace Sims3.Gameplay.Core
 
     public class SocialJigOnePerson : SocialJig
     {
+        public void RegisterParticipants(Sim a, Sim b) { }
     }
 
     /// <summary>A spot for two sims, A and B, facing each other.</summary>

@@ -6,5 +6,6 @@ namespace Sims3.Gameplay.DreamsAndPromises
         None,
         Groom,
         DreamOfABath,
+        WatchTV,
     }
 }

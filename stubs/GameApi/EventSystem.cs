@@ -37,6 +37,7 @@ namespace Sims3.Gameplay.EventSystem
         kOpenDishwasher,
         kAteMeal,
         kCleanedCounter,
+        kTimePassedWatchingTV,
     }
 
     public class Event
@@ -83,7 +84,7 @@ namespace Sims3.Gameplay.EventSystem
 
     public class TimePassedEvent : Event
     {
-        public TimePassedEvent(EventTypeId id, Sims3.Gameplay.Actors.Sim actor, Sims3.Gameplay.Actors.Sim target, float minutes) : base(id) { }
+        public TimePassedEvent(EventTypeId id, Sims3.Gameplay.Actors.Sim actor, Sims3.Gameplay.Interfaces.IGameObject target, float minutes) : base(id) { }
     }
 
     public class SocialEvent : Event
@@ -139,7 +140,7 @@ namespace Sims3.Gameplay.EventSystem
 
         public static void SendEvent(Event e)
         {
-            if (!(e is FishingLoopEvent))
+            if (!(e is FishingLoopEvent || e is TimePassedEvent))
             {
                 Host.Log("event: " + e.Id);
             }

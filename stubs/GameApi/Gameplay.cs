@@ -91,6 +91,17 @@ namespace Sims3.Gameplay
             return Host.CreateOutOfWorld(name);
         }
 
+        /// <summary>A good spot near the target, facing it: the target's own, in the host's world.</summary>
+        public static bool FindGoodLocationNearbyAndFacingObject(IGameObject obj, IGameObject target, float maxDistance, float angle, object isValid, ref Vector3 position, ref Vector3 forward)
+        {
+            position = ((GameObject)target).Position;
+            forward = ((GameObject)target).ForwardVector;
+            return true;
+        }
+
+        /// <summary>Whether the objects are within the radius: every object of the lot is, here.</summary>
+        public static bool ObjectsWithinRadiusOfEachOther(IGameObject a, IGameObject b, float radius) { return true; }
+
         /// <summary>The object of the type on the object's lot that is nearest to it.</summary>
         public static T GetClosestObject<T>(GameObject from, bool a, bool b, object c, object d) where T : GameObject
         {
@@ -168,6 +179,9 @@ namespace Sims3.Gameplay
     public static class Queries
     {
         public static T[] GetObjects<T>(Sims3.Gameplay.Core.Lot lot) where T : class { return lot.GetObjects<T>(); }
+
+        /// <summary>The objects of the lot's room: the lot is one room here.</summary>
+        public static List<T> GetObjects<T>(Sims3.Gameplay.Core.Lot lot, int roomId) where T : class { return new List<T>(lot.GetObjects<T>()); }
 
         /// <summary>The objects of the world: the host's lot holds them.</summary>
         public static T[] GetObjects<T>() where T : class { return Host.World.GetObjects<T>(); }

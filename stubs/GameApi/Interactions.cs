@@ -28,6 +28,9 @@ namespace Sims3.Gameplay.Interactions
         RequiredNPCBehavior,
         HuntingPrey,
         HighPriorityAutonomous,
+        Critical,
+        MediumAutonomous,
+        RequiredRunning,
     }
 
     public struct InteractionPriority
@@ -841,6 +844,11 @@ namespace Sims3.Gameplay.Interactions
         }
     }
 
+    /// <summary>An interaction during which the sim may talk with others doing the same.</summary>
+    public interface IGroupTalk
+    {
+    }
+
     public abstract class Interaction<TActor, TTarget> : InteractionInstance<TActor, TTarget>
         where TActor : class, IActor
         where TTarget : class, IGameObject
@@ -1082,7 +1090,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
         {
             if (Actor.CarryingChildPosture != null)
             {
-                Actor.Posture = new StandingPosture();
+                Actor.Posture = new Sim.StandingPosture();
                 Host.Log(Actor.FullName + " put down " + Target.FullName);
             }
             return true;

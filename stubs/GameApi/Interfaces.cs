@@ -25,6 +25,10 @@ namespace Sims3.Gameplay.Interfaces
         Slot[] GetContainmentSlots();
         IGameObject GetContainedObject(Slot slot);
         Vector3 GetSlotPosition(Slot slot);
+        float ObjectFacingMe(IGameObject gameObject);
+        void SetForward(Vector3 forward);
+        void SetHiddenFlags(HiddenFlags flags);
+        void SetPosition(Vector3 position);
     }
 
     /// <summary>An object of a set whose pieces give a bonus together.</summary>
@@ -62,6 +66,27 @@ namespace Sims3.Gameplay.Interfaces
     public interface ICounterSurfaceAppliance : IGameObject
     {
         Sims3.Gameplay.Abstracts.GameObject Parent { get; }
+    }
+
+    /// <summary>A television: what a punished child may not use.</summary>
+    public interface ITelevision
+    {
+    }
+
+    /// <summary>A dog barks at the object while it is on.</summary>
+    public interface IBarkable
+    {
+        bool IsBarkable();
+    }
+
+    /// <summary>An electronic object that disturbs a sleeping sim nearby.</summary>
+    public interface IDisturbingElectronicObject
+    {
+    }
+
+    /// <summary>An object whose sound disturbs a sleeping sim nearby.</summary>
+    public interface IDisturbingSoundObject
+    {
     }
 
     /// <summary>An object with a surface that others stand on (a counter, a dining table).</summary>

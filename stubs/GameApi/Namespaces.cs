@@ -65,3 +65,19 @@ namespace Sims3.Gameplay.Socializing { /// <summary>The game's common social hel
     public static class Common { } }
 namespace Sims3.Gameplay.Localization { /// <summary>The game's string tables; the files name them only in an alias.</summary>
     public static class StringTableManager { } }
+namespace Sims3.Gameplay.ChildAndTeenUpdates { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.CrossCutting { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ChildAndTeenUpdates.Punishment
+{
+    /// <summary>The kind of fun that a punished child is banned from.</summary>
+    public enum BannedFunObjectType
+    {
+        Television,
+    }
+
+    /// <summary>A fun object that a parent may ban a child from.</summary>
+    public interface IPunishmentBannableFunObject
+    {
+        BannedFunObjectType BannedFunObjectType { get; }
+    }
+}

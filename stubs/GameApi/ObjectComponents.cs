@@ -497,14 +497,22 @@ namespace Sims3.Gameplay.ObjectComponents
     {
         Default,
         Normal,
+        Living,
     }
 
     /// <summary>A sim sitting in a chair.</summary>
-    public class SittingPosture : IPosture
+    public class SittingPosture : Posture
     {
-        public GameObject Chair;
+        /// <summary>The part of the seat that the sim sits on.</summary>
+        public class SeatPart
+        {
+            public SitData Target;
+        }
 
-        public IGameObject Container
+        public GameObject Chair;
+        public SeatPart Part;
+
+        public override IGameObject Container
         {
             get { return Chair; }
         }
@@ -525,6 +533,8 @@ namespace Sims3.Gameplay.ObjectComponents
 
         public Slot[] RoutingSlots;
         public Slot ContainmentSlot;
+        public string IKSuffix = "";
+        public SitStyle SitStyle;
     }
 
     /// <summary>Sitting: routing succeeds at once and the sim sits on the first part.</summary>

@@ -186,12 +186,8 @@ namespace Sims3.Gameplay.Objects
     /// <summary>The cane that an elder walks with, and the posture of holding it.</summary>
     public class Cane : GameObject
     {
-        public class HoldingCanePosture : IPosture
+        public class HoldingCanePosture : Posture
         {
-            public IGameObject Container
-            {
-                get { return null; }
-            }
         }
     }
 
@@ -356,6 +352,38 @@ namespace Sims3.Gameplay.Objects.Environment
 
 namespace Sims3.Gameplay.Objects.Pets
 {
+    public enum PetSurfaceType
+    {
+        NonSurface,
+        Surface,
+    }
+
+    /// <summary>A pet on a surface (a sofa, a bed) or on the floor beside it.</summary>
+    public class PetSurfacePosture : Posture
+    {
+        public bool IsMirrored;
+        public bool IsOnFloor;
+    }
+
+    /// <summary>A pet sitting on the ground, and the game's sitting down.</summary>
+    public class PetSittingOnGroundPosture : Posture
+    {
+        public sealed class PetSitOnGround : Interaction<Sim, Sim>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, Sim, PetSitOnGround>
+            {
+            }
+
+            protected override bool Run()
+            {
+                Actor.Posture = new PetSittingOnGroundPosture();
+                return true;
+            }
+        }
+    }
+
     /// <summary>The game's chew toy: a pet picks it up and chews it.</summary>
     public class ChewToy : GameObject, ICarryable
     {
@@ -1036,6 +1064,17 @@ namespace Sims3.Gameplay.Objects.Appliances
 
 namespace Sims3.Gameplay.Objects.Seating
 {
+    /// <summary>The game's bar stool.</summary>
+    public class ChairBarStool : GameObject
+    {
+    }
+
+    /// <summary>The game's seats: a living chair's posture for a sim who sits in one.</summary>
+    public static class Seat
+    {
+        public static void EnsureLivingChairPosture(Sim sim) { }
+    }
+
     /// <summary>The game's dining chair: a sim sits in it through the game's Sit.</summary>
     public class ChairDining : GameObject
     {

@@ -112,6 +112,15 @@ namespace Sims3.SimIFace
         public static readonly Vector3 OutOfWorld = new Vector3(0f, -1000f, 0f);
         public static readonly Vector3 Zero = new Vector3(0f, 0f, 0f);
         public static readonly Vector3 Empty = Zero;
+        public static readonly Vector3 Invalid = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
+
+        public static bool operator ==(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
+
+        public static bool operator !=(Vector3 a, Vector3 b) { return !(a == b); }
+
+        public override bool Equals(object obj) { return obj is Vector3 && this == (Vector3)obj; }
+
+        public override int GetHashCode() { return x.GetHashCode() ^ y.GetHashCode() ^ z.GetHashCode(); }
 
         public static Vector3 operator -(Vector3 a, Vector3 b) { return new Vector3(a.x - b.x, a.y - b.y, a.z - b.z); }
 
@@ -344,6 +353,7 @@ namespace Sims3.SimIFace
         ISeekPreferredDistances,
         PreferNearestToRouteDestination,
         PreferAnywhere,
+        LongestPossible,
     }
 
     public enum AnimationPriority
@@ -368,8 +378,22 @@ namespace Sims3.SimIFace
         TowardsObject,
     }
 
+    /// <summary>A tile of a lot.</summary>
+    public struct LotLocation
+    {
+        public int mRoom;
+        public static readonly LotLocation Invalid = new LotLocation();
+    }
+
     public static class RouteDestinations
     {
+        /// <summary>A point to route to; routing to it succeeds at once.</summary>
+        public class PointDestination
+        {
+            public Vector3 mPoint;
+            public Vector3 mFacingDirection;
+        }
+
         /// <summary>A spot in a cone around a point; routing to it succeeds at once.</summary>
         public class RadialRangeDestination
         {
@@ -392,9 +416,12 @@ namespace Sims3.SimIFace
             WaterOK,
             EmptyParameterFacingOverride,
             HasPreferredFacingRelativeToObject,
+            DoLineOfSightCheckUserOverride,
         }
 
         public void AddDestination(object destination) { }
+        public void AddObjectToIgnoreForRoute(ObjectGuid id) { }
+        public void SetValidRooms(ulong lotId, int[] rooms) { }
         public bool Plan() { return true; }
         public void SetOption(RouteOption option, bool value) { }
         public bool PlanToPointRadialRange(Vector3 point, float min, float max, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return true; }
@@ -489,6 +516,25 @@ namespace Sims3.SimIFace
     /// <summary>The world's rendering of objects: nothing is drawn.</summary>
     public static class World
     {
+        /// <summary>The lot's tile under the position: the host's lot is one place.</summary>
+        public static bool GetLotLocation(Vector3 position, ref LotLocation location)
+        {
+            location = new LotLocation();
+            return true;
+        }
+
+        /// <summary>Whether the object's footprint holds the point: nothing stands in another here.</summary>
+        public static bool ObjectFootprintContainsPoint(ObjectGuid id, uint footprint, Vector3 point) { return false; }
+
+        /// <summary>Plays a video on the object's screen, with its sound: its sound id.</summary>
+        public static uint ObjectPlayVideo(ObjectGuid id, string video, bool loop, ProductVersion version)
+        {
+            StandIn.Host.Log("video " + video + " playing");
+            return 1u;
+        }
+
+        public static void ObjectStopVideo(ObjectGuid id) { StandIn.Host.Log("video stopped"); }
+
         public class OnObjectPlacedInLotEventArgs : EventArgs
         {
             public ObjectGuid ObjectId;
@@ -647,6 +693,8 @@ namespace Sims3.SimIFace
     /// <summary>Sound: nothing is heard.</summary>
     public static class Audio
     {
+        public static void SetSoundProperty(uint soundId, uint property, float value) { }
+
         private static uint sNextHandle = 1;
 
         public static uint StartObjectSound(ObjectGuid objectId, string name, bool loop) { return sNextHandle++; }
@@ -985,6 +1033,7 @@ namespace Sims3.SimIFace.SACS
         IgnoreTransitions,
         FinalStateImmediate,
         RequireRunForStateChange,
+        UseExitTransitions,
     }
 }
 

@@ -1,4 +1,5 @@
 // Part of the game stand-in: Sims3.Gameplay.Socializing (relationships between sims).
+using Sims3.Gameplay.Autonomy;
 using System.Collections.Generic;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.CAS;
@@ -22,10 +23,14 @@ namespace Sims3.Gameplay.Socializing
         Friendly,
         BBthrowing,
         Liking,
+        Funny,
     }
 
-    public static class SocialComponent
+    public class SocialComponent
     {
+        /// <summary>The socials that autonomy may pick toward the other sim: the host's autonomy picks none.</summary>
+        public List<InteractionObjectPair> GetAllInteractionsForAutonomy(Sim other) { return new List<InteractionObjectPair>(); }
+
         /// <summary>The social's feedback above the sims' heads: nothing is drawn.</summary>
         public static void SetSocialFeedback(CommodityTypes commodity, Sim sim, bool positive, int level, LongTermRelationshipTypes previousLtr, LongTermRelationshipTypes currentLtr) { }
 
@@ -107,6 +112,41 @@ namespace Sims3.Gameplay.Socializing
     }
 
     /// <summary>An interaction of a sim with another sim.</summary>
+    /// <summary>The game's social data: the host's sims have no socials of their own to pick.</summary>
+    public class ActionData
+    {
+        public CommodityTypes IntendedCommodityString;
+        public bool IsRomantic;
+
+        public static ActionData Get(string key) { return null; }
+    }
+
+    /// <summary>What the sims of a room talk about.</summary>
+    public static class ActiveTopic
+    {
+        public static void AddToAllSimsInRoom(Sims3.Gameplay.Core.Lot lot, int roomId, string topic) { }
+    }
+
+    /// <summary>The game's social interaction of one sim toward another, by its action key.</summary>
+    public class SocialInteractionA : SocialInteraction
+    {
+        public class Definition : InteractionDefinition<Sim, Sim, SocialInteractionA>
+        {
+            public string ActionKey;
+
+            public Definition(string actionKey, string[] path, object a, bool b) { ActionKey = actionKey; }
+
+            /// <summary>How much autonomy wants the social: the host's autonomy scores all alike.</summary>
+            public float CalculateScore(InteractionObjectPair iop, Sim.SimAutonomy autonomy) { return 1f; }
+        }
+
+        protected override bool Run()
+        {
+            Host.Log("social: " + ((Definition)InteractionDefinition).ActionKey + " (" + Actor.FullName + " with " + Target.FullName + ")");
+            return true;
+        }
+    }
+
     public abstract class SocialInteraction : Interaction<Sim, Sim>
     {
     }

@@ -9,5 +9,6 @@ namespace Sims3.Gameplay.TuningValues
         public static float SlobTraitChanceToLeavePuddle = 0.25f;
         public static float CouchPotatoMoodForWorkOut = 50f;
         public static float AthleticTraitSimFatigueMultiplier = 0.5f;
+        public static float NightOwlFunModifier = 0.5f;
     }
 }

@@ -101,6 +101,11 @@ namespace Sims3.Gameplay.Utilities
             return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), SimClock.ConvertToTicks(repeat, repeatUnit), callback, name);
         }
 
+        public AlarmHandle AddAlarm(float time, TimeUnit unit, AlarmTimerCallback callback, string name, AlarmType type, IAlarmOwner owner)
+        {
+            return Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(time, unit), 0, callback, name);
+        }
+
         public void RemoveAlarm(AlarmHandle handle) { Host.Scheduler.RemoveAlarm(handle); }
     }
 
