@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -34,6 +34,7 @@ public static class Program
         string venue = null;
         bool debug = false;
         int chairs = 0;
+        bool seated = false;
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -54,6 +55,7 @@ public static class Program
                 case "--venue": venue = args[++i]; break;
                 case "--debug": debug = true; break;
                 case "--chairs": chairs = int.Parse(args[++i]); break;
+                case "--seated": seated = true; break;
                 default: interactions.Add(args[i]); break;
             }
         }
@@ -102,6 +104,10 @@ public static class Program
         }
         GameObject obj = host.Create(args[0]);
         host.AddChairs(obj, chairs);
+        if (seated)
+        {
+            host.Seat(obj);
+        }
         if (on != null)
         {
             host.SetOn(obj, on);

@@ -33,7 +33,7 @@ using Sims3.UI.Hud;
 using Sims3.SimIFace.CAS;
 using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.Enums;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.EventSystem;
 namespace Sims3.Store.Objects
 {

@@ -17,6 +17,13 @@ using StandIn;
 
 namespace Sims3.Gameplay.Abstracts
 {
+    /// <summary>The game's flags of an object.</summary>
+    [Flags]
+    public enum FlagField : uint
+    {
+        None = 0,
+    }
+
     public interface ILight
     {
     }
@@ -424,6 +431,16 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public bool IsActorUsingMe(Sim sim) { return ActorsUsingMe.Contains(sim); }
+
+        /// <summary>The sim other than the actor that uses the object, if any.</summary>
+        public Sim OtherActor(Sim actor) { return ActorsUsingMe.Find(delegate(Sim s) { return s != actor; }); }
+
+        public FlagField Flags;
+
+        public void AddFlags(FlagField flags) { Flags |= flags; }
+
+        /// <summary>What the object grows into when planted, if it can be.</summary>
+        public Sims3.Gameplay.Objects.Gardening.PlantableComponent Plantable { get; set; }
 
         public bool Charred;
 

@@ -104,6 +104,8 @@ namespace Sims3.Gameplay.ActorSystems
         AntiTVDebuff = 0x73,
         NightOwlBonus = 0x74,
         NoFunTraitDebuff = 0x75,
+        FortunesBlessing = 0x76,
+        AerieasForecast_Badluck_small = 0x77,
     }
 
     public enum Origin : ulong

@@ -134,6 +134,9 @@ namespace Sims3.Gameplay.Actors
 
         public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
 
+        /// <summary>Whether the player may queue the sim's interactions: a sim of the player's household.</summary>
+        public bool CanPlayerQueue() { return mSim.Household == Household.ActiveHousehold; }
+
         /// <summary>Queues the next interaction right after the current one.</summary>
         public bool TryPushAsContinuation(InteractionInstance current, InteractionInstance next)
         {
@@ -976,6 +979,59 @@ namespace Sims3.Gameplay.Actors
                 Host.Log(Actor.FullName + " barks at " + Target);
                 return true;
             }
+        }
+
+        public string FirstName
+        {
+            get { return SimDescription.FirstName; }
+        }
+
+        public bool InWorld
+        {
+            get { return true; }
+        }
+
+        public Sims3.Gameplay.Careers.School School
+        {
+            get { return CareerManager.School; }
+        }
+
+        /// <summary>The sim's job, or its school.</summary>
+        public Sims3.Gameplay.Careers.Occupation OccupationOrSchool
+        {
+            get { return (Sims3.Gameplay.Careers.Occupation)CareerManager.Occupation ?? CareerManager.School; }
+        }
+
+        /// <summary>The balloon of a sim who cannot get to the object: nothing is drawn.</summary>
+        public void PlayRouteFailThoughtBalloon(ThumbnailKey key) { }
+
+        /// <summary>How far the sim has come in the interaction that it syncs with another's.</summary>
+        public enum SyncLevel
+        {
+            NotStarted,
+            Started,
+            Routed,
+            Committed,
+            Completed,
+        }
+
+        public SyncLevel SynchronizationLevel;
+
+        /// <summary>Waits, by sleeping, until the other sim has come as far, or the minutes pass;
+        /// the waiting sim gives way at least once, so the other runs on from the sync first.</summary>
+        public bool WaitForSynchronizationLevelWithSim(Sim other, SyncLevel level, float timeoutMinutes)
+        {
+            Sims3.Gameplay.Utilities.DateAndTime start = Sims3.Gameplay.Utilities.SimClock.CurrentTime();
+            do
+            {
+                if (Sims3.Gameplay.Utilities.SimClock.ElapsedTime(TimeUnit.Minutes, start) >= timeoutMinutes)
+                {
+                    return false;
+                }
+                Simulator.Sleep(1);
+            }
+            while (other.SynchronizationLevel < level);
+            return true;
         }
 
         public bool IsVampire

@@ -54,6 +54,9 @@ namespace Sims3.Gameplay.Autonomy
         ToSitOnGroundFromPosture,
         WatchTVFromPosture,
         WatchTVSittingFromPosture,
+        SatInChairDiningDockLeft,
+        SatInChairDiningDockRight,
+        SatInChairNowDock,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -108,6 +108,14 @@ namespace Sims3.Gameplay.CAS
             Host.Log("body shape of " + FullName + ": weight " + weight + ", fitness " + fitness);
         }
 
+        public Lot LotHome
+        {
+            get { return Household != null ? Household.LotHome : null; }
+        }
+
+        /// <summary>The sim's partner: the host's sims have none.</summary>
+        public SimDescription Partner;
+
         public AgingState AgingState
         {
             get { return new AgingState(this); }

@@ -58,6 +58,22 @@ namespace Sims3.Gameplay.Careers
 
     public class Career : Occupation
     {
+        /// <summary>An event of the job's day (an opportunity, a choice at work).</summary>
+        public class EventDaily
+        {
+            public void RunEvent(Career career) { Host.Log("career event of " + career.Name); }
+        }
+
+        /// <summary>The job's events: the host's jobs have none to draw.</summary>
+        public class EventManager
+        {
+            public EventDaily GetRandomOpportunityEvent() { return null; }
+
+            public EventDaily GetRandomCareerEvent() { return null; }
+        }
+
+        public readonly EventManager CareerEventManager = new EventManager();
+
         /// <summary>Whether the sim may look for a job: a sim with no job may.</summary>
         public static bool FindJobTest(Sim sim) { return sim.CareerManager.Occupation == null; }
 
@@ -70,5 +86,29 @@ namespace Sims3.Gameplay.Careers
     public class CareerManager
     {
         public Occupation Occupation;
+        /// <summary>The child's or teen's school: the host's sims go to none.</summary>
+        public School School;
+
+        public Career OccupationAsCareer
+        {
+            get { return Occupation as Career; }
+        }
+    }
+
+    /// <summary>A child's or teen's school, with its grades.</summary>
+    public class School : Occupation
+    {
+        public float Performance;
+
+        public void AddPerformance(float delta)
+        {
+            Performance += delta;
+            Host.Log("school performance " + (delta >= 0 ? "+" : "") + delta);
+        }
+    }
+
+    /// <summary>The fortune teller's job.</summary>
+    public class FortuneTellerCareer : Career
+    {
     }
 }

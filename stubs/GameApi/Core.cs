@@ -80,6 +80,12 @@ namespace Sims3.Gameplay.Core
 
     public static class LotManager
     {
+        /// <summary>The sims of the world: those on the host's lot.</summary>
+        public static List<Sim> Actors
+        {
+            get { return Host.World.GetSims(); }
+        }
+
         /// <summary>Whether the player is in build or buy mode: the host plays in live mode.</summary>
         public static bool sIsBuildBuyModeOn;
 
@@ -93,8 +99,15 @@ namespace Sims3.Gameplay.Core
         public static void TurnOffDisturbingElectronics(Lot lot, int roomId) { }
     }
 
-    public class Lot
+    public class Lot : GameObject
     {
+        /// <summary>The game's mailbox of the lot, if it has one.</summary>
+        public Sims3.Gameplay.Objects.Misc.Mailbox FindMailbox()
+        {
+            Sims3.Gameplay.Objects.Misc.Mailbox[] mailboxes = GetObjects<Sims3.Gameplay.Objects.Misc.Mailbox>();
+            return mailboxes.Length > 0 ? mailboxes[0] : null;
+        }
+
         public readonly List<GameObject> Objects = new List<GameObject>();
         public MetaAutonomyVenueType VenueType = MetaAutonomyVenueType.Residential;
         private static ulong sNextId = 1;
@@ -167,11 +180,10 @@ namespace Sims3.Gameplay.Core
         public static Sim SelectedActor;
     }
 
-    public class SharedFamilyInventory
+    /// <summary>The household's inventory that build mode keeps objects in: an object of its own.</summary>
+    public class SharedFamilyInventory : GameObject
     {
-        public readonly Inventory Inventory;
-
-        public SharedFamilyInventory() { Inventory = new Inventory(this); }
+        public SharedFamilyInventory() { AddComponent<Sims3.Gameplay.ObjectComponents.InventoryComponent>(); }
     }
 
     /// <summary>The household's fridge, that its food ingredients are kept in.</summary>
@@ -251,6 +263,28 @@ namespace Sims3.Gameplay.Core
             }
         }
 
+        /// <summary>The household's members in the world.</summary>
+        public class Members
+        {
+            public List<Sim> SimList;
+        }
+
+        public Members CurrentMembers
+        {
+            get { return new Members { SimList = Sims }; }
+        }
+
+        public int NumMembers
+        {
+            get { return SimDescriptions.Count; }
+        }
+
+        /// <summary>The lot that the household lives on: the host's lot, for its household.</summary>
+        public Lot LotHome
+        {
+            get { return Host.World.Household == this ? Host.World : null; }
+        }
+
         public List<SimDescription> AllSimDescriptions
         {
             get { return SimDescriptions; }
@@ -294,6 +328,22 @@ namespace Sims3.Gameplay.Core
         {
             mFamilyFunds += delta;
             Host.Log("funds" + (this == ActiveHousehold ? "" : " of " + Name) + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + mFamilyFunds + ")");
+        }
+    }
+
+    /// <summary>The game's visit of a sim to a lot: traced.</summary>
+    public sealed class VisitLot : Interaction<Sim, Lot>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, Lot, VisitLot>
+        {
+        }
+
+        protected override bool Run()
+        {
+            Host.Log(Actor.FullName + " visits the lot");
+            return true;
         }
     }
 

@@ -69,6 +69,22 @@ namespace Sims3.Gameplay
             return Host.CreateOutOfWorld(name);
         }
 
+        /// <summary>Creates an object by its instance name, as an object of the script class named
+        /// ("Namespace.Class+Nested"), off the lot.</summary>
+        public static IGameObject CreateObjectOutOfWorld(string name, string scriptClass, object initParameters)
+        {
+            GameObject obj = Host.CreateOutOfWorld(scriptClass != null ? scriptClass.Substring(scriptClass.LastIndexOfAny(new char[] { '.', '+' }) + 1) : name);
+            obj.ObjectInstanceName = name;
+            return obj;
+        }
+
+        /// <summary>Creates the catalog's object of the resource key, off the lot: the host has no
+        /// catalog, so a plain object of that key.</summary>
+        public static IGameObject CreateObjectOutOfWorld(ResourceKey key, object a, object b)
+        {
+            return Host.CreateOutOfWorld(key.ToString());
+        }
+
         /// <summary>Puts the object on the host's lot at the spot: the spot is always good.</summary>
         public static bool PlaceAtGoodLocation(IGameObject obj, FindGoodLocationParams parameters, bool a)
         {

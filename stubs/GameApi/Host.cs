@@ -438,6 +438,22 @@ namespace StandIn
             }
         }
 
+        /// <summary>Seats the lot's sims, in order, in the chairs in the object's slots, as the game
+        /// seats a sim before an interaction that it plays sitting at the object.</summary>
+        public void Seat(GameObject table)
+        {
+            List<Sim> sims = Lot.GetSims();
+            int i = 0;
+            foreach (Slot slot in table.GetContainmentSlots())
+            {
+                GameObject chair = table.GetContainedObject(slot) as Sims3.Gameplay.Objects.Seating.ChairDining;
+                if (chair != null && i < sims.Count)
+                {
+                    Sims3.Gameplay.InteractionsShared.Sit.Singleton.CreateInstance(chair, sims[i++], new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true).RunInteraction();
+                }
+            }
+        }
+
         /// <summary>Puts an item into the first sim's inventory: one of the classes by that name,
         /// else a plain object whose instance name is that name.</summary>
         public GameObject Carry(string name)

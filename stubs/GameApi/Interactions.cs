@@ -696,6 +696,14 @@ namespace Sims3.Gameplay.Interactions
         /// <summary>Waits for the linked sim to be done too: the host's sims are in step.</summary>
         public void WaitForSyncComplete() { }
 
+        /// <summary>Starts syncing with the linked interaction of the other sim; each side then waits
+        /// for the other in WaitForSynchronizationLevelWithSim.</summary>
+        public bool StartSync(bool isMaster)
+        {
+            InstanceActor.SynchronizationLevel = Sim.SyncLevel.Started;
+            return true;
+        }
+
         public static readonly InteractionPriority PriorityHigh = new InteractionPriority(InteractionPriorityLevel.High);
 
         /// <summary>Plays the state without waiting for it: here as AnimateSim.</summary>

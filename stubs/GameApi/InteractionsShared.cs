@@ -85,6 +85,10 @@ namespace Sims3.Gameplay.InteractionsShared
             }
             Target.AddToUseList(Actor);
             Actor.Posture = new Sims3.Gameplay.ObjectComponents.SittingPosture { Chair = Target };
+            if (Target is Sims3.Gameplay.Objects.Seating.ChairDining)
+            {
+                ((Sims3.Gameplay.Objects.Seating.ChairDining)Target).ChairState = Sims3.Gameplay.Objects.Seating.ChairDining.State.Seated;
+            }
             Host.Log(Actor.FullName + " sat down in " + Target);
             return true;
         }

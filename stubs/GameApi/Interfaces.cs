@@ -29,6 +29,8 @@ namespace Sims3.Gameplay.Interfaces
         void SetForward(Vector3 forward);
         void SetHiddenFlags(HiddenFlags flags);
         void SetPosition(Vector3 position);
+        bool IsActorUsingMe(Sim sim);
+        Sims3.Gameplay.Objects.Gardening.PlantableComponent Plantable { get; }
     }
 
     /// <summary>An object of a set whose pieces give a bonus together.</summary>

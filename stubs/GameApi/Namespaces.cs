@@ -81,3 +81,66 @@ namespace Sims3.Gameplay.ChildAndTeenUpdates.Punishment
         BannedFunObjectType BannedFunObjectType { get; }
     }
 }
+namespace Sims3.Gameplay.Control { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.BuildBuy
+{
+    /// <summary>A product of the game's catalog, by its categories.</summary>
+    public class BuildBuyProduct
+    {
+        public enum eBuyCategory : uint
+        {
+            kBuyCatDecoPaintings = 0x1,
+            kBuyCatDecoSculptures = 0x2,
+            kBuyCatOutdoorDecoGarden = 0x4,
+            kBuyCatCollectibles = 0x8,
+            kBuyCatCollectiblesCareer = 0x10,
+        }
+
+        public enum eBuySubCategory : ulong
+        {
+            kSellBuyCatRoomPlantInside = 0x1,
+            kSellBuyCatCollectionArt = 0x2,
+            kSellBuyCatCollectionScience = 0x4,
+            kSellBuyCatCollectionRare = 0x8,
+        }
+
+        public enum eBuyRoomSubCategory : ulong
+        {
+            kSellBuyRoomRoomPlantInside = 0x1,
+            kSellBuyRoomCollection = 0x2,
+            kSellBuyRoomEntertainment = 0x4,
+            kSellBuyRoomPlantOutside = 0x8,
+            kSellBuyRoomMisc = 0x10,
+        }
+
+        public bool ShowInCatalog;
+        public ResourceKey ProductResourceKey;
+    }
+}
+namespace Sims3.Gameplay.Objects.Misc
+{
+    /// <summary>The catalog categories that a gift is drawn from.</summary>
+    public class GiftTuning
+    {
+        public Sims3.SimIFace.BuildBuy.BuildBuyProduct.eBuyCategory[] GiftBuyCategories = new Sims3.SimIFace.BuildBuy.BuildBuyProduct.eBuyCategory[0];
+        public Sims3.SimIFace.BuildBuy.BuildBuyProduct.eBuySubCategory[] GiftBuySubCategories = new Sims3.SimIFace.BuildBuy.BuildBuyProduct.eBuySubCategory[0];
+        public Sims3.SimIFace.BuildBuy.BuildBuyProduct.eBuyRoomSubCategory[] GiftBuyRoomSubCategories = new Sims3.SimIFace.BuildBuy.BuildBuyProduct.eBuyRoomSubCategory[0];
+    }
+
+    /// <summary>An object that the mail carrier puts in a mailbox.</summary>
+    public interface IAmPutInMailbox
+    {
+    }
+
+    /// <summary>The game's mailbox: the mail put in it is kept, and traced.</summary>
+    public class Mailbox : Sims3.Gameplay.Abstracts.GameObject
+    {
+        public readonly System.Collections.Generic.List<Sims3.Gameplay.Interfaces.IGameObject> Mail = new System.Collections.Generic.List<Sims3.Gameplay.Interfaces.IGameObject>();
+
+        public void AddMail(Sims3.Gameplay.Interfaces.IGameObject obj, bool b)
+        {
+            Mail.Add(obj);
+            StandIn.Host.Log("mail: " + obj);
+        }
+    }
+}

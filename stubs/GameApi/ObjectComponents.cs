@@ -300,6 +300,7 @@ namespace Sims3.Gameplay.ObjectComponents
     {
         public const int SimInventoryItem = 1;
         public const int FamilyInventoryItem = 2;
+        public const int SimAndMailboxInventoryItem = 3;
 
         public delegate void OnAddToInventoryCallback(IGameObject obj, Inventory inventory);
         public delegate void OnRemoveFromInventoryCallback(IGameObject obj, Inventory inventory);

@@ -500,7 +500,8 @@ namespace Sims3.Gameplay.Objects.Gardening
     public class PlantableNonIngredient : GameObject
     {
         public bool IsSeed = true;
-        public PlantableComponent Plantable = new PlantableComponent();
+
+        public PlantableNonIngredient() { Plantable = new PlantableComponent(); }
     }
 
     /// <summary>The game's soil that plants its crop by itself when it is placed.</summary>
@@ -995,7 +996,6 @@ namespace Sims3.Gameplay.Objects.FoodObjects
     public class Ingredient : GameObject
     {
         public IngredientData Data;
-        public PlantableComponent Plantable;
         public bool IsSeed;
         public bool IsFresh;
         public Quality Quality;
@@ -1011,6 +1011,14 @@ namespace Sims3.Gameplay.Objects.FoodObjects
         }
 
         public Quality GetQuality() { return Quality; }
+
+        public static Ingredient Create(IngredientData data, Quality quality, bool a, PlayerDisclosure disclosure)
+        {
+            Ingredient ingredient = Create(data);
+            ingredient.Quality = quality;
+            ingredient.Plantable.PlayerKnowledgeOfPlantableType = disclosure;
+            return ingredient;
+        }
 
         public void SetQuality(Quality quality) { Quality = quality; }
     }
@@ -1084,6 +1092,8 @@ namespace Sims3.Gameplay.Objects.Seating
             Twisted,
             Closed,
             Standing,
+            Seated,
+            Angled,
         }
 
         public State ChairState;

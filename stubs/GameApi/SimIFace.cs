@@ -42,6 +42,10 @@ namespace Sims3.SimIFace
     [AttributeUsage(AttributeTargets.All)]
     public sealed class TunableAttribute : Attribute { }
 
+    /// <summary>A static field that the game saves with the world.</summary>
+    [AttributeUsage(AttributeTargets.Field)]
+    public sealed class PersistableStaticAttribute : Attribute { }
+
     [AttributeUsage(AttributeTargets.All)]
     public sealed class TunableCommentAttribute : Attribute
     {
@@ -409,8 +413,10 @@ namespace Sims3.SimIFace
         }
     }
 
-    public class Route
+    public class Route : IDisposable
     {
+        public void Dispose() { }
+
         public enum RouteOption
         {
             WaterOK,
@@ -491,6 +497,10 @@ namespace Sims3.SimIFace
 
         public int ReadInt32() { return mStream.ReadInt32(); }
 
+        public uint ReadUInt32() { return mStream.ReadUInt32(); }
+
+        public ulong ReadUInt64() { return mStream.ReadUInt64(); }
+
         public string ReadString() { return mStream.ReadString(); }
     }
 
@@ -501,6 +511,10 @@ namespace Sims3.SimIFace
         public FastStreamWriter(System.IO.Stream stream) { mStream = new System.IO.BinaryWriter(stream); }
 
         public void Write(int value) { mStream.Write(value); }
+
+        public void Write(uint value) { mStream.Write(value); }
+
+        public void Write(ulong value) { mStream.Write(value); }
 
         public void Write(string value) { mStream.Write(value ?? string.Empty); }
     }
@@ -922,6 +936,15 @@ namespace Sims3.SimIFace
         public void SetAutoDestroy(bool autoDestroy) { }
         public void Stop() { }
         public void Dispose() { }
+    }
+
+    /// <summary>The catalog's tools: the host has no catalog, so no product is listed.</summary>
+    public static class UserToolUtils
+    {
+        public static System.Collections.Generic.List<object> GetObjectProductListFiltered(uint categories, uint a, ulong subCategories, ulong roomSubCategories, ulong b, uint c, uint d, uint e)
+        {
+            return new System.Collections.Generic.List<object>();
+        }
     }
 
     /// <summary>The engine's side of a script object: its id and the script object itself.</summary>

@@ -43,6 +43,7 @@ namespace Sims3.Gameplay.Skills
         Painting = 0x28,
         Ballet = 0x29,
         Exercise = 0x2A,
+        Fortune = 0x2B,
     }
 
     public class Handiness : Skill

@@ -14,6 +14,8 @@ namespace Sims3.Gameplay.Socializing
         Acquaintance,
         Friend,
         Crush,
+        Stranger,
+        Undefined,
     }
 
     public enum CommodityTypes
@@ -90,6 +92,15 @@ namespace Sims3.Gameplay.Socializing
         public float CurrentLTRLiking
         {
             get { return LTR.Liking; }
+        }
+
+        public Sim GetOtherSim(Sim sim) { return SimA == sim ? SimB : SimA; }
+
+        /// <summary>Whether the sims know each other: they have a relationship of acquaintance or more.</summary>
+        public static bool AreAcquaintedOrBetter(Sim a, Sim b)
+        {
+            Relationship relationship = a.GetRelationship(b, false);
+            return relationship != null && relationship.CurrentLTR >= LongTermRelationshipTypes.Acquaintance;
         }
 
         public SimDescription GetOtherSimDescription(SimDescription sim) { return (SimA.SimDescription == sim ? SimB : SimA).SimDescription; }

@@ -27,6 +27,7 @@ namespace Sims3.Gameplay.ThoughtBalloons
     {
         kShort,
         Medium,
+        Short,
     }
 
     public enum ThoughtBalloonPriority

@@ -32,6 +32,12 @@ namespace Sims3.Gameplay.Utilities
         {
             return LocalizeString(key, parameters);
         }
+
+        /// <summary>The string for the sims of those genders: its key, as for one sim.</summary>
+        public static string LocalizeString(bool[] isFemale, string key, params object[] parameters)
+        {
+            return LocalizeString(key, parameters);
+        }
     }
 
     public struct DateAndTime : IEquatable<DateAndTime>
