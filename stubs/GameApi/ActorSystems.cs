@@ -275,6 +275,7 @@ namespace Sims3.Gameplay.ActorSystems
         AggressivePet = 0x87,
         NightOwlTrait = 0x88,
         Nocturnal = 0x89,
+        GoodGenes = 0x8A,
     }
 
     public enum MoodAxis
@@ -282,6 +283,8 @@ namespace Sims3.Gameplay.ActorSystems
         None,
         Happy,
         Aggressive,
+        Confident,
+        Fine,
     }
 
     public enum ReactionTypes
@@ -486,6 +489,9 @@ namespace Sims3.Gameplay.ActorSystems
         public int mEffectValue;
 
         public virtual BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
+
+        /// <summary>The instance is done with as its buff leaves the sim.</summary>
+        public virtual void Dispose(BuffManager bm) { }
 
         public float TimeoutCount
         {

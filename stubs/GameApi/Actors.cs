@@ -63,10 +63,11 @@ namespace Sims3.Gameplay.Actors
         Afraid = 0x2000000000,
         PetFreakout = 0x4000000000,
         TvTurnedOff = 0x8000000000,
+        MotiveDistressNeedsToRun = 0x10000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun,
     }
 
     public interface IOutfitChangeInteraction
@@ -134,8 +135,9 @@ namespace Sims3.Gameplay.Actors
 
         public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
 
-        /// <summary>Whether the player may queue the sim's interactions: a sim of the player's household.</summary>
-        public bool CanPlayerQueue() { return mSim.Household == Household.ActiveHousehold; }
+        /// <summary>Whether the queue takes the interactions that a player directs: no queue is
+        /// locked here.</summary>
+        public bool CanPlayerQueue() { return true; }
 
         /// <summary>Queues the next interaction right after the current one.</summary>
         public bool TryPushAsContinuation(InteractionInstance current, InteractionInstance next)
@@ -157,6 +159,12 @@ namespace Sims3.Gameplay.Actors
         public bool HasInteractionOfType(InteractionDefinition definition) { return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition.GetType() == definition.GetType(); }); }
 
         public bool IsRunning(InteractionInstance instance, bool includeTransitions) { return GetCurrentInteraction() == instance && Host.Scheduler.HasTask(mSim); }
+
+        /// <summary>Takes the queued interaction out of the queue, if it is not the one running.</summary>
+        public bool CancelInteraction(InteractionInstance instance, bool b)
+        {
+            return instance != GetCurrentInteraction() && InteractionList.Remove(instance);
+        }
 
         public bool CancelInteraction(ulong id)
         {
@@ -445,6 +453,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void SwitchToOutfitWithSpin(ClothesChangeReason reason) { SwitchToOutfitWithoutSpin(SwitchOutfitHelper.OutfitFor(reason)); }
+
+        public void SwitchToOutfitWithSpin(ClothesChangeReason reason, OutfitCategories category) { SwitchToOutfitWithoutSpin(category); }
 
         public OutfitCategories GetCurrentOutfitCategoryFromOutfitInGameObject() { return CurrentOutfitCategory; }
 
@@ -784,11 +794,20 @@ namespace Sims3.Gameplay.Actors
 
             public SimMoodManager(Sim sim) { mSim = sim; }
 
+            private float mEffects;
+
+            /// <summary>Adds a mood of its own to the sim's, on the axis.</summary>
+            public void AddEffect(MoodAxis axis, int value)
+            {
+                mEffects += value;
+                Host.Log("mood " + axis + " +" + value + " on " + mSim.FullName);
+            }
+
             public float MoodValue
             {
                 get
                 {
-                    float mood = 0f;
+                    float mood = mEffects;
                     foreach (BuffInstance buff in mSim.BuffManager.List)
                     {
                         mood += buff.mEffectValue;
@@ -845,6 +864,7 @@ namespace Sims3.Gameplay.Actors
             Exercise,
             GoingToWorkOut,
             Unspecified,
+            Invalid,
         }
 
         public bool IsAtWork;
@@ -1009,7 +1029,9 @@ namespace Sims3.Gameplay.Actors
         public enum SyncLevel
         {
             NotStarted,
+            Unlock,
             Started,
+            WalkIn,
             Routed,
             Committed,
             Completed,
@@ -1032,6 +1054,19 @@ namespace Sims3.Gameplay.Actors
             }
             while (other.SynchronizationLevel < level);
             return true;
+        }
+
+        /// <summary>Whether the two sims are partners, steady or in love.</summary>
+        public bool IsInRomanticRelationshipWith(Sim other)
+        {
+            Sims3.Gameplay.Socializing.Relationship relationship = GetRelationship(other, false);
+            return relationship != null && relationship.CurrentLTR >= Sims3.Gameplay.Socializing.LongTermRelationshipTypes.Crush;
+        }
+
+        /// <summary>Whether the sim may be romantic with the other: both young adults or older.</summary>
+        public bool CanGetRomantic(Sim other, bool b)
+        {
+            return SimDescription.YoungAdultOrAbove && other.SimDescription.YoungAdultOrAbove;
         }
 
         public bool IsVampire

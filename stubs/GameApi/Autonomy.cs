@@ -57,6 +57,7 @@ namespace Sims3.Gameplay.Autonomy
         SatInChairDiningDockLeft,
         SatInChairDiningDockRight,
         SatInChairNowDock,
+        Recreation,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

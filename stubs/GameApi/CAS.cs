@@ -495,6 +495,23 @@ namespace Sims3.Gameplay.CAS
 
     public static class OutfitUtils
     {
+        /// <summary>The prefix of an outfit's name for the age: "a" for an adult, "e" for an elder, ...</summary>
+        public static string GetAgePrefix(CASAgeGenderFlags age, bool b)
+        {
+            switch (age)
+            {
+                case CASAgeGenderFlags.Elder: return "e";
+                case CASAgeGenderFlags.Teen: return "t";
+                case CASAgeGenderFlags.Child: return "c";
+                case CASAgeGenderFlags.Toddler: return "p";
+                case CASAgeGenderFlags.Baby: return "b";
+                default: return "a";
+            }
+        }
+
+        /// <summary>The prefix of an outfit's name for the gender: "f" or "m".</summary>
+        public static string GetGenderPrefix(CASAgeGenderFlags gender) { return gender == CASAgeGenderFlags.Female ? "f" : "m"; }
+
         /// <summary>Makes the outfit of a key from the game's outfit resources.</summary>
         public static bool TryGenerateSimOutfit(ResourceKey key, out SimOutfit outfit)
         {
@@ -557,6 +574,8 @@ namespace Sims3.SimIFace.CAS
         Athletic,
         CareerSituation,
         Singed,
+        Career,
+        MagicGenie,
     }
 
     [System.Flags]

@@ -38,6 +38,8 @@ namespace Sims3.Gameplay.EventSystem
         kAteMeal,
         kCleanedCounter,
         kTimePassedWatchingTV,
+        kHadAChild,
+        kRomanced,
     }
 
     public class Event

@@ -811,14 +811,7 @@ namespace StandIn
 
         private static bool IsImmediate(InteractionInstance instance)
         {
-            for (Type t = instance.GetType(); t != null; t = t.BaseType)
-            {
-                if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(ImmediateInteraction<,>))
-                {
-                    return true;
-                }
-            }
-            return false;
+            return instance is IImmediateInteraction;
         }
 
         private void RunQueue(Sim sim)

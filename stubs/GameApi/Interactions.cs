@@ -365,10 +365,18 @@ namespace Sims3.Gameplay.Interactions
             get { return mParameters.Autonomous; }
         }
 
+        private bool mCancelled;
+
+        /// <summary>Whether the interaction is cancelled: by its own code (kept from its Init on), or
+        /// by a cancel of its actor's.</summary>
         public bool Cancelled
         {
-            get { return InstanceActor.HasExitReason(ExitReason.UserCanceled | ExitReason.Canceled); }
-            set { if (value) InstanceActor.AddExitReason(ExitReason.Canceled); }
+            get { return mCancelled || InstanceActor.HasExitReason(ExitReason.UserCanceled | ExitReason.Canceled); }
+            set
+            {
+                mCancelled = value;
+                if (value) InstanceActor.AddExitReason(ExitReason.Canceled);
+            }
         }
 
         public bool UpdateCaption { get; set; }
@@ -704,6 +712,21 @@ namespace Sims3.Gameplay.Interactions
             return true;
         }
 
+        public bool StartSync(bool isMaster, bool b, SyncLoopCallback callback) { return StartSync(isMaster); }
+
+        public delegate bool SyncLoopCallback();
+
+        /// <summary>The linked sim's side: waits, by sleeping, until the master interaction of the
+        /// other sim ends, or finishes this one.</summary>
+        public void WaitForMasterInteractionToFinish()
+        {
+            InteractionInstance master = LinkedInteractionInstance;
+            while (master != null && !InstanceActor.HasExitReason(ExitReason.Finished) && master.InstanceActor.InteractionQueue.HasInteraction(master))
+            {
+                Simulator.Sleep(1);
+            }
+        }
+
         public static readonly InteractionPriority PriorityHigh = new InteractionPriority(InteractionPriorityLevel.High);
 
         /// <summary>Plays the state without waiting for it: here as AnimateSim.</summary>
@@ -886,8 +909,18 @@ namespace Sims3.Gameplay.Interactions
         }
     }
 
+    /// <summary>An interaction that runs at once, beside what the sim is doing.</summary>
+    public interface IImmediateInteraction
+    {
+    }
+
+    /// <summary>An interaction that a sim may run with another though it is a loner.</summary>
+    public interface IIgnoreLonerRestrictionsInteraction
+    {
+    }
+
     /// <summary>An interaction that runs at once, with no routing or animation of its own.</summary>
-    public abstract class ImmediateInteraction<TActor, TTarget> : Interaction<TActor, TTarget>
+    public abstract class ImmediateInteraction<TActor, TTarget> : Interaction<TActor, TTarget>, IImmediateInteraction
         where TActor : class, IActor
         where TTarget : class, IGameObject
     {

@@ -144,3 +144,17 @@ namespace Sims3.Gameplay.Objects.Misc
         }
     }
 }
+namespace Sims3.Gameplay.ObjectStates { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Special { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Time { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.RenderTree { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Routing { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Save { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Scenegraph { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Snippets { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Thumbnail { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Environment { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.ExternalDevices { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Manager { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Skills { internal static class NamespaceMarker { } }
+namespace Sims3.UI.Controller.Voices { internal static class NamespaceMarker { } }

@@ -1057,6 +1057,7 @@ namespace Sims3.SimIFace.SACS
         FinalStateImmediate,
         RequireRunForStateChange,
         UseExitTransitions,
+        TempIdleUnderneath,
     }
 }
 

@@ -11,11 +11,11 @@ namespace Sims3.Gameplay.Socializing
     public enum LongTermRelationshipTypes
     {
         None,
+        Undefined,
+        Stranger,
         Acquaintance,
         Friend,
         Crush,
-        Stranger,
-        Undefined,
     }
 
     public enum CommodityTypes
@@ -26,6 +26,8 @@ namespace Sims3.Gameplay.Socializing
         BBthrowing,
         Liking,
         Funny,
+        GettingMassage,
+        Repulsed,
     }
 
     public class SocialComponent
@@ -37,6 +39,8 @@ namespace Sims3.Gameplay.Socializing
         public static void SetSocialFeedback(CommodityTypes commodity, Sim sim, bool positive, int level, LongTermRelationshipTypes previousLtr, LongTermRelationshipTypes currentLtr) { }
 
         public static void SetSocialFeedbackForActorAndTarget(CommodityTypes commodity, Sim actor, Sim target, bool positive, int level, LongTermRelationshipTypes actorLtr, LongTermRelationshipTypes targetLtr) { }
+
+        public static void SetSocialFeedbackForActorAndTarget(CommodityTypes commodity, Sim actor, Sim target, bool positive) { }
     }
 
     public class LongTermRelationship
@@ -95,6 +99,9 @@ namespace Sims3.Gameplay.Socializing
         }
 
         public Sim GetOtherSim(Sim sim) { return SimA == sim ? SimB : SimA; }
+
+        /// <summary>Whether the two sims are enemies: they dislike each other deeply.</summary>
+        public bool AreEnemies() { return LTR.Liking <= -50f; }
 
         /// <summary>Whether the sims know each other: they have a relationship of acquaintance or more.</summary>
         public static bool AreAcquaintedOrBetter(Sim a, Sim b)
