@@ -16,13 +16,14 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
         List<string> interactions = new List<string>();
         List<string> traits = new List<string>();
         List<string> buffs = new List<string>();
+        List<string> occults = new List<string>();
         List<string> skills = new List<string>();
         List<string> ages = new List<string>();
         List<string> places = new List<string>();
@@ -44,6 +45,7 @@ public static class Program
                 case "--seed": seed = int.Parse(args[++i]); break;
                 case "--trait": traits.Add(args[++i]); break;
                 case "--buff": buffs.Add(args[++i]); break;
+                case "--occult": occults.Add(args[++i]); break;
                 case "--skill": skills.Add(args[++i]); break;
                 case "--with": ages.Add(args[++i]); break;
                 case "--place": places.Add(args[++i]); break;
@@ -86,6 +88,12 @@ public static class Program
             string[] parts = buff.Split('@');
             Sim sim = parts.Length > 1 ? host.Lot.GetSims()[int.Parse(parts[1]) - 1] : host.Actor;
             sim.BuffManager.AddElement((BuffNames)Enum.Parse(typeof(BuffNames), parts[0]), Origin.None);
+        }
+        foreach (string occult in occults)
+        {
+            string[] parts = occult.Split('@');
+            Sim sim = parts.Length > 1 ? host.Lot.GetSims()[int.Parse(parts[1]) - 1] : host.Actor;
+            sim.OccultManager.AddOccultType((Sims3.UI.Hud.OccultTypes)Enum.Parse(typeof(Sims3.UI.Hud.OccultTypes), parts[0]));
         }
         foreach (string skill in skills)
         {

@@ -22,7 +22,7 @@ using Sims3.UI;
 using Sims3.UI.Controller;
 using Sims3.UI.GameEntry;
 using Sims3.UI.Hud;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using System;
 using System.Collections.Generic;
 

@@ -22,6 +22,7 @@ namespace Sims3.Gameplay.Abstracts
     public enum FlagField : uint
     {
         None = 0,
+        UnreservedObject = 0x1,
     }
 
     public interface ILight
@@ -228,7 +229,7 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual void OnLoad() { }
 
-        public int RoomId;
+        public int RoomId { get; set; }
         public string Material;
 
         /// <summary>What the object is worth.</summary>
@@ -336,6 +337,15 @@ namespace Sims3.Gameplay.Abstracts
         public virtual void InternalOnSetLotCurrent(Lot lot) { }
 
         public virtual bool HandToolAllowUserPickup() { return true; }
+
+        /// <summary>The object's name in the catalog and its tooltip.</summary>
+        public virtual string CatalogName
+        {
+            get { return GetLocalizedName(); }
+        }
+
+        /// <summary>Whether the player may drag the object in live mode.</summary>
+        public virtual bool IsLiveDraggingEnabled() { return true; }
 
         /// <summary>The interactions that build mode offers on the object.</summary>
         protected virtual void AddBuildBuyInteractions(List<InteractionDefinition> buildBuyInteractions) { }
@@ -455,10 +465,12 @@ namespace Sims3.Gameplay.Abstracts
         public GameObject Parent { get; private set; }
 
         /// <summary>Parents the object into the slot of the container.</summary>
-        public void ParentToSlot(GameObject container, Slot slot)
+        public bool ParentToSlot(IGameObject container, Slot slot)
         {
-            Parent = container;
-            container.mContained[slot] = this;
+            GameObject parent = (GameObject)container;
+            Parent = parent;
+            parent.mContained[slot] = this;
+            return true;
         }
 
         private sealed class ScriptProxy : IScriptProxy
@@ -553,6 +565,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public void FadeIn() { }
 
+        public void FadeIn(bool wait) { }
+
         /// <summary>The object offers no interactions until they are enabled again.</summary>
         public void DisableInteractions() { Interactions.Clear(); }
 
@@ -583,6 +597,9 @@ namespace Sims3.Gameplay.Abstracts
         public void ResetBindPose() { }
 
         public void SetPosition(Vector3 position) { Position = position; }
+
+        /// <summary>Puts the object at the x and z of the world, on the ground.</summary>
+        public void SetPosition(float x, float z) { Position = new Vector3(x, 0f, z); }
 
         /// <summary>Builds the component with this object as its owner, followed by args.</summary>
         public bool AddComponent<T>(params object[] args) where T : ObjectComponent

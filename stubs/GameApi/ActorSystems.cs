@@ -106,6 +106,16 @@ namespace Sims3.Gameplay.ActorSystems
         NoFunTraitDebuff = 0x75,
         FortunesBlessing = 0x76,
         AerieasForecast_Badluck_small = 0x77,
+        OccultWerewolfSecondStageOfTransformation = 0x78,
+        Buff_FirstKiss = 0x79,
+        FreshlyLaundered = 0x7A,
+        HasRabies = 0x7B,
+        HauntingClothesBuff = 0x7C,
+        LycanTrained = 0x7D,
+        NoodlyArm = 0x7E,
+        PottyTrained = 0x7F,
+        Rabid = 0x80,
+        Vampire = 0x81,
     }
 
     public enum Origin : ulong
@@ -276,6 +286,7 @@ namespace Sims3.Gameplay.ActorSystems
         NightOwlTrait = 0x88,
         Nocturnal = 0x89,
         GoodGenes = 0x8A,
+        BloodSucker = 0x8B,
     }
 
     public enum MoodAxis
@@ -892,13 +903,112 @@ namespace Sims3.Gameplay.ActorSystems
     }
 
     /// <summary>A sim's occult types: the host's sims are of none.</summary>
+    /// <summary>An occult life state that a sim has (a fairy's, a werewolf's, ...).</summary>
+    public class OccultBaseClass
+    {
+        public Sims3.UI.Hud.OccultTypes ClassOccultType;
+    }
+
+    /// <summary>A fairy's life state: the colour of its wings.</summary>
+    public class OccultFairy : OccultBaseClass
+    {
+        public Sims3.SimIFace.Vector3 GetWingFxColor() { return new Sims3.SimIFace.Vector3(1f, 0.8f, 0.2f); }
+
+        /// <summary>Whether the wings are of a dark fairy's colours: a fairy's own are not.</summary>
+        public bool IsColorInSubtractiveRange() { return false; }
+
+        /// <summary>Ends the glow of the fairy's true form: nothing is drawn.</summary>
+        public void CleanupFairyTrueFormFx() { }
+    }
+
+    /// <summary>A werewolf's life state, and the game's changes between its forms.</summary>
+    public class OccultWerewolf : OccultBaseClass
+    {
+        /// <summary>The sim is made to change into its werewolf form: the change is queued next,
+        /// once.</summary>
+        public static void ForceTransformation(Sim sim)
+        {
+            if (!sim.InteractionQueue.HasInteractionOfType(TransformationToWerewolf.Singleton))
+            {
+                sim.InteractionQueue.AddNext(TransformationToWerewolf.Singleton.CreateInstance(sim, sim, new InteractionPriority(InteractionPriorityLevel.High), false, false));
+            }
+        }
+
+        /// <summary>The sim is made to change back into its human form: the change is queued next, once.</summary>
+        public static void ForceHumanformation(Sim sim)
+        {
+            if (!sim.InteractionQueue.HasInteractionOfType(TransformationToHuman.Singleton))
+            {
+                sim.InteractionQueue.AddNext(TransformationToHuman.Singleton.CreateInstance(sim, sim, new InteractionPriority(InteractionPriorityLevel.High), false, false));
+            }
+        }
+
+        /// <summary>The game's change of a werewolf into its wolf form: open to one in human form.</summary>
+        public sealed class TransformationToWerewolf : Interaction<Sim, Sim>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            public sealed class Definition : InteractionDefinition<Sim, Sim, TransformationToWerewolf>
+            {
+                public bool PublicTest(Sim actor, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                {
+                    return !actor.BuffManager.HasElement(BuffNames.OccultWerewolfSecondStageOfTransformation);
+                }
+            }
+
+            protected override bool Run()
+            {
+                Actor.BuffManager.AddElement(BuffNames.OccultWerewolfSecondStageOfTransformation, Origin.None);
+                Host.Log(Actor.FullName + " turns into a werewolf");
+                return true;
+            }
+        }
+
+        /// <summary>The game's change of a werewolf back into a human: open to one in wolf form.</summary>
+        public sealed class TransformationToHuman : Interaction<Sim, Sim>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            public sealed class Definition : InteractionDefinition<Sim, Sim, TransformationToHuman>
+            {
+                public bool PublicTest(Sim actor, Sim target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+                {
+                    return actor.BuffManager.HasElement(BuffNames.OccultWerewolfSecondStageOfTransformation);
+                }
+            }
+
+            protected override bool Run()
+            {
+                Actor.BuffManager.RemoveElement(BuffNames.OccultWerewolfSecondStageOfTransformation);
+                Host.Log(Actor.FullName + " turns back into a human");
+                return true;
+            }
+        }
+    }
+
     public class OccultManager
     {
-        public bool HasAnyOccultType() { return false; }
+        private readonly List<OccultBaseClass> mOccults = new List<OccultBaseClass>();
+
+        public bool HasAnyOccultType() { return mOccults.Count > 0; }
 
         public bool DisallowClothesChange() { return false; }
 
-        public bool HasOccultType(Sims3.UI.Hud.OccultTypes type) { return false; }
+        public bool HasOccultType(Sims3.UI.Hud.OccultTypes type) { return GetOccultType(type) != null; }
+
+        public OccultBaseClass GetOccultType(Sims3.UI.Hud.OccultTypes type)
+        {
+            return mOccults.Find(delegate(OccultBaseClass o) { return o.ClassOccultType == type; });
+        }
+
+        /// <summary>The sim becomes an occult of the type (a fairy, a werewolf, ...).</summary>
+        public void AddOccultType(Sims3.UI.Hud.OccultTypes type)
+        {
+            OccultBaseClass occult = type == Sims3.UI.Hud.OccultTypes.Fairy ? new OccultFairy() : (type == Sims3.UI.Hud.OccultTypes.Werewolf ? new OccultWerewolf() : new OccultBaseClass());
+            occult.ClassOccultType = type;
+            mOccults.Add(occult);
+            Host.Log("occult added: " + type);
+        }
 
         /// <summary>The occult types that the installed game has: with every pack installed, each.</summary>
         public static bool IsOccultTypeSupportedWithCurrentInstall(Sims3.UI.Hud.OccultTypes type) { return true; }
@@ -998,6 +1108,9 @@ namespace Sims3.Gameplay.ActorSystems
     {
         public const BuffNames kHasElectricBuffKey = (BuffNames)0x1003;
         public const Origin kSingedByBeginSinging = Origin.FromBeginSinging;
+
+        /// <summary>The sim changes into its singed outfit.</summary>
+        public static void SetupSingedOutfit(Sim sim) { sim.SwitchToOutfitWithoutSpin(Sims3.SimIFace.CAS.OutfitCategories.Singed); }
 
         public static void SingeViaInteraction(InteractionInstance interaction, Origin origin)
         {

@@ -160,6 +160,8 @@ namespace Sims3.Gameplay.Actors
 
         public bool IsRunning(InteractionInstance instance, bool includeTransitions) { return GetCurrentInteraction() == instance && Host.Scheduler.HasTask(mSim); }
 
+        public bool RemoveInteractionByRef(InteractionInstance instance) { return InteractionList.Remove(instance); }
+
         /// <summary>Takes the queued interaction out of the queue, if it is not the one running.</summary>
         public bool CancelInteraction(InteractionInstance instance, bool b)
         {
@@ -357,7 +359,10 @@ namespace Sims3.Gameplay.Actors
         /// <summary>The sim strolls a little way off: the host's lot has room everywhere.</summary>
         public bool Wander(float min, float max, RouteDistancePreference preference, int[] rooms, bool b, object c, bool d) { return true; }
 
-        public readonly OccultManager OccultManager = new OccultManager();
+        public OccultManager OccultManager
+        {
+            get { return SimDescription.OccultManager; }
+        }
         public bool IsPerformingAService;
 
         /// <summary>Changes the sim into the outfit that the reason calls for, when the
@@ -667,6 +672,7 @@ namespace Sims3.Gameplay.Actors
         {
             public static readonly Slot Pelvis = Slots.Hash("Pelvis");
             public static readonly Slot LowerLip = Slots.Hash("LowerLip");
+            public static readonly Slot Spine2 = Slots.Hash("Spine2");
         }
 
         /// <summary>Whether the sim is under a buff that transforms it: the host knows the zombie's.</summary>
@@ -865,6 +871,7 @@ namespace Sims3.Gameplay.Actors
             GoingToWorkOut,
             Unspecified,
             Invalid,
+            Force,
         }
 
         public bool IsAtWork;
@@ -902,6 +909,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void SwitchToOutfitWithoutSpin(ClothesChangeReason reason, OutfitCategories category) { SwitchToOutfitWithoutSpin(category); }
+
+        public void SwitchToOutfitWithoutSpin(ClothesChangeReason reason, OutfitCategories category, bool b) { SwitchToOutfitWithoutSpin(category); }
 
         public void SwitchToOutfitWithoutSpin(OutfitCategories category, SimOutfit outfit, int index)
         {
@@ -948,6 +957,15 @@ namespace Sims3.Gameplay.Actors
         }
 
         public delegate void GroupTalkDelegate(bool isSpeaking);
+
+        /// <summary>The game's giving of a gift: an object may refuse to be given.</summary>
+        public static class GiveGift
+        {
+            public interface IGiveGiftCustomTest
+            {
+                bool CanBeGivenAsGift(Sim giver);
+            }
+        }
 
         /// <summary>Whether the sim talks with the others at what it does: while another sim's
         /// interaction is one that talks too.</summary>
@@ -1039,12 +1057,18 @@ namespace Sims3.Gameplay.Actors
 
         public SyncLevel SynchronizationLevel;
 
-        /// <summary>Waits, by sleeping, until the other sim has come as far, or the minutes pass;
-        /// the waiting sim gives way at least once, so the other runs on from the sync first.</summary>
+        /// <summary>Waits, by sleeping, until the other sim has come as far, or the minutes pass; a
+        /// sim that finds the other there already gives way once, so the one that waited runs on
+        /// from the sync first.</summary>
         public bool WaitForSynchronizationLevelWithSim(Sim other, SyncLevel level, float timeoutMinutes)
         {
             Sims3.Gameplay.Utilities.DateAndTime start = Sims3.Gameplay.Utilities.SimClock.CurrentTime();
-            do
+            if (other.SynchronizationLevel >= level)
+            {
+                Simulator.Sleep(1);
+                return true;
+            }
+            while (other.SynchronizationLevel < level)
             {
                 if (Sims3.Gameplay.Utilities.SimClock.ElapsedTime(TimeUnit.Minutes, start) >= timeoutMinutes)
                 {
@@ -1052,7 +1076,6 @@ namespace Sims3.Gameplay.Actors
                 }
                 Simulator.Sleep(1);
             }
-            while (other.SynchronizationLevel < level);
             return true;
         }
 
@@ -1068,6 +1091,19 @@ namespace Sims3.Gameplay.Actors
         {
             return SimDescription.YoungAdultOrAbove && other.SimDescription.YoungAdultOrAbove;
         }
+
+        public bool IsRobot
+        {
+            get { return SimDescription.IsRobot; }
+        }
+
+        /// <summary>Whether the other sim lives with this one: the host's sims have no other family.</summary>
+        public bool IsRelatedOrSameHousehold(Sim other) { return Household == other.Household; }
+
+        /// <summary>Routes to within the radius of the moving object: routes finish at once.</summary>
+        public bool RouteToDynamicObjectRadius(IGameObject target, float radius, object a, Route.RouteOption[] options) { return true; }
+
+        public void ClearSynchronizationData() { SynchronizationLevel = SyncLevel.NotStarted; }
 
         public bool IsVampire
         {

@@ -412,6 +412,8 @@ namespace Sims3.Gameplay.Core
         /// <summary>The sim's route to its spot A: routes finish at once.</summary>
         public Route RouteToJigA(Sim sim) { return sim.CreateRoute(); }
 
+        public void RegisterParticipants(Sim a, Sim b) { }
+
         public static class RoutingSlots
         {
             public static readonly Slot SimA = Slots.Hash("SimA");

@@ -40,6 +40,8 @@ namespace Sims3.Gameplay.EventSystem
         kTimePassedWatchingTV,
         kHadAChild,
         kRomanced,
+        kSimLeftLot,
+        kSimWokeUp,
     }
 
     public class Event
@@ -71,12 +73,20 @@ namespace Sims3.Gameplay.EventSystem
     {
         public readonly EventTypeId Id;
         public readonly ProcessEventDelegate Process;
+        /// <summary>The sim whose events alone it hears, if any.</summary>
+        public object Actor;
 
         public EventListener(EventTypeId id, ProcessEventDelegate process)
         {
             Id = id;
             Process = process;
         }
+    }
+
+    /// <summary>A sim wakes up from sleep.</summary>
+    public class WokeUpEvent : Event
+    {
+        public WokeUpEvent(Sims3.Gameplay.Actors.Sim actor) : base(EventTypeId.kSimWokeUp, actor, null) { }
     }
 
     public class FertilizePlantEvent : Event
@@ -124,6 +134,14 @@ namespace Sims3.Gameplay.EventSystem
 
         public static EventListener AddListener(EventTypeId id, ProcessEventDelegate process, object a, object b) { return AddListener(id, process); }
 
+        /// <summary>Listens to the events of the id that the actor's sim raises.</summary>
+        public static EventListener AddListener(EventTypeId id, ProcessEventDelegate process, object actor)
+        {
+            EventListener listener = AddListener(id, process);
+            listener.Actor = actor;
+            return listener;
+        }
+
         public static void RemoveListener(EventListener listener) { sListeners.Remove(listener); }
 
         public static void RemoveAllListeners() { sListeners.Clear(); }
@@ -154,7 +172,7 @@ namespace Sims3.Gameplay.EventSystem
         {
             foreach (EventListener listener in sListeners.ToArray())
             {
-                if (listener.Id == e.Id && listener.Process(e) == ListenerAction.Remove)
+                if (listener.Id == e.Id && (listener.Actor == null || listener.Actor == e.Actor) && listener.Process(e) == ListenerAction.Remove)
                 {
                     sListeners.Remove(listener);
                 }

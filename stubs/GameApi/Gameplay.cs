@@ -21,6 +21,17 @@ namespace Sims3.Gameplay
         {
             get { return true; }
         }
+
+        /// <summary>Whether the game travels to another world, or home: the host stays at home.</summary>
+        public static bool IsTravelling
+        {
+            get { return false; }
+        }
+
+        public static bool TravellingHome
+        {
+            get { return false; }
+        }
     }
 
     public class InWorldState
@@ -49,6 +60,22 @@ namespace Sims3.Gameplay
 
         /// <summary>A good spot near the position: the position itself, in the host's world.</summary>
         public static bool FindGoodLocationNearby(GameObject obj, ref Vector3 position, ref Vector3 forward, FindGoodLocationStrategies strategies, bool a) { return true; }
+
+        public static bool FindGoodLocationNearby(GameObject obj, ref Vector3 position, ref Vector3 forward) { return true; }
+
+        /// <summary>The surface of the kind on the sim's lot that is nearest to it, if any.</summary>
+        public static ISurface FindNearestSurfaceOfType(Sims3.Gameplay.Actors.Sim sim, SurfaceType type, GameObject ignore)
+        {
+            ISurface nearest = null;
+            foreach (GameObject obj in sim.LotCurrent.GetObjects<GameObject>())
+            {
+                if (obj is ISurface && (nearest == null || sim.GetDistanceToObject(obj) < sim.GetDistanceToObject((GameObject)nearest)))
+                {
+                    nearest = (ISurface)obj;
+                }
+            }
+            return nearest;
+        }
 
         public static GameObject CreateObject(string name, Vector3 position, int level, Vector3 forward)
         {
@@ -232,6 +259,8 @@ namespace Sims3.Gameplay
             Inventory inventory;
             return sContaining.TryGetValue(obj, out inventory) ? inventory : null;
         }
+
+        public bool Contains(GameObject obj) { return mItems.Contains(obj); }
 
         public bool TryToAdd(IGameObject item)
         {

@@ -367,6 +367,9 @@ namespace Sims3.Gameplay.Interactions
 
         private bool mCancelled;
 
+        /// <summary>Whether the interaction runs even where the sim would otherwise drop it.</summary>
+        public bool MustRun;
+
         /// <summary>Whether the interaction is cancelled: by its own code (kept from its Init on), or
         /// by a cancel of its actor's.</summary>
         public bool Cancelled
@@ -911,6 +914,16 @@ namespace Sims3.Gameplay.Interactions
 
     /// <summary>An interaction that runs at once, beside what the sim is doing.</summary>
     public interface IImmediateInteraction
+    {
+    }
+
+    /// <summary>An interaction that a sim may run while socializing is off.</summary>
+    public interface IAllowedWithSocializationDisabled
+    {
+    }
+
+    /// <summary>A definition that a zombie may run.</summary>
+    public interface IZombieAllowedDefinition
     {
     }
 

@@ -92,9 +92,12 @@ namespace Sims3.Gameplay.Interfaces
     }
 
     /// <summary>An object with a surface that others stand on (a counter, a dining table).</summary>
-    public interface ISurface
+    public interface ISurface : IGameObject
     {
         Sims3.Gameplay.ObjectComponents.SurfacePair Surface { get; }
+        int RoomId { get; }
+        void AddToUseList(Sim sim);
+        void RemoveFromUseList(Sim sim);
     }
 
     /// <summary>A food or drink that a sim eats: the game calls it before and after the eating.</summary>

@@ -155,6 +155,16 @@ namespace Sims3.Gameplay.ObjectComponents
 
     public class SurfaceAddOn
     {
+        public enum Action
+        {
+            AddObjectToSlot,
+        }
+    }
+
+    /// <summary>The kinds of surface that an object may be put on.</summary>
+    public enum SurfaceType
+    {
+        Tables,
     }
 
     /// <summary>How high a surface holds what stands on it.</summary>
@@ -169,6 +179,10 @@ namespace Sims3.Gameplay.ObjectComponents
     public class SurfaceSlot
     {
         public SurfaceHeight Height;
+        public Slot ContainmentSlot;
+
+        /// <summary>The sim's route to stand at the spot: routes finish at once.</summary>
+        public bool RouteToSurfaceSlot(Sim sim, ISurface surface, bool b) { return true; }
         /// <summary>The chairs' slots beside the spot, if the surface has any.</summary>
         public Slot[] ChairSlots;
     }
@@ -184,6 +198,22 @@ namespace Sims3.Gameplay.ObjectComponents
             AddOn = addOn;
             Owner = owner;
         }
+
+        /// <summary>A free spot of the surface: the first of its slots that holds nothing.</summary>
+        public SurfaceSlot GetNearestEmptySurfaceSlot(SurfaceType type, Sim sim, bool b, GameObject obj)
+        {
+            foreach (Slot slot in new Slot[] { Slot.ContainmentSlot_0, Slot.ContainmentSlot_1, Slot.ContainmentSlot_2, Slot.ContainmentSlot_3 })
+            {
+                if (Owner.GetContainedObject(slot) == null)
+                {
+                    return new SurfaceSlot { ContainmentSlot = slot, Height = Owner is Sims3.Gameplay.Objects.Counters.Counter ? SurfaceHeight.Counter : SurfaceHeight.Table };
+                }
+            }
+            return null;
+        }
+
+        /// <summary>The surface's spot is taken: nothing is drawn.</summary>
+        public void TriggerSlotUsed(SurfaceSlot slot, GameObject obj, SurfaceAddOn.Action action) { }
 
         /// <summary>The spot that the object stands in, if it stands on this surface: a counter's
         /// at counter height, else at table height.</summary>

@@ -111,11 +111,58 @@ namespace Sims3.SimIFace
         Base = BaseGame,
     }
 
+    /// <summary>A rotation, made from Euler angles (radians about x, y and z).</summary>
+    public struct Quaternion
+    {
+        public float X;
+        public float Y;
+        public float Z;
+
+        public static Quaternion MakeFromEulerAngles(float x, float y, float z) { return new Quaternion { X = x, Y = y, Z = z }; }
+
+        /// <summary>The rotation's matrix: about z, then x, then y.</summary>
+        public Matrix44 ToMatrix()
+        {
+            return Matrix44.RotationY(Y).Times(Matrix44.RotationX(X)).Times(Matrix44.RotationZ(Z));
+        }
+    }
+
+    /// <summary>A rotation matrix (its upper three by three).</summary>
+    public struct Matrix44
+    {
+        private float[,] m;
+
+        private static Matrix44 Of(float[,] values) { return new Matrix44 { m = values }; }
+
+        public static Matrix44 RotationX(float a) { float c = (float)Math.Cos(a), s = (float)Math.Sin(a); return Of(new float[,] { { 1, 0, 0 }, { 0, c, -s }, { 0, s, c } }); }
+
+        public static Matrix44 RotationY(float a) { float c = (float)Math.Cos(a), s = (float)Math.Sin(a); return Of(new float[,] { { c, 0, s }, { 0, 1, 0 }, { -s, 0, c } }); }
+
+        public static Matrix44 RotationZ(float a) { float c = (float)Math.Cos(a), s = (float)Math.Sin(a); return Of(new float[,] { { c, -s, 0 }, { s, c, 0 }, { 0, 0, 1 } }); }
+
+        public Matrix44 Times(Matrix44 other)
+        {
+            float[,] r = new float[3, 3];
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    for (int k = 0; k < 3; k++)
+                        r[i, j] += m[i, k] * other.m[k, j];
+            return Of(r);
+        }
+
+        public Vector3 TransformVector(Vector3 v)
+        {
+            return new Vector3(m[0, 0] * v.x + m[0, 1] * v.y + m[0, 2] * v.z, m[1, 0] * v.x + m[1, 1] * v.y + m[1, 2] * v.z, m[2, 0] * v.x + m[2, 1] * v.y + m[2, 2] * v.z);
+        }
+    }
+
     public struct Vector3
     {
         public static readonly Vector3 OutOfWorld = new Vector3(0f, -1000f, 0f);
         public static readonly Vector3 Zero = new Vector3(0f, 0f, 0f);
         public static readonly Vector3 Empty = Zero;
+
+        public float Length() { return (float)Math.Sqrt(x * x + y * y + z * z); }
         public static readonly Vector3 Invalid = new Vector3(float.MaxValue, float.MaxValue, float.MaxValue);
 
         public static bool operator ==(Vector3 a, Vector3 b) { return a.x == b.x && a.y == b.y && a.z == b.z; }
@@ -423,6 +470,7 @@ namespace Sims3.SimIFace
             EmptyParameterFacingOverride,
             HasPreferredFacingRelativeToObject,
             DoLineOfSightCheckUserOverride,
+            AvoidOtherSimsInRadius,
         }
 
         public void AddDestination(object destination) { }
@@ -476,6 +524,7 @@ namespace Sims3.SimIFace
     {
         None,
         Model,
+        Nothing = None,
     }
 
     public class AdditionalSlotPlacementCheckResults
@@ -655,6 +704,16 @@ namespace Sims3.SimIFace
         {
             ObjectGuid[] children = GetChildren(parent, (Slot)slot);
             return children.Length > 0 ? children[0] : ObjectGuid.InvalidObjectGuid;
+        }
+
+        /// <summary>Takes the object out of the slot it is parented to.</summary>
+        public static void DetachFromSlot(ObjectGuid id)
+        {
+            Sims3.Gameplay.Abstracts.GameObject obj = Sims3.Gameplay.Abstracts.GameObject.GetObject(id);
+            if (obj != null)
+            {
+                obj.UnParent();
+            }
         }
 
         public static readonly Slot HeadSlot = Hash("HeadSlot");
@@ -905,6 +964,8 @@ namespace Sims3.SimIFace
     /// <summary>A visual effect: nothing is drawn.</summary>
     public class VisualEffect : ScriptObject
     {
+        public void SetEffectColorScale(Vector3 color) { }
+
         public bool HasEffectStarted() { return false; }
 
         public enum TransitionType

@@ -44,6 +44,7 @@ namespace Sims3.Gameplay.Skills
         Ballet = 0x29,
         Exercise = 0x2A,
         Fortune = 0x2B,
+        ExpressOccult = 0x2C,
     }
 
     public class Handiness : Skill

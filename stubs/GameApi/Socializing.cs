@@ -12,6 +12,10 @@ namespace Sims3.Gameplay.Socializing
     {
         None,
         Undefined,
+        ArchEnemy,
+        Enemy,
+        BlackCat,
+        FiredUp,
         Stranger,
         Acquaintance,
         Friend,
@@ -28,6 +32,9 @@ namespace Sims3.Gameplay.Socializing
         Funny,
         GettingMassage,
         Repulsed,
+        Chitchat,
+        Flirt,
+        Insulting,
     }
 
     public class SocialComponent
@@ -167,6 +174,32 @@ namespace Sims3.Gameplay.Socializing
 
     public abstract class SocialInteraction : Interaction<Sim, Sim>
     {
+        /// <summary>Starts the social with the target: the target's side of it (the definition's
+        /// interaction, linked to this one) is queued next for the target, which then waits for
+        /// this side to end.</summary>
+        public bool BeginSocialInteraction(InteractionDefinition definition, bool a, bool b)
+        {
+            InteractionInstance other = definition.CreateInstance(Actor, Target, new InteractionPriority(InteractionPriorityLevel.High), false, true);
+            LinkedInteractionInstance = other;
+            return Target.InteractionQueue.AddNext(other);
+        }
+    }
+
+    /// <summary>The target's side of a social: it waits for the actor's side to end.</summary>
+    public class SocialInteractionB : SocialInteraction
+    {
+        public class Definition : InteractionDefinition<Sim, Sim, SocialInteractionB>
+        {
+            public Definition() { }
+
+            public Definition(string a, string name, bool b) { }
+        }
+
+        protected override bool Run()
+        {
+            WaitForMasterInteractionToFinish();
+            return true;
+        }
     }
 
     public abstract class SocialInteractionDefinition<TInteraction> : InteractionDefinition<Sim, Sim, TInteraction>
