@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -36,6 +36,7 @@ public static class Program
         bool debug = false;
         int chairs = 0;
         bool seated = false;
+        bool music = false;
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -58,6 +59,7 @@ public static class Program
                 case "--debug": debug = true; break;
                 case "--chairs": chairs = int.Parse(args[++i]); break;
                 case "--seated": seated = true; break;
+                case "--music": music = true; break;
                 default: interactions.Add(args[i]); break;
             }
         }
@@ -109,6 +111,10 @@ public static class Program
         foreach (string item in carried)
         {
             host.Carry(item);
+        }
+        if (music)
+        {
+            ((Sims3.Gameplay.Objects.Electronics.Stereo)host.Place("Stereo")).SwitchMusicToDance(null, null);
         }
         GameObject obj = host.Create(args[0]);
         host.AddChairs(obj, chairs);

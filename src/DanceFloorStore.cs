@@ -22,7 +22,7 @@ using Sims3.SimIFace.BuildBuy;
 using Sims3.SimIFace.Enums;
 using Sims3.UI;
 using Sims3.UI.Hud;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ActorSystems.Children;
 

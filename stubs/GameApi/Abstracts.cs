@@ -121,7 +121,7 @@ namespace Sims3.Gameplay.Abstracts
         public static LookAtTuning DefaultHighThreshold() { return new LookAtTuning(); }
     }
 
-    public class GameObject : ScriptObject, IGameObject, IAlarmOwner
+    public class GameObject : ScriptObject, IGameObject, IAlarmOwner, IScriptObject
     {
         public class ResetInformation
         {
@@ -452,7 +452,13 @@ namespace Sims3.Gameplay.Abstracts
         /// <summary>What the object grows into when planted, if it can be.</summary>
         public Sims3.Gameplay.Objects.Gardening.PlantableComponent Plantable { get; set; }
 
-        public bool Charred;
+        public bool Charred { get; set; }
+
+        /// <summary>Whether the object is in the world: the host's objects are.</summary>
+        public bool InWorld
+        {
+            get { return true; }
+        }
 
         public int UseCount
         {
@@ -702,7 +708,7 @@ namespace Sims3.Gameplay.Abstracts
             handle = AddAlarm(time, unit, callback, name, type);
         }
 
-        public Vector3 Position;
+        public Vector3 Position { get; set; }
 
         public Vector3 GetForwardOfSlot(Slot slot) { return Vector3.UnitZ; }
 

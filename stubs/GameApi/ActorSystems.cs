@@ -116,6 +116,8 @@ namespace Sims3.Gameplay.ActorSystems
         PottyTrained = 0x7F,
         Rabid = 0x80,
         Vampire = 0x81,
+        Ambitiousness = 0x82,
+        Daredevil = 0x83,
     }
 
     public enum Origin : ulong
@@ -350,6 +352,11 @@ namespace Sims3.Gameplay.ActorSystems
         Conversational,
         Listening,
         Wooed,
+        Clap,
+        Excited,
+        Giggle,
+        PumpFist,
+        Yay,
     }
 
     public enum ReactionSpeed

@@ -162,6 +162,9 @@ namespace Sims3.Gameplay.Actors
 
         public bool RemoveInteractionByRef(InteractionInstance instance) { return InteractionList.Remove(instance); }
 
+        /// <summary>The interactions in the queue that the player sees: all but the hidden.</summary>
+        public int GetNumVisibleInteractions() { return InteractionList.FindAll(delegate(InteractionInstance i) { return !i.Hidden; }).Count; }
+
         /// <summary>Takes the queued interaction out of the queue, if it is not the one running.</summary>
         public bool CancelInteraction(InteractionInstance instance, bool b)
         {
@@ -1024,11 +1027,6 @@ namespace Sims3.Gameplay.Actors
             get { return SimDescription.FirstName; }
         }
 
-        public bool InWorld
-        {
-            get { return true; }
-        }
-
         public Sims3.Gameplay.Careers.School School
         {
             get { return CareerManager.School; }
@@ -1092,6 +1090,14 @@ namespace Sims3.Gameplay.Actors
             return SimDescription.YoungAdultOrAbove && other.SimDescription.YoungAdultOrAbove;
         }
 
+        public SimDescription Partner
+        {
+            get { return SimDescription.Partner; }
+        }
+
+        /// <summary>Routes to between the distances from the object: routes finish at once.</summary>
+        public bool RouteToObjectRadialRange(IGameObject target, float min, float max) { return true; }
+
         public bool IsRobot
         {
             get { return SimDescription.IsRobot; }
@@ -1143,6 +1149,8 @@ namespace Sims3.Gameplay.Actors
         }
 
         public void TryGroupTalk() { }
+
+        public void TryGroupTalk(bool b) { }
 
         public void TrySinging() { }
 

@@ -116,6 +116,9 @@ namespace Sims3.Gameplay.CAS
         /// <summary>The sim's partner: the host's sims have none.</summary>
         public SimDescription Partner;
 
+        /// <summary>Whether the sim prefers women: the host's sims prefer the other gender.</summary>
+        public bool GenderPreferenceIsFemale() { return !IsFemale; }
+
         public AgingState AgingState
         {
             get { return new AgingState(this); }

@@ -141,9 +141,9 @@ namespace Sims3.Gameplay.Core
 
         public uint CountObjects<T>() where T : class { return (uint)GetObjects<T>().Length; }
 
-        public List<T> GetObjectsInRoom<T>(int roomId) where T : GameObject
+        public List<T> GetObjectsInRoom<T>(int roomId) where T : class
         {
-            return new List<T>(System.Array.FindAll(GetObjects<T>(), delegate(T obj) { return obj.RoomId == roomId; }));
+            return new List<T>(System.Array.FindAll(GetObjects<T>(), delegate(T obj) { return ((GameObject)(object)obj).RoomId == roomId; }));
         }
 
         public T[] GetObjects<T>() where T : class
@@ -399,11 +399,11 @@ namespace Sims3.Gameplay.Core
     /// <summary>The spot that the game sets out for sims to stand at in a social: nothing is drawn.</summary>
     public class SocialJig : GameObject
     {
+        public void RegisterParticipants(Sim a, Sim b) { }
     }
 
     public class SocialJigOnePerson : SocialJig
     {
-        public void RegisterParticipants(Sim a, Sim b) { }
     }
 
     /// <summary>A spot for two sims, A and B, facing each other.</summary>
@@ -412,7 +412,7 @@ namespace Sims3.Gameplay.Core
         /// <summary>The sim's route to its spot A: routes finish at once.</summary>
         public Route RouteToJigA(Sim sim) { return sim.CreateRoute(); }
 
-        public void RegisterParticipants(Sim a, Sim b) { }
+        public Route RouteToJigB(Sim sim) { return sim.CreateRoute(); }
 
         public static class RoutingSlots
         {

@@ -56,12 +56,15 @@ namespace Sims3.Gameplay
         public enum FindGoodLocationStrategies
         {
             None = 0,
+            RegularThenSmallStep,
         }
 
         /// <summary>A good spot near the position: the position itself, in the host's world.</summary>
         public static bool FindGoodLocationNearby(GameObject obj, ref Vector3 position, ref Vector3 forward, FindGoodLocationStrategies strategies, bool a) { return true; }
 
         public static bool FindGoodLocationNearby(GameObject obj, ref Vector3 position, ref Vector3 forward) { return true; }
+
+        public static bool FindGoodLocationNearby(IGameObject obj, ObjectGuid[] ignore, ref Vector3 position, ref Vector3 forward, float a, FindGoodLocationStrategies strategies, FindGoodLocationBooleans flags) { return true; }
 
         /// <summary>The surface of the kind on the sim's lot that is nearest to it, if any.</summary>
         public static ISurface FindNearestSurfaceOfType(Sims3.Gameplay.Actors.Sim sim, SurfaceType type, GameObject ignore)

@@ -49,6 +49,7 @@ namespace Sims3.Gameplay.Interactions
         Pass,
         Def_TestFailed,
         NotTestable,
+        NoLosNoThreatening,
     }
 
     public struct InteractionInstanceParameters
@@ -57,6 +58,8 @@ namespace Sims3.Gameplay.Interactions
         public IActor Actor;
         public IGameObject Target;
         public bool Autonomous;
+        /// <summary>Where the player clicked: on the target object itself, here.</summary>
+        public GameObjectHit Hit;
 
         /// <summary>The rows that the player picked in the interaction's picker, if any.</summary>
         public List<object> SelectedObjects;
@@ -626,14 +629,43 @@ namespace Sims3.Gameplay.Interactions
             return InstanceActor.InteractionQueue.PushAsContinuation(next, false);
         }
 
+        /// <summary>Queues the definition's interaction on the same target next.</summary>
+        public bool TryPushAsContinuation(InteractionDefinition definition)
+        {
+            return TryPushAsContinuation(definition.CreateInstance(Target, InstanceActor, GetPriority(), Autonomous, true));
+        }
+
         public void RequestWalkStyle(Sim.WalkStyle style) { }
 
         public void UnrequestWalkStyle(Sim.WalkStyle style) { }
 
         public void EndCommodityUpdate(CommodityChange change, bool succeeded) { }
 
+        private readonly List<MotiveDelta> mMotiveDeltas = new List<MotiveDelta>();
+
+        /// <summary>A change of the motive at the rate an hour while the interaction runs.</summary>
+        public MotiveDelta AddMotiveDelta(CommodityKind kind, float ratePerHour)
+        {
+            MotiveDelta delta = new MotiveDelta { Kind = kind, RatePerHour = ratePerHour, Start = SimClock.CurrentTime() };
+            mMotiveDeltas.Add(delta);
+            return delta;
+        }
+
+        /// <summary>Ends the change: the motive changes by the rate over the hours it ran.</summary>
+        public void RemoveMotiveDelta(MotiveDelta delta)
+        {
+            if (mMotiveDeltas.Remove(delta))
+            {
+                InstanceActor.Motives.ChangeValue(delta.Kind, delta.RatePerHour * SimClock.ElapsedTime(TimeUnit.Hours, delta.Start));
+            }
+        }
+
         public void EndCommodityUpdates(bool succeeded)
         {
+            foreach (MotiveDelta delta in mMotiveDeltas.ToArray())
+            {
+                RemoveMotiveDelta(delta);
+            }
             UpdateCommodities();
             if (mCommodityStart != null)
             {
@@ -687,9 +719,8 @@ namespace Sims3.Gameplay.Interactions
             mCurrentStateMachine.SetParameter(name, value);
         }
 
-        /// <summary>Plays the state. An animation finishes at once; but an interaction that keeps
-        /// playing states without the clock moving is looping on its animations, which take time
-        /// in the game, so past kAnimationsAtOnce each further state takes a tick.</summary>
+        /// <summary>Plays the state; as the state machine's request, it finishes at once, or takes a
+        /// tick when the machine keeps playing states without the clock moving.</summary>
         public void AnimateSim(string state) { Animate(mActorName, state); }
 
         /// <summary>Plays the state for the sims joined in the machine: here as AnimateSim.</summary>
@@ -738,20 +769,7 @@ namespace Sims3.Gameplay.Interactions
         public void Animate(string actorName, string state)
         {
             mCurrentStateMachine.RequestState(actorName, state);
-            if (SimClock.CurrentTicks != mAnimationTicks)
-            {
-                mAnimationTicks = SimClock.CurrentTicks;
-                mAnimationsAtOnce = 0;
-            }
-            if (++mAnimationsAtOnce > kAnimationsAtOnce)
-            {
-                Simulator.Sleep(1);
-            }
         }
-
-        private const int kAnimationsAtOnce = 20;
-        private long mAnimationTicks;
-        private int mAnimationsAtOnce;
 
         /// <summary>As AddOneShotScriptEventHandler: the stand-in's events are raised in the request.</summary>
         public void AddSynchronousOneShotScriptEventHandler(uint eventId, SacsEventHandler handler) { AddOneShotScriptEventHandler(eventId, handler); }
@@ -910,6 +928,14 @@ namespace Sims3.Gameplay.Interactions
         {
             get { return mParameters.Target as TTarget; }
         }
+    }
+
+    /// <summary>A change of a motive at a rate an hour, since a time.</summary>
+    public class MotiveDelta
+    {
+        public CommodityKind Kind;
+        public float RatePerHour;
+        public DateAndTime Start;
     }
 
     /// <summary>An interaction that runs at once, beside what the sim is doing.</summary>

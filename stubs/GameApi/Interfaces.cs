@@ -30,6 +30,7 @@ namespace Sims3.Gameplay.Interfaces
         void SetHiddenFlags(HiddenFlags flags);
         void SetPosition(Vector3 position);
         bool IsActorUsingMe(Sim sim);
+        Vector3 Position { get; }
         Sims3.Gameplay.Objects.Gardening.PlantableComponent Plantable { get; }
     }
 
@@ -47,6 +48,7 @@ namespace Sims3.Gameplay.Interfaces
         bool IsFemale { get; }
         bool HasInventory { get; }
         void AddExitReason(ExitReason reason);
+        Route CreateRoute();
     }
 
     /// <summary>How a sim stands, sits or holds: Container is what it is in or holds.</summary>
@@ -89,6 +91,12 @@ namespace Sims3.Gameplay.Interfaces
     /// <summary>An object whose sound disturbs a sleeping sim nearby.</summary>
     public interface IDisturbingSoundObject
     {
+    }
+
+    /// <summary>A definition whose trait icons the pie menu leaves off for those traits.</summary>
+    public interface IRestrictedAntiTraitIcons
+    {
+        System.Collections.Generic.List<Sims3.Gameplay.ActorSystems.TraitNames> GetRestrictedAntiTraitIcons(Sim actor);
     }
 
     /// <summary>An object with a surface that others stand on (a counter, a dining table).</summary>
@@ -136,6 +144,7 @@ namespace Sims3.Gameplay.Interfaces
 
     public interface IScriptObject
     {
+        ObjectGuid ObjectId { get; }
     }
 
     public interface IObjectUI

@@ -268,8 +268,27 @@ namespace Sims3.SimIFace
         public static bool operator !=(ObjectGuid a, ObjectGuid b) { return a.Value != b.Value; }
     }
 
+    public enum GameObjectHitType
+    {
+        Object,
+        Terrain,
+    }
+
+    /// <summary>Where a click hit: an object, or a point of the ground.</summary>
     public struct GameObjectHit
     {
+        public GameObjectHitType mType;
+        public Vector3 mPoint;
+
+        public static readonly GameObjectHit NoHit = new GameObjectHit { mType = GameObjectHitType.Terrain, mPoint = Vector3.Invalid };
+
+        public static bool operator ==(GameObjectHit a, GameObjectHit b) { return a.mType == b.mType && a.mPoint == b.mPoint; }
+
+        public static bool operator !=(GameObjectHit a, GameObjectHit b) { return !(a == b); }
+
+        public override bool Equals(object obj) { return obj is GameObjectHit && this == (GameObjectHit)obj; }
+
+        public override int GetHashCode() { return mPoint.GetHashCode(); }
     }
 
     public class Pair<TFirst, TSecond>
@@ -429,6 +448,27 @@ namespace Sims3.SimIFace
         TowardsObject,
     }
 
+    /// <summary>The outcome of planning a route: every plan succeeds here.</summary>
+    public struct RoutePlanResult
+    {
+        public bool Succeeded() { return true; }
+    }
+
+    [Flags]
+    public enum FindGoodLocationBooleans
+    {
+        None = 0,
+        DontAdjustForSlope = 0x1,
+        DontAllowOutside = 0x2,
+    }
+
+    [Flags]
+    public enum TestObjectPlacementBooleans
+    {
+        None = 0,
+        CheckLos = 0x1,
+    }
+
     /// <summary>A tile of a lot.</summary>
     public struct LotLocation
     {
@@ -475,6 +515,11 @@ namespace Sims3.SimIFace
 
         public void AddDestination(object destination) { }
         public void AddObjectToIgnoreForRoute(ObjectGuid id) { }
+
+        /// <summary>Whether a sim can route to the point: every point of the host's lot is open.</summary>
+        public bool IsPointRoutable(Vector3 point) { return true; }
+
+        public RoutePlanResult PlanToPoint(Vector3 point) { return new RoutePlanResult(); }
         public void SetValidRooms(ulong lotId, int[] rooms) { }
         public bool Plan() { return true; }
         public void SetOption(RouteOption option, bool value) { }
@@ -525,6 +570,7 @@ namespace Sims3.SimIFace
         None,
         Model,
         Nothing = None,
+        HiddenOffscreen = 2,
     }
 
     public class AdditionalSlotPlacementCheckResults
@@ -585,6 +631,9 @@ namespace Sims3.SimIFace
             location = new LotLocation();
             return true;
         }
+
+        /// <summary>Whether the object may stand at the position: the host's lot has room everywhere.</summary>
+        public static bool TestObjectPlacement(ObjectGuid id, TestObjectPlacementBooleans flags, Vector3 position) { return true; }
 
         /// <summary>Whether the object's footprint holds the point: nothing stands in another here.</summary>
         public static bool ObjectFootprintContainsPoint(ObjectGuid id, uint footprint, Vector3 point) { return false; }
@@ -786,6 +835,9 @@ namespace Sims3.SimIFace
             public uint EventId { get; set; }
         }
 
+        private const int kAnimationsAtOnce = 20;
+        private long mAnimationTicks;
+        private int mAnimationsAtOnce;
         private readonly SortedDictionary<uint, List<KeyValuePair<SacsEventHandler, bool>>> mHandlers = new SortedDictionary<uint, List<KeyValuePair<SacsEventHandler, bool>>>();
         public readonly Dictionary<string, object> Actors = new Dictionary<string, object>();
         public string Name;
@@ -910,8 +962,20 @@ namespace Sims3.SimIFace
             RequestState(actorName, state);
         }
 
+        /// <summary>Plays the state: it finishes at once; but a machine that keeps playing states
+        /// without the clock moving is looping on its animations, which take time in the game, so
+        /// past kAnimationsAtOnce each further state takes a tick.</summary>
         public void RequestState(string actorName, string state)
         {
+            if (Sims3.Gameplay.Utilities.SimClock.CurrentTicks != mAnimationTicks)
+            {
+                mAnimationTicks = Sims3.Gameplay.Utilities.SimClock.CurrentTicks;
+                mAnimationsAtOnce = 0;
+            }
+            if (++mAnimationsAtOnce > kAnimationsAtOnce)
+            {
+                Simulator.Sleep(1);
+            }
             CurrentState = state;
             List<uint> ids = new List<uint>(mHandlers.Keys);
             if (MyClips != null && MyClips.Order.Length > 0)

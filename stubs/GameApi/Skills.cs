@@ -45,6 +45,8 @@ namespace Sims3.Gameplay.Skills
         Exercise = 0x2A,
         Fortune = 0x2B,
         ExpressOccult = 0x2C,
+        ClubDancing = 0x2D,
+        Dance = 0x2E,
     }
 
     public class Handiness : Skill
@@ -87,7 +89,13 @@ namespace Sims3.Gameplay.Skills
         public const float kPointsPerLevel = 1000f;
         public const int kMaxSkillLevel = 10;
         public SkillNames Guid;
-        public SimDescription SkillOwner;
+        public SimDescription mSkillOwner;
+
+        public SimDescription SkillOwner
+        {
+            get { return mSkillOwner; }
+            set { mSkillOwner = value; }
+        }
         public int SkillLevel;
         public float SkillPoints;
 

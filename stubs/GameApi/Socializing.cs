@@ -66,6 +66,9 @@ namespace Sims3.Gameplay.Socializing
 
         public float Liking { get; private set; }
 
+        /// <summary>As UpdateLiking, with the hearts over the two sims: nothing is drawn.</summary>
+        public void UpdateLikingAndShowLikingVFX(float delta, Sim a, Sim b) { UpdateLiking(delta); }
+
         public void UpdateLiking(float delta)
         {
             Liking += delta;
@@ -150,6 +153,8 @@ namespace Sims3.Gameplay.Socializing
     public static class ActiveTopic
     {
         public static void AddToAllSimsInRoom(Sims3.Gameplay.Core.Lot lot, int roomId, string topic) { }
+
+        public static void AddToSim(Sim sim, string topic) { }
     }
 
     /// <summary>The game's social interaction of one sim toward another, by its action key.</summary>

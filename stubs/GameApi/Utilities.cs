@@ -137,6 +137,12 @@ namespace Sims3.Gameplay.Utilities
             return ticks / (float)kTicksPerMinute / MinutesPer(unit);
         }
 
+        /// <summary>The hours of the day that have passed: the world begins at midnight.</summary>
+        public static float HoursPassedOfDay
+        {
+            get { return ElapsedTime(TimeUnit.Hours) % 24f; }
+        }
+
         /// <summary>The time since the world began.</summary>
         public static float ElapsedTime(TimeUnit unit) { return ConvertFromTicks(CurrentTicks, unit); }
 
