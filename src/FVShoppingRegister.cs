@@ -15,7 +15,7 @@ using Sims3.Gameplay.Objects.CookingObjects;
 using Sims3.SimIFace;
 using Sims3.UI;
 using Sims3.UI.Controller;
-using Sims3.UI.StyledNotification;
+using static Sims3.UI.StyledNotification;
 using Sims3.Gameplay.Skills;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.Socializing;

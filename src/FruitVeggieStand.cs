@@ -454,6 +454,14 @@ namespace Sims3.Store.Objects
 		[Tunable]
 		public static float kSaleProbabilityQualityWeight = 0.2f;
 
+		/// <summary>
+		/// The moodlets of hunger, social and comfort distress, which a sim at the stand keeps
+		/// working through (FVShoppingRegister.CheckForMotiveFailure).
+		/// </summary>
+		public static BuffNames kHungerDistressBuff = BuffNames.Hungry;
+		public static BuffNames kSocialDistressBuff = BuffNames.Lonely;
+		public static BuffNames kComfortDistressBuff = BuffNames.Uncomfortable;
+
 		[TunableComment("Range:  0-24  Description:  The time when the user is notified of sold/unsold consigned items")]
 		[Tunable]
 		public static float kTimeOfSale = 17f;

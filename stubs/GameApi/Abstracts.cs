@@ -233,10 +233,22 @@ namespace Sims3.Gameplay.Abstracts
         public string Material;
 
         /// <summary>What the object is worth.</summary>
-        public int Value
+        /// <summary>What the object is worth, in simoleons: nothing, unless it is given a worth.</summary>
+        public int Value { get; set; }
+
+        /// <summary>A copy of the object, off the lot.</summary>
+        public IGameObject Copy(bool b)
         {
-            get { return 0; }
+            GameObject copy = Host.CreateOutOfWorld(ObjectInstanceName ?? GetType().Name);
+            copy.Value = Value;
+            return copy;
         }
+
+        /// <summary>The object offers its interactions again.</summary>
+        public void EnableInteractions() { }
+
+        /// <summary>The sale of the object is told to the game (its events): traced.</summary>
+        public void NotifySellBase(Sim seller, int value) { Host.Log(this + " sold by " + seller.FullName + " for " + value); }
 
         public virtual bool StacksWith(IGameObject other) { return false; }
 

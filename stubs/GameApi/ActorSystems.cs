@@ -118,6 +118,12 @@ namespace Sims3.Gameplay.ActorSystems
         Vampire = 0x81,
         Ambitiousness = 0x82,
         Daredevil = 0x83,
+        FeelingClever = 0x84,
+        GotGoodDeal = 0x85,
+        GotRippedOff = 0x86,
+        MadeAGoodSale = 0x87,
+        Hungry = 0x88,
+        Lonely = 0x89,
     }
 
     public enum Origin : ulong
@@ -160,6 +166,8 @@ namespace Sims3.Gameplay.ActorSystems
         FromGarlic = 0x122,
         FromMeat = 0x123,
         FromVampireFaint = 0x124,
+        FromGullible = 0x125,
+        FromShopping = 0x126,
     }
 
     public enum TraitNames : ulong
@@ -289,6 +297,10 @@ namespace Sims3.Gameplay.ActorSystems
         Nocturnal = 0x89,
         GoodGenes = 0x8A,
         BloodSucker = 0x8B,
+        Ambitious = 0x8C,
+        BornSalesman = 0x8D,
+        Gullible = 0x8E,
+        SuaveSeller = 0x8F,
     }
 
     public enum MoodAxis
@@ -298,6 +310,7 @@ namespace Sims3.Gameplay.ActorSystems
         Aggressive,
         Confident,
         Fine,
+        Aspiration,
     }
 
     public enum ReactionTypes

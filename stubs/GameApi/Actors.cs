@@ -64,10 +64,16 @@ namespace Sims3.Gameplay.Actors
         PetFreakout = 0x4000000000,
         TvTurnedOff = 0x8000000000,
         MotiveDistressNeedsToRun = 0x10000000000,
+        CancelledByCareer = 0x20000000000,
+        DefaultDeath = 0x40000000000,
+        DefaultTimeout = 0x80000000000,
+        MaxTimeout = 0x100000000000,
+        MoveToVehicle = 0x200000000000,
+        RunOutOfBuffs = 0x400000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle,
     }
 
     public interface IOutfitChangeInteraction
@@ -161,6 +167,26 @@ namespace Sims3.Gameplay.Actors
         public bool IsRunning(InteractionInstance instance, bool includeTransitions) { return GetCurrentInteraction() == instance && Host.Scheduler.HasTask(mSim); }
 
         public bool RemoveInteractionByRef(InteractionInstance instance) { return InteractionList.Remove(instance); }
+
+        /// <summary>Cancels the interactions of the definition's kind: the running one is told to
+        /// stop, the queued ones leave the queue.</summary>
+        public void CancelAllInteractionsByType(InteractionDefinition definition)
+        {
+            foreach (InteractionInstance i in InteractionList.ToArray())
+            {
+                if (i.InteractionDefinition.GetType() == definition.GetType())
+                {
+                    if (i == GetCurrentInteraction())
+                    {
+                        i.Cancelled = true;
+                    }
+                    else
+                    {
+                        InteractionList.Remove(i);
+                    }
+                }
+            }
+        }
 
         /// <summary>The interactions in the queue that the player sees: all but the hidden.</summary>
         public int GetNumVisibleInteractions() { return InteractionList.FindAll(delegate(InteractionInstance i) { return !i.Hidden; }).Count; }

@@ -58,6 +58,7 @@ namespace Sims3.Gameplay.Autonomy
         SatInChairDiningDockRight,
         SatInChairNowDock,
         Recreation,
+        Stock,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

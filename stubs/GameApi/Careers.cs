@@ -43,6 +43,7 @@ namespace Sims3.Gameplay.Careers
     public enum OccupationNames : ulong
     {
         Undefined = 0,
+        SkillBasedCareerGardener,
     }
 
     /// <summary>A job whose level follows a skill.</summary>

@@ -14,6 +14,12 @@ using StandIn;
 namespace Sims3.Gameplay.Core
 {
     /// <summary>Draws from the one System.Random that the host seeds.</summary>
+    /// <summary>An item with a weight for weighted draws.</summary>
+    public interface IWeightable
+    {
+        float Weight { get; }
+    }
+
     public static class RandomUtil
     {
         public static bool RandomChance(float percent) { return Host.Random.NextDouble() * 100.0 < percent; }
@@ -58,6 +64,20 @@ namespace Sims3.Gameplay.Core
         /// <summary>An index drawn with the given weights.</summary>
         public static T GetWeightedRandomObjectFromList<T>(float[] weights, T[] values) { return values[GetWeightedIndex(weights)]; }
 
+        /// <summary>Whether a chance comes up that grows in a straight line from the low chance at
+        /// the low x to the high chance at the high x (chances in percent).</summary>
+        public static bool InterpolatedChance(float lowX, float highX, float lowChance, float highChance, float x)
+        {
+            float t = highX == lowX ? 1f : Math.Max(0f, Math.Min(1f, (x - lowX) / (highX - lowX)));
+            return RandomChance(lowChance + (highChance - lowChance) * t);
+        }
+
+        /// <summary>One of the list, drawn by the items' own weights.</summary>
+        public static T GetWeightedRandomObjectFromList<T>(List<T> values) where T : IWeightable
+        {
+            return values[GetWeightedIndex(values.ConvertAll(delegate(T v) { return v.Weight; }).ToArray())];
+        }
+
         public static int GetWeightedIndex(float[] weights)
         {
             float total = 0f;
@@ -101,6 +121,8 @@ namespace Sims3.Gameplay.Core
 
     public class Lot : GameObject
     {
+        public string Name = "Home";
+
         /// <summary>The game's mailbox of the lot, if it has one.</summary>
         public Sims3.Gameplay.Objects.Misc.Mailbox FindMailbox()
         {

@@ -42,6 +42,8 @@ namespace Sims3.Gameplay.EventSystem
         kRomanced,
         kSimLeftLot,
         kSimWokeUp,
+        kConsignmentItemSold,
+        kMadeMoneySellingVeggies,
     }
 
     public class Event

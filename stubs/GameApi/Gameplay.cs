@@ -16,6 +16,9 @@ namespace Sims3.Gameplay
     {
         public static InWorldState.SubState GetCurrentSubState() { return InWorldState.SubState.LiveMode; }
 
+        /// <summary>Raised as the game comes back home from travel: the host never travels.</summary>
+        public static event System.Action PreReturnHome;
+
         /// <summary>The host plays in live mode.</summary>
         public static bool IsLiveState
         {
@@ -96,6 +99,18 @@ namespace Sims3.Gameplay
 
         public static GameObject CreateObjectOutOfWorld(string name, ProductVersion version)
         {
+            return Host.CreateOutOfWorld(name);
+        }
+
+        /// <summary>Creates an object by its instance name, off the lot, with what the game hands it: an
+        /// ingredient of the data and quality that its parameters give.</summary>
+        public static IGameObject CreateObjectOutOfWorld(string name, ProductVersion version, object scriptClass, Simulator.ObjectInitParameters initParameters)
+        {
+            Sims3.Gameplay.Objects.FoodObjects.IngredientInitParameters ingredient = initParameters as Sims3.Gameplay.Objects.FoodObjects.IngredientInitParameters;
+            if (ingredient != null)
+            {
+                return Sims3.Gameplay.Objects.FoodObjects.Ingredient.Create(ingredient.Data, ingredient.Quality, false, ingredient.Disclosure);
+            }
             return Host.CreateOutOfWorld(name);
         }
 

@@ -31,6 +31,13 @@ namespace Sims3.Gameplay.Interfaces
         void SetPosition(Vector3 position);
         bool IsActorUsingMe(Sim sim);
         Vector3 Position { get; }
+        string GetLocalizedName();
+        int Value { get; }
+        void EnableInteractions();
+        void DisableInteractions();
+        IGameObject Copy(bool b);
+        void AppreciateDepreciateDailyUpdate();
+        Sims3.Gameplay.ObjectComponents.SculptureComponent SculptureComponent { get; }
         Sims3.Gameplay.Objects.Gardening.PlantableComponent Plantable { get; }
     }
 
@@ -70,6 +77,12 @@ namespace Sims3.Gameplay.Interfaces
     public interface ICounterSurfaceAppliance : IGameObject
     {
         Sims3.Gameplay.Abstracts.GameObject Parent { get; }
+    }
+
+    /// <summary>An object that a sim crafted, of a quality.</summary>
+    public interface ICraft
+    {
+        Sims3.Gameplay.Objects.Quality GetQuality();
     }
 
     /// <summary>A television: what a punished child may not use.</summary>

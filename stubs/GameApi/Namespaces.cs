@@ -158,3 +158,35 @@ namespace Sims3.SimIFace.ExternalDevices { internal static class NamespaceMarker
 namespace Sims3.SimIFace.Manager { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.Skills { internal static class NamespaceMarker { } }
 namespace Sims3.UI.Controller.Voices { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Skills.Generic { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.SimIFace { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Store { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.BookData { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Book
+{
+    /// <summary>What the game hands to a new book: its kind and its section.</summary>
+    public class BookObjectInitParameters : Sims3.SimIFace.Simulator.ObjectInitParameters
+    {
+        public BookData.BookType BookType;
+        public string Section;
+
+        public BookObjectInitParameters(BookData.BookType type, string section)
+        {
+            BookType = type;
+            Section = section;
+        }
+    }
+
+    /// <summary>The game's books' data: their kinds.</summary>
+    public class BookData
+    {
+        public enum BookType
+        {
+            General,
+            Skill,
+            Recipe,
+            Fish,
+            Medical,
+        }
+    }
+}

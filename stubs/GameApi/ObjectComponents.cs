@@ -316,6 +316,8 @@ namespace Sims3.Gameplay.ObjectComponents
 
     public class SculptureComponent : ObjectComponent
     {
+        public SculptureComponent(GameObject owner) : base(owner) { }
+
         public enum SculptureMaterial
         {
             None,
@@ -323,6 +325,9 @@ namespace Sims3.Gameplay.ObjectComponents
         }
 
         public SculptureMaterial Material;
+
+        /// <summary>The sculpture's quality: the host's sculptures are of a normal one.</summary>
+        public Sims3.Gameplay.Objects.Quality GetStandardQuality() { return Sims3.Gameplay.Objects.Quality.Normal; }
     }
 
     /// <summary>Marks an object that a sim can carry in its inventory.</summary>

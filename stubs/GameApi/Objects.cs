@@ -242,13 +242,65 @@ namespace Sims3.Gameplay.Objects
 
     /// <summary>A store's buy dialog: the host's player buys one of the first item offered, paying
     /// its price with the store's markup and the sale taken off, when the funds cover it.</summary>
+    /// <summary>The kinds of the game's registers, by id.</summary>
+    public enum RegisterType : uint
+    {
+        VegetableStandClassic = 145372705,
+    }
+
+    /// <summary>A register where sims buy what an object sells.</summary>
+    public interface IShoppingRegister
+    {
+    }
+
+    /// <summary>A register that sells items its owner leaves with it.</summary>
+    public interface IConsignmentRegister
+    {
+    }
+
+    /// <summary>The numbers of the qualities.</summary>
+    public static class QualityHelper
+    {
+        public static float GetQualityValue(Quality quality) { return (float)quality; }
+    }
+
+    /// <summary>A curve through points: its value at x, straight between the points and level
+    /// beyond the ends.</summary>
+    public class Curve
+    {
+        private readonly float[] mX;
+        private readonly float[] mY;
+
+        public Curve(float[] x, float[] y)
+        {
+            mX = x;
+            mY = y;
+        }
+
+        public float Fx(float x)
+        {
+            if (x <= mX[0])
+            {
+                return mY[0];
+            }
+            for (int i = 1; i < mX.Length; i++)
+            {
+                if (x <= mX[i])
+                {
+                    return mY[i - 1] + (mY[i] - mY[i - 1]) * (x - mX[i - 1]) / (mX[i] - mX[i - 1]);
+                }
+            }
+            return mY[mY.Length - 1];
+        }
+    }
+
     public static class ShoppingRabbitHole
     {
-        public delegate void FinishedCallback(Sim customer, bool boughtItemForFamilyInventory);
+        public delegate void ShoppingFinished(Sim customer, bool boughtItemForFamilyInventory);
 
-        public delegate List<ISellableUIItem> SellableCallback(Sim customer);
+        public delegate List<ISellableUIItem> CreateSellableCallback(Sim customer);
 
-        public static void StartShopping(Sim customer, Dictionary<string, List<StoreItem>> items, float percentModifier, int salePercent, int a, object b, Inventory destination, object c, FinishedCallback finished, SellableCallback sellables, bool d)
+        public static void StartShopping(Sim customer, Dictionary<string, List<StoreItem>> items, float percentModifier, int salePercent, int a, object b, Inventory destination, object c, ShoppingFinished finished, CreateSellableCallback sellables, bool d)
         {
             foreach (List<StoreItem> tab in items.Values)
             {
@@ -267,6 +319,14 @@ namespace Sims3.Gameplay.Objects
                 Simulator.ObjectInitParameters init = new Simulator.ObjectInitParameters();
                 destination.TryToAdd(GameObject.Find(item.CreateObject(item.CustomData, ref init, Quality.Normal)));
                 break;
+            }
+            // The player also leaves with the store the first object that it takes on consignment.
+            ConsignableUIItem consignable = sellables == null ? null : sellables(customer).Find(delegate(ISellableUIItem i) { return i is ConsignableUIItem; }) as ConsignableUIItem;
+            if (consignable != null)
+            {
+                Host.Log("consigned: " + consignable.Object);
+                Inventory.Containing(consignable.Object).TryToRemove(consignable.Object);
+                consignable.Consigned(customer, consignable.Object);
             }
             finished(customer, false);
         }
@@ -427,6 +487,7 @@ namespace Sims3.Gameplay.Objects.Gardening
     {
         Unknown,
         Exposed,
+        Default,
     }
 
     /// <summary>The game's object that spawns others on its lot now and then; here it spawns none.</summary>
@@ -946,23 +1007,27 @@ namespace Sims3.Gameplay.Objects.FoodObjects
     {
         public string Key;
         public string Type;
+        /// <summary>The tab of the shops that sell it ("Produce" for a fruit or vegetable), its worth.</summary>
+        public string UiTab;
+        public bool IsMushrooms;
+        public int Price = 10;
 
         /// <summary>The game's ingredients that the files name.</summary>
         public static readonly Dictionary<string, IngredientData> NameToDataMap = new Dictionary<string, IngredientData>
         {
             { "Egg", new IngredientData { Key = "Egg" } },
-            { "Lemon", new IngredientData { Key = "Lemon", Type = "Fruit" } },
-            { "Lime", new IngredientData { Key = "Lime", Type = "Fruit" } },
-            { "Apple", new IngredientData { Key = "Apple", Type = "Fruit" } },
-            { "Grapes", new IngredientData { Key = "Grapes", Type = "Fruit" } },
-            { "Carrot", new IngredientData { Key = "Carrot", Type = "Vegetable" } },
-            { "Tomato", new IngredientData { Key = "Tomato", Type = "Vegetable" } },
-            { "Potato", new IngredientData { Key = "Potato", Type = "Vegetable" } },
-            { "Watermelon", new IngredientData { Key = "Watermelon", Type = "Fruit" } },
-            { "EggPlant", new IngredientData { Key = "EggPlant", Type = "Vegetable" } },
-            { "Banana", new IngredientData { Key = "Banana", Type = "Fruit" } },
-            { "VampireFruit", new IngredientData { Key = "VampireFruit", Type = "Fruit" } },
-            { "Lifefruit", new IngredientData { Key = "Lifefruit", Type = "Fruit" } },
+            { "Lemon", new IngredientData { Key = "Lemon", Type = "Fruit", UiTab = "Produce" } },
+            { "Lime", new IngredientData { Key = "Lime", Type = "Fruit", UiTab = "Produce" } },
+            { "Apple", new IngredientData { Key = "Apple", Type = "Fruit", UiTab = "Produce" } },
+            { "Grapes", new IngredientData { Key = "Grapes", Type = "Fruit", UiTab = "Produce" } },
+            { "Carrot", new IngredientData { Key = "Carrot", Type = "Vegetable", UiTab = "Produce" } },
+            { "Tomato", new IngredientData { Key = "Tomato", Type = "Vegetable", UiTab = "Produce" } },
+            { "Potato", new IngredientData { Key = "Potato", Type = "Vegetable", UiTab = "Produce" } },
+            { "Watermelon", new IngredientData { Key = "Watermelon", Type = "Fruit", UiTab = "Produce" } },
+            { "EggPlant", new IngredientData { Key = "EggPlant", Type = "Vegetable", UiTab = "Produce" } },
+            { "Banana", new IngredientData { Key = "Banana", Type = "Fruit", UiTab = "Produce" } },
+            { "VampireFruit", new IngredientData { Key = "VampireFruit", Type = "Fruit", UiTab = "Produce" } },
+            { "Lifefruit", new IngredientData { Key = "Lifefruit", Type = "Fruit", UiTab = "Produce" } },
         };
 
         /// <summary>A type's name rather than an ingredient (a fruit, a vegetable).</summary>
@@ -979,6 +1044,21 @@ namespace Sims3.Gameplay.Objects.FoodObjects
     {
         public class HerbData
         {
+        }
+    }
+
+    /// <summary>What the game hands to a new ingredient: its data, quality and what the player knows of it.</summary>
+    public class IngredientInitParameters : Simulator.ObjectInitParameters
+    {
+        public IngredientData Data;
+        public Quality Quality;
+        public PlayerDisclosure Disclosure;
+
+        public IngredientInitParameters(IngredientData data, Quality quality, bool a, bool isMushrooms, PlayerDisclosure disclosure)
+        {
+            Data = data;
+            Quality = quality;
+            Disclosure = disclosure;
         }
     }
 
@@ -1007,7 +1087,7 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
         public static Ingredient Create(IngredientData data)
         {
-            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key, Quality = Quality.Neutral };
+            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key, Quality = Quality.Neutral, Value = data.Price };
         }
 
         public Quality GetQuality() { return Quality; }

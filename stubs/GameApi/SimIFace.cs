@@ -726,6 +726,17 @@ namespace Sims3.SimIFace
     public static class ParserFunctions
     {
         /// <summary>Parses an enum value by name; the default and false when the text names none.</summary>
+        /// <summary>The ages that a row's column names, as "Teen,Adult"; none when it names none.</summary>
+        public static Sims3.SimIFace.CAS.CASAgeGenderFlags ParseAllowableAges(XmlDbRow row, string column)
+        {
+            Sims3.SimIFace.CAS.CASAgeGenderFlags ages = Sims3.SimIFace.CAS.CASAgeGenderFlags.None;
+            foreach (string age in row.GetString(column).Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                ages |= (Sims3.SimIFace.CAS.CASAgeGenderFlags)Enum.Parse(typeof(Sims3.SimIFace.CAS.CASAgeGenderFlags), age.Trim());
+            }
+            return ages;
+        }
+
         public static bool TryParseEnum<T>(string text, out T value, T defaultValue) where T : struct
         {
             if (Enum.TryParse<T>(text, out value))
@@ -1122,9 +1133,10 @@ namespace Sims3.SimIFace
     {
         public readonly Dictionary<string, XmlDbTable> Tables = new Dictionary<string, XmlDbTable>();
 
+        /// <summary>The plug-in's data of the name, else the game's own.</summary>
         public static XmlDbData ReadData(string name)
         {
-            System.IO.Stream stream = Assembly.Load("StoreObjects").GetManifestResourceStream(name);
+            System.IO.Stream stream = Assembly.Load("StoreObjects").GetManifestResourceStream(name) ?? typeof(XmlDbData).Assembly.GetManifestResourceStream(name);
             if (stream == null)
             {
                 return null;
@@ -1163,6 +1175,18 @@ namespace Sims3.SimIFace
         {
             string value;
             return Columns.TryGetValue(column, out value) ? value : string.Empty;
+        }
+
+        public float GetFloat(string column)
+        {
+            float value;
+            return float.TryParse(GetString(column), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0f;
+        }
+
+        public int GetInt(string column)
+        {
+            int value;
+            return int.TryParse(GetString(column), out value) ? value : 0;
         }
     }
 }

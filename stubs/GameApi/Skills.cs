@@ -47,6 +47,7 @@ namespace Sims3.Gameplay.Skills
         ExpressOccult = 0x2C,
         ClubDancing = 0x2D,
         Dance = 0x2E,
+        Consignment = 0x2F,
     }
 
     public class Handiness : Skill
@@ -180,6 +181,27 @@ namespace Sims3.Gameplay.Skills
         }
     }
 
+    /// <summary>The game's consignment skill: the seller's reputation and lifetime sales.</summary>
+    public class Consignment : Skill
+    {
+        public float Reputation;
+        public bool OppReputationLifetimeOpportunityCompleted;
+        public bool OppItemsSoldLifetimeOpportunityCompleted;
+        public bool OppMoneyMadeLifetimeOpportunityCompleted;
+
+        public Consignment(SkillNames guid) : base(guid) { }
+
+        public void TrackReputationChange(float delta) { Reputation += delta; }
+
+        public void TrackConsignmentSale(Sims3.Gameplay.Interfaces.IGameObject obj, int value, float reputation)
+        {
+            Reputation += reputation;
+            Host.Log("consignment sold: " + obj + " for " + value);
+        }
+
+        public void TrackConsignmentReturn() { }
+    }
+
     public class Cooking : Skill
     {
         /// <summary>The amazing meal buff of a meal cooked well: its mood and its minutes.</summary>
@@ -218,6 +240,7 @@ namespace Sims3.Gameplay.Skills
             { SkillNames.Fishing, typeof(Fishing) },
             { SkillNames.Athletic, typeof(Athletic) },
             { SkillNames.Cooking, typeof(Cooking) },
+            { SkillNames.Consignment, typeof(Consignment) },
         };
         private readonly SimDescription mOwner;
         private readonly Dictionary<SkillNames, Skill> mSkills = new Dictionary<SkillNames, Skill>();

@@ -35,6 +35,7 @@ namespace Sims3.Gameplay.Socializing
         Chitchat,
         Flirt,
         Insulting,
+        Projectile,
     }
 
     public class SocialComponent
@@ -43,7 +44,7 @@ namespace Sims3.Gameplay.Socializing
         public List<InteractionObjectPair> GetAllInteractionsForAutonomy(Sim other) { return new List<InteractionObjectPair>(); }
 
         /// <summary>The social's feedback above the sims' heads: nothing is drawn.</summary>
-        public static void SetSocialFeedback(CommodityTypes commodity, Sim sim, bool positive, int level, LongTermRelationshipTypes previousLtr, LongTermRelationshipTypes currentLtr) { }
+        public static int SetSocialFeedback(CommodityTypes commodity, Sim sim, bool positive, int level, LongTermRelationshipTypes previousLtr, LongTermRelationshipTypes currentLtr) { return 0; }
 
         public static void SetSocialFeedbackForActorAndTarget(CommodityTypes commodity, Sim actor, Sim target, bool positive, int level, LongTermRelationshipTypes actorLtr, LongTermRelationshipTypes targetLtr) { }
 

@@ -10,5 +10,11 @@ namespace Sims3.Gameplay.TuningValues
         public static float CouchPotatoMoodForWorkOut = 50f;
         public static float AthleticTraitSimFatigueMultiplier = 0.5f;
         public static float NightOwlFunModifier = 0.5f;
+        public static float BornSalesmanQualityMinimumThresholdForPositiveFeedback = 7f;
+        public static float BornSalesmanQualityMinimumChanceOfPositiveFeedback = 25f;
+        public static float BornSalesmanQualityMaximumChanceOfPositiveFeedback = 75f;
+        public static float BornSalesmanReputationOnSaleBonusMultiplier = 1.5f;
+        public static float BornSalesmanSellMultiplierConsignment = 1.1f;
+        public static float SuaveSellerSellMultiplierConsignment = 1.1f;
     }
 }

@@ -159,6 +159,16 @@ namespace Sims3.UI
     {
     }
 
+    /// <summary>An item that the player may take back from what is sold.</summary>
+    public interface ICancelSellableUIItem : ISellableUIItem
+    {
+    }
+
+    /// <summary>An item that a shop offers.</summary>
+    public interface IShopItem
+    {
+    }
+
     public class SellableUIItem : ISellableUIItem
     {
         public SellableUIItem(object item, string name, int value) { }
@@ -181,6 +191,45 @@ namespace Sims3.UI
         public float Price { get; private set; }
         public object CustomData { get; private set; }
         public CreateObjectCallback CreateObject { get; private set; }
+    }
+
+    /// <summary>A store's item that may be bought up to a number of times.</summary>
+    public class LimitedQuantityStoreItem : StoreItem
+    {
+        public int Limit;
+        public bool SetPurchasedPrice;
+        public bool HideQuantity;
+
+        public LimitedQuantityStoreItem(string name, float price, object customData, Sims3.SimIFace.ThumbnailKey thumbnail, string id, CreateObjectCallback createObject, object a, object b, int limit)
+            : base(name, price, customData, thumbnail, id, createObject, a, b)
+        {
+            Limit = limit;
+        }
+    }
+
+    /// <summary>An object the player may leave with a register to be sold for them.</summary>
+    public class ConsignableUIItem : ISellableUIItem
+    {
+        public delegate void ConsignedCallback(Sims3.Gameplay.Actors.Sim actor, Sims3.Gameplay.Interfaces.IGameObject obj);
+
+        public readonly Sims3.Gameplay.Abstracts.GameObject Object;
+        public readonly ConsignedCallback Consigned;
+
+        public ConsignableUIItem(Sims3.Gameplay.Abstracts.GameObject obj, string name, int value, int lifespan, ConsignedCallback consigned)
+        {
+            Object = obj;
+            Consigned = consigned;
+        }
+    }
+
+    /// <summary>The dialog in which the player takes consigned items back: the host's player takes
+    /// the first item offered.</summary>
+    public static class CancelConsignDialog
+    {
+        public static List<ICancelSellableUIItem> Show(string lotName, string simName, Sims3.SimIFace.ThumbnailKey thumbnail, List<ICancelSellableUIItem> items)
+        {
+            return items.Count > 0 ? new List<ICancelSellableUIItem> { items[0] } : null;
+        }
     }
 
     public static class ShoppingModel

@@ -113,6 +113,15 @@ namespace Sims3.Gameplay.Utilities
         }
 
         public void RemoveAlarm(AlarmHandle handle) { Host.Scheduler.RemoveAlarm(handle); }
+
+        /// <summary>An alarm each day at the hour.</summary>
+        public AlarmHandle AddAlarmDay(float hour, DaysOfTheWeek days, AlarmTimerCallback callback, string name, AlarmType type, IAlarmOwner owner)
+        {
+            long day = SimClock.ConvertToTicks(1f, TimeUnit.Days);
+            long now = SimClock.CurrentTicks;
+            long due = now - now % day + SimClock.ConvertToTicks(hour, TimeUnit.Hours);
+            return Host.Scheduler.AddAlarm((due <= now ? due + day : due) - now, day, callback, name);
+        }
     }
 
     /// <summary>The game's clock, in simulator ticks; the host moves it forward.</summary>
@@ -136,6 +145,9 @@ namespace Sims3.Gameplay.Utilities
         {
             return ticks / (float)kTicksPerMinute / MinutesPer(unit);
         }
+
+        /// <summary>The time that many of the unit after the time.</summary>
+        public static DateAndTime Add(DateAndTime time, TimeUnit unit, float amount) { return new DateAndTime(time.Ticks + ConvertToTicks(amount, unit)); }
 
         /// <summary>The hours of the day that have passed: the world begins at midnight.</summary>
         public static float HoursPassedOfDay
