@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -99,8 +99,9 @@ public static class Program
         }
         foreach (string skill in skills)
         {
-            string[] parts = skill.Split('=');
-            Skill element = host.Actor.SkillManager.AddElement((SkillNames)Enum.Parse(typeof(SkillNames), parts[0]));
+            string[] parts = skill.Split('=', '@');
+            Sim sim = parts.Length > 2 ? host.Lot.GetSims()[int.Parse(parts[2]) - 1] : host.Actor;
+            Skill element = sim.SkillManager.AddElement((SkillNames)Enum.Parse(typeof(SkillNames), parts[0]));
             element.SkillLevel = int.Parse(parts[1]);
             element.SkillPoints = element.SkillLevel * Skill.kPointsPerLevel;
         }

@@ -1438,7 +1438,7 @@ namespace Sims3.Store.Objects
             {
                 // At or above the autonomous limit, the learning-rate commodity is set to zero.
                 // The toy cannot raise the skill past that level.
-                if (Actor.SkillManager.GetSkillLevel(SkillNames.Logic) >= SkillLevel.AutonomouslyUsableLimit)
+                if (Actor.SkillManager.GetSkillLevel(SkillNames.Logic) >= (int)SkillLevel.AutonomouslyUsableLimit)
                 {
                     this.ModifyCommodityUpdate(CommodityKind.SkillLearningRateLogic, 0f);
                 }
@@ -1540,7 +1540,7 @@ namespace Sims3.Store.Objects
 
             private void ClampSkillGains()
             {
-                if (Actor.SkillManager.GetSkillLevel(SkillNames.Charisma) >= SkillLevel.AutonomouslyUsableLimit)
+                if (Actor.SkillManager.GetSkillLevel(SkillNames.Charisma) >= (int)SkillLevel.AutonomouslyUsableLimit)
                 {
                     this.ModifyCommodityUpdate(CommodityKind.SkillLearningRateCharisma, 0f);
                 }

@@ -23,6 +23,7 @@ namespace Sims3.Gameplay.Abstracts
     {
         None = 0,
         UnreservedObject = 0x1,
+        RemoveAtMediumForce = 0x2,
     }
 
     public interface ILight

@@ -301,6 +301,9 @@ namespace Sims3.Gameplay.ActorSystems
         BornSalesman = 0x8D,
         Gullible = 0x8E,
         SuaveSeller = 0x8F,
+        BabyGenius = 0x90,
+        Charismatic = 0x91,
+        Clingy = 0x92,
     }
 
     public enum MoodAxis
@@ -370,6 +373,11 @@ namespace Sims3.Gameplay.ActorSystems
         Giggle,
         PumpFist,
         Yay,
+        Concern,
+        Congratulate,
+        Dance,
+        DisgustedOffstage,
+        Invalid,
     }
 
     public enum ReactionSpeed

@@ -70,10 +70,13 @@ namespace Sims3.Gameplay.Actors
         MaxTimeout = 0x100000000000,
         MoveToVehicle = 0x200000000000,
         RunOutOfBuffs = 0x400000000000,
+        ActorHasExpired = 0x800000000000,
+        CanceledByScript = 0x1000000000000,
+        MaxereAction = 0x2000000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript,
     }
 
     public interface IOutfitChangeInteraction
@@ -168,6 +171,28 @@ namespace Sims3.Gameplay.Actors
 
         public bool RemoveInteractionByRef(InteractionInstance instance) { return InteractionList.Remove(instance); }
 
+        /// <summary>The interaction that moves the sim between postures: none runs here.</summary>
+        public InteractionInstance TransitionInteraction
+        {
+            get { return null; }
+        }
+
+        /// <summary>Cancels all the sim's interactions: the running one is told to stop.</summary>
+        public void CancelAllInteractions()
+        {
+            foreach (InteractionInstance i in InteractionList.ToArray())
+            {
+                if (i == GetCurrentInteraction())
+                {
+                    i.Cancelled = true;
+                }
+                else
+                {
+                    InteractionList.Remove(i);
+                }
+            }
+        }
+
         /// <summary>Cancels the interactions of the definition's kind: the running one is told to
         /// stop, the queued ones leave the queue.</summary>
         public void CancelAllInteractionsByType(InteractionDefinition definition)
@@ -208,10 +233,64 @@ namespace Sims3.Gameplay.Actors
         }
     }
 
+    /// <summary>The postures that the animations know.</summary>
+    public enum ScriptPosture
+    {
+        eStand,
+        eInPlaypen,
+    }
+
+    /// <summary>The ages that a definition allows, other than the usual ones.</summary>
+    public enum SpecialCaseAgeTests
+    {
+        None,
+        ToddlerToEldersOnly,
+    }
+
+    /// <summary>A definition with ages of its own.</summary>
+    public interface IOverridesAgeTests
+    {
+        SpecialCaseAgeTests GetSpecialCaseAgeTests();
+    }
+
+    /// <summary>A definition that scores how well it meets a posture's condition.</summary>
+    public interface IProvidesPostureCheckScore
+    {
+        float GetPostureCheckScore(CommodityKind condition, InteractionObjectPair iop, IGameObject target);
+    }
+
     /// <summary>How a sim stands, sits, holds or lies: what it is in, and what it lets the sim do
     /// from there (watch TV, relax, ...).</summary>
     public abstract class Posture : IPosture
     {
+        /// <summary>The state machine that the posture's animations run on, if it has one.</summary>
+        public StateMachineClient CurrentStateMachine;
+        private readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition>> mAdded = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition>>();
+
+        protected Posture() { }
+
+        protected Posture(StateMachineClient stateMachine) { CurrentStateMachine = stateMachine; }
+
+        /// <summary>Adds the interaction to the sim while the posture lasts.</summary>
+        protected void AddInteraction(InteractionDefinition definition, Sim sim)
+        {
+            sim.AddInteraction(definition);
+            mAdded.Add(new System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition>(sim, definition));
+        }
+
+        /// <summary>The sim takes the posture: it adds its interactions.</summary>
+        public void Enter() { PopulateInteractions(); }
+
+        /// <summary>The sim leaves the posture: the interactions it added go.</summary>
+        public void Leave()
+        {
+            foreach (System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition> added in mAdded)
+            {
+                added.Key.RemoveInteractionByType(added.Value);
+            }
+            mAdded.Clear();
+        }
+
         public virtual IGameObject Container
         {
             get { return null; }
@@ -227,13 +306,63 @@ namespace Sims3.Gameplay.Actors
 
         /// <summary>The state machine that the posture's animation runs on.</summary>
         public virtual StateMachineClient GetPostureStateMachine() { return null; }
+
+        /// <summary>The posture's name, and whether the game sets it up by itself (a stand, a sit).</summary>
+        public virtual string Name
+        {
+            get { return GetType().Name; }
+        }
+
+        public virtual bool Implicit
+        {
+            get { return true; }
+        }
+
+        /// <summary>Whether the sim idles in the posture by the game's logic.</summary>
+        public virtual bool PerformIdleLogic
+        {
+            get { return true; }
+        }
+
+        public virtual bool AllowsNormalSocials() { return true; }
+
+        public virtual bool AllowsReactionOverlay() { return true; }
+
+        public virtual bool AllowsRouting() { return true; }
+
+        /// <summary>How much the motive decays over the hours in the posture: as it would standing.</summary>
+        public virtual float GetPostureMotiveDecayUpdate(float currentValue, CommodityKind commodity, float hoursPassed) { return currentValue; }
+
+        /// <summary>The posture's parameter of the animations.</summary>
+        public virtual ScriptPosture GetSacsPostureParameter() { return ScriptPosture.eStand; }
+
+        /// <summary>How well the posture meets the condition on the target: not at all, by default.</summary>
+        public virtual float Satisfaction(CommodityKind condition, IGameObject target) { return 0f; }
+
+        /// <summary>The game calls it as the sim leaves the posture, when its queue empties, and to
+        /// shoo the others from it.</summary>
+        public virtual void OnExitPosture() { }
+
+        public virtual void OnInteractionQueueEmpty() { }
+
+        public virtual void Shoo(bool yield, System.Collections.Generic.List<Sim> shooers) { }
+
+        /// <summary>The interactions that the posture adds to the sim.</summary>
+        protected virtual void PopulateInteractions() { }
+
+        /// <summary>The posture that the sim has after a reset of the object: standing.</summary>
+        public virtual Posture OnReset(IGameObject objectBeingReset) { return new Sim.StandingPosture(); }
     }
 
     /// <summary>A sim holding a baby or toddler in its arms.</summary>
     public class CarryingChildPosture : Posture
     {
         public Sim Child;
-        public readonly StateMachineClient CurrentStateMachine = StateMachineClient.Acquire(null, "carry");
+
+        public CarryingChildPosture() : base(StateMachineClient.Acquire(null, "carry")) { }
+
+        /// <summary>The social mood of holding the child ends: nothing to undo here.</summary>
+        public void RemoveSocialBoost() { }
 
         public override IGameObject Container
         {
@@ -509,6 +638,8 @@ namespace Sims3.Gameplay.Actors
 
             /// <summary>The best action for the commodity: the host's autonomy picks none.</summary>
             public InteractionInstance FindBestActionForCommodity(CommodityKind kind, AutonomySearchType searchType) { return null; }
+
+            public InteractionInstance FindBestActionForCommodityOnLot(CommodityKind kind, Lot lot, AutonomySearchType searchType) { return null; }
         }
 
         public readonly IdleManager IdleManager = new IdleManager();
@@ -607,7 +738,14 @@ namespace Sims3.Gameplay.Actors
 
         public bool IsInAutonomousInteraction() { return CurrentInteraction != null && CurrentInteraction.Autonomous; }
 
-        public void AddExitReason(ExitReason reason) { ExitReason |= reason; }
+        public void AddExitReason(ExitReason reason)
+        {
+            ExitReason |= reason;
+            if (OnExitReasonsAdded != null)
+            {
+                OnExitReasonsAdded(reason);
+            }
+        }
 
         public bool HasInventory
         {
@@ -799,7 +937,50 @@ namespace Sims3.Gameplay.Actors
         {
         }
 
-        public Posture Posture = new StandingPosture();
+        private Posture mPosture = new StandingPosture();
+
+        /// <summary>The sim's posture: taking one adds its interactions, leaving one takes them away.</summary>
+        public Posture Posture
+        {
+            get { return mPosture; }
+            set
+            {
+                if (mPosture != null)
+                {
+                    mPosture.Leave();
+                }
+                mPosture = value;
+                if (value != null)
+                {
+                    value.Enter();
+                }
+            }
+        }
+
+        /// <summary>The sim's own standing posture.</summary>
+        public Posture Standing
+        {
+            get { return new StandingPosture(); }
+        }
+
+        public delegate void ExitReasonsAddedCallback(ExitReason reasons);
+
+        /// <summary>Raised as exit reasons are added to the sim.</summary>
+        public event ExitReasonsAddedCallback OnExitReasonsAdded;
+
+        /// <summary>Whether the player's pie menu is off for the sim.</summary>
+        public bool DisablePieMenuOnSim;
+
+        public Genealogy Genealogy
+        {
+            get { return SimDescription.Genealogy; }
+        }
+
+        /// <summary>A thought balloon for the sim of the name.</summary>
+        public Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonManager.BalloonData CreateBalloon(string name, object a, object b, Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonTypes type, Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonPriority priority, Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonDuration duration, Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonCooldown cooldown, Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonAxis axis, bool c, Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonFlags flags)
+        {
+            return new Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonManager.BalloonData(name);
+        }
 
         IPosture IActor.Posture
         {

@@ -59,6 +59,13 @@ namespace Sims3.Gameplay.Autonomy
         SatInChairNowDock,
         Recreation,
         Stock,
+        HoldParam,
+        NurseChild,
+        Nutrition,
+        PlayWithBabySitter,
+        SkillLearningRateCharisma,
+        SkillLearningRateLogic,
+        TalkToTarget,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -80,6 +87,7 @@ namespace Sims3.Gameplay.Autonomy
     public enum AutonomySearchType
     {
         SimToObject,
+        Relax,
     }
 
     /// <summary>Marks the function with which autonomy scores an interaction.</summary>
@@ -94,6 +102,9 @@ namespace Sims3.Gameplay.Autonomy
         public Sims3.Gameplay.Actors.Sim Actor;
 
         public float CalculateScoreForObjectInteraction(InteractionObjectPair iop) { return 1f; }
+
+        /// <summary>The kind of search that autonomy runs now.</summary>
+        public AutonomySearchType CurrentSearchType;
 
         /// <summary>How much the sim wants to join the others: as much as to start alone.</summary>
         public static float GetJoiningInAutonomyMultiplier(Sims3.Gameplay.Actors.Sim actor, System.Collections.Generic.List<Sims3.Gameplay.Actors.Sim> users) { return 1f; }

@@ -113,6 +113,12 @@ namespace Sims3.Gameplay.CAS
             get { return Household != null ? Household.LotHome : null; }
         }
 
+        /// <summary>The sim's age, gender and species, as the routing reads them.</summary>
+        public CASAgeGenderFlags AgeGenderSpecies
+        {
+            get { return Age | Gender | Species; }
+        }
+
         /// <summary>The sim's partner: the host's sims have none.</summary>
         public SimDescription Partner;
 
@@ -444,12 +450,19 @@ namespace Sims3.Gameplay.CAS
     {
         private readonly SimDescription mSim;
         public readonly List<Genealogy> Children = new List<Genealogy>();
+        public readonly List<Genealogy> Parents = new List<Genealogy>();
+
+        public IMiniSimDescription IMiniSimDescription
+        {
+            get { return mSim; }
+        }
 
         public Genealogy(SimDescription sim) { mSim = sim; }
 
         public void AddChild(Genealogy child)
         {
             Children.Add(child);
+            child.Parents.Add(this);
             Host.Log("family: " + child.mSim.FullName + " is a child of " + mSim.FullName);
         }
     }

@@ -17,6 +17,17 @@ namespace Sims3.Gameplay.UI.Responder
 
 namespace Sims3.Gameplay.UI
 {
+    /// <summary>The live-mode dragging of objects: the host's player drags none.</summary>
+    public class LiveDragHelperModel
+    {
+        public static readonly LiveDragHelperModel Singleton = new LiveDragHelperModel();
+
+        public object TopDraggedObject
+        {
+            get { return null; }
+        }
+    }
+
 
     public class HudModel
     {

@@ -363,6 +363,11 @@ namespace StandIn
             {
                 description.Species = species;
             }
+            // A baby or toddler is the child of the household's first two sims.
+            for (int parent = 0; parent < 2 && parent < i && description.ToddlerOrBelow; parent++)
+            {
+                Household.SimDescriptions[parent].Genealogy.AddChild(description.Genealogy);
+            }
             Household.SimDescriptions.Add(description);
             description.Household = Household;
             return description.Instantiate(Vector3.OutOfWorld);
@@ -458,9 +463,16 @@ namespace StandIn
         }
 
         /// <summary>Puts an item into the first sim's inventory: one of the classes by that name,
-        /// else a plain object whose instance name is that name.</summary>
+        /// else a plain object whose instance name is that name. A baby or toddler of the lot
+        /// named so is taken in the arms of the first sim who holds no child instead.</summary>
         public GameObject Carry(string name)
         {
+            Sim child = Lot.GetSims().Find(delegate(Sim s) { return s.FirstName == name && s.SimDescription.ToddlerOrBelow; });
+            if (child != null)
+            {
+                Household.Sims.Find(delegate(Sim s) { return s.CarryingChildPosture == null; }).Posture = new CarryingChildPosture { Child = child };
+                return child;
+            }
             GameObject item = CreateOutOfWorld(name);
             Actor.Inventory.TryToAdd(item);
             return item;
@@ -754,6 +766,11 @@ namespace StandIn
                 {
                     sim.Inventory.TryToAdd(obj);
                 }
+            }
+            // Else one that a sim of the lot offers, as a player picks it on that sim.
+            foreach (Sim other in Lot.GetSims())
+            {
+                iop = iop ?? (other != sim ? Entries(other, other.Interactions).Find(named) : null);
             }
             if (iop == null)
             {

@@ -50,6 +50,7 @@ namespace Sims3.Gameplay.Interactions
         Def_TestFailed,
         NotTestable,
         NoLosNoThreatening,
+        Disallowed,
     }
 
     public struct InteractionInstanceParameters
@@ -727,6 +728,8 @@ namespace Sims3.Gameplay.Interactions
         public void AnimateJoinSims(string state) { AnimateSim(state); }
 
         /// <summary>Ends the linked interaction of the other sim with this one.</summary>
+        public void FinishLinkedInteraction() { FinishLinkedInteraction(false); }
+
         public void FinishLinkedInteraction(bool b)
         {
             if (LinkedInteractionInstance != null)
@@ -864,6 +867,11 @@ namespace Sims3.Gameplay.Interactions
             Sim actor = InstanceActor;
             LoopData data = new LoopData();
             DateAndTime loopStart = SimClock.CurrentTime();
+            if (SimClock.ElapsedTime(TimeUnit.Minutes, mStartTime) >= Host.TimeCapMinutes)
+            {
+                // A loop entered again after the player's cancel still takes its step of time.
+                Simulator.Sleep((uint)SimClock.ConvertToTicks(Math.Max(loopTime, 0.1f), TimeUnit.Minutes));
+            }
             while (true)
             {
                 if (StagesComplete)
@@ -1039,6 +1047,15 @@ namespace Sims3.Gameplay.ActorSystems.Children
     using System.Linq;
     using Sims3.Gameplay.Interactions;
 
+    /// <summary>How much a baby or toddler wants something for a motive: more the lower it is.</summary>
+    public static class ScoringFunctionsForBabiesAndToddlers
+    {
+        public static float ConvertValueToMultiplier(Sims3.Gameplay.Actors.Sim sim, Sims3.Gameplay.Autonomy.CommodityKind kind)
+        {
+            return (100f - sim.Motives.GetValue(kind)) / 200f;
+        }
+    }
+
     public static class ChildUtils
     {
         public static void SetPosturePrecondition(InteractionInstance interaction, CommodityKind posture, params CommodityKind[] preconditions) { }
@@ -1050,6 +1067,19 @@ namespace Sims3.Gameplay.ActorSystems.Children
 
         /// <summary>The child takes its part in the object interaction; here it always does.</summary>
         public static bool StartObjectInteractionWithChild(InteractionInstance interaction, Sim child, CommodityKind childPosture, string childInteractionName) { return true; }
+
+        /// <summary>The grown sim is done with the child at the object: the child leaves its arms.</summary>
+        public static void FinishObjectInteractionWithChild(InteractionInstance interaction, Sim child)
+        {
+            CarrySystem.ExitCarry(interaction.InstanceActor);
+        }
+
+        /// <summary>The sim takes the child in its arms.</summary>
+        public static void CarryChild(Sim actor, Sim child, bool b)
+        {
+            actor.Posture = new CarryingChildPosture { Child = child };
+            Host.Log(actor.FullName + " carries " + child.FullName);
+        }
 
         public static void UpdateRelationshipWithChild(Sim actor, Sim child, float liking)
         {
@@ -1073,7 +1103,12 @@ namespace Sims3.Gameplay.ActorSystems.Children
         /// <summary>A toddler walks or talks once taught; none has been here.</summary>
         public static bool ToddlerCanWalk(Sim toddler) { return false; }
 
-        public static bool ToddlerCanTalk(Sim toddler) { return false; }
+        /// <summary>A toddler talks once it has learnt all of the toddler's talking skill.</summary>
+        public static bool ToddlerCanTalk(Sim toddler)
+        {
+            Sims3.Gameplay.Skills.Skill talking = toddler.SkillManager.GetElement(Sims3.Gameplay.Skills.SkillNames.TalkingToddler);
+            return talking != null && talking.ReachedMaxLevel();
+        }
 
         /// <summary>The interactions that the game gives a baby or toddler, for grown sims to run on it.</summary>
         public static void AddChildInteractions(Sim child)
@@ -1148,6 +1183,12 @@ namespace Sims3.Gameplay.ActorSystems.Children
         public static class Definition
         {
             /// <summary>Whether the actor may pick up the child: a teen or older, and no one holds it.</summary>
+            public static bool CanPickUpBabyOrToddler(ref InteractionInstanceParameters parameters)
+            {
+                Sim child = parameters.Target as Sim;
+                return child != null && CanPickUpBabyOrToddlerObjectInteraction(child, ref parameters);
+            }
+
             public static bool CanPickUpBabyOrToddlerObjectInteraction(Sim child, ref InteractionInstanceParameters parameters)
             {
                 Sim actor = parameters.Actor as Sim;

@@ -89,6 +89,8 @@ namespace Sims3.SimIFace
         ContainmentSlot_2,
         ContainmentSlot_3,
         LoudSpeakerLow,
+        PlaypenToddlerPlacementSocket1 = 0xA10,
+        PlaypenToddlerPlacementSocket2 = 0xA11,
     }
 
     public enum ProductVersion : uint
@@ -448,6 +450,12 @@ namespace Sims3.SimIFace
         TowardsObject,
     }
 
+    public enum BlockedStatus
+    {
+        None,
+        Blocked,
+    }
+
     /// <summary>The outcome of planning a route: every plan succeeds here.</summary>
     public struct RoutePlanResult
     {
@@ -515,6 +523,14 @@ namespace Sims3.SimIFace
 
         public void AddDestination(object destination) { }
         public void AddObjectToIgnoreForRoute(ObjectGuid id) { }
+
+        public enum RouteOptionPair
+        {
+            Default,
+        }
+
+        /// <summary>Whether the way to the object is blocked: nothing blocks a way here.</summary>
+        public static BlockedStatus IsRouteToObjectUnobstructed(ObjectGuid target, Vector3 point, RouteOptionPair options, ObjectGuid ignore, object ageGenderSpecies) { return BlockedStatus.None; }
 
         /// <summary>Whether a sim can route to the point: every point of the host's lot is open.</summary>
         public bool IsPointRoutable(Vector3 point) { return true; }
@@ -873,6 +889,8 @@ namespace Sims3.SimIFace
 
         public void SetActor(string name, object actor) { Actors[name] = actor; }
 
+        public void RemoveActor(string name) { Actors.Remove(name); }
+
         public void SetPropActor(string name, ObjectGuid prop) { Actors[name] = prop; }
 
         public readonly Dictionary<string, object> Parameters = new Dictionary<string, object>();
@@ -1218,6 +1236,8 @@ namespace Sims3.SimIFace.Enums
         yes,
         No = no,
         Yes = yes,
+        NO = no,
+        YES = yes,
     }
 
     public enum SkillLevel
@@ -1235,6 +1255,8 @@ namespace Sims3.SimIFace.Enums
         SkillLevel2,
         SkillLevel3,
         SkillLevel4,
+        /// <summary>The skill level up to which a sim uses a skill object by itself.</summary>
+        AutonomouslyUsableLimit = 3,
     }
 }
 

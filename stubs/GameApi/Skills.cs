@@ -48,6 +48,7 @@ namespace Sims3.Gameplay.Skills
         ClubDancing = 0x2D,
         Dance = 0x2E,
         Consignment = 0x2F,
+        TalkingToddler = 0x30,
     }
 
     public class Handiness : Skill

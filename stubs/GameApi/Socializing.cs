@@ -18,6 +18,7 @@ namespace Sims3.Gameplay.Socializing
         FiredUp,
         Stranger,
         Acquaintance,
+        Friendly,
         Friend,
         Crush,
     }
@@ -36,6 +37,7 @@ namespace Sims3.Gameplay.Socializing
         Flirt,
         Insulting,
         Projectile,
+        HangOutWith,
     }
 
     public class SocialComponent

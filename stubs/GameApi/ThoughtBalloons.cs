@@ -9,6 +9,7 @@ namespace Sims3.Gameplay.ThoughtBalloons
         kDangerSad,
         kBountyOnHead,
         kColorOverlayIdeaBalloon,
+        Aux,
     }
 
     public enum ThoughtBalloonAxis
@@ -21,6 +22,7 @@ namespace Sims3.Gameplay.ThoughtBalloons
         Happy = kHappy,
         kDislike,
         kLike,
+        Character,
     }
 
     public enum ThoughtBalloonDuration
@@ -28,12 +30,19 @@ namespace Sims3.Gameplay.ThoughtBalloons
         kShort,
         Medium,
         Short,
+        ShortLoop,
     }
 
     public enum ThoughtBalloonPriority
     {
         Low,
         High,
+    }
+
+    [System.Flags]
+    public enum ThoughtBalloonFlags
+    {
+        None = 0,
     }
 
     public enum ThoughtBalloonCooldown
