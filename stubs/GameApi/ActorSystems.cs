@@ -124,6 +124,8 @@ namespace Sims3.Gameplay.ActorSystems
         MadeAGoodSale = 0x87,
         Hungry = 0x88,
         Lonely = 0x89,
+        Grungy = 0x8A,
+        Queasy = 0x8B,
     }
 
     public enum Origin : ulong
@@ -168,6 +170,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromVampireFaint = 0x124,
         FromGullible = 0x125,
         FromShopping = 0x126,
+        FromConsumingObject = 0x127,
     }
 
     public enum TraitNames : ulong
@@ -611,9 +614,18 @@ namespace Sims3.Gameplay.ActorSystems
                 BuffInstance instance = Instance(buff);
                 mBuffs[buff] = instance;
                 instance.mBuff.OnAddition(this, instance, false);
+                if (BuffsChanged != null)
+                {
+                    BuffsChanged();
+                }
             }
             return true;
         }
+
+        public delegate void BuffsChangedCallback();
+
+        /// <summary>Raised when a buff is added to the sim or leaves it.</summary>
+        public event BuffsChangedCallback BuffsChanged;
 
         public bool AddElement(ulong buffGuid, Origin origin) { return AddElement((BuffNames)buffGuid, origin); }
 
@@ -693,6 +705,10 @@ namespace Sims3.Gameplay.ActorSystems
             mBuffs.Remove(buff);
             Host.Log("buff removed: " + Host.Name(buff) + " from " + mOwner.FullName);
             instance.mBuff.OnRemoval(this, instance);
+            if (BuffsChanged != null)
+            {
+                BuffsChanged();
+            }
             return true;
         }
 
@@ -1058,11 +1074,29 @@ namespace Sims3.Gameplay.ActorSystems
             Hungry = 1,
             DiaperNeedsChange = 2,
             Lonely = 4,
+            QueasyFromSwing = 8,
+            WhiningInLot = 16,
         }
 
         /// <summary>A baby cries only where a run makes it.</summary>
         public bool IsCrying;
         public CryingReasons cryingCauses;
+
+        /// <summary>Whether the child cries for some cause on its lot.</summary>
+        public bool IsCryingOnLot
+        {
+            get { return IsCrying; }
+        }
+
+        /// <summary>The cause no longer makes the child cry; with no cause left it stops.</summary>
+        public void StopCrying(CryingReasons reason)
+        {
+            cryingCauses &= ~reason;
+            if (IsCrying && cryingCauses == CryingReasons.None)
+            {
+                IsCrying = false;
+            }
+        }
 
         public static string ChooseTraitIdle(TraitNames trait, Sims3.SimIFace.CAS.CASAgeGenderFlags age, Sims3.SimIFace.CAS.CASAgeGenderFlags species, out bool closeLoop, out ProductVersion notAllowedInProductVersion)
         {

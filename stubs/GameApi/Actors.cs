@@ -73,10 +73,15 @@ namespace Sims3.Gameplay.Actors
         ActorHasExpired = 0x800000000000,
         CanceledByScript = 0x1000000000000,
         MaxereAction = 0x2000000000000,
+        FailedToRoute = 0x4000000000000,
+        FailedHardRoutes = 0x8000000000000,
+        Sleeping = 0x10000000000000,
+        SpecificObjectDepleted = 0x20000000000000,
+        SpecificObjectReSet = 0x40000000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet,
     }
 
     public interface IOutfitChangeInteraction
@@ -233,18 +238,12 @@ namespace Sims3.Gameplay.Actors
         }
     }
 
-    /// <summary>The postures that the animations know.</summary>
-    public enum ScriptPosture
-    {
-        eStand,
-        eInPlaypen,
-    }
-
     /// <summary>The ages that a definition allows, other than the usual ones.</summary>
     public enum SpecialCaseAgeTests
     {
         None,
         ToddlerToEldersOnly,
+        SimCanBeYAOrOlder,
     }
 
     /// <summary>A definition with ages of its own.</summary>
@@ -265,17 +264,17 @@ namespace Sims3.Gameplay.Actors
     {
         /// <summary>The state machine that the posture's animations run on, if it has one.</summary>
         public StateMachineClient CurrentStateMachine;
-        private readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition>> mAdded = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition>>();
+        private readonly System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<GameObject, InteractionDefinition>> mAdded = new System.Collections.Generic.List<System.Collections.Generic.KeyValuePair<GameObject, InteractionDefinition>>();
 
         protected Posture() { }
 
         protected Posture(StateMachineClient stateMachine) { CurrentStateMachine = stateMachine; }
 
         /// <summary>Adds the interaction to the sim while the posture lasts.</summary>
-        protected void AddInteraction(InteractionDefinition definition, Sim sim)
+        protected void AddInteraction(InteractionDefinition definition, GameObject target)
         {
-            sim.AddInteraction(definition);
-            mAdded.Add(new System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition>(sim, definition));
+            target.AddInteraction(definition);
+            mAdded.Add(new System.Collections.Generic.KeyValuePair<GameObject, InteractionDefinition>(target, definition));
         }
 
         /// <summary>The sim takes the posture: it adds its interactions.</summary>
@@ -284,7 +283,7 @@ namespace Sims3.Gameplay.Actors
         /// <summary>The sim leaves the posture: the interactions it added go.</summary>
         public void Leave()
         {
-            foreach (System.Collections.Generic.KeyValuePair<Sim, InteractionDefinition> added in mAdded)
+            foreach (System.Collections.Generic.KeyValuePair<GameObject, InteractionDefinition> added in mAdded)
             {
                 added.Key.RemoveInteractionByType(added.Value);
             }
@@ -331,10 +330,13 @@ namespace Sims3.Gameplay.Actors
         public virtual bool AllowsRouting() { return true; }
 
         /// <summary>How much the motive decays over the hours in the posture: as it would standing.</summary>
-        public virtual float GetPostureMotiveDecayUpdate(float currentValue, CommodityKind commodity, float hoursPassed) { return currentValue; }
+        public virtual float GetPostureMotiveDecayUpdate(float currentValue, CommodityKind commodity, float hoursPassed) { return 0f; }
 
         /// <summary>The posture's parameter of the animations.</summary>
-        public virtual ScriptPosture GetSacsPostureParameter() { return ScriptPosture.eStand; }
+        /// <summary>The posture's idle animation, and where it leaves the sim.</summary>
+        public virtual BridgeOrigin Idle() { return null; }
+
+        public virtual Sims3.SimIFace.Enums.ScriptPosture GetSacsPostureParameter() { return Sims3.SimIFace.Enums.ScriptPosture.eStand; }
 
         /// <summary>How well the posture meets the condition on the target: not at all, by default.</summary>
         public virtual float Satisfaction(CommodityKind condition, IGameObject target) { return 0f; }
@@ -643,6 +645,17 @@ namespace Sims3.Gameplay.Actors
         }
 
         public readonly IdleManager IdleManager = new IdleManager();
+        /// <summary>The alarm that repeats a crying baby's cry, if it cries.</summary>
+        public AlarmHandle CryingAlarm = AlarmHandle.kInvalidHandle;
+        /// <summary>The minutes between the cries of a crying baby.</summary>
+        public static float CryingBabyPulseTime = 15f;
+
+        /// <summary>The baby or toddler cries on its lot for its causes, where the household hears it.</summary>
+        public void CryingBabyInLot()
+        {
+            IdleManager.IsCrying = true;
+            Host.Log(FullName + " cries (" + IdleManager.cryingCauses + ")");
+        }
 
         /// <summary>The sim's job where it is a skill-based career (a writer, a gardener, ...).</summary>
         public SkillBasedCareer OccupationAsSkillBasedCareer
@@ -864,7 +877,14 @@ namespace Sims3.Gameplay.Actors
 
         public void DoPreSleepRoutine(GameObject bed) { }
 
-        public void SetIsSleeping(bool sleeping) { IsSleeping = sleeping; }
+        public void SetIsSleeping(bool sleeping)
+        {
+            if (IsSleeping != sleeping)
+            {
+                Host.Log(FullName + (sleeping ? " falls asleep" : " wakes up"));
+            }
+            IsSleeping = sleeping;
+        }
 
         public bool AbleToNap(bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback, GameObject target) { return true; }
 
@@ -953,7 +973,28 @@ namespace Sims3.Gameplay.Actors
                 if (value != null)
                 {
                     value.Enter();
+                    if (mPostureMotiveAlarm == AlarmHandle.kInvalidHandle && !(value is StandingPosture))
+                    {
+                        mPostureMotiveAlarm = AddAlarmRepeating(1f, TimeUnit.Minutes, UpdatePostureMotives, "posture motives");
+                    }
                 }
+            }
+        }
+
+        private AlarmHandle mPostureMotiveAlarm = AlarmHandle.kInvalidHandle;
+
+        /// <summary>The game's motive tick: each sim-minute the sim's posture moves its motives by
+        /// the amounts that it gives for the time.</summary>
+        private void UpdatePostureMotives()
+        {
+            foreach (CommodityKind kind in new CommodityKind[] { CommodityKind.Hunger, CommodityKind.Energy, CommodityKind.Fun, CommodityKind.Bladder, CommodityKind.Hygiene, CommodityKind.Social })
+            {
+                if (mPosture == null)
+                {
+                    return;
+                }
+                float value = Motives.GetValue(kind);
+                Motives.SetValue(kind, Math.Max(-100f, Math.Min(100f, value + mPosture.GetPostureMotiveDecayUpdate(value, kind, 1f / 60f))));
             }
         }
 

@@ -66,6 +66,9 @@ namespace Sims3.Gameplay.Autonomy
         SkillLearningRateCharisma,
         SkillLearningRateLogic,
         TalkToTarget,
+        BeTakenOutOfBabySwing,
+        SwingingInSwing,
+        BePutInBabySwing,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -88,6 +91,7 @@ namespace Sims3.Gameplay.Autonomy
     {
         SimToObject,
         Relax,
+        SituationSpecific,
     }
 
     /// <summary>Marks the function with which autonomy scores an interaction.</summary>

@@ -112,6 +112,15 @@ namespace Sims3.Gameplay.Interactions
         public static bool IsPass(InteractionTestResult result) { return result == InteractionTestResult.Pass; }
 
         public static InteractionTestResult FromBool(bool pass) { return pass ? InteractionTestResult.Pass : InteractionTestResult.Def_TestFailed; }
+
+        /// <summary>The ages that the tests allow: a young adult or older actor passes where they ask for one.</summary>
+        public static InteractionTestResult RunSpecialCaseAgeTests(ref InteractionInstanceParameters parameters, Sim actor, Sim target, SpecialCaseAgeTests tests)
+        {
+            return FromBool(((int)tests & (int)SpecialCaseAgeTests.SimCanBeYAOrOlder) == 0 || actor.SimDescription.YoungAdultOrAbove);
+        }
+
+        /// <summary>How well the entry meets the posture's condition: the host's postures meet none.</summary>
+        public static float GetPostureCheckScore(CommodityKind condition, InteractionObjectPair iop, IGameObject target) { return 0f; }
     }
 
     public interface InteractionDefinition
@@ -951,6 +960,14 @@ namespace Sims3.Gameplay.Interactions
     {
     }
 
+    /// <summary>The script task in which the game runs an immediate interaction.</summary>
+    public class ImmediateInteractionTask : ITask
+    {
+        public ObjectGuid ObjectId { get; set; }
+
+        public void Simulate() { }
+    }
+
     /// <summary>An interaction that a sim may run while socializing is off.</summary>
     public interface IAllowedWithSocializationDisabled
     {
@@ -1069,9 +1086,10 @@ namespace Sims3.Gameplay.ActorSystems.Children
         public static bool StartObjectInteractionWithChild(InteractionInstance interaction, Sim child, CommodityKind childPosture, string childInteractionName) { return true; }
 
         /// <summary>The grown sim is done with the child at the object: the child leaves its arms.</summary>
-        public static void FinishObjectInteractionWithChild(InteractionInstance interaction, Sim child)
+        public static bool FinishObjectInteractionWithChild(InteractionInstance interaction, Sim child)
         {
             CarrySystem.ExitCarry(interaction.InstanceActor);
+            return true;
         }
 
         /// <summary>The sim takes the child in its arms.</summary>
@@ -1182,10 +1200,12 @@ namespace Sims3.Gameplay.ActorSystems.Children
     {
         public static class Definition
         {
-            /// <summary>Whether the actor may pick up the child: a teen or older, and no one holds it.</summary>
+            /// <summary>Whether the actor may pick up the child (the target, or the child in the
+            /// target object): a teen or older, and no one holds it.</summary>
             public static bool CanPickUpBabyOrToddler(ref InteractionInstanceParameters parameters)
             {
-                Sim child = parameters.Target as Sim;
+                IGameObject target = parameters.Target;
+                Sim child = target as Sim ?? Host.World.GetSims().Find(delegate(Sim s) { return s.Posture != null && s.Posture.Container == target; });
                 return child != null && CanPickUpBabyOrToddlerObjectInteraction(child, ref parameters);
             }
 

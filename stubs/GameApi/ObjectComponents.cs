@@ -322,6 +322,7 @@ namespace Sims3.Gameplay.ObjectComponents
         {
             None,
             Biohazard,
+            Count,
         }
 
         public SculptureMaterial Material;

@@ -91,6 +91,7 @@ namespace Sims3.SimIFace
         LoudSpeakerLow,
         PlaypenToddlerPlacementSocket1 = 0xA10,
         PlaypenToddlerPlacementSocket2 = 0xA11,
+        ChildStandingSlot = 0xA12,
     }
 
     public enum ProductVersion : uint
@@ -855,6 +856,22 @@ namespace Sims3.SimIFace
 
     /// <summary>An animation state machine. A state request finishes at once and raises the
     /// script events registered on it, lowest event id first; a one-shot handler is then dropped.</summary>
+    /// <summary>Where an animation leaves a sim: the machine, the sim's actor name in it and the
+    /// states that it may be in.</summary>
+    public class BridgeOrigin
+    {
+        public readonly StateMachineClient StateMachine;
+        public readonly string Actor;
+        public readonly string[] States;
+
+        public BridgeOrigin(StateMachineClient stateMachine, string actor, string[] states)
+        {
+            StateMachine = stateMachine;
+            Actor = actor;
+            States = states;
+        }
+    }
+
     public class StateMachineClient
     {
         private sealed class ScriptEvent : IEvent
@@ -1127,6 +1144,16 @@ namespace Sims3.SimIFace
 
         public static void Sleep(uint ticks) { Host.Scheduler.Sleep(ticks); }
 
+        /// <summary>The script task that runs now: the host's sims and alarms run as tasks of the
+        /// host, which are no script's.</summary>
+        public static ObjectGuid CurrentTask
+        {
+            get { return ObjectGuid.InvalidObjectGuid; }
+        }
+
+        /// <summary>The script task of the id: the host keeps none by id.</summary>
+        public static ITask GetTask(ObjectGuid id) { return null; }
+
         /// <summary>Starts the task as a cooperative task of its own.</summary>
         /// <summary>Destroys a prop or task by its id: props are not drawn, and the host's tasks end with its world.</summary>
         public static void DestroyObject(ObjectGuid id) { }
@@ -1230,6 +1257,14 @@ namespace Sims3.SimIFace.SACS
 
 namespace Sims3.SimIFace.Enums
 {
+    /// <summary>The postures that the animations know.</summary>
+    public enum ScriptPosture
+    {
+        eStand,
+        eInPlaypen,
+        InBabySwing,
+    }
+
     public enum YesOrNo
     {
         no,
