@@ -17,15 +17,6 @@ using StandIn;
 
 namespace Sims3.Gameplay.Abstracts
 {
-    /// <summary>The game's flags of an object.</summary>
-    [Flags]
-    public enum FlagField : uint
-    {
-        None = 0,
-        UnreservedObject = 0x1,
-        RemoveAtMediumForce = 0x2,
-    }
-
     public interface ILight
     {
     }
@@ -124,6 +115,16 @@ namespace Sims3.Gameplay.Abstracts
 
     public class GameObject : ScriptObject, IGameObject, IAlarmOwner, IScriptObject
     {
+        /// <summary>The game's flags of an object.</summary>
+        [Flags]
+        public enum FlagField : uint
+        {
+            None = 0,
+            UnreservedObject = 0x1,
+            RemoveAtMediumForce = 0x2,
+            IsLiveDraggingDisabled = 0x4,
+        }
+
         public class ResetInformation
         {
         }
@@ -410,6 +411,13 @@ namespace Sims3.Gameplay.Abstracts
             Host.Log(this + " reset");
             DoReset(new ResetInformation());
         }
+
+        /// <summary>The object resets at once, as the game resets it.</summary>
+        public void OnReset() { DoReset(new ResetInformation()); }
+
+        /// <summary>The object manager's group that the object is in: the world's own (1) until
+        /// the game moves it to another.</summary>
+        public ulong ObjectGroupId = 1;
 
         /// <summary>The game calls it when a player replaces the object in build mode.</summary>
         public virtual void OnReplace() { }

@@ -126,6 +126,8 @@ namespace Sims3.Gameplay.ActorSystems
         Lonely = 0x89,
         Grungy = 0x8A,
         Queasy = 0x8B,
+        Poisoning = 0x8C,
+        Starvation = 0x8D,
     }
 
     public enum Origin : ulong
@@ -307,6 +309,7 @@ namespace Sims3.Gameplay.ActorSystems
         BabyGenius = 0x90,
         Charismatic = 0x91,
         Clingy = 0x92,
+        TalentedCrawler = 0x93,
     }
 
     public enum MoodAxis
@@ -480,6 +483,26 @@ namespace Sims3.Gameplay.ActorSystems
         private readonly Sim mSim;
 
         public SimRoutingComponent(Sim sim) { mSim = sim; }
+
+        public delegate bool ObstaclesEncounteredHandler(ref List<Sims3.SimIFace.ObjectGuid> obstacles, bool forceReplan);
+
+        /// <summary>Raised as the sim is about to start a route, and as its route meets
+        /// obstacles: the host's routes are walked at once, and meet none.</summary>
+        public event Action<GameObject> OnAboutToStartRoute;
+        public event ObstaclesEncounteredHandler OnRoutingObstaclesEncounteredEvent;
+
+        /// <summary>The route that the sim walks now: none, as the host's routes are walked at once.</summary>
+        public Sims3.SimIFace.Route GetCurrentRoute() { return null; }
+
+        /// <summary>Puts the action next among the route's actions: the host's routes are walked
+        /// at once, so none is left to run it.</summary>
+        public void InsertRouteActionNext(Sims3.Gameplay.Routing.FollowRouteAction action) { }
+
+        /// <summary>The sim walks in the style from now on: traced.</summary>
+        public void RequestWalkStyle(Sim.WalkStyle style) { Host.Log(mSim.FullName + " walks " + style); }
+
+        /// <summary>The routing of the sim resets: no route is under way to stop.</summary>
+        public void OnReset() { }
 
         /// <summary>The game's route away of the sim, the distance off, to queue.</summary>
         public Sims3.Gameplay.Core.Terrain.RouteAway CreateRouteAway(float min, float max, bool a, InteractionPriority priority, bool b, bool c, bool d, RouteDistancePreference preference)

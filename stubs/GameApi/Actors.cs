@@ -78,10 +78,14 @@ namespace Sims3.Gameplay.Actors
         Sleeping = 0x10000000000000,
         SpecificObjectDepleted = 0x20000000000000,
         SpecificObjectReSet = 0x40000000000000,
+        ActorLost = 0x80000000000000,
+        BuffFailureState = 0x100000000000000,
+        MinorObstacle = 0x200000000000000,
+        Unknown = 0x400000000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet | ActorLost | BuffFailureState | MinorObstacle | Unknown,
     }
 
     public interface IOutfitChangeInteraction
@@ -244,6 +248,7 @@ namespace Sims3.Gameplay.Actors
         None,
         ToddlerToEldersOnly,
         SimCanBeYAOrOlder,
+        TestTargetAgeNotChild,
     }
 
     /// <summary>A definition with ages of its own.</summary>
@@ -479,6 +484,7 @@ namespace Sims3.Gameplay.Actors
         {
             Walk,
             Run,
+            WalkXTime,
         }
 
         public enum CensorType
@@ -1356,6 +1362,8 @@ namespace Sims3.Gameplay.Actors
 
         /// <summary>Routes to within the radius of the moving object: routes finish at once.</summary>
         public bool RouteToDynamicObjectRadius(IGameObject target, float radius, object a, Route.RouteOption[] options) { return true; }
+
+        public bool RouteToDynamicObjectRadius(IGameObject target, float minRadius, float maxRadius, object a, Route.RouteOption[] options) { return true; }
 
         public void ClearSynchronizationData() { SynchronizationLevel = SyncLevel.NotStarted; }
 

@@ -69,6 +69,13 @@ namespace Sims3.Gameplay.Autonomy
         BeTakenOutOfBabySwing,
         SwingingInSwing,
         BePutInBabySwing,
+        SimInDepowerObject,
+        BePickedUp,
+        SimInWaterObject,
+        Hot,
+        AgeGroupoid,
+        ToddlerPoints,
+        Gym,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -92,6 +99,7 @@ namespace Sims3.Gameplay.Autonomy
         SimToObject,
         Relax,
         SituationSpecific,
+        PostureTransition,
     }
 
     /// <summary>Marks the function with which autonomy scores an interaction.</summary>

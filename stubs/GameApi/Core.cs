@@ -390,6 +390,22 @@ namespace Sims3.Gameplay.Core
             }
         }
 
+        /// <summary>The game's walk of a sim to the place that the player picks: traced.</summary>
+        public sealed class GoHere : Interaction<Sim, Terrain>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, Terrain, GoHere>
+            {
+            }
+
+            protected override bool Run()
+            {
+                Host.Log(Actor.FullName + " goes there");
+                return true;
+            }
+        }
+
         /// <summary>Puts the sim at the place at once.</summary>
         public static bool Teleport(Sim sim, Vector3 position, object a, bool b, bool c, bool d, bool e, bool f)
         {

@@ -51,6 +51,7 @@ namespace Sims3.Gameplay.Interactions
         NotTestable,
         NoLosNoThreatening,
         Disallowed,
+        Gen_NotVisible,
     }
 
     public struct InteractionInstanceParameters

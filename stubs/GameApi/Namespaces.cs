@@ -64,7 +64,9 @@ namespace Sims3.Gameplay.Utilities { /// <summary>The game's common helpers; the
 namespace Sims3.Gameplay.Socializing { /// <summary>The game's common social helpers; the files name them only in an alias.</summary>
     public static class Common { } }
 namespace Sims3.Gameplay.Localization { /// <summary>The game's string tables; the files name them only in an alias.</summary>
-    public static class StringTableManager { } }
+    public static class StringTableManager { }
+
+    public static class StringTable { } }
 namespace Sims3.Gameplay.ChildAndTeenUpdates { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.CrossCutting { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.ChildAndTeenUpdates.Punishment
@@ -190,3 +192,64 @@ namespace Sims3.Gameplay.Objects.Book
         }
     }
 }
+namespace Sims3.Gameplay.Misc { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Skills.Tours { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Careers.Detective { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.BuildAndBuy { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Gameplay.SocialDelegates { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Routing
+{
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.SimIFace;
+
+    public enum ActionResult
+    {
+        ActionComplete,
+        ActionFailed,
+    }
+
+    public enum RouteStartFlags
+    {
+        None,
+    }
+
+    /// <summary>The game's action that walks a sim along its route: the host's routes are
+    /// walked at once, so following one completes it.</summary>
+    public class FollowRouteAction
+    {
+        protected Route mRoute;
+        private readonly GameObject mRoutingObject;
+
+        public FollowRouteAction() { }
+
+        public FollowRouteAction(GameObject routingObject, Route r)
+        {
+            mRoutingObject = routingObject;
+            mRoute = r;
+        }
+
+        public GameObject RoutingObject
+        {
+            get { return mRoutingObject; }
+        }
+
+        public virtual ActionResult PerformAction() { return PerformRoute(RouteStartFlags.None); }
+
+        /// <summary>Sets up the animation adaptors of the walk: none are drawn.</summary>
+        protected void CreateAdaptors() { }
+
+        protected ActionResult PerformRoute(RouteStartFlags flags) { return mRoute != null ? ActionResult.ActionComplete : ActionResult.ActionFailed; }
+
+        public virtual FollowRouteAction Clone() { return new FollowRouteAction(mRoutingObject, mRoute); }
+    }
+}
+namespace Sims3.Gameplay.Actors.ActorComponents { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Abstracts.Fireplaces { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ActorSystems.Preferences { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Rewards { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ObjectComponents.Actor { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.EventSystem.Events.Listeners.Action { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.EventSystem.Events.Base { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.EventSystem.Events { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.EventSystem.Events.Base.Represents { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.EventSystem.Events.Listeners { internal static class NamespaceMarker { } }

@@ -427,6 +427,7 @@ namespace Sims3.SimIFace
         PreferNearestToRouteDestination,
         PreferAnywhere,
         LongestPossible,
+        PreferCloseToNoDistancePreference,
     }
 
     public enum AnimationPriority
@@ -574,6 +575,20 @@ namespace Sims3.SimIFace
         bool ReadString(uint key, out string value, string defaultValue);
     }
 
+    /// <summary>A group of the world's objects that the game saves together.</summary>
+    public interface IScriptObjectGroup
+    {
+        ulong Id { get; }
+    }
+
+    public delegate void ObjectGroupSavingHandler(IScriptObjectGroup group);
+
+    /// <summary>The game's saving: raised for each group of objects it saves; the host saves none.</summary>
+    public static class LoadSaveManager
+    {
+        public static event ObjectGroupSavingHandler ObjectGroupSaving;
+    }
+
     /// <summary>A task that the simulator runs on its own, as a cooperative task.</summary>
     public interface ITask
     {
@@ -642,6 +657,16 @@ namespace Sims3.SimIFace
     /// <summary>The world's rendering of objects: nothing is drawn.</summary>
     public static class World
     {
+        /// <summary>Moves the object into the object manager's group.</summary>
+        public static void MoveObjectToObjectManager(ObjectGuid id, ulong group)
+        {
+            Sims3.Gameplay.Abstracts.GameObject obj = Sims3.Gameplay.Abstracts.GameObject.GetObject(id);
+            if (obj != null)
+            {
+                obj.ObjectGroupId = group;
+            }
+        }
+
         /// <summary>The lot's tile under the position: the host's lot is one place.</summary>
         public static bool GetLotLocation(Vector3 position, ref LotLocation location)
         {
@@ -767,6 +792,9 @@ namespace Sims3.SimIFace
 
     public static class Slots
     {
+        /// <summary>The slot at the front of a toddler's walker.</summary>
+        public static readonly Slot FrontAttach = (Slot)0xA13;
+
         public static Slot Hash(string name) { return (Slot)(uint)name.GetHashCode(); }
 
         /// <summary>The objects in the object's slot: the host keeps them in the sim's hands.</summary>
@@ -1068,6 +1096,9 @@ namespace Sims3.SimIFace
             handlers.Add(new KeyValuePair<SacsEventHandler, bool>(handler, oneShot));
         }
 
+        /// <summary>The machine goes back to its entry state: no state plays on.</summary>
+        public void Reset() { }
+
         public void Dispose() { }
     }
 
@@ -1263,6 +1294,7 @@ namespace Sims3.SimIFace.Enums
         eStand,
         eInPlaypen,
         InBabySwing,
+        Sitting,
     }
 
     public enum YesOrNo

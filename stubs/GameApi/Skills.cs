@@ -49,6 +49,8 @@ namespace Sims3.Gameplay.Skills
         Dance = 0x2E,
         Consignment = 0x2F,
         TalkingToddler = 0x30,
+        BabyWalking = 0x31,
+        PotsAndPans = 0x32,
     }
 
     public class Handiness : Skill

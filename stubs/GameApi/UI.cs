@@ -291,6 +291,7 @@ namespace Sims3.UI.Hud
         Unicorn = 0x80,
         PlantSim = 0x100,
         Mermaid = 0x200,
+        SuperToddler = 0x400,
     }
 
     public enum OccultTypesAll : uint
