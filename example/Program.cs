@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -37,6 +37,8 @@ public static class Program
         int chairs = 0;
         bool seated = false;
         bool music = false;
+        bool romance = false;
+        List<string> lots = new List<string>();
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -60,6 +62,8 @@ public static class Program
                 case "--chairs": chairs = int.Parse(args[++i]); break;
                 case "--seated": seated = true; break;
                 case "--music": music = true; break;
+                case "--romance": romance = true; break;
+                case "--lot": lots.Add(args[++i]); break;
                 default: interactions.Add(args[i]); break;
             }
         }
@@ -80,6 +84,14 @@ public static class Program
             {
                 host.AddSim((CASAgeGenderFlags)Enum.Parse(typeof(CASAgeGenderFlags), age, true));
             }
+        }
+        if (romance)
+        {
+            host.Romance(host.Actor, host.Household.Sims[1]);
+        }
+        foreach (string lot in lots)
+        {
+            host.AddLot(lot);
         }
         foreach (string trait in traits)
         {

@@ -221,7 +221,7 @@ namespace Sims3.Store.Objects
                     {
                         Balloon.RemoveFromUseList(Actor);
                     }
-                    if (Objects.IsValid(Actor.ObjectId))
+                    if (Sims3.SimIFace.Objects.IsValid(Actor.ObjectId))
                     {
                         Actor.SetObjectToReset();
                     }

@@ -222,6 +222,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public void EnableFootprint(uint footprintHash) { }
 
+        public void EnableFootprint(string footprintName) { }
+
         /// <summary>Whether a sim stands in the way of the slot: routing finishes at once, so none does.</summary>
         public bool IsRoutingSlotObstructed(Sim sim, Slot slot) { return false; }
 
@@ -490,6 +492,9 @@ namespace Sims3.Gameplay.Abstracts
 
         /// <summary>The object that this one is parented to (a chair to its table), if any.</summary>
         public GameObject Parent { get; private set; }
+
+        /// <summary>Parents the object into the slot of the container, turned by the angle.</summary>
+        public bool ParentToSlot(IGameObject container, Slot slot, float angle, bool b) { return ParentToSlot(container, slot); }
 
         /// <summary>Parents the object into the slot of the container.</summary>
         public bool ParentToSlot(IGameObject container, Slot slot)

@@ -931,6 +931,13 @@ namespace Sims3.Gameplay.ActorSystems
         }
     }
 
+    /// <summary>The game's watch that the children whom a household leaves on a lot keep a
+    /// caregiver: the host's sims check it themselves (Sim.CaregiverCheck).</summary>
+    public static class CaregiverRoutingMonitor
+    {
+        public static void StartMonitoring(Sims3.Gameplay.Core.Household household, Sims3.Gameplay.Core.Lot lot) { }
+    }
+
     /// <summary>What a sim holds in its hands.</summary>
     public static class CarrySystem
     {

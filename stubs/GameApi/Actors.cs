@@ -82,10 +82,11 @@ namespace Sims3.Gameplay.Actors
         BuffFailureState = 0x100000000000000,
         MinorObstacle = 0x200000000000000,
         Unknown = 0x400000000000000,
+        SimDecidedToExit = 0x800000000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet | ActorLost | BuffFailureState | MinorObstacle | Unknown,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet | ActorLost | BuffFailureState | MinorObstacle | Unknown | SimDecidedToExit,
     }
 
     public interface IOutfitChangeInteraction
@@ -338,6 +339,12 @@ namespace Sims3.Gameplay.Actors
         public virtual float GetPostureMotiveDecayUpdate(float currentValue, CommodityKind commodity, float hoursPassed) { return 0f; }
 
         /// <summary>The posture's parameter of the animations.</summary>
+        /// <summary>The posture that the sim was in before this one.</summary>
+        public Posture PreviousPosture;
+
+        /// <summary>The interactions that the posture offers on the sim: none of the base's own.</summary>
+        public virtual void AddInteractions(IActor actor, IActor target, List<InteractionObjectPair> results) { }
+
         /// <summary>The posture's idle animation, and where it leaves the sim.</summary>
         public virtual BridgeOrigin Idle() { return null; }
 
@@ -975,6 +982,10 @@ namespace Sims3.Gameplay.Actors
                 {
                     mPosture.Leave();
                 }
+                if (value != null && value != mPosture)
+                {
+                    value.PreviousPosture = mPosture;
+                }
                 mPosture = value;
                 if (value != null)
                 {
@@ -1336,6 +1347,15 @@ namespace Sims3.Gameplay.Actors
         {
             Sims3.Gameplay.Socializing.Relationship relationship = GetRelationship(other, false);
             return relationship != null && relationship.CurrentLTR >= Sims3.Gameplay.Socializing.LongTermRelationshipTypes.Crush;
+        }
+
+        /// <summary>Whether the sim may leave its lot: a baby or toddler of its household there
+        /// keeps another grown sim of the household with it.</summary>
+        public bool CaregiverCheck()
+        {
+            List<Sim> sims = LotCurrent == null ? new List<Sim>() : LotCurrent.GetSims();
+            bool child = sims.Exists(delegate(Sim s) { return s.Household == Household && s.SimDescription.ToddlerOrBelow; });
+            return !child || sims.Exists(delegate(Sim s) { return s != this && s.Household == Household && s.SimDescription.TeenOrAbove; });
         }
 
         /// <summary>Whether the sim may be romantic with the other: both young adults or older.</summary>

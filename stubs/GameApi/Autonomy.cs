@@ -76,6 +76,8 @@ namespace Sims3.Gameplay.Autonomy
         AgeGroupoid,
         ToddlerPoints,
         Gym,
+        DiningSurface,
+        Seated,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -28,6 +28,13 @@ namespace Sims3.Gameplay.Core
 
         public static bool CoinFlip() { return Host.Random.Next(2) == 0; }
 
+        /// <summary>A direction of a random angle on the ground.</summary>
+        public static Vector3 GetRandomDirXZ()
+        {
+            double angle = Host.Random.NextDouble() * 2.0 * Math.PI;
+            return new Vector3((float)Math.Cos(angle), 0f, (float)Math.Sin(angle));
+        }
+
         public static float GetFloat(float max) { return (float)(Host.Random.NextDouble() * max); }
 
         /// <summary>A normal draw around the middle of min and max, kept within them.</summary>
@@ -109,14 +116,39 @@ namespace Sims3.Gameplay.Core
         /// <summary>Whether the player is in build or buy mode: the host plays in live mode.</summary>
         public static bool sIsBuildBuyModeOn;
 
-        /// <summary>The lots of the world: the host's one lot.</summary>
+        /// <summary>The lots of the world: the host's lot, and the others that the host made.</summary>
         public static List<Lot> AllLots
         {
-            get { return new List<Lot>(new Lot[] { Host.World }); }
+            get
+            {
+                List<Lot> lots = new List<Lot>(new Lot[] { Host.World });
+                lots.AddRange(Host.OtherLots);
+                return lots;
+            }
         }
+
+        /// <summary>The lots of the world but those that the game keeps for itself: the host keeps none.</summary>
+        public static List<Lot> AllLotsWithoutCommonExceptions
+        {
+            get { return AllLots; }
+        }
+
+        public static Lot GetLot(ulong lotId) { return AllLots.Find(delegate(Lot lot) { return lot.LotId == lotId; }); }
 
         /// <summary>Turns off the electronics in the room that would disturb a sleeper.</summary>
         public static void TurnOffDisturbingElectronics(Lot lot, int roomId) { }
+    }
+
+    public enum LotType
+    {
+        Residential,
+        Commercial,
+    }
+
+    public enum CommercialLotSubType
+    {
+        kCommercialUndefined,
+        kEP8_HotAirBalloonRide,
     }
 
     public class Lot : GameObject
@@ -139,6 +171,23 @@ namespace Sims3.Gameplay.Core
         public Household Household;
 
         public MetaAutonomyVenueType GetMetaAutonomyVenueType() { return VenueType; }
+
+        public CommercialLotSubType CommercialLotSubType = CommercialLotSubType.kCommercialUndefined;
+
+        /// <summary>Whether a household may live on the lot, as its venue type says.</summary>
+        public LotType LotType
+        {
+            get { return IsResidentialLot ? LotType.Residential : LotType.Commercial; }
+        }
+
+        /// <summary>A spot on the lot: the host's lots are one place each, their own position.</summary>
+        public Vector3 GetRandomPosition(bool a, bool b, TerrainType terrain, sbyte[] levels) { return Position; }
+
+        /// <summary>The lot's tag on the map, as the sim sees it.</summary>
+        public Sims3.Gameplay.MapTags.MapTag CreateMapTag(Sim sim)
+        {
+            return new Sims3.Gameplay.MapTags.MapTag(this, IsResidentialLot ? Sims3.Gameplay.MapTags.MapTagType.HomeLot : Sims3.Gameplay.MapTags.MapTagType.Venue);
+        }
 
         public bool IsResidentialLot
         {

@@ -44,6 +44,7 @@ namespace Sims3.Gameplay.EventSystem
         kSimWokeUp,
         kConsignmentItemSold,
         kMadeMoneySellingVeggies,
+        kMarriageProposal,
     }
 
     public class Event

@@ -131,7 +131,7 @@ namespace Sims3.Gameplay
         }
 
         /// <summary>Puts the object on the host's lot at the spot: the spot is always good.</summary>
-        public static bool PlaceAtGoodLocation(IGameObject obj, FindGoodLocationParams parameters, bool a)
+        public static bool PlaceAtGoodLocation(IGameObject obj, World.FindGoodLocationParams parameters, bool a)
         {
             GameObject placed = (GameObject)obj;
             placed.Position = parameters.StartPosition;

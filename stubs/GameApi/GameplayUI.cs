@@ -17,6 +17,13 @@ namespace Sims3.Gameplay.UI.Responder
 
 namespace Sims3.Gameplay.UI
 {
+    /// <summary>The game's checks of its windows.</summary>
+    public static class UIUtils
+    {
+        /// <summary>Whether a dialog may open now: no other holds the screen in the host's game.</summary>
+        public static bool IsOkayToStartModalDialog() { return true; }
+    }
+
     /// <summary>The live-mode dragging of objects: the host's player drags none.</summary>
     public class LiveDragHelperModel
     {

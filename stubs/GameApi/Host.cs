@@ -260,6 +260,8 @@ namespace StandIn
         private readonly Dictionary<InteractionInstance, InteractionInstanceParameters> mParameters = new Dictionary<InteractionInstance, InteractionInstanceParameters>();
         public readonly List<string> Trace = new List<string>();
         public readonly Lot Lot = new Lot();
+        /// <summary>The world's lots beside the host's own: community lots that a player may go to.</summary>
+        private readonly List<Lot> mOtherLots = new List<Lot>();
         public readonly Household Household = new Household();
         public int CapMinutes = 60;
         /// <summary>Whether the player has testing cheats on: the objects offer their debug lists.</summary>
@@ -305,6 +307,28 @@ namespace StandIn
         public static Scheduler Scheduler
         {
             get { return sCurrent.mScheduler; }
+        }
+
+        public static List<Lot> OtherLots
+        {
+            get { return sCurrent.mOtherLots; }
+        }
+
+        /// <summary>Makes the two sims a couple, as a player would play them into a romance: a
+        /// crush, and liking 50.</summary>
+        public void Romance(Sim a, Sim b)
+        {
+            Sims3.Gameplay.Socializing.Relationship relationship = a.GetRelationship(b, true);
+            relationship.LTR.ForceChangeState(Sims3.Gameplay.Socializing.LongTermRelationshipTypes.Crush);
+            relationship.LTR.UpdateLiking(50f);
+        }
+
+        /// <summary>Adds a community lot of the name to the world, away from the host's lot.</summary>
+        public Lot AddLot(string name)
+        {
+            Lot lot = new Lot { Name = name, VenueType = MetaAutonomyVenueType.Community, Position = new Vector3(100f * (mOtherLots.Count + 1), 0f, 0f) };
+            mOtherLots.Add(lot);
+            return lot;
         }
 
         /// <summary>The lot of the host's world.</summary>

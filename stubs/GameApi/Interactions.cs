@@ -751,11 +751,17 @@ namespace Sims3.Gameplay.Interactions
         /// <summary>Waits for the linked sim to be done too: the host's sims are in step.</summary>
         public void WaitForSyncComplete() { }
 
-        /// <summary>Starts syncing with the linked interaction of the other sim; each side then waits
-        /// for the other in WaitForSynchronizationLevelWithSim.</summary>
+        /// <summary>Starts syncing with the linked interaction of the other sim: the master waits
+        /// until the other sim runs its side, while that is queued; each side then waits for the
+        /// other in WaitForSynchronizationLevelWithSim.</summary>
         public bool StartSync(bool isMaster)
         {
             InstanceActor.SynchronizationLevel = Sim.SyncLevel.Started;
+            InteractionInstance linked = LinkedInteractionInstance;
+            while (isMaster && linked != null && linked.InstanceActor.CurrentInteraction != linked && linked.InstanceActor.InteractionQueue.HasInteraction(linked))
+            {
+                Simulator.Sleep(1);
+            }
             return true;
         }
 
@@ -958,6 +964,11 @@ namespace Sims3.Gameplay.Interactions
 
     /// <summary>An interaction that runs at once, beside what the sim is doing.</summary>
     public interface IImmediateInteraction
+    {
+    }
+
+    /// <summary>An interaction during which the sim cannot look after the children it minds.</summary>
+    public interface IInteractionProhibitsChildCare
     {
     }
 

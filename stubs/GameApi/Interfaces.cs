@@ -180,6 +180,16 @@ namespace Sims3.Gameplay.Interfaces
     {
     }
 
+    public interface ICantBeStruckByLightning
+    {
+    }
+
+    /// <summary>An object in which a sim counts as indoors (out of the weather).</summary>
+    public interface ICanCountAsBeingIndoors
+    {
+        bool IsInteractionConsideredIndoors(Sims3.Gameplay.Interactions.InteractionInstance interaction);
+    }
+
     public interface IOverridesCalculateScore
     {
     }

@@ -253,3 +253,76 @@ namespace Sims3.Gameplay.EventSystem.Events.Base { internal static class Namespa
 namespace Sims3.Gameplay.EventSystem.Events { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.EventSystem.Events.Base.Represents { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.EventSystem.Events.Listeners { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Constraints { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Tutorial
+{
+    /// <summary>The game's tutorial for a new player: the host plays without it.</summary>
+    public static class IntroTutorial
+    {
+        public static bool IsRunning
+        {
+            get { return false; }
+        }
+
+        public static bool AreYouExitingTutorial() { return false; }
+    }
+}
+namespace Sims3.Gameplay.MapTags
+{
+    using System.Collections.Generic;
+    using Sims3.Gameplay.Core;
+
+    /// <summary>A place that the map's picker offers: a lot, by its id.</summary>
+    public interface IMapTagPickerInfo
+    {
+        ulong LotId { get; }
+    }
+
+    public enum MapTagType
+    {
+        HomeLot,
+        Venue,
+    }
+
+    /// <summary>A lot's tag on the map.</summary>
+    public class MapTag
+    {
+        public readonly Lot Lot;
+        public readonly MapTagType TagType;
+
+        public MapTag(Lot lot, MapTagType type)
+        {
+            Lot = lot;
+            TagType = type;
+        }
+    }
+
+    /// <summary>A lot as the map's picker offers it.</summary>
+    public class MapTagPickerLotInfo : IMapTagPickerInfo
+    {
+        private readonly Lot mLot;
+        public readonly MapTagType TagType;
+
+        public MapTagPickerLotInfo(Lot lot, MapTagType type)
+        {
+            mLot = lot;
+            TagType = type;
+        }
+
+        public ulong LotId
+        {
+            get { return mLot.LotId; }
+        }
+    }
+
+    /// <summary>The map on which the player picks a place: the host's player picks the first
+    /// offered, and none when none is.</summary>
+    public static class MapTagPickerDialog
+    {
+        public static IMapTagPickerInfo Show(List<IMapTagPickerInfo> candidates, string title, string confirm)
+        {
+            StandIn.Host.Log("map picker: " + candidates.Count + " places" + (candidates.Count > 0 ? ", the first picked" : ""));
+            return candidates.Count > 0 ? candidates[0] : null;
+        }
+    }
+}

@@ -440,6 +440,11 @@ namespace Sims3.SimIFace
         kAPDefault,
     }
 
+    public enum TerrainType
+    {
+        Any,
+    }
+
     /// <summary>The objects of the game: an id is valid when it names an object.</summary>
     public static class Objects
     {
@@ -470,6 +475,7 @@ namespace Sims3.SimIFace
         None = 0,
         DontAdjustForSlope = 0x1,
         DontAllowOutside = 0x2,
+        StayInSameTerrain = 0x4,
     }
 
     [Flags]
@@ -538,6 +544,8 @@ namespace Sims3.SimIFace
         public bool IsPointRoutable(Vector3 point) { return true; }
 
         public RoutePlanResult PlanToPoint(Vector3 point) { return new RoutePlanResult(); }
+
+        public RoutePlanResult PlanToSlot(Sims3.Gameplay.Interfaces.IGameObject target, Slot slot) { return new RoutePlanResult(); }
         public void SetValidRooms(ulong lotId, int[] rooms) { }
         public bool Plan() { return true; }
         public void SetOption(RouteOption option, bool value) { }
@@ -657,6 +665,35 @@ namespace Sims3.SimIFace
     /// <summary>The world's rendering of objects: nothing is drawn.</summary>
     public static class World
     {
+        /// <summary>Where to look for a good spot to put an object.</summary>
+        public class FindGoodLocationParams
+        {
+            public Vector3 StartPosition;
+            public FindGoodLocationBooleans BooleanConstraints;
+
+            public FindGoodLocationParams(Vector3 startPosition) { StartPosition = startPosition; }
+
+            public delegate bool PlacementCheck(float x, float y, float z, float angle);
+
+            /// <summary>The check of a spot that the finder may ask: the host's finder takes its start.</summary>
+            public PlacementCheck PlacementCheckFunc;
+
+            public FindGoodLocationParams(Vector3 startPosition, FindGoodLocationBooleans constraints)
+            {
+                StartPosition = startPosition;
+                BooleanConstraints = constraints;
+            }
+        }
+
+        /// <summary>A good spot for the object near the params' start: the start itself, in the
+        /// host's world, where every spot is good.</summary>
+        public static bool FindGoodLocation(ObjectGuid id, FindGoodLocationParams parameters, out Vector3 position, out Vector3 forward)
+        {
+            position = parameters.StartPosition;
+            forward = Vector3.UnitZ;
+            return true;
+        }
+
         /// <summary>Moves the object into the object manager's group.</summary>
         public static void MoveObjectToObjectManager(ObjectGuid id, ulong group)
         {
@@ -749,14 +786,6 @@ namespace Sims3.SimIFace
     public enum SacsEventSubTypes
     {
         kSacsEventLoopComplete,
-    }
-
-    /// <summary>Where to look for a good spot to put an object.</summary>
-    public class FindGoodLocationParams
-    {
-        public Vector3 StartPosition;
-
-        public FindGoodLocationParams(Vector3 startPosition) { StartPosition = startPosition; }
     }
 
     public enum TransformParentingReturnCode
@@ -935,6 +964,21 @@ namespace Sims3.SimIFace
         public void SetActor(string name, object actor) { Actors[name] = actor; }
 
         public void RemoveActor(string name) { Actors.Remove(name); }
+
+        /// <summary>Takes the object out of the machine, under whichever actor name it plays.</summary>
+        public void RemoveActor(object actor)
+        {
+            foreach (string name in new List<string>(Actors.Keys))
+            {
+                if (Actors[name] == actor)
+                {
+                    Actors.Remove(name);
+                }
+            }
+        }
+
+        /// <summary>No handler of the machine's events is called any more.</summary>
+        public void RemoveAllEventHandlers() { }
 
         public void SetPropActor(string name, ObjectGuid prop) { Actors[name] = prop; }
 
@@ -1295,6 +1339,7 @@ namespace Sims3.SimIFace.Enums
         eInPlaypen,
         InBabySwing,
         Sitting,
+        Swing,
     }
 
     public enum YesOrNo

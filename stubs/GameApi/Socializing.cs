@@ -38,6 +38,8 @@ namespace Sims3.Gameplay.Socializing
         Insulting,
         Projectile,
         HangOutWith,
+        Hangout,
+        WooHoonique,
     }
 
     public class SocialComponent
@@ -80,9 +82,62 @@ namespace Sims3.Gameplay.Socializing
         }
     }
 
+    /// <summary>The short-term context of two sims' conversation: its commodities' amounts, traced.</summary>
+    public class ShortTermContext
+    {
+        private readonly Dictionary<CommodityTypes, float> mValues = new Dictionary<CommodityTypes, float>();
+
+        public void Update(Sim actor, Sim target, CommodityTypes commodity, float delta)
+        {
+            float value;
+            mValues.TryGetValue(commodity, out value);
+            mValues[commodity] = value + delta;
+            Host.Log("short-term context: " + actor.FullName + " and " + target.FullName + " " + commodity + " +" + delta);
+        }
+    }
+
+    /// <summary>The game's answers to the outcomes of socials: traced as a player sees them.</summary>
+    public static class SocialCallback
+    {
+        public static void AddRejectedByEx(Sim actor, Sim target, string interactionName, object a, InteractionInstance interaction)
+        {
+            Host.Log(target.FullName + " rejected " + actor.FullName + ": " + interactionName);
+        }
+
+        public static void AddRejectedProposal(Sim actor, Sim target, string interactionName, object a, InteractionInstance interaction)
+        {
+            Host.Log(target.FullName + " rejected " + actor.FullName + "'s proposal");
+        }
+
+        /// <summary>The two sims are engaged: each is the other's partner.</summary>
+        public static void OnMarriageProposalAccepted(Sim actor, Sim target, string interactionName, object a, InteractionInstance interaction)
+        {
+            actor.SimDescription.Partner = target.SimDescription;
+            target.SimDescription.Partner = actor.SimDescription;
+            Host.Log(actor.FullName + " and " + target.FullName + " are engaged");
+        }
+
+        public static void RunPostWoohoo(Sim actor, Sim target, Sims3.Gameplay.Abstracts.GameObject obj)
+        {
+            Host.Log("woohoo: " + actor.FullName + " and " + target.FullName);
+        }
+    }
+
+    /// <summary>The game's tests of whether a social may be offered.</summary>
+    public static class SocialTest
+    {
+        /// <summary>A proposal is offered to a sim in a romance with the actor who is not yet its partner.</summary>
+        public static bool TestProposeMarriage(Sim actor, Sim target, object a, bool autonomous, ref Sims3.SimIFace.GreyedOutTooltipCallback greyedOutTooltipCallback)
+        {
+            return actor.IsInRomanticRelationshipWith(target) && actor.SimDescription.Partner != target.SimDescription;
+        }
+    }
+
     /// <summary>The relationship of two sims, the same from either side.</summary>
     public class Relationship
     {
+        public readonly ShortTermContext STC = new ShortTermContext();
+
         public Relationship(Sim a, Sim b)
         {
             SimA = a;
@@ -182,6 +237,24 @@ namespace Sims3.Gameplay.Socializing
 
     public abstract class SocialInteraction : Interaction<Sim, Sim>
     {
+        /// <summary>Whether the target turned the social down.</summary>
+        public bool Rejected;
+
+        /// <summary>Whether the two sims may sync for the social: two sims, both there.</summary>
+        public bool SafeToSync() { return Target != null && Target != Actor && !Target.HasBeenDestroyed; }
+
+        /// <summary>The social begins: the target accepts it when it likes the actor, and turns
+        /// it down otherwise; traced.</summary>
+        public void StartSocial(string socialName)
+        {
+            Relationship relationship = Relationship.Get(Target, Actor, false);
+            Rejected = relationship == null || relationship.LTR.Liking <= 0f;
+            Host.Log("social: " + socialName + " (" + Actor.FullName + " with " + Target.FullName + ") " + (Rejected ? "rejected" : "accepted"));
+        }
+
+        /// <summary>The social ends: the conversation keeps no memory of it in the host.</summary>
+        public void FinishSocial(string socialName, bool b) { }
+
         /// <summary>Starts the social with the target: the target's side of it (the definition's
         /// interaction, linked to this one) is queued next for the target, which then waits for
         /// this side to end.</summary>

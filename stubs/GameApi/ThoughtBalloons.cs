@@ -69,6 +69,14 @@ namespace Sims3.Gameplay.ThoughtBalloons
             public BalloonData(string icon) { Icon = icon; }
         }
 
+        /// <summary>A balloon of two icons, the second beside the first.</summary>
+        public class DoubleBalloonData : BalloonData
+        {
+            public string SecondIcon;
+
+            public DoubleBalloonData(string icon, string secondIcon) : base(icon) { SecondIcon = secondIcon; }
+        }
+
         private readonly Sims3.Gameplay.Actors.Sim mSim;
 
         public ThoughtBalloonManager(Sims3.Gameplay.Actors.Sim sim) { mSim = sim; }
