@@ -28,7 +28,7 @@ using Sims3.SimIFace.CAS;
 using Sims3.Store.Objects;
 using Sims3.UI;
 using Sims3.UI.CAS;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using Sims3.UI.Controller;
 
 namespace Sims3.Store.Objects

@@ -458,6 +458,139 @@ namespace Sims3.Gameplay.ActorSystems
         public virtual void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition) { }
 
         public virtual void OnRemoval(BuffManager bm, BuffInstance bi) { }
+
+        /// <summary>How urgently the sim plays the buff's distress idle.</summary>
+        public virtual IdleAnimationPriority GetDistressIdlePriority(float timeoutCount) { return IdleAnimationPriority.IdleAnimationPriorityNormal; }
+    }
+
+    public enum IdleAnimationPriority
+    {
+        IdleAnimationPriorityVeryLow,
+        IdleAnimationPriorityLow,
+        IdleAnimationPriorityNormal,
+    }
+
+    /// <summary>A buff that transforms the sim (a costume, a suit): it makes the uniform of its
+    /// transformation for the sim's age and gender, which the sim wears at the swap, and takes
+    /// it off again as the buff leaves.</summary>
+    public class BuffTransformation : Buff
+    {
+        /// <summary>The transformations that the game knows, by buff id.</summary>
+        public static readonly Dictionary<BuffNames, BuffTransformInfo> sTransformationBuffInfo = new Dictionary<BuffNames, BuffTransformInfo>();
+
+        public BuffTransformation(BuffData info) : base(info) { }
+
+        /// <summary>A transformation's uniforms, by the ages and genders that wear each, and its rules.</summary>
+        public class BuffTransformInfo
+        {
+            public readonly BuffNames Guid;
+            private readonly List<KeyValuePair<string, Sims3.SimIFace.CAS.CASAgeGenderFlags>> mUniforms = new List<KeyValuePair<string, Sims3.SimIFace.CAS.CASAgeGenderFlags>>();
+            public bool mDisableInteractions;
+            public int mPriority;
+            public bool CanChangeUniform;
+            public bool OverwriteSinged;
+
+            public BuffTransformInfo(BuffNames guid) { Guid = guid; }
+
+            public void AddTransformUniform(string name, Sims3.SimIFace.CAS.CASAgeGenderFlags ageGender, ProductVersion version)
+            {
+                mUniforms.Add(new KeyValuePair<string, Sims3.SimIFace.CAS.CASAgeGenderFlags>(name, ageGender));
+            }
+
+            /// <summary>The uniform for the sim's age and gender, if the transformation has one.</summary>
+            public string UniformFor(SimDescription sim)
+            {
+                Sims3.SimIFace.CAS.CASAgeGenderFlags gender = sim.IsFemale ? Sims3.SimIFace.CAS.CASAgeGenderFlags.Female : Sims3.SimIFace.CAS.CASAgeGenderFlags.Male;
+                KeyValuePair<string, Sims3.SimIFace.CAS.CASAgeGenderFlags> uniform = mUniforms.Find(delegate(KeyValuePair<string, Sims3.SimIFace.CAS.CASAgeGenderFlags> u) { return (u.Value & sim.Age) != 0 && (u.Value & gender) != 0; });
+                return uniform.Key;
+            }
+        }
+
+        /// <summary>A transformation on a sim: its outfit, made and then worn, and its effects.</summary>
+        public class BuffTransformationInstance : BuffInstance
+        {
+            protected bool mEffectsApplied;
+            public SimDescription TargetSim;
+
+            protected BuffTransformationInstance() { }
+
+            public BuffTransformationInstance(Sims3.Gameplay.CAS.CASUtils.SwapReadyCallback outfitReadyCallback, Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount) : base(buff, buffGuid, effectValue, timeoutCount)
+            {
+                OutfitReadyCallback = outfitReadyCallback;
+            }
+
+            /// <summary>Called once the transformation's outfit is made.</summary>
+            public Sims3.Gameplay.CAS.CASUtils.SwapReadyCallback OutfitReadyCallback { get; private set; }
+
+            public void SetOutfitReadyCallback(Sims3.Gameplay.CAS.CASUtils.SwapReadyCallback callback) { OutfitReadyCallback = callback; }
+
+            private string OutfitName
+            {
+                get { return "transform_" + (ulong)mBuffGuid; }
+            }
+
+            /// <summary>Makes the outfit (ready at once here) and applies the effects.</summary>
+            public virtual void GenerateAndApplyTransformOutfit()
+            {
+                Sim sim = TargetSim.CreatedSim;
+                if (GenerateTransformOutfit(sim.CurrentOutfit) && OutfitReadyCallback != null)
+                {
+                    OutfitReadyCallback();
+                }
+                ApplyEffects(sim, this);
+            }
+
+            /// <summary>Makes the uniform for the sim's age and gender its outfit of the
+            /// transformation; false when the transformation has none for it.</summary>
+            public virtual bool GenerateTransformOutfit(Sims3.SimIFace.CAS.SimOutfit currentOutfit)
+            {
+                BuffTransformInfo info;
+                string uniform = sTransformationBuffInfo.TryGetValue(mBuffGuid, out info) ? info.UniformFor(TargetSim) : null;
+                if (uniform == null)
+                {
+                    return false;
+                }
+                TargetSim.AddSpecialOutfit(new Sims3.SimIFace.CAS.SimOutfit(ResourceKey.CreateOutfitKey(uniform, 0u)), OutfitName);
+                return true;
+            }
+
+            protected virtual void ApplyEffects(Sim actor, BuffInstance bi) { mEffectsApplied = true; }
+
+            public virtual void RemoveEffects(Sim actor, BuffInstance bi) { mEffectsApplied = false; }
+
+            /// <summary>The sim changes into the transformation's outfit.</summary>
+            public virtual void ApplyTransformedOutfitSwap()
+            {
+                if (TargetSim.HasSpecialOutfit(OutfitName))
+                {
+                    TargetSim.CreatedSim.SwitchToOutfitWithSpin(TargetSim.GetSpecialOutfit(OutfitName).Key);
+                }
+            }
+
+            /// <summary>The sim takes the transformation's outfit off, into its everyday one.</summary>
+            public virtual void CancelTransformedOutfitSwap()
+            {
+                if (TargetSim.HasSpecialOutfit(OutfitName))
+                {
+                    TargetSim.RemoveSpecialOutfit(OutfitName);
+                    TargetSim.CreatedSim.SwitchToOutfitWithoutSpin(Sims3.SimIFace.CAS.OutfitCategories.Everyday);
+                }
+            }
+        }
+
+        public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
+        {
+            BuffTransformationInstance transformation = (BuffTransformationInstance)bi;
+            transformation.TargetSim = bm.Actor.SimDescription;
+            transformation.GenerateAndApplyTransformOutfit();
+        }
+
+        public override void OnRemoval(BuffManager bm, BuffInstance bi)
+        {
+            BuffTransformationInstance transformation = (BuffTransformationInstance)bi;
+            transformation.RemoveEffects(bm.Actor, bi);
+            transformation.CancelTransformedOutfitSwap();
+        }
     }
 
     public class BuffHasToPee : Buff
@@ -497,6 +630,11 @@ namespace Sims3.Gameplay.ActorSystems
         /// <summary>Puts the action next among the route's actions: the host's routes are walked
         /// at once, so none is left to run it.</summary>
         public void InsertRouteActionNext(Sims3.Gameplay.Routing.FollowRouteAction action) { }
+
+        /// <summary>The sim's footprint moves with it, or stays still while it is moved: nothing is drawn.</summary>
+        public void DisableDynamicFootprint() { }
+
+        public void EnableDynamicFootprint() { }
 
         /// <summary>The sim walks in the style from now on: traced.</summary>
         public void RequestWalkStyle(Sim.WalkStyle style) { Host.Log(mSim.FullName + " walks " + style); }
@@ -565,6 +703,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         /// <summary>The game calls it on a buff as a saved sim loads.</summary>
         public virtual bool OnLoadFixup(Sim actor) { return true; }
+
+        public IdleAnimationPriority GetDistressIdlePriority() { return mBuff.GetDistressIdlePriority(mTimeoutCount); }
     }
 
     /// <summary>A sim's elements (buffs, ...) by their ids.</summary>
@@ -706,6 +846,30 @@ namespace Sims3.Gameplay.ActorSystems
         public void UnpauseBuff(ulong buffGuid) { UnpauseBuff((BuffNames)buffGuid); }
 
         public bool HasElement(BuffNames buff) { return mBuffs.ContainsKey(buff); }
+
+        /// <summary>Whether the sim holds a transformation buff.</summary>
+        public bool HasTransformBuff()
+        {
+            return TransformBuff != null;
+        }
+
+        /// <summary>The transformation buff that the sim holds, if any.</summary>
+        public Buff TransformBuff
+        {
+            get
+            {
+                foreach (BuffInstance instance in mBuffs.Values)
+                {
+                    if (instance.mBuff is BuffTransformation)
+                    {
+                        return instance.mBuff;
+                    }
+                }
+                return null;
+            }
+        }
+
+        public BuffInstance GetElement(ulong buffGuid) { return GetElement((BuffNames)buffGuid); }
 
         public BuffInstance GetElement(BuffNames buff)
         {
@@ -1127,6 +1291,9 @@ namespace Sims3.Gameplay.ActorSystems
                 IsCrying = false;
             }
         }
+
+        /// <summary>Schedules the buff's distress idle: the host plays no idles.</summary>
+        public void ScheduleIdle(IdleAnimationPriority priority, BuffInstance bi) { }
 
         public static string ChooseTraitIdle(TraitNames trait, Sims3.SimIFace.CAS.CASAgeGenderFlags age, Sims3.SimIFace.CAS.CASAgeGenderFlags species, out bool closeLoop, out ProductVersion notAllowedInProductVersion)
         {

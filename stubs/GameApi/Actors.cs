@@ -83,164 +83,16 @@ namespace Sims3.Gameplay.Actors
         MinorObstacle = 0x200000000000000,
         Unknown = 0x400000000000000,
         SimDecidedToExit = 0x800000000000000,
+        DestinationNoLongerListedAsOpen = 0x1000000000000000,
+        MoveCancelledFailedPath = 0x2000000000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet | ActorLost | BuffFailureState | MinorObstacle | Unknown | SimDecidedToExit,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet | ActorLost | BuffFailureState | MinorObstacle | Unknown | SimDecidedToExit | DestinationNoLongerListedAsOpen | MoveCancelledFailedPath,
     }
 
     public interface IOutfitChangeInteraction
     {
-    }
-
-    /// <summary>A sim's queue: adding an interaction queues it, and the sim's task runs the
-    /// queue in order.</summary>
-    public class InteractionQueue
-    {
-        private readonly Sim mSim;
-        public readonly List<InteractionInstance> InteractionList = new List<InteractionInstance>();
-
-        public InteractionQueue(Sim sim) { mSim = sim; }
-
-        public int Count
-        {
-            get { return InteractionList.Count; }
-        }
-
-        public bool Add(InteractionInstance instance)
-        {
-            InteractionList.Add(instance);
-            Host.StartQueue(mSim);
-            return true;
-        }
-
-        /// <summary>Queues the interaction unless one of its kind on the same target is queued already.</summary>
-        public bool AddAfterCheckingForDuplicates(InteractionInstance instance)
-        {
-            if (InteractionList.Exists(delegate(InteractionInstance i) { return i.GetType() == instance.GetType() && i.Target == instance.Target; }))
-            {
-                return false;
-            }
-            return Add(instance);
-        }
-
-        public bool AddNextIfPossible(InteractionInstance instance) { return AddNext(instance); }
-
-        public bool PushAsContinuation(InteractionDefinition definition, IGameObject target, bool b)
-        {
-            return PushAsContinuation(definition.CreateInstance(target, mSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true), b);
-        }
-
-        /// <summary>The interaction queued after the current one.</summary>
-        public InteractionInstance GetNextInteraction() { return InteractionList.Count > 1 ? InteractionList[1] : null; }
-
-        public bool HasInteractionOfTypeAndTarget(InteractionDefinition definition, IGameObject target)
-        {
-            return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition == definition && i.Target == target; });
-        }
-
-        /// <summary>Queues the interaction right after the current one.</summary>
-        public bool PushAsContinuation(InteractionInstance instance, bool b)
-        {
-            InteractionList.Insert(Math.Min(1, InteractionList.Count), instance);
-            Host.StartQueue(mSim);
-            return true;
-        }
-
-        public InteractionInstance RunningInteraction
-        {
-            get { return GetCurrentInteraction(); }
-        }
-
-        public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
-
-        /// <summary>Whether the queue takes the interactions that a player directs: no queue is
-        /// locked here.</summary>
-        public bool CanPlayerQueue() { return true; }
-
-        /// <summary>Queues the next interaction right after the current one.</summary>
-        public bool TryPushAsContinuation(InteractionInstance current, InteractionInstance next)
-        {
-            int index = InteractionList.IndexOf(current);
-            InteractionList.Insert(index < 0 ? Math.Min(1, InteractionList.Count) : index + 1, next);
-            Host.StartQueue(mSim);
-            return true;
-        }
-
-        public bool PushAsContinuation(InteractionInstance current, InteractionInstance next, bool a, bool b) { return PushAsContinuation(next, a); }
-
-        public bool HasInteraction(InteractionInstance instance) { return InteractionList.Contains(instance); }
-
-        public InteractionInstance GetHeadInteraction() { return GetCurrentInteraction(); }
-
-        public bool HasInteractionOfType(Type type) { return InteractionList.Exists(delegate(InteractionInstance i) { return type.IsInstanceOfType(i); }); }
-
-        public bool HasInteractionOfType(InteractionDefinition definition) { return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition.GetType() == definition.GetType(); }); }
-
-        public bool IsRunning(InteractionInstance instance, bool includeTransitions) { return GetCurrentInteraction() == instance && Host.Scheduler.HasTask(mSim); }
-
-        public bool RemoveInteractionByRef(InteractionInstance instance) { return InteractionList.Remove(instance); }
-
-        /// <summary>The interaction that moves the sim between postures: none runs here.</summary>
-        public InteractionInstance TransitionInteraction
-        {
-            get { return null; }
-        }
-
-        /// <summary>Cancels all the sim's interactions: the running one is told to stop.</summary>
-        public void CancelAllInteractions()
-        {
-            foreach (InteractionInstance i in InteractionList.ToArray())
-            {
-                if (i == GetCurrentInteraction())
-                {
-                    i.Cancelled = true;
-                }
-                else
-                {
-                    InteractionList.Remove(i);
-                }
-            }
-        }
-
-        /// <summary>Cancels the interactions of the definition's kind: the running one is told to
-        /// stop, the queued ones leave the queue.</summary>
-        public void CancelAllInteractionsByType(InteractionDefinition definition)
-        {
-            foreach (InteractionInstance i in InteractionList.ToArray())
-            {
-                if (i.InteractionDefinition.GetType() == definition.GetType())
-                {
-                    if (i == GetCurrentInteraction())
-                    {
-                        i.Cancelled = true;
-                    }
-                    else
-                    {
-                        InteractionList.Remove(i);
-                    }
-                }
-            }
-        }
-
-        /// <summary>The interactions in the queue that the player sees: all but the hidden.</summary>
-        public int GetNumVisibleInteractions() { return InteractionList.FindAll(delegate(InteractionInstance i) { return !i.Hidden; }).Count; }
-
-        /// <summary>Takes the queued interaction out of the queue, if it is not the one running.</summary>
-        public bool CancelInteraction(InteractionInstance instance, bool b)
-        {
-            return instance != GetCurrentInteraction() && InteractionList.Remove(instance);
-        }
-
-        public bool CancelInteraction(ulong id)
-        {
-            return InteractionList.RemoveAll(delegate(InteractionInstance i) { return i.Id == id && i != GetCurrentInteraction(); }) > 0;
-        }
-
-        public InteractionInstance GetCurrentInteraction()
-        {
-            return InteractionList.Count > 0 ? InteractionList[0] : null;
-        }
     }
 
     /// <summary>The ages that a definition allows, other than the usual ones.</summary>
@@ -413,6 +265,15 @@ namespace Sims3.Gameplay.Actors
     {
         private readonly Dictionary<CommodityKind, float> mValues = new Dictionary<CommodityKind, float>();
 
+        /// <summary>Fills each of the sim's motives to the top, untraced (the game keeps them so).</summary>
+        public void MaxEverything()
+        {
+            foreach (CommodityKind kind in sHumanMotives)
+            {
+                SetValue(kind, 100f);
+            }
+        }
+
         private static readonly CommodityKind[] sHumanMotives = { CommodityKind.Hunger, CommodityKind.Energy, CommodityKind.Fun, CommodityKind.Bladder, CommodityKind.Hygiene, CommodityKind.Social };
 
         /// <summary>Whether the sim has the motive: a human has the six basic ones.</summary>
@@ -522,6 +383,7 @@ namespace Sims3.Gameplay.Actors
             public const Slot Mouth = (Slot)0x2E5D1AB0;
             public const Slot RightHand = (Slot)0x6D5A2D4B;
             public const Slot LeftHand = (Slot)0x6D5A2D4C;
+            public const Slot L_Bracelet = (Slot)0x6D5A2D4D;
         }
 
         /// <summary>The state machine of what the sim carries, while it carries something.</summary>
@@ -647,6 +509,22 @@ namespace Sims3.Gameplay.Actors
         {
             public Motives Motives;
             public bool AutonomyDisabled;
+            /// <summary>Whether autonomy may pick the sim's larger plans (going out, ...).</summary>
+            public bool AllowedToRunMetaAutonomy = true;
+            private int mDisabledCount;
+
+            /// <summary>Turns the sim's autonomy off once more; it is on again when each is undone.</summary>
+            public void IncrementAutonomyDisabled()
+            {
+                mDisabledCount++;
+                AutonomyDisabled = true;
+            }
+
+            public void DecrementAutonomyDisabled()
+            {
+                mDisabledCount = Math.Max(0, mDisabledCount - 1);
+                AutonomyDisabled = mDisabledCount > 0;
+            }
 
             /// <summary>The social that autonomy would pick toward the sim: the host's autonomy picks none.</summary>
             public InteractionInstance FindBestSocial(Sim target) { return null; }
@@ -682,10 +560,33 @@ namespace Sims3.Gameplay.Actors
         /// <summary>Every sim on a lot has been greeted there by the host's household.</summary>
         public bool IsGreetedOnLot(Lot lot) { return LotCurrent == lot; }
 
+        private SimAutonomy mAutonomy;
+
         public SimAutonomy Autonomy
         {
-            get { return new SimAutonomy { Motives = Motives }; }
+            get { return mAutonomy ?? (mAutonomy = new SimAutonomy { Motives = Motives }); }
         }
+
+        /// <summary>Whether other sims may start socials with the sim.</summary>
+        public bool SocialsDisabled;
+
+        public void DisableSocialsOnSim() { SocialsDisabled = true; }
+
+        /// <summary>The sim leaves its posture for the one it was in before.</summary>
+        public void PopPosture() { Posture = Posture.PreviousPosture ?? new StandingPosture(); }
+
+        /// <summary>Whether the sim is an animal: the host's humans are not.</summary>
+        public bool IsPet
+        {
+            get { return !SimDescription.IsHuman; }
+        }
+
+        public void EnableSocialsOnSim() { SocialsDisabled = false; }
+
+        /// <summary>Gives the sim an interaction that it offers only itself.</summary>
+        public void AddSoloInteraction(ISoloInteractionDefinition definition) { AddInteraction(definition); }
+
+        public void RemoveSoloInteraction(ISoloInteractionDefinition definition) { RemoveInteractionByType(definition); }
 
         public readonly InteractionQueue InteractionQueue;
         public readonly LookAtManager LookAtManager = new LookAtManager();
@@ -1316,6 +1217,7 @@ namespace Sims3.Gameplay.Actors
             Routed,
             Committed,
             Completed,
+            Full,
         }
 
         public SyncLevel SynchronizationLevel;
@@ -1431,5 +1333,163 @@ namespace Sims3.Gameplay.Actors
         public void TrySinging() { }
 
         public override string ToString() { return FullName; }
+    }
+}
+
+namespace Sims3.Gameplay.ActorSystems
+{
+    using Sims3.Gameplay.Actors;
+
+    /// <summary>A sim's queue: adding an interaction queues it, and the sim's task runs the
+    /// queue in order.</summary>
+    public class InteractionQueue
+    {
+        /// <summary>The queue's interactions changed priority: the host's queue runs in order.</summary>
+        public static void OnInteractionPriorityChanged(InteractionQueue queue) { }
+
+        private readonly Sim mSim;
+        public readonly List<InteractionInstance> InteractionList = new List<InteractionInstance>();
+
+        public InteractionQueue(Sim sim) { mSim = sim; }
+
+        public int Count
+        {
+            get { return InteractionList.Count; }
+        }
+
+        public bool Add(InteractionInstance instance)
+        {
+            InteractionList.Add(instance);
+            Host.StartQueue(mSim);
+            return true;
+        }
+
+        /// <summary>Queues the interaction unless one of its kind on the same target is queued already.</summary>
+        public bool AddAfterCheckingForDuplicates(InteractionInstance instance)
+        {
+            if (InteractionList.Exists(delegate(InteractionInstance i) { return i.GetType() == instance.GetType() && i.Target == instance.Target; }))
+            {
+                return false;
+            }
+            return Add(instance);
+        }
+
+        public bool AddNextIfPossible(InteractionInstance instance) { return AddNext(instance); }
+
+        public bool PushAsContinuation(InteractionDefinition definition, IGameObject target, bool b)
+        {
+            return PushAsContinuation(definition.CreateInstance(target, mSim, new InteractionPriority(InteractionPriorityLevel.UserDirected), false, true), b);
+        }
+
+        /// <summary>The interaction queued after the current one.</summary>
+        public InteractionInstance GetNextInteraction() { return InteractionList.Count > 1 ? InteractionList[1] : null; }
+
+        public bool HasInteractionOfTypeAndTarget(InteractionDefinition definition, IGameObject target)
+        {
+            return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition == definition && i.Target == target; });
+        }
+
+        /// <summary>Queues the interaction right after the current one.</summary>
+        public bool PushAsContinuation(InteractionInstance instance, bool b)
+        {
+            InteractionList.Insert(Math.Min(1, InteractionList.Count), instance);
+            Host.StartQueue(mSim);
+            return true;
+        }
+
+        public InteractionInstance RunningInteraction
+        {
+            get { return GetCurrentInteraction(); }
+        }
+
+        public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
+
+        /// <summary>Whether the queue takes the interactions that a player directs: no queue is
+        /// locked here.</summary>
+        public bool CanPlayerQueue() { return true; }
+
+        /// <summary>Queues the next interaction right after the current one.</summary>
+        public bool TryPushAsContinuation(InteractionInstance current, InteractionInstance next)
+        {
+            int index = InteractionList.IndexOf(current);
+            InteractionList.Insert(index < 0 ? Math.Min(1, InteractionList.Count) : index + 1, next);
+            Host.StartQueue(mSim);
+            return true;
+        }
+
+        public bool PushAsContinuation(InteractionInstance current, InteractionInstance next, bool a, bool b) { return PushAsContinuation(next, a); }
+
+        public bool HasInteraction(InteractionInstance instance) { return InteractionList.Contains(instance); }
+
+        public InteractionInstance GetHeadInteraction() { return GetCurrentInteraction(); }
+
+        public bool HasInteractionOfType(Type type) { return InteractionList.Exists(delegate(InteractionInstance i) { return type.IsInstanceOfType(i); }); }
+
+        public bool HasInteractionOfType(InteractionDefinition definition) { return InteractionList.Exists(delegate(InteractionInstance i) { return i.InteractionDefinition.GetType() == definition.GetType(); }); }
+
+        public bool IsRunning(InteractionInstance instance, bool includeTransitions) { return GetCurrentInteraction() == instance && Host.Scheduler.HasTask(mSim); }
+
+        public bool RemoveInteractionByRef(InteractionInstance instance) { return InteractionList.Remove(instance); }
+
+        /// <summary>The interaction that moves the sim between postures: none runs here.</summary>
+        public InteractionInstance TransitionInteraction
+        {
+            get { return null; }
+        }
+
+        /// <summary>Cancels all the sim's interactions: the running one is told to stop.</summary>
+        public void CancelAllInteractions()
+        {
+            foreach (InteractionInstance i in InteractionList.ToArray())
+            {
+                if (i == GetCurrentInteraction())
+                {
+                    i.Cancelled = true;
+                }
+                else
+                {
+                    InteractionList.Remove(i);
+                }
+            }
+        }
+
+        /// <summary>Cancels the interactions of the definition's kind: the running one is told to
+        /// stop, the queued ones leave the queue.</summary>
+        public void CancelAllInteractionsByType(InteractionDefinition definition)
+        {
+            foreach (InteractionInstance i in InteractionList.ToArray())
+            {
+                if (i.InteractionDefinition.GetType() == definition.GetType())
+                {
+                    if (i == GetCurrentInteraction())
+                    {
+                        i.Cancelled = true;
+                    }
+                    else
+                    {
+                        InteractionList.Remove(i);
+                    }
+                }
+            }
+        }
+
+        /// <summary>The interactions in the queue that the player sees: all but the hidden.</summary>
+        public int GetNumVisibleInteractions() { return InteractionList.FindAll(delegate(InteractionInstance i) { return !i.Hidden; }).Count; }
+
+        /// <summary>Takes the queued interaction out of the queue, if it is not the one running.</summary>
+        public bool CancelInteraction(InteractionInstance instance, bool b)
+        {
+            return instance != GetCurrentInteraction() && InteractionList.Remove(instance);
+        }
+
+        public bool CancelInteraction(ulong id)
+        {
+            return InteractionList.RemoveAll(delegate(InteractionInstance i) { return i.Id == id && i != GetCurrentInteraction(); }) > 0;
+        }
+
+        public InteractionInstance GetCurrentInteraction()
+        {
+            return InteractionList.Count > 0 ? InteractionList[0] : null;
+        }
     }
 }

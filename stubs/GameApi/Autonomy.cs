@@ -78,6 +78,7 @@ namespace Sims3.Gameplay.Autonomy
         Gym,
         DiningSurface,
         Seated,
+        InRabbitHole,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -12,6 +12,13 @@ using Sims3.SimIFace.CAS;
 
 namespace Sims3.Gameplay.CAS
 {
+    /// <summary>The game's helpers of outfits.</summary>
+    public static class CASUtils
+    {
+        /// <summary>Called once an outfit that the game makes is ready to wear.</summary>
+        public delegate void SwapReadyCallback();
+    }
+
     /// <summary>What the game knows of a sim, in the world or not.</summary>
     public interface IMiniSimDescription
     {
@@ -49,6 +56,8 @@ namespace Sims3.Gameplay.CAS
         public bool IsFemale;
         public bool IsRobot;
         public bool IsBonehilda;
+        /// <summary>Whether the sim works a service (a maid, a repairman): the host's sims do not.</summary>
+        public bool IsServicePerson;
         public bool IsGhost;
         public bool IsMummy;
         public bool IsImaginaryFriend;
@@ -239,6 +248,15 @@ namespace Sims3.Gameplay.CAS
         }
 
         public bool HasSpecialOutfit(string name) { return mSpecialOutfits.ContainsKey(name); }
+
+        public SimOutfit GetSpecialOutfit(string name)
+        {
+            SimOutfit outfit;
+            return mSpecialOutfits.TryGetValue(name, out outfit) ? outfit : null;
+        }
+
+        /// <summary>Whether other sims see the socials that they may start with the sim.</summary>
+        public bool ShowSocialsOnSim = true;
 
         public void AddSpecialOutfit(SimOutfit outfit, string name) { mSpecialOutfits[name] = outfit; }
 

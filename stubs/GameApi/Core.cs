@@ -133,6 +133,9 @@ namespace Sims3.Gameplay.Core
             get { return AllLots; }
         }
 
+        /// <summary>The world's community lots: the host's other lots.</summary>
+        public static List<Lot> GetAllCommunityLots() { return AllLots.FindAll(delegate(Lot lot) { return !lot.IsResidentialLot; }); }
+
         public static Lot GetLot(ulong lotId) { return AllLots.Find(delegate(Lot lot) { return lot.LotId == lotId; }); }
 
         /// <summary>Turns off the electronics in the room that would disturb a sleeper.</summary>
@@ -149,6 +152,8 @@ namespace Sims3.Gameplay.Core
     {
         kCommercialUndefined,
         kEP8_HotAirBalloonRide,
+        kEP5_Park,
+        kEP5_BotanicalGarden,
     }
 
     public class Lot : GameObject
@@ -180,13 +185,15 @@ namespace Sims3.Gameplay.Core
             get { return IsResidentialLot ? LotType.Residential : LotType.Commercial; }
         }
 
+        public Vector3 GetCenterPosition() { return Position; }
+
         /// <summary>A spot on the lot: the host's lots are one place each, their own position.</summary>
         public Vector3 GetRandomPosition(bool a, bool b, TerrainType terrain, sbyte[] levels) { return Position; }
 
         /// <summary>The lot's tag on the map, as the sim sees it.</summary>
         public Sims3.Gameplay.MapTags.MapTag CreateMapTag(Sim sim)
         {
-            return new Sims3.Gameplay.MapTags.MapTag(this, IsResidentialLot ? Sims3.Gameplay.MapTags.MapTagType.HomeLot : Sims3.Gameplay.MapTags.MapTagType.Venue);
+            return new Sims3.Gameplay.MapTags.MapTag(this, IsResidentialLot ? Sims3.Gameplay.UI.MapTagType.HomeLot : Sims3.Gameplay.UI.MapTagType.Venue);
         }
 
         public bool IsResidentialLot
@@ -249,6 +256,11 @@ namespace Sims3.Gameplay.Core
     public static class PlumbBob
     {
         public static Sim SelectedActor;
+
+        /// <summary>Hides the marker over the selected sim, and shows it again: nothing is drawn.</summary>
+        public static void HidePlumbBob() { }
+
+        public static void ShowPlumbBob() { }
     }
 
     /// <summary>The household's inventory that build mode keeps objects in: an object of its own.</summary>
@@ -483,10 +495,18 @@ namespace Sims3.Gameplay.Core
         }
     }
 
+    /// <summary>A spot that the game sets out for sims to stand at: nothing is drawn.</summary>
+    public class Jig : GameObject
+    {
+    }
+
     /// <summary>The spot that the game sets out for sims to stand at in a social: nothing is drawn.</summary>
-    public class SocialJig : GameObject
+    public class SocialJig : Jig
     {
         public void RegisterParticipants(Sim a, Sim b) { }
+
+        /// <summary>The sim's route to its spot A: routes finish at once.</summary>
+        public Route RouteToJigA(Sim sim) { return sim.CreateRoute(); }
     }
 
     public class SocialJigOnePerson : SocialJig
@@ -496,10 +516,14 @@ namespace Sims3.Gameplay.Core
     /// <summary>A spot for two sims, A and B, facing each other.</summary>
     public class SocialJigTwoPerson : SocialJig
     {
-        /// <summary>The sim's route to its spot A: routes finish at once.</summary>
-        public Route RouteToJigA(Sim sim) { return sim.CreateRoute(); }
-
         public Route RouteToJigB(Sim sim) { return sim.CreateRoute(); }
+
+        /// <summary>Sets the jig down on the route between the two sims: there, between them.</summary>
+        public bool PlaceJigAlongRoute(Sim a, Sim b, Route route)
+        {
+            SetPosition(new Vector3((a.Position.x + b.Position.x) / 2f, 0f, (a.Position.z + b.Position.z) / 2f));
+            return true;
+        }
 
         public static class RoutingSlots
         {

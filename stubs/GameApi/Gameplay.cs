@@ -55,6 +55,13 @@ namespace Sims3.Gameplay
 
     public static class GlobalFunctions
     {
+        /// <summary>A good spot for the object near the params' start: the start itself, in the
+        /// host's world, where every spot is good.</summary>
+        public static bool FindGoodLocation(IGameObject obj, World.FindGoodLocationParams parameters, out Vector3 position, out Vector3 forward)
+        {
+            return World.FindGoodLocation(obj.ObjectId, parameters, out position, out forward);
+        }
+
         [System.Flags]
         public enum FindGoodLocationStrategies
         {

@@ -17,6 +17,55 @@ namespace Sims3.Gameplay.UI.Responder
 
 namespace Sims3.Gameplay.UI
 {
+    /// <summary>A place that the map's picker offers: a lot, by its id.</summary>
+    public interface IMapTagPickerInfo
+    {
+        ulong LotId { get; }
+    }
+
+    public enum MapTagType
+    {
+        HomeLot,
+        Venue,
+        Lot,
+    }
+
+    /// <summary>A lot as the map's picker offers it, with what going there costs.</summary>
+    public class MapTagPickerLotInfo : IMapTagPickerInfo
+    {
+        private readonly Sims3.Gameplay.Core.Lot mLot;
+        public readonly MapTagType TagType;
+
+        public MapTagPickerLotInfo(Sims3.Gameplay.Core.Lot lot, MapTagType type) : this(lot, type, false) { }
+
+        public MapTagPickerLotInfo(Sims3.Gameplay.Core.Lot lot, MapTagType type, bool b)
+        {
+            mLot = lot;
+            TagType = type;
+        }
+
+        public ulong LotId
+        {
+            get { return mLot.LotId; }
+        }
+
+        public virtual int Cost
+        {
+            get { return 0; }
+        }
+    }
+
+    /// <summary>The map on which the player picks a place: the host's player picks the first
+    /// offered, and none when none is.</summary>
+    public static class MapTagPickerDialog
+    {
+        public static IMapTagPickerInfo Show(System.Collections.Generic.List<IMapTagPickerInfo> candidates, string title, string confirm)
+        {
+            StandIn.Host.Log("map picker: " + candidates.Count + " places" + (candidates.Count > 0 ? ", the first picked" : ""));
+            return candidates.Count > 0 ? candidates[0] : null;
+        }
+    }
+
     /// <summary>The game's checks of its windows.</summary>
     public static class UIUtils
     {

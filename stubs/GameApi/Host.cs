@@ -244,6 +244,7 @@ namespace StandIn
             { "SocialJigBabyToddler", "SocialJigTwoPerson" },
             { "slowDance_jig_store", "SocialJigTwoPerson" },
             { "lineDance_jig_store", "SocialJigOnePerson" },
+            { "BassGuitarJig", "SocialJigOnePerson" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },
             { "CarPickup2door", "CarOwnable" },
@@ -323,10 +324,18 @@ namespace StandIn
             relationship.LTR.UpdateLiking(50f);
         }
 
-        /// <summary>Adds a community lot of the name to the world, away from the host's lot.</summary>
+        /// <summary>Adds a community lot of the name to the world, away from the host's lot; a
+        /// name of a commercial lot's kind (Park, BotanicalGarden) makes it one of that kind.</summary>
         public Lot AddLot(string name)
         {
             Lot lot = new Lot { Name = name, VenueType = MetaAutonomyVenueType.Community, Position = new Vector3(100f * (mOtherLots.Count + 1), 0f, 0f) };
+            foreach (CommercialLotSubType kind in Enum.GetValues(typeof(CommercialLotSubType)))
+            {
+                if (kind.ToString().EndsWith("_" + name))
+                {
+                    lot.CommercialLotSubType = kind;
+                }
+            }
             mOtherLots.Add(lot);
             return lot;
         }

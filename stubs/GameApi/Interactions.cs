@@ -42,6 +42,12 @@ namespace Sims3.Gameplay.Interactions
         public InteractionPriority(InteractionPriorityLevel level) { Level = level; Value = 0f; }
 
         public InteractionPriority(InteractionPriorityLevel level, float value) { Level = level; Value = value; }
+
+        /// <summary>Orders priorities by level, then by value within a level.</summary>
+        public int CompareTo(InteractionPriority other)
+        {
+            return Level != other.Level ? Level.CompareTo(other.Level) : Value.CompareTo(other.Value);
+        }
     }
 
     public enum InteractionTestResult
@@ -751,6 +757,9 @@ namespace Sims3.Gameplay.Interactions
         /// <summary>Waits for the linked sim to be done too: the host's sims are in step.</summary>
         public void WaitForSyncComplete() { }
 
+        /// <summary>Whether the sim may start a sync: while it is still in the world.</summary>
+        public bool SafeToSync() { return !InstanceActor.HasBeenDestroyed; }
+
         /// <summary>Starts syncing with the linked interaction of the other sim: the master waits
         /// until the other sim runs its side, while that is queued; each side then waits for the
         /// other in WaitForSynchronizationLevelWithSim.</summary>
@@ -964,6 +973,16 @@ namespace Sims3.Gameplay.Interactions
 
     /// <summary>An interaction that runs at once, beside what the sim is doing.</summary>
     public interface IImmediateInteraction
+    {
+    }
+
+    /// <summary>The definition of an interaction that a sim offers only itself.</summary>
+    public interface ISoloInteractionDefinition : InteractionDefinition
+    {
+    }
+
+    public abstract class SoloSimInteractionDefinition<TInteraction> : InteractionDefinition<Sim, Sim, TInteraction>, ISoloInteractionDefinition
+        where TInteraction : InteractionInstance, new()
     {
     }
 

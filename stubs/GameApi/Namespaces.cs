@@ -269,20 +269,8 @@ namespace Sims3.Gameplay.Tutorial
 }
 namespace Sims3.Gameplay.MapTags
 {
-    using System.Collections.Generic;
     using Sims3.Gameplay.Core;
-
-    /// <summary>A place that the map's picker offers: a lot, by its id.</summary>
-    public interface IMapTagPickerInfo
-    {
-        ulong LotId { get; }
-    }
-
-    public enum MapTagType
-    {
-        HomeLot,
-        Venue,
-    }
+    using Sims3.Gameplay.UI;
 
     /// <summary>A lot's tag on the map.</summary>
     public class MapTag
@@ -296,33 +284,21 @@ namespace Sims3.Gameplay.MapTags
             TagType = type;
         }
     }
+}
+namespace Sims3.Gameplay.Destinations { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Gardening { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Visitors { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Spawners
+{
+    using Sims3.Gameplay.Objects.Gardening;
 
-    /// <summary>A lot as the map's picker offers it.</summary>
-    public class MapTagPickerLotInfo : IMapTagPickerInfo
+    /// <summary>A spot where insects come out now and then.</summary>
+    public class InsectSpawner : ObjectSpawner
     {
-        private readonly Lot mLot;
-        public readonly MapTagType TagType;
-
-        public MapTagPickerLotInfo(Lot lot, MapTagType type)
-        {
-            mLot = lot;
-            TagType = type;
-        }
-
-        public ulong LotId
-        {
-            get { return mLot.LotId; }
-        }
     }
 
-    /// <summary>The map on which the player picks a place: the host's player picks the first
-    /// offered, and none when none is.</summary>
-    public static class MapTagPickerDialog
+    /// <summary>A spot where rocks, gems and metals turn up now and then.</summary>
+    public class RockGemMetalSpawner : ObjectSpawner
     {
-        public static IMapTagPickerInfo Show(List<IMapTagPickerInfo> candidates, string title, string confirm)
-        {
-            StandIn.Host.Log("map picker: " + candidates.Count + " places" + (candidates.Count > 0 ? ", the first picked" : ""));
-            return candidates.Count > 0 ? candidates[0] : null;
-        }
     }
 }

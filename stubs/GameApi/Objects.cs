@@ -490,9 +490,12 @@ namespace Sims3.Gameplay.Objects.Gardening
         Default,
     }
 
-    /// <summary>The game's object that spawns others on its lot now and then; here it spawns none.</summary>
+    /// <summary>The game's object that spawns others on its lot now and then; here it spawns only
+    /// when made to.</summary>
     public class ObjectSpawner : GameObject
     {
+        /// <summary>The spawner tries to spawn at once, out of its schedule: traced.</summary>
+        public void ForceAnUnscheduledSpawnAttempt() { Host.Log(GetType().Name + " spawns"); }
     }
 
     public class SeedSpawnerRarity : ObjectSpawner

@@ -17,6 +17,27 @@ namespace Sims3.Gameplay.Abstracts
         None,
     }
 
+    /// <summary>The posture of a sim inside a rabbit hole.</summary>
+    public class InRabbitHolePosture : Posture
+    {
+        protected readonly Sim mActor;
+        protected readonly RabbitHole mRabbitHole;
+
+        public InRabbitHolePosture(Sim actor, RabbitHole rabbitHole)
+        {
+            mActor = actor;
+            mRabbitHole = rabbitHole;
+        }
+
+        public override IGameObject Container
+        {
+            get { return mRabbitHole; }
+        }
+
+        /// <summary>Whether the sim may take the other posture from this one.</summary>
+        public virtual bool Compatible(Posture currentPosture) { return true; }
+    }
+
     public class RabbitHole : GameObject
     {
         public class RabbitHoleTuningClass

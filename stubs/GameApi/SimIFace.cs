@@ -195,6 +195,8 @@ namespace Sims3.SimIFace
 
         public static Vector3 operator -(Vector3 v) { return new Vector3(-v.x, -v.y, -v.z); }
 
+        public Vector3(Vector3 other) : this(other.x, other.y, other.z) { }
+
         public Vector3(float x, float y, float z)
         {
             this.x = x;
@@ -445,6 +447,12 @@ namespace Sims3.SimIFace
         Any,
     }
 
+    /// <summary>The game's camera: the host draws nothing, so it goes nowhere.</summary>
+    public static class Camera
+    {
+        public static void FocusOnSim(Sims3.Gameplay.Actors.Sim sim, float a, float b, float time, bool c, bool d) { }
+    }
+
     /// <summary>The objects of the game: an id is valid when it names an object.</summary>
     public static class Objects
     {
@@ -476,6 +484,13 @@ namespace Sims3.SimIFace
         DontAdjustForSlope = 0x1,
         DontAllowOutside = 0x2,
         StayInSameTerrain = 0x4,
+        StartInMostLikelyRoomHitVector = 0x8,
+        IsSimOnGround = 0x10,
+        IsSpaceAquatic = 0x20,
+        IsSpaceGround = 0x40,
+        LocationRelativeToRoof = 0x80,
+        SnapToFloorWallRoofObjectHeight = 0x100,
+        SnapToRoomHeight = 0x200,
     }
 
     [Flags]
@@ -670,6 +685,7 @@ namespace Sims3.SimIFace
         {
             public Vector3 StartPosition;
             public FindGoodLocationBooleans BooleanConstraints;
+            public int RequiredRoomID = -1;
 
             public FindGoodLocationParams(Vector3 startPosition) { StartPosition = startPosition; }
 
@@ -1032,6 +1048,13 @@ namespace Sims3.SimIFace
                         { 200u, new string[] { "Exit" } },
                         { 222u, new string[] { "OnionStart", "OnionStartPractice" } },
                         { 666u, new string[] { "OnionFail" } },
+                    },
+                } },
+            { "stasischamber_store", new Clips
+                {
+                    States = new Dictionary<uint, string[]>
+                    {
+                        { 101u, new string[] { "Install Cybernetics", "Uninstall Cybernetics" } },
                     },
                 } },
             // A poker table's clips last about a second each, a sim-minute at normal speed.

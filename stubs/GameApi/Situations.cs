@@ -5,6 +5,18 @@ using Sims3.Gameplay.Core;
 
 namespace Sims3.Gameplay.Situations
 {
+    /// <summary>A daycare's minding of children: the host runs no daycare.</summary>
+    public static class DaycareSituation
+    {
+        public static bool IsInDaycareSituationWith(Sim sim, Sim other) { return false; }
+    }
+
+    /// <summary>A lecture at the university: the host's sims give none.</summary>
+    public static class AcademicLectureSituation
+    {
+        public static bool IsGivingLecture(Sim sim) { return false; }
+    }
+
     /// <summary>The privacy of a sim on the toilet; nobody intrudes on the host's lot.</summary>
     public class ToiletSituation
     {

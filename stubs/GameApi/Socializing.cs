@@ -158,6 +158,8 @@ namespace Sims3.Gameplay.Socializing
 
         public static Relationship[] GetRelationships(Sim sim) { return new List<Relationship>(sim.Relationships).ToArray(); }
 
+        public static IEnumerable<Relationship> Get(Sim sim) { return sim.Relationships; }
+
         /// <summary>The short-term context of the two sims, moved outside a conversation: not kept here.</summary>
         public void UpdateSTCFromOutsideConversation(Sim actor, Sim target, CommodityTypes commodity, float delta) { }
 
@@ -239,9 +241,6 @@ namespace Sims3.Gameplay.Socializing
     {
         /// <summary>Whether the target turned the social down.</summary>
         public bool Rejected;
-
-        /// <summary>Whether the two sims may sync for the social: two sims, both there.</summary>
-        public bool SafeToSync() { return Target != null && Target != Actor && !Target.HasBeenDestroyed; }
 
         /// <summary>The social begins: the target accepts it when it likes the actor, and turns
         /// it down otherwise; traced.</summary>

@@ -91,6 +91,9 @@ namespace Sims3.Gameplay.Utilities
         public static bool IsInstalled(ProductVersion version) { return true; }
 
         public static WorldName GetCurrentWorld() { return WorldName.Home; }
+
+        /// <summary>Whether the household is on vacation abroad: the host's plays at home.</summary>
+        public static bool IsOnVacation() { return false; }
     }
 
     public interface IAlarmOwner
