@@ -3,6 +3,7 @@ using System.Collections.Generic;
 
 using Sims3.SimIFace;
 using Sims3.SimIFace.Enums;
+using Sims3.Gameplay;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
@@ -18,8 +19,8 @@ using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Utilities;
 using Sims3.UI.Hud;
 using Sims3.Gameplay.ObjectComponents;
-using Sims3.Gameplay.Objects.Electronics.Stereo;
-using Sims3.UI.ObjectPicker;
+using static Sims3.Gameplay.Objects.Electronics.Stereo;
+using static Sims3.UI.ObjectPicker;
 
 namespace Sims3.Store.Objects
 {
@@ -1250,7 +1251,7 @@ namespace Sims3.Store.Objects
             public static readonly InteractionDefinition SerenadeSingleton = new Definition();
 
             public SocialJigTwoPerson mJig = null;
-            private Sim mTargetSim = null;
+            public Sim mTargetSim = null;
 
             #region Properties
             public SocialJigTwoPerson Jig

@@ -123,6 +123,7 @@ namespace Sims3.Gameplay.Abstracts
             UnreservedObject = 0x1,
             RemoveAtMediumForce = 0x2,
             IsLiveDraggingDisabled = 0x4,
+            SupressGreyedOutTooltip = 0x8,
         }
 
         public class ResetInformation
@@ -588,6 +589,8 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         public void FadeOut(bool wait) { }
+
+        public void FadeOut() { }
 
         public void FadeOut(bool wait, bool a, float time) { }
 

@@ -128,6 +128,8 @@ namespace Sims3.Gameplay.ActorSystems
         Queasy = 0x8B,
         Poisoning = 0x8C,
         Starvation = 0x8D,
+        EliteSkillTraitAnxiety = 0x8E,
+        EnjoyingTheMusic = 0x8F,
     }
 
     public enum Origin : ulong
@@ -1033,7 +1035,8 @@ namespace Sims3.Gameplay.ActorSystems
     {
     }
 
-    /// <summary>Reaches the sims near an object: here every sim on the object's lot, at once.</summary>
+    /// <summary>Reaches the sims near an object: here every sim on the object's lot but the object
+    /// itself, at once.</summary>
     public class ReactionBroadcaster
     {
         public delegate void BroadcastCallback(Sim sim, ReactionBroadcaster broadcaster);
@@ -1052,6 +1055,10 @@ namespace Sims3.Gameplay.ActorSystems
             mExitCallback = exitCallback;
             foreach (Sim sim in owner.LotCurrent.GetSims())
             {
+                if (sim == owner)
+                {
+                    continue;
+                }
                 mReached.Add(sim);
                 callback(sim, this);
             }

@@ -813,6 +813,8 @@ namespace Sims3.Gameplay.Actors
 
         public void PlayRouteFailure(Sim blocker) { }
 
+        public void PlayRouteFailure(GameObject target) { }
+
         public void SetNewAlarmTime(AlarmHandle handle, float time, TimeUnit unit) { }
 
         public void ShowTNSIfSelectable(string text, StyledNotification.NotificationStyle style, ObjectGuid customIcon, ObjectGuid objectId)
@@ -1169,7 +1171,7 @@ namespace Sims3.Gameplay.Actors
 
         public Sims3.Gameplay.Socializing.SocialComponent SocialComponent
         {
-            get { return new Sims3.Gameplay.Socializing.SocialComponent(); }
+            get { return new Sims3.Gameplay.Socializing.SocialComponent(this); }
         }
 
         /// <summary>The game's barking of a dog at an object: traced.</summary>
@@ -1218,7 +1220,19 @@ namespace Sims3.Gameplay.Actors
             Committed,
             Completed,
             Full,
+            Minimal,
+            Medium,
         }
+
+        public enum SyncRole
+        {
+            Initiator,
+            Follow,
+        }
+
+        /// <summary>The sim that this one syncs with, and whether it leads or follows.</summary>
+        public Sim SynchronizationTarget;
+        public SyncRole SynchronizationRole;
 
         public SyncLevel SynchronizationLevel;
 
@@ -1324,6 +1338,28 @@ namespace Sims3.Gameplay.Actors
         {
             /// <summary>What the watcher does as it starts to watch: here nothing to see.</summary>
             public void PerformOnWatchEvent() { }
+
+            /// <summary>The game's watch: the sim goes to watch the object and is counted among
+            /// its watchers while it watches, until the object is no longer in use or the sim is
+            /// stopped.</summary>
+            protected override bool Run()
+            {
+                IWatchable watchable = Target as IWatchable;
+                if (watchable == null || !watchable.RouteToWatch(Actor))
+                {
+                    return false;
+                }
+                watchable.RegisterWatcher(this);
+                bool result = DoLoop(ExitReason.Default, delegate(StateMachineClient smc, LoopData data)
+                {
+                    if (!Target.InUse)
+                    {
+                        Actor.AddExitReason(ExitReason.Finished);
+                    }
+                }, null);
+                watchable.UnregisterWatcher(this);
+                return result;
+            }
         }
 
         public void TryGroupTalk() { }

@@ -63,21 +63,6 @@ namespace Sims3.Gameplay.Objects.Electronics
         }
     }
 
-    /// <summary>An object that sims dance to: its music, the dances it allows, and how near.</summary>
-    public interface IDanceable : IGameObject
-    {
-        bool Charred { get; }
-        bool InWorld { get; }
-        Sims3.Gameplay.ObjectComponents.RepairableComponent Repairable { get; }
-        int RoomId { get; }
-        int UseCount { get; }
-        bool ProvidesDanceableMusic { get; }
-        bool AllowsDance { get; }
-        bool AllowsClubDance { get; }
-        bool AllowsSlowDance { get; }
-        float DanceRadius { get; }
-    }
-
     /// <summary>The game's dance floor: sims dance on it to the music of the room.</summary>
     public class DanceFloor : GameObject, IDanceable
     {
@@ -175,10 +160,41 @@ namespace Sims3.Gameplay.Objects.Electronics
             get { return 10f; }
         }
 
+        /// <summary>The game's dance of a sim with another to the music: traced.</summary>
+        public class DanceTogetherA : Interaction<Sim, Sim>
+        {
+            public class Definition : InteractionDefinition<Sim, Sim, DanceTogetherA>
+            {
+                public IDanceable Danceable;
+
+                public Definition() { }
+
+                public Definition(IDanceable danceable) { Danceable = danceable; }
+            }
+
+            protected override bool Run()
+            {
+                Host.Log(Actor.FullName + " dances with " + Target.FullName);
+                return true;
+            }
+        }
+
         /// <summary>The game's dance of a sim by itself to the music, that the store's dances derive from.</summary>
         public class DanceSolo : Interaction<Sim, IDanceable>
         {
-            protected override bool Run() { return true; }
+            protected override bool Run() { return BaseRun(true); }
+
+            /// <summary>The game's solo dance: the sim dances to the music until it is told to stop.</summary>
+            protected bool BaseRun(bool b)
+            {
+                Host.Log(Actor.FullName + " dances");
+                return DoLoop(ExitReason.Default);
+            }
+
+            public static string LocalizeString(bool isFemale, string name, params object[] parameters)
+            {
+                return Sims3.Gameplay.Utilities.Localization.LocalizeString(isFemale, "Gameplay/Objects/Electronics/Stereo/DanceSolo:" + name, parameters);
+            }
 
             public DanceFloor mDanceFloor;
             public IGameObject mReservedJig;

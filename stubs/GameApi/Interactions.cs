@@ -449,7 +449,8 @@ namespace Sims3.Gameplay.Interactions
             return InteractionDefinition.GetInteractionName(ref mParameters);
         }
 
-        protected abstract bool Run();
+        /// <summary>What the interaction does: an interaction that only offers others (a proxy) does nothing.</summary>
+        protected virtual bool Run() { return false; }
 
         /// <summary>Runs the interaction on an object in the actor's inventory.</summary>
         protected virtual bool RunFromInventory() { return Run(); }

@@ -261,4 +261,19 @@ namespace Sims3.Gameplay.Interfaces
         void RegisterWatcher(IGenericWatchInteraction watchInteraction);
         void UnregisterWatcher(IGenericWatchInteraction watchInteraction);
     }
+
+    /// <summary>An object that sims dance to: its music, the dances it allows, and how near.</summary>
+    public interface IDanceable : IGameObject
+    {
+        bool Charred { get; }
+        bool InWorld { get; }
+        Sims3.Gameplay.ObjectComponents.RepairableComponent Repairable { get; }
+        int RoomId { get; }
+        int UseCount { get; }
+        bool ProvidesDanceableMusic { get; }
+        bool AllowsDance { get; }
+        bool AllowsClubDance { get; }
+        bool AllowsSlowDance { get; }
+        float DanceRadius { get; }
+    }
 }

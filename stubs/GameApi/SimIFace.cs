@@ -906,8 +906,13 @@ namespace Sims3.SimIFace
     /// <summary>A sound on an object: nothing is heard.</summary>
     public class ObjectSound
     {
-        public ObjectSound(ObjectGuid objectId, string name) { }
+        private readonly string mName;
+
+        public ObjectSound(ObjectGuid objectId, string name) { mName = name; }
         public void Start() { }
+
+        /// <summary>The sound plays (on a loop, or once): traced, as a player hears it.</summary>
+        public void Start(bool loop) { StandIn.Host.Log("sound: " + mName); }
         public void StartLoop() { }
         public void Stop() { }
         public void Dispose() { }
@@ -1055,6 +1060,15 @@ namespace Sims3.SimIFace
                     States = new Dictionary<uint, string[]>
                     {
                         { 101u, new string[] { "Install Cybernetics", "Uninstall Cybernetics" } },
+                    },
+                } },
+            // A violin's piece starts as its playing state begins and ends as the player exits.
+            { "violin_store", new Clips
+                {
+                    States = new Dictionary<uint, string[]>
+                    {
+                        { 200u, new string[] { "Play", "PlayMedieval", "Serenade" } },
+                        { 201u, new string[] { "Exit_inventory" } },
                     },
                 } },
             // A poker table's clips last about a second each, a sim-minute at normal speed.

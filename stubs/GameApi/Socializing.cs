@@ -44,6 +44,23 @@ namespace Sims3.Gameplay.Socializing
 
     public class SocialComponent
     {
+        private readonly Sim mSim;
+
+        public SocialComponent() { }
+
+        public SocialComponent(Sim sim) { mSim = sim; }
+
+        /// <summary>The sims on the sim's lot whom it may romance: young adults or older, not its
+        /// parents or children.</summary>
+        public List<Sim> FindPotentialRomanticSims(bool b)
+        {
+            return mSim.LotCurrent.GetSims().FindAll(delegate(Sim s)
+            {
+                return s != mSim && mSim.CanGetRomantic(s, true)
+                    && !mSim.Genealogy.Parents.Contains(s.Genealogy) && !mSim.Genealogy.Children.Contains(s.Genealogy);
+            });
+        }
+
         /// <summary>The socials that autonomy may pick toward the other sim: the host's autonomy picks none.</summary>
         public List<InteractionObjectPair> GetAllInteractionsForAutonomy(Sim other) { return new List<InteractionObjectPair>(); }
 
