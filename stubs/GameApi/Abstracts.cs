@@ -230,6 +230,8 @@ namespace Sims3.Gameplay.Abstracts
 
         public void EnableFootprintAndPushSims(uint footprintHash, Sim exclude) { }
 
+        public bool EnableFootprintAndPushSims(uint footprintHash, Sim exclude, List<Sim> ignore, bool b) { return true; }
+
         public virtual void OnCreation() { }
 
         public virtual void OnLoad() { }
@@ -795,6 +797,7 @@ namespace Sims3.Gameplay.Abstracts
         public class Tuning
         {
             public float DelayFatiguePercentagePerAthleticSkillLevel = 0.05f;
+            public int AthleticLevelToAddPumped = 5;
             public float kLookAtThresholdForTrain = 10f;
         }
 
@@ -809,6 +812,29 @@ namespace Sims3.Gameplay.Abstracts
             get { return false; }
         }
 
+        /// <summary>Whether the object trains the heart rather than strength.</summary>
+        public bool Cardio
+        {
+            get { return !Strength; }
+        }
+
+        /// <summary>The object's own checks before a workout: the base object has none.</summary>
+        public virtual bool ObjectSpecificTestConditions(Sim actor, bool isAutonomous) { return true; }
+
+        /// <summary>The object's own steps after a workout, and its sound's end: none for the base object.</summary>
+        public virtual void ObjectSpecificPostConditions(Sim actor) { }
+
+        public void EndWorkoutSound(StateMachineClient smc, IEvent evt) { }
+
+        public virtual void ObjectSpecificWorkOutCleanup(Sim actor) { }
+
+        /// <summary>Offers the workout's tones: the host's player keeps the default one, so hygiene
+        /// is never paused.</summary>
+        public void SetTones(InteractionInstance interaction, Sims3.Gameplay.Skills.Athletic.HygienePauseCallback pause, Sims3.Gameplay.Skills.Athletic.HygieneResumeCallback resume) { }
+
+        /// <summary>Moves the sims within the radius out of the way: nothing stands in the way here.</summary>
+        public void PushSimsFromRadius(Sim exclude, List<Sim> ignore, bool b, float radius) { }
+
         /// <summary>Whether a sim can train another on the object: one that builds strength can.</summary>
         public bool CanObjectTrainSim() { return Strength; }
 
@@ -821,6 +847,11 @@ namespace Sims3.Gameplay.Abstracts
         protected abstract string JazzStateName(Sim actor, InteractionDefinition definition);
 
         protected abstract string GetWorkoutStrengthName(Sim actor);
+
+        protected virtual string GetWorkoutCardioName(Sim actor) { return GetWorkoutStrengthName(actor); }
+
+        /// <summary>The sim-minutes between the workout's changes of animation.</summary>
+        protected virtual float SwitchAnimationLoopTime() { return 1f; }
 
         protected abstract bool SimRouteToAthleticObject(Sim actor, out IGameObject workoutJig);
 

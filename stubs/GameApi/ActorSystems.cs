@@ -130,6 +130,8 @@ namespace Sims3.Gameplay.ActorSystems
         Starvation = 0x8D,
         EliteSkillTraitAnxiety = 0x8E,
         EnjoyingTheMusic = 0x8F,
+        Tired = 0x90,
+        Pumped = 0x91,
     }
 
     public enum Origin : ulong
@@ -175,6 +177,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromGullible = 0x125,
         FromShopping = 0x126,
         FromConsumingObject = 0x127,
+        FromWorkout = 0x128,
     }
 
     public enum TraitNames : ulong
@@ -322,6 +325,9 @@ namespace Sims3.Gameplay.ActorSystems
         Confident,
         Fine,
         Aspiration,
+        Energy,
+        Fun,
+        Hunger,
     }
 
     public enum ReactionTypes
@@ -1122,6 +1128,9 @@ namespace Sims3.Gameplay.ActorSystems
         public static void EnterWhileHolding(Sim sim, ICarryable obj, bool b) { EnterWhileHolding(sim, obj as GameObject); }
 
         public static void EnterWhileHolding(Sim sim, ICarryable obj) { EnterWhileHolding(sim, obj as GameObject); }
+
+        /// <summary>The sim's carrying animation ends, but it keeps what it holds.</summary>
+        public static void ExitAndKeepHolding(Sim sim) { }
 
         /// <summary>The sim puts down what it holds, and holds nothing.</summary>
         public static void ExitCarry(Sim sim) { sHeld.Remove(sim); }

@@ -85,10 +85,11 @@ namespace Sims3.Gameplay.Actors
         SimDecidedToExit = 0x800000000000000,
         DestinationNoLongerListedAsOpen = 0x1000000000000000,
         MoveCancelledFailedPath = 0x2000000000000000,
+        FatigueLimitReached = 0x4000000000000000,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
-        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet | ActorLost | BuffFailureState | MinorObstacle | Unknown | SimDecidedToExit | DestinationNoLongerListedAsOpen | MoveCancelledFailedPath,
+        Default = Finished | StageComplete | MotiveFull | MotiveEmpty | ConversationStopped | ActiveLoopTooLong | EnvironmentBad | FinishedOneTime | PathPlanFailed | MotiveMaxed | ExitNow | StuffToDo | MaxSkillGain | MaximumTimeReached | CarryAlongPermission | RouteFailed | TimeoutExceeded | FinalExitStatement | CancelledByGreyedOutUI | MotiveFailed | DistressMotiveAtMax | VeryUncomfortableMotive | MotiveFailure | StandardEjection | OverBudget | MoodFailure | NoProgress | Afraid | PetFreakout | TvTurnedOff | MotiveDistressNeedsToRun | RunOutOfBuffs | DefaultTimeout | MaxTimeout | CancelledByCareer | DefaultDeath | MoveToVehicle | ActorHasExpired | CanceledByScript | FailedToRoute | FailedHardRoutes | Sleeping | SpecificObjectDepleted | SpecificObjectReSet | ActorLost | BuffFailureState | MinorObstacle | Unknown | SimDecidedToExit | DestinationNoLongerListedAsOpen | MoveCancelledFailedPath | FatigueLimitReached,
     }
 
     public interface IOutfitChangeInteraction
@@ -353,6 +354,7 @@ namespace Sims3.Gameplay.Actors
             Walk,
             Run,
             WalkXTime,
+            WalkIdle,
         }
 
         public enum CensorType
@@ -978,6 +980,13 @@ namespace Sims3.Gameplay.Actors
             {
                 mEffects += value;
                 Host.Log("mood " + axis + " +" + value + " on " + mSim.FullName);
+            }
+
+            /// <summary>The motive that the sim's mood hangs on most: none, as the host's moods
+            /// come from buffs only.</summary>
+            public MoodAxis GetMoodAxis
+            {
+                get { return MoodAxis.None; }
             }
 
             public float MoodValue

@@ -79,6 +79,7 @@ namespace Sims3.Gameplay.Autonomy
         DiningSurface,
         Seated,
         InRabbitHole,
+        Athletic,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

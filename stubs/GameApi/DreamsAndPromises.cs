@@ -7,5 +7,8 @@ namespace Sims3.Gameplay.DreamsAndPromises
         Groom,
         DreamOfABath,
         WatchTV,
+        ExerciseBort,
+        DunkSlamodity,
+        ShootSlamodity,
     }
 }

@@ -45,6 +45,15 @@ namespace Sims3.Gameplay.EventSystem
         kConsignmentItemSold,
         kMadeMoneySellingVeggies,
         kMarriageProposal,
+        kOncePerUpdateWorking,
+        kBasketballDunking,
+        kBasketballShooting,
+        kTimeSpentDoingAthleticWork,
+        kOncePerUpdateInSocialInteractionWorld,
+        kChallengePlayerWons,
+        kChallengerPlayerLoses,
+        kChallengePlayerFourInARow,
+        kChallengePlayerLaserTag,
     }
 
     public class Event

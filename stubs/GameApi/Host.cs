@@ -898,9 +898,10 @@ namespace StandIn
                 mResults[instance] = result;
                 sim.InteractionQueue.InteractionList.Remove(instance);
                 Log("ended: " + name + (result ? " (succeeded)" : " (failed)"));
-                // The game ends an interaction's linked one with it.
+                // The game ends an interaction's linked one with it, unless that one is under way
+                // with stages of its own to finish (a timed game of two sims).
                 InteractionInstance linked = instance.LinkedInteractionInstance;
-                if (linked != null && linked.InstanceActor.CurrentInteraction == linked)
+                if (linked != null && linked.InstanceActor.CurrentInteraction == linked && (linked.Stages == null || linked.StagesComplete))
                 {
                     linked.InstanceActor.AddExitReason(ExitReason.Finished);
                 }

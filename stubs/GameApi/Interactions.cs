@@ -255,6 +255,14 @@ namespace Sims3.Gameplay.Interactions
         public abstract bool Complete(float elapsedMinutes);
 
         public bool IsComplete(InteractionInstance interaction) { return Complete(interaction.StagesElapsedMinutes); }
+
+        /// <summary>The stage's rate of change a sim-hour, as it was last estimated.</summary>
+        public float ExpectedRateOfChange;
+
+        public void ResetEstimatedRateOfChange(float rate, Sim actor) { ExpectedRateOfChange = rate; }
+
+        /// <summary>The sim-minutes left to the stage's end: none when it has no end.</summary>
+        public virtual float TimeRemaining(InteractionInstance interaction) { return float.MaxValue; }
     }
 
     /// <summary>A stage with no end of its own.</summary>
@@ -268,7 +276,13 @@ namespace Sims3.Gameplay.Interactions
     /// <summary>Progress in a skill while the interaction runs; it sets no end.</summary>
     public class SkillStage : Stage
     {
-        public SkillStage(string name, Sims3.Gameplay.Skills.SkillNames skill, Sim actor, float rate, bool a, bool b) { Name = name; }
+        public SkillStage(string name, Sims3.Gameplay.Skills.SkillNames skill, Sim actor, float rate, bool a, bool b)
+        {
+            Name = name;
+            ExpectedRateOfChange = rate;
+        }
+
+        public void UpdateTimeOfCompletion(float rate, Sim actor) { ExpectedRateOfChange = rate; }
 
         public override bool Complete(float elapsedMinutes) { return false; }
     }
@@ -279,6 +293,8 @@ namespace Sims3.Gameplay.Interactions
         {
             isIn,
             isOut,
+            Increase,
+            Decrease,
         }
 
         public override bool Complete(float elapsedMinutes) { return false; }
@@ -297,6 +313,12 @@ namespace Sims3.Gameplay.Interactions
             mBuff = buff;
             mActor = actor;
             mRatePerHour = ratePerHour;
+            ExpectedRateOfChange = ratePerHour;
+        }
+
+        public override float TimeRemaining(InteractionInstance interaction)
+        {
+            return mRatePerHour <= 0f ? float.MaxValue : 6000f / mRatePerHour - interaction.StagesElapsedMinutes;
         }
 
         public override bool Complete(float elapsedMinutes)
@@ -836,6 +858,14 @@ namespace Sims3.Gameplay.Interactions
         /// <summary>Wakes the interaction's loop for its next step: the loop runs a step each minute anyway.</summary>
         public void UpdateLoop() { }
 
+        /// <summary>Stops, and starts again, the interaction's change of the motive.</summary>
+        public void DisableMotiveDelta(CommodityKind kind) { ModifyCommodityUpdate(kind, 0f); }
+
+        public void EnableMotiveDelta(CommodityKind kind) { ModifyCommodityUpdate(kind, 1f); }
+
+        /// <summary>Takes the object out of the interaction's state machine.</summary>
+        public void RemoveActor(IGameObject actor) { mCurrentStateMachine.RemoveActor(actor); }
+
         /// <summary>The tone that the player picked: the host's player keeps the default, none.</summary>
         public Tone CurrentTone
         {
@@ -984,6 +1014,20 @@ namespace Sims3.Gameplay.Interactions
 
     public abstract class SoloSimInteractionDefinition<TInteraction> : InteractionDefinition<Sim, Sim, TInteraction>, ISoloInteractionDefinition
         where TInteraction : InteractionInstance, new()
+    {
+    }
+
+    /// <summary>An interaction loud enough to wake a sim who sleeps lightly nearby.</summary>
+    public interface IWakesLightSleeper
+    {
+    }
+
+    /// <summary>A workout's definition that trains the body's cardio, or its strength.</summary>
+    public interface ICardioInteractionDefinition
+    {
+    }
+
+    public interface IStrengthInteractionDefinition
     {
     }
 

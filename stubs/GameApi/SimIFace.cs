@@ -430,6 +430,7 @@ namespace Sims3.SimIFace
         PreferAnywhere,
         LongestPossible,
         PreferCloseToNoDistancePreference,
+        PreferFartherPoints,
     }
 
     public enum AnimationPriority
@@ -440,6 +441,7 @@ namespace Sims3.SimIFace
         EventAnimation,
         kAPOutOfWorld,
         kAPDefault,
+        kAPIdleHigh,
     }
 
     public enum TerrainType
@@ -463,6 +465,7 @@ namespace Sims3.SimIFace
     {
         None,
         TowardsObject,
+        AwayFromTarget,
     }
 
     public enum BlockedStatus
@@ -474,6 +477,9 @@ namespace Sims3.SimIFace
     /// <summary>The outcome of planning a route: every plan succeeds here.</summary>
     public struct RoutePlanResult
     {
+        /// <summary>The planned route's length: the host's routes are walked at once.</summary>
+        public float mDistanceTotal;
+
         public bool Succeeded() { return true; }
     }
 
@@ -542,6 +548,7 @@ namespace Sims3.SimIFace
             HasPreferredFacingRelativeToObject,
             DoLineOfSightCheckUserOverride,
             AvoidOtherSimsInRadius,
+            DisallowTurnsWhilePathing,
         }
 
         public void AddDestination(object destination) { }
@@ -560,12 +567,15 @@ namespace Sims3.SimIFace
 
         public RoutePlanResult PlanToPoint(Vector3 point) { return new RoutePlanResult(); }
 
+        /// <summary>Whether the object's slot is free of others: nothing stands in the way here.</summary>
+        public static BlockedStatus IsSlotUnobstructed(ObjectGuid actor, ObjectGuid obj, Slot slot, bool b, int i, ObjectGuid ignore) { return BlockedStatus.None; }
+
         public RoutePlanResult PlanToSlot(Sims3.Gameplay.Interfaces.IGameObject target, Slot slot) { return new RoutePlanResult(); }
         public void SetValidRooms(ulong lotId, int[] rooms) { }
         public bool Plan() { return true; }
         public void SetOption(RouteOption option, bool value) { }
-        public bool PlanToPointRadialRange(Vector3 point, float min, float max, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return true; }
-        public bool PlanToPointRadialRange(Vector3 point, float min, float max, Vector3 direction, float angle, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return true; }
+        public RoutePlanResult PlanToPointRadialRange(Vector3 point, float min, float max, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return new RoutePlanResult(); }
+        public RoutePlanResult PlanToPointRadialRange(Vector3 point, float min, float max, Vector3 direction, float angle, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return new RoutePlanResult(); }
     }
 
     public interface IEvent
@@ -808,6 +818,7 @@ namespace Sims3.SimIFace
     {
         Success,
         Failure,
+        RequestedSuccess,
     }
 
     public static class ParserFunctions

@@ -51,6 +51,7 @@ namespace Sims3.Gameplay.Skills
         TalkingToddler = 0x30,
         BabyWalking = 0x31,
         PotsAndPans = 0x32,
+        Shooting = 0x33,
     }
 
     public class Handiness : Skill
@@ -74,7 +75,6 @@ namespace Sims3.Gameplay.Skills
 
         public Fishing(SkillNames guid) : base(guid) { }
 
-        public int GetSkillLevelParameterForJazzGraph() { return SkillLevel; }
     }
 
     public interface ITrackedStat
@@ -90,6 +90,19 @@ namespace Sims3.Gameplay.Skills
 
     public class Skill
     {
+        public int GetSkillLevelParameterForJazzGraph() { return SkillLevel; }
+
+        /// <summary>The skill's data that is not saved: its top level.</summary>
+        public class SkillData
+        {
+            public int MaxSkillLevel = kMaxSkillLevel;
+        }
+
+        public SkillData NonPersistableData
+        {
+            get { return new SkillData(); }
+        }
+
         public const float kPointsPerLevel = 1000f;
         public const int kMaxSkillLevel = 10;
         public SkillNames Guid;
@@ -227,6 +240,34 @@ namespace Sims3.Gameplay.Skills
         /// <summary>Whether the sim has met the skill's body builder challenge: none here has.</summary>
         public bool IsBodyBuilder() { return false; }
 
+        /// <summary>Whether the sim has met the skill's fitness nut challenge: none here has.</summary>
+        public bool IsFitnessNut() { return false; }
+
+        public float CardioHours;
+
+        public void AddCardioTime(float hours)
+        {
+            CardioHours += hours;
+            Host.Log("athletic cardio time: +" + hours + " h for " + SkillOwner.FullName);
+        }
+
+        public delegate void HygienePauseCallback();
+
+        public delegate void HygieneResumeCallback();
+
+        /// <summary>The workout's tones that the player may pick: good pacing tires slower, a
+        /// quick burst faster.</summary>
+        public class GoodPacingTone : Sims3.Gameplay.Interactions.Tone
+        {
+        }
+
+        public class QuickBurstTone : Sims3.Gameplay.Interactions.Tone
+        {
+        }
+
+        public static float GoodPacingFatigueMultiplier = 0.5f;
+        public static float QuickBurstFatigueDelta = 10f;
+
         public void AddStrengthTime(float hours)
         {
             StrengthHours += hours;
@@ -249,6 +290,13 @@ namespace Sims3.Gameplay.Skills
         private readonly Dictionary<SkillNames, Skill> mSkills = new Dictionary<SkillNames, Skill>();
 
         public SkillManager(SimDescription owner) { mOwner = owner; }
+
+        /// <summary>The sim's level of the skill as the animations take it: 0 without the skill.</summary>
+        public int GetSkillLevelParameterForJazzGraph(SkillNames name)
+        {
+            Skill skill = GetElement(name);
+            return skill == null ? 0 : skill.GetSkillLevelParameterForJazzGraph();
+        }
 
         private readonly Dictionary<SkillNames, float> mGainModifiers = new Dictionary<SkillNames, float>();
 

@@ -40,6 +40,7 @@ namespace Sims3.Gameplay.Socializing
         HangOutWith,
         Hangout,
         WooHoonique,
+        RelationshipScore,
     }
 
     public class SocialComponent
