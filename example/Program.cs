@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -39,6 +39,7 @@ public static class Program
         bool music = false;
         bool romance = false;
         List<string> lots = new List<string>();
+        List<string> tables = new List<string>();
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -64,6 +65,7 @@ public static class Program
                 case "--music": music = true; break;
                 case "--romance": romance = true; break;
                 case "--lot": lots.Add(args[++i]); break;
+                case "--table": tables.Add(args[++i]); break;
                 default: interactions.Add(args[i]); break;
             }
         }
@@ -134,6 +136,10 @@ public static class Program
         if (seated)
         {
             host.Seat(obj);
+        }
+        foreach (string item in tables)
+        {
+            host.SetTable(item);
         }
         if (on != null)
         {

@@ -927,7 +927,7 @@ namespace Sims3.Store.Objects
             GameObject table = target.Parent as GameObject;
             if (table != null)
             {
-                List<Menu> tableMenus = table.GetContainedObjectList<Menu>(table.GetContainmentSlots());
+                List<Menu> tableMenus = new List<Menu>(table.GetContainedObjectList<Menu>(table.GetContainmentSlots()));
                 for (int i = 0; i < tableMenus.Count; i++)
                 {
                     if (tableMenus[i].mOrderingState == Menu.OrderingState.Deciding && tableMenus[i].mServingChefSimId == 0ul)
@@ -957,7 +957,7 @@ namespace Sims3.Store.Objects
             GameObject table = target.Parent as GameObject;
             if (table != null)
             {
-                List<Menu> tableMenus = table.GetContainedObjectList<Menu>(table.GetContainmentSlots());
+                List<Menu> tableMenus = new List<Menu>(table.GetContainedObjectList<Menu>(table.GetContainmentSlots()));
                 for (int i = 0; i < tableMenus.Count; i++)
                 {
                     if (tableMenus[i].mOrderingState == Menu.OrderingState.Deciding && tableMenus[i].mServingChefSimId == actor.SimDescription.SimDescriptionId)
@@ -983,7 +983,7 @@ namespace Sims3.Store.Objects
             GameObject table = target.Parent as GameObject;
             if (table != null)
             {
-                List<Menu> tableMenus = table.GetContainedObjectList<Menu>(table.GetContainmentSlots());
+                List<Menu> tableMenus = new List<Menu>(table.GetContainedObjectList<Menu>(table.GetContainmentSlots()));
                 for (int i = 0; i < tableMenus.Count; i++)
                 {
                     if (tableMenus[i].mOrderingState == Menu.OrderingState.Deciding)
@@ -1010,7 +1010,7 @@ namespace Sims3.Store.Objects
             GameObject table = target.Parent as GameObject;
             if (table != null)
             {
-                List<Menu> tableMenus = table.GetContainedObjectList<Menu>(table.GetContainmentSlots());
+                List<Menu> tableMenus = new List<Menu>(table.GetContainedObjectList<Menu>(table.GetContainmentSlots()));
                 for (int i = 0; i < tableMenus.Count; i++)
                 {
                     if (tableMenus[i].mOrderingState == Menu.OrderingState.WaitingForFood && tableMenus[i].mServingChefSimId == actor.SimDescription.SimDescriptionId)

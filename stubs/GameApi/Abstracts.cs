@@ -113,7 +113,7 @@ namespace Sims3.Gameplay.Abstracts
         public static LookAtTuning DefaultHighThreshold() { return new LookAtTuning(); }
     }
 
-    public class GameObject : ScriptObject, IGameObject, IAlarmOwner, IScriptObject
+    public class GameObject : ScriptObject, IGameObject, IAlarmOwner, IScriptObject, IHasScriptProxy
     {
         /// <summary>The game's flags of an object.</summary>
         [Flags]
@@ -170,7 +170,12 @@ namespace Sims3.Gameplay.Abstracts
             return sObjects.TryGetValue(id, out obj) ? obj : null;
         }
         private readonly List<ObjectComponent> mComponents = new List<ObjectComponent>();
-        public readonly List<InteractionObjectPair> Interactions = new List<InteractionObjectPair>();
+        private readonly List<InteractionObjectPair> mInteractions = new List<InteractionObjectPair>();
+
+        public List<InteractionObjectPair> Interactions
+        {
+            get { return mInteractions; }
+        }
         public readonly List<InteractionObjectPair> InventoryInteractions = new List<InteractionObjectPair>();
         protected readonly List<Sim> mActorsUsingMe = new List<Sim>();
 
@@ -417,6 +422,17 @@ namespace Sims3.Gameplay.Abstracts
             DoReset(new ResetInformation());
         }
 
+        protected Sims3.Gameplay.ObjectComponents.PartComponent mPartComponent;
+
+        /// <summary>The object's seats, where it has any.</summary>
+        public Sims3.Gameplay.ObjectComponents.PartComponent PartComponent
+        {
+            get { return mPartComponent; }
+        }
+
+        /// <summary>Whether the object is placed in front of this one (a chair at a table).</summary>
+        public virtual bool IsObjectInFrontOfMe(IGameObject gameObject) { return false; }
+
         /// <summary>The object resets at once, as the game resets it.</summary>
         public void OnReset() { DoReset(new ResetInformation()); }
 
@@ -495,6 +511,9 @@ namespace Sims3.Gameplay.Abstracts
 
         /// <summary>The object that this one is parented to (a chair to its table), if any.</summary>
         public GameObject Parent { get; private set; }
+
+        /// <summary>Parents the object into the container's slot of that name.</summary>
+        public bool ParentToSlot(IGameObject container, string slotName) { return ParentToSlot(container, Slots.Hash(slotName)); }
 
         /// <summary>Parents the object into the slot of the container, turned by the angle.</summary>
         public bool ParentToSlot(IGameObject container, Slot slot, float angle, bool b) { return ParentToSlot(container, slot); }

@@ -162,6 +162,9 @@ namespace Sims3.Gameplay.Actors
         /// that stands.</summary>
         public virtual InteractionInstance GetStandingTransition() { return null; }
 
+        /// <summary>The interaction that takes the sim out of the posture when it is cancelled.</summary>
+        public virtual InteractionInstance GetCancelTransition() { return null; }
+
         /// <summary>The state machine that the posture's animation runs on.</summary>
         public virtual StateMachineClient GetPostureStateMachine() { return null; }
 
@@ -577,6 +580,27 @@ namespace Sims3.Gameplay.Actors
         /// <summary>The sim leaves its posture for the one it was in before.</summary>
         public void PopPosture() { Posture = Posture.PreviousPosture ?? new StandingPosture(); }
 
+        /// <summary>The sim has been greeted on the lot, as a host greets a guest.</summary>
+        public void GreetSimOnLot(Lot lot) { }
+
+        /// <summary>The sim leaves for home: it drops what it was doing; traced.</summary>
+        public static void MakeSimGoHome(Sim sim, bool b)
+        {
+            sim.InteractionQueue.CancelAllInteractions();
+            Host.Log(sim.FullName + " goes home");
+        }
+
+        public bool IsAtHome
+        {
+            get { return LotCurrent != null && LotCurrent == LotHome; }
+        }
+
+        /// <summary>Whether the sim is a robot of the future: the host's sims are not.</summary>
+        public bool IsEP11Bot
+        {
+            get { return false; }
+        }
+
         /// <summary>Whether the sim is an animal: the host's humans are not.</summary>
         public bool IsPet
         {
@@ -898,6 +922,11 @@ namespace Sims3.Gameplay.Actors
                     if (mPostureMotiveAlarm == AlarmHandle.kInvalidHandle && !(value is StandingPosture))
                     {
                         mPostureMotiveAlarm = AddAlarmRepeating(1f, TimeUnit.Minutes, UpdatePostureMotives, "posture motives");
+                    }
+                    if (!(value is StandingPosture))
+                    {
+                        // A sim with nothing to do asks its new posture what next.
+                        Host.StartQueue(this);
                     }
                 }
             }
@@ -1482,7 +1511,8 @@ namespace Sims3.Gameplay.ActorSystems
             get { return null; }
         }
 
-        /// <summary>Cancels all the sim's interactions: the running one is told to stop.</summary>
+        /// <summary>Cancels all the sim's interactions: the running one is told to stop; another
+        /// sim that cancels it gives way a tick for it to stop.</summary>
         public void CancelAllInteractions()
         {
             foreach (InteractionInstance i in InteractionList.ToArray())
@@ -1490,6 +1520,10 @@ namespace Sims3.Gameplay.ActorSystems
                 if (i == GetCurrentInteraction())
                 {
                     i.Cancelled = true;
+                    if (Host.Scheduler.CurrentSim != null && Host.Scheduler.CurrentSim != mSim)
+                    {
+                        Simulator.Sleep(1);
+                    }
                 }
                 else
                 {

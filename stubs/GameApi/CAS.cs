@@ -12,6 +12,15 @@ using Sims3.SimIFace.CAS;
 
 namespace Sims3.Gameplay.CAS
 {
+    /// <summary>The kind of food that a sim likes best.</summary>
+    public enum FavoriteFoodType
+    {
+        None,
+        Pancakes,
+        Hamburger,
+        Spaghetti,
+    }
+
     /// <summary>The game's helpers of outfits.</summary>
     public static class CASUtils
     {
@@ -197,7 +206,13 @@ namespace Sims3.Gameplay.CAS
             Genealogy = new Genealogy(this);
             SimDescriptionId = MakeUniqueId();
             AddDefaultOutfits();
+            sAll.Add(this);
         }
+
+        /// <summary>The world's sims, in the world or not.</summary>
+        private static readonly List<SimDescription> sAll = new List<SimDescription>();
+
+        public override string ToString() { return FullName; }
 
         public ulong MakeUniqueId() { return sNextId++; }
 
@@ -219,6 +234,26 @@ namespace Sims3.Gameplay.CAS
         public void SetFirstKiss(SimDescription other) { mFirstKiss = other; }
 
         public bool NotOpposedToRomanceWithGender(CASAgeGenderFlags gender) { return true; }
+
+        /// <summary>Whether the sim plays a role of the town's (a barista, ...): the host's do not.</summary>
+        public bool HasActiveRole;
+        public FavoriteFoodType FavoriteFood;
+
+        public bool IsVegetarian
+        {
+            get { return false; }
+        }
+
+        public Sims3.Gameplay.Careers.Occupation Occupation
+        {
+            get { return CreatedSim != null ? CreatedSim.Occupation : null; }
+        }
+
+        /// <summary>The sim as a notification names it.</summary>
+        public SimDescription GetNameProxy() { return this; }
+
+        /// <summary>Puts the sim into the world on the lot.</summary>
+        public Sim Instantiate(Lot lot) { return Instantiate(lot.Position); }
 
         /// <summary>Puts the sim into the world on the host's lot.</summary>
         public Sim Instantiate(Vector3 position)
@@ -367,8 +402,7 @@ namespace Sims3.Gameplay.CAS
 
         public static SimDescription Find(ulong id)
         {
-            Sim sim = GetCreatedSim(id);
-            return sim != null ? sim.SimDescription : null;
+            return sAll.Find(delegate(SimDescription d) { return d.SimDescriptionId == id; });
         }
 
         public static Sim GetCreatedSim(ulong id)

@@ -142,6 +142,14 @@ namespace Sims3.Gameplay.Core
         public static void TurnOffDisturbingElectronics(Lot lot, int roomId) { }
     }
 
+    /// <summary>The game's camera: the host draws nothing, so it goes nowhere.</summary>
+    public static class Camera
+    {
+        public static void FocusOnSim(Sim sim, float a, float b, float time, bool c, bool d) { }
+
+        public static void FocusOnSim(Sim sim, float a, float b) { }
+    }
+
     public enum LotType
     {
         Residential,
@@ -186,6 +194,23 @@ namespace Sims3.Gameplay.Core
         }
 
         public Vector3 GetCenterPosition() { return Position; }
+
+        /// <summary>The hours that the lot's venue keeps open: the host's lots keep none.</summary>
+        public bool GetHoursOfOperation(ref float start, ref float end) { return false; }
+
+        /// <summary>The lot's fires: the host's lot has none burning.</summary>
+        public LotFireManager FireManager
+        {
+            get { return new LotFireManager(); }
+        }
+
+        public class LotFireManager
+        {
+            public int FireCount
+            {
+                get { return 0; }
+            }
+        }
 
         /// <summary>A spot on the lot: the host's lots are one place each, their own position.</summary>
         public Vector3 GetRandomPosition(bool a, bool b, TerrainType terrain, sbyte[] levels) { return Position; }
@@ -284,6 +309,16 @@ namespace Sims3.Gameplay.Core
         private static readonly List<Household> sAll = new List<Household>();
 
         public Household() { sAll.Add(this); }
+
+        public static IEnumerable<SimDescription> AllTownieSimDescriptions()
+        {
+            List<SimDescription> townies = new List<SimDescription>();
+            foreach (Household household in GetTownieHouseholds())
+            {
+                townies.AddRange(household.SimDescriptions);
+            }
+            return townies;
+        }
 
         /// <summary>The household's inventory that build mode keeps objects in.</summary>
         public readonly SharedFamilyInventory SharedFamilyInventory = new SharedFamilyInventory();
@@ -468,6 +503,8 @@ namespace Sims3.Gameplay.Core
         }
 
         /// <summary>Puts the sim at the place at once.</summary>
+        public static bool Teleport(Sim sim, Vector3 position) { return Teleport(sim, position, null, false, false, false, false, false); }
+
         public static bool Teleport(Sim sim, Vector3 position, object a, bool b, bool c, bool d, bool e, bool f)
         {
             sim.Position = position;

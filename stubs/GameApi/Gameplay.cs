@@ -55,6 +55,9 @@ namespace Sims3.Gameplay
 
     public static class GlobalFunctions
     {
+        /// <summary>The object of the id, if it is of the type.</summary>
+        public static T ConvertGuidToObject<T>(ObjectGuid id) where T : class { return GameObject.GetObject(id) as T; }
+
         /// <summary>A good spot for the object near the params' start: the start itself, in the
         /// host's world, where every spot is good.</summary>
         public static bool FindGoodLocation(IGameObject obj, World.FindGoodLocationParams parameters, out Vector3 position, out Vector3 forward)
@@ -95,8 +98,6 @@ namespace Sims3.Gameplay
             return CreateObject(name, position, level, forward, null, null);
         }
 
-        private static ulong sNextProp = 0x100000;
-
         /// <summary>Creates an object by its instance name, off the lot: one of the classes by that
         /// name, else a plain object of that instance name.</summary>
         public static IGameObject CreateObjectOutOfWorld(string name)
@@ -118,7 +119,8 @@ namespace Sims3.Gameplay
             {
                 return Sims3.Gameplay.Objects.FoodObjects.Ingredient.Create(ingredient.Data, ingredient.Quality, false, ingredient.Disclosure);
             }
-            return Host.CreateOutOfWorld(name);
+            string className = scriptClass as string;
+            return className != null ? CreateObjectOutOfWorld(name, className, initParameters) : Host.CreateOutOfWorld(name);
         }
 
         /// <summary>Creates an object by its instance name, as an object of the script class named
@@ -195,11 +197,10 @@ namespace Sims3.Gameplay
         }
 
         /// <summary>A prop for an animation: nothing is drawn; one of the classes is made as that
-        /// object, any other prop only gets an id.</summary>
+        /// object, any other as a plain object of that instance name.</summary>
         public static ObjectGuid CreateProp(string name, ProductVersion version, Vector3 position, int level, Vector3 forward)
         {
-            GameObject prop = Host.CreateProp(name);
-            return prop != null ? prop.ObjectId : new ObjectGuid(sNextProp++);
+            return Host.CreateOutOfWorld(name).ObjectId;
         }
     }
 

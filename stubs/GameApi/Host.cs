@@ -97,6 +97,12 @@ namespace StandIn
             thread.Start();
         }
 
+        /// <summary>The sim whose task runs now, if a sim's.</summary>
+        public Sim CurrentSim
+        {
+            get { return tCurrent != null ? tCurrent.Sim : null; }
+        }
+
         public bool HasTask(Sim sim)
         {
             return mFibers.Exists(delegate(Fiber f) { return f.Sim == sim && !f.Done; });
@@ -289,9 +295,14 @@ namespace StandIn
             PlumbBob.SelectedActor = Household.Sims.Count > 0 ? Actor : null;
         }
 
-        /// <summary>Reads the plug-in's skill and buff data, as the game does when it loads it.</summary>
+        /// <summary>Reads the game's recipes, then the plug-in's skill and buff data, as the game
+        /// does when it loads them.</summary>
         private static void LoadPluginData()
         {
+            if (!Sims3.Gameplay.Objects.CookingObjects.Recipe.NameToRecipeHash.ContainsKey("Pancakes"))
+            {
+                Sims3.Gameplay.Objects.CookingObjects.Recipe.LoadRecipeData(Sims3.SimIFace.XmlDbData.ReadData("RecipeMasterList"), false);
+            }
             Assembly plugin = Assembly.Load("StoreObjects");
             XmlDocument data = new XmlDocument();
             data.Load(plugin.GetManifestResourceStream("StoreData.xml"));
@@ -477,6 +488,18 @@ namespace StandIn
             {
                 Place("ChairDining").ParentToSlot(table, seats[i]);
             }
+        }
+
+        /// <summary>Sets a dining table on the lot for a meal: a chair at it, an object of the name
+        /// (a restaurant's menu) in the food slot before the chair, and the first sim seated in it.</summary>
+        public GameObject SetTable(string name)
+        {
+            GameObject table = Place("TableDining");
+            AddChairs(table, 1);
+            GameObject item = Place(name);
+            item.ParentToSlot(table, Slot.FoodSlot_0);
+            Seat(table);
+            return item;
         }
 
         /// <summary>Seats the lot's sims, in order, in the chairs in the object's slots, as the game
@@ -800,10 +823,10 @@ namespace StandIn
                     sim.Inventory.TryToAdd(obj);
                 }
             }
-            // Else one that a sim of the lot offers, as a player picks it on that sim.
-            foreach (Sim other in Lot.GetSims())
+            // Else one that another sim or object of the lot offers, as a player picks it there.
+            foreach (GameObject other in Lot.Objects.ToArray())
             {
-                iop = iop ?? (other != sim ? Entries(other, other.Interactions).Find(named) : null);
+                iop = iop ?? (other != sim && other != obj ? Entries(other, other.Interactions).Find(named) : null);
             }
             if (iop == null)
             {
@@ -867,12 +890,19 @@ namespace StandIn
             return instance is IImmediateInteraction;
         }
 
+        /// <summary>Runs the sim's queue; as it empties, the sim's posture may give it its next
+        /// interaction, as the game asks it.</summary>
         private void RunQueue(Sim sim)
         {
-            while (sim.InteractionQueue.Count > 0)
+            do
             {
-                RunOne(sim, sim.InteractionQueue.GetCurrentInteraction());
+                while (sim.InteractionQueue.Count > 0)
+                {
+                    RunOne(sim, sim.InteractionQueue.GetCurrentInteraction());
+                }
+                sim.Posture.OnInteractionQueueEmpty();
             }
+            while (sim.InteractionQueue.Count > 0);
         }
 
         /// <summary>Tests and runs one interaction of the sim, and takes it off its queue.</summary>

@@ -749,6 +749,11 @@ namespace Sims3.Gameplay.Interactions
             mCurrentStateMachine.EnterState(actorNames[0], startState);
         }
 
+        public void SetActor(string name, object actor)
+        {
+            mCurrentStateMachine.SetActor(name, actor);
+        }
+
         public void SetActor(string name, IGameObject actor)
         {
             mCurrentStateMachine.SetActor(name, actor);
@@ -1031,6 +1036,11 @@ namespace Sims3.Gameplay.Interactions
     {
     }
 
+    /// <summary>An interaction during which the sim may have to route without its umbrella.</summary>
+    public interface IInteractionPreventsRoutingWithUmbrellaSometimes
+    {
+    }
+
     /// <summary>An interaction during which the sim cannot look after the children it minds.</summary>
     public interface IInteractionProhibitsChildCare
     {
@@ -1171,6 +1181,7 @@ namespace Sims3.Gameplay.ActorSystems.Children
         /// <summary>The sim takes the child in its arms.</summary>
         public static void CarryChild(Sim actor, Sim child, bool b)
         {
+            child.Posture = new Sim.StandingPosture();
             actor.Posture = new CarryingChildPosture { Child = child };
             Host.Log(actor.FullName + " carries " + child.FullName);
         }

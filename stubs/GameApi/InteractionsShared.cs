@@ -85,6 +85,15 @@ namespace Sims3.Gameplay.InteractionsShared
             }
             Target.AddToUseList(Actor);
             Actor.Posture = new Sims3.Gameplay.ObjectComponents.SittingPosture { Chair = Target };
+            ISittable sittable = Target as ISittable;
+            if (sittable != null)
+            {
+                foreach (Sims3.Gameplay.ObjectComponents.SitData part in sittable.PartComponent.PartDataList.Values)
+                {
+                    part.ContainedSim = part.ContainedSim ?? Actor;
+                    break;
+                }
+            }
             if (Target is Sims3.Gameplay.Objects.Seating.ChairDining)
             {
                 ((Sims3.Gameplay.Objects.Seating.ChairDining)Target).ChairState = Sims3.Gameplay.Objects.Seating.ChairDining.State.Seated;

@@ -11,6 +11,9 @@ namespace Sims3.Gameplay.Interfaces
         ObjectGuid ObjectId { get; }
         Lot LotCurrent { get; }
         bool InUse { get; }
+        bool InWorld { get; }
+        System.Collections.Generic.List<InteractionObjectPair> Interactions { get; }
+        bool ParentToSlot(IGameObject container, Slot slot);
         void Destroy();
         void AddToWorld();
         void RemoveFromWorld();
@@ -54,6 +57,8 @@ namespace Sims3.Gameplay.Interfaces
         IPosture Posture { get; }
         bool IsFemale { get; }
         bool HasInventory { get; }
+        int FamilyFunds { get; }
+        Sims3.Gameplay.ActorSystems.TraitManager TraitManager { get; }
         void AddExitReason(ExitReason reason);
         Route CreateRoute();
     }
@@ -153,11 +158,19 @@ namespace Sims3.Gameplay.Interfaces
 
     public interface ISittable
     {
+        Sims3.Gameplay.ObjectComponents.PartComponent PartComponent { get; }
+    }
+
+    /// <summary>A surface that sims eat at: each place has its plate's slot and its chair's.</summary>
+    public interface IEatingSurface
+    {
+        Sims3.Gameplay.Objects.SlotPair[] FoodSlotPairs { get; }
     }
 
     public interface IScriptObject
     {
         ObjectGuid ObjectId { get; }
+        void Destroy();
     }
 
     public interface IObjectUI

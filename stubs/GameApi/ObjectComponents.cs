@@ -570,8 +570,35 @@ namespace Sims3.Gameplay.ObjectComponents
 
         public Slot[] RoutingSlots;
         public Slot ContainmentSlot;
+        /// <summary>The seat's object, and the sim sitting in it, if any.</summary>
+        public ISittable Container;
+        public Sim ContainedSim;
+
+        public ISittable Sittable
+        {
+            get { return Container; }
+        }
         public string IKSuffix = "";
         public SitStyle SitStyle;
+    }
+
+    /// <summary>The seats of a sittable object (a sofa's cushions, a chair's one seat).</summary>
+    public class PartComponent
+    {
+        public readonly Dictionary<int, SitData> PartDataList = new Dictionary<int, SitData>();
+
+        /// <summary>The seat beside the part, on an object of more than one.</summary>
+        public SitData GetOtherPart(SitData part)
+        {
+            foreach (SitData other in PartDataList.Values)
+            {
+                if (other != part)
+                {
+                    return other;
+                }
+            }
+            return null;
+        }
     }
 
     /// <summary>Sitting: routing succeeds at once and the sim sits on the first part.</summary>

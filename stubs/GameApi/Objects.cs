@@ -174,9 +174,32 @@ namespace Sims3.Gameplay.Objects
     using Sims3.SimIFace;
     using Sims3.UI;
 
-    /// <summary>The game's dining table, on whose surface objects stand.</summary>
-    public class TableDining : GameObject, ISurface
+    /// <summary>A place at an eating surface: the slot that a plate goes in, and the slot of
+    /// the chair before it.</summary>
+    public class SlotPair
     {
+        public Slot FoodSlot;
+        public Slot ChairSlot;
+
+        public SlotPair(Slot foodSlot, Slot chairSlot)
+        {
+            FoodSlot = foodSlot;
+            ChairSlot = chairSlot;
+        }
+    }
+
+    /// <summary>The game's dining table, on whose surface objects stand; a chair in each of
+    /// its four containment slots faces the food slot of the same number.</summary>
+    public class TableDining : GameObject, ISurface, IEatingSurface
+    {
+        public SlotPair[] FoodSlotPairs
+        {
+            get
+            {
+                return new SlotPair[] { new SlotPair(Slot.FoodSlot_0, Slot.ContainmentSlot_0), new SlotPair(Slot.FoodSlot_1, Slot.ContainmentSlot_1), new SlotPair(Slot.FoodSlot_2, Slot.ContainmentSlot_2), new SlotPair(Slot.FoodSlot_3, Slot.ContainmentSlot_3) };
+            }
+        }
+
         public Sims3.Gameplay.ObjectComponents.SurfacePair Surface
         {
             get { return new Sims3.Gameplay.ObjectComponents.SurfacePair(null, this); }
@@ -582,6 +605,11 @@ namespace Sims3.Gameplay.Objects.Gardening
 
 namespace Sims3.Gameplay.Objects.CookingObjects
 {
+    /// <summary>The large bowl that a cook prepares food in.</summary>
+    public class BowlLarge : Sims3.Gameplay.Abstracts.GameObject
+    {
+    }
+
     /// <summary>A dish that holds food for a sim to eat.</summary>
     public enum FoodCookState
     {
@@ -904,6 +932,13 @@ namespace Sims3.Gameplay.Objects.CookingObjects
                 Recipe recipe = new Recipe { Key = row.GetString("Key"), IsVegetarian = row.GetString("Vegetarian") == "True" };
                 int.TryParse(row.GetString("CookingSkillLevelRequired"), out recipe.CookingSkillLevelRequired);
                 int.TryParse(row.GetString("Cost"), out recipe.Cost);
+                int.TryParse(row.GetString("RegisterValue"), out recipe.RegisterValue);
+                recipe.IsPetFood = row.GetString("PetFood") == "True";
+                recipe.AvailableForBreakfast = row.GetString("Breakfast") == "True";
+                recipe.AvailableForBrunch = row.GetString("Brunch") == "True";
+                recipe.AvailableForLunch = row.GetString("Lunch") == "True";
+                recipe.AvailableForDinner = row.GetString("Dinner") == "True";
+                System.Enum.TryParse(row.GetString("Favorite"), out recipe.Favorite);
                 recipe.ModelsAndMaterials.SingleServingEmpty = row.GetString("SingleServingEmpty");
                 foreach (string key in row.GetString("Ingredients").Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries))
                 {
@@ -921,6 +956,21 @@ namespace Sims3.Gameplay.Objects.CookingObjects
 
         /// <summary>The recipe's price when its ingredients are bought.</summary>
         public int CalculateCost(Sim sim) { return Cost; }
+
+        /// <summary>The recipe's price less the ingredients at hand in the lists: here its cost.</summary>
+        public int CalculateCost(List<Ingredient> ingredients, List<Ingredient> more) { return Cost; }
+
+        /// <summary>What a register sells the dish for: the recipe's own price, where it has one.</summary>
+        public int RegisterValue;
+        public bool IsPetFood;
+        public bool AvailableForBreakfast;
+        public bool AvailableForBrunch;
+        public bool AvailableForLunch;
+        public bool AvailableForDinner;
+        /// <summary>The favorite food that the dish is.</summary>
+        public Sims3.Gameplay.CAS.FavoriteFoodType Favorite;
+
+        public ThumbnailKey GetThumbnailKey(ThumbnailSize size) { return new ThumbnailKey(); }
 
         /// <summary>The ingredients in the inventory that can be cooked.</summary>
         public static List<Ingredient> GetCookableIngredients(Inventory inventory) { return inventory.FindAll<Ingredient>(false); }
@@ -1166,9 +1216,15 @@ namespace Sims3.Gameplay.Objects.Seating
         public static void EnsureLivingChairPosture(Sim sim) { }
     }
 
-    /// <summary>The game's dining chair: a sim sits in it through the game's Sit.</summary>
-    public class ChairDining : GameObject
+    /// <summary>The game's dining chair: a sim sits in its one seat through the game's Sit.</summary>
+    public class ChairDining : GameObject, ISittable
     {
+        public ChairDining()
+        {
+            mPartComponent = new PartComponent();
+            mPartComponent.PartDataList[0] = new SitData(PartArea.Bottom, Slot.RoutingSlot_0, Slot.ContainmentSlot_0, "seat", SitStyle.Normal) { Container = this };
+        }
+
         public enum State
         {
             Upright,
@@ -1223,15 +1279,17 @@ namespace Sims3.Gameplay.Objects.Tables
             get { return null; }
         }
 
-        /// <summary>Whether the object is placed in front of this one (a chair at it).</summary>
-        public virtual bool IsObjectInFrontOfMe(IGameObject gameObject) { return false; }
-
         public virtual Vector3[] GetFirePositions() { return new Vector3[] { Position }; }
     }
 }
 
 namespace Sims3.Gameplay.Objects.Counters
 {
+    /// <summary>A kitchen cabinet among the counters.</summary>
+    public class Cabinet : Sims3.Gameplay.Abstracts.GameObject
+    {
+    }
+
     /// <summary>The game's kitchen counter, on whose surface appliances stand; it gets dirty with use.</summary>
     public class Counter : GameObject, ISurface
     {

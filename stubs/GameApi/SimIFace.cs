@@ -92,6 +92,10 @@ namespace Sims3.SimIFace
         PlaypenToddlerPlacementSocket1 = 0xA10,
         PlaypenToddlerPlacementSocket2 = 0xA11,
         ChildStandingSlot = 0xA12,
+        FoodSlot_0 = 0xA13,
+        FoodSlot_1 = 0xA14,
+        FoodSlot_2 = 0xA15,
+        FoodSlot_3 = 0xA16,
     }
 
     public enum ProductVersion : uint
@@ -449,10 +453,10 @@ namespace Sims3.SimIFace
         Any,
     }
 
-    /// <summary>The game's camera: the host draws nothing, so it goes nowhere.</summary>
-    public static class Camera
+    /// <summary>The game's strings by key: the host's localization gives the key itself.</summary>
+    public static class StringTable
     {
-        public static void FocusOnSim(Sims3.Gameplay.Actors.Sim sim, float a, float b, float time, bool c, bool d) { }
+        public static string GetLocalizedString(string key) { return Sims3.Gameplay.Utilities.Localization.LocalizeString(key); }
     }
 
     /// <summary>The objects of the game: an id is valid when it names an object.</summary>
@@ -1380,6 +1384,14 @@ namespace Sims3.SimIFace.SACS
 
 namespace Sims3.SimIFace.Enums
 {
+    /// <summary>How a sim sits to eat: at a table, or with the plate in its lap.</summary>
+    public enum EatingPosture
+    {
+        Table,
+        Counter,
+        Lap,
+    }
+
     /// <summary>The postures that the animations know.</summary>
     public enum ScriptPosture
     {

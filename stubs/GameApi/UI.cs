@@ -11,6 +11,7 @@ namespace Sims3.UI
             kGameMessagePositive,
             kGameMessageNegative,
             kSimTalking,
+            kCelebrityUpdate,
             kSystemMessage,
             kGameSpecific,
             kAddToGameplayHistory,

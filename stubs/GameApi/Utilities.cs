@@ -47,6 +47,8 @@ namespace Sims3.Gameplay.Utilities
 
         public DateAndTime(long ticks) { Ticks = ticks; }
 
+        public int CompareTo(DateAndTime other) { return Ticks.CompareTo(other.Ticks); }
+
         public DateAndTime(int minutes, int seconds) { Ticks = SimClock.ConvertToTicks(minutes + seconds / 60f, TimeUnit.Minutes); }
 
         /// <summary>The hour of the day, the world's first day beginning at midnight.</summary>
@@ -151,6 +153,15 @@ namespace Sims3.Gameplay.Utilities
 
         /// <summary>The time that many of the unit after the time.</summary>
         public static DateAndTime Add(DateAndTime time, TimeUnit unit, float amount) { return new DateAndTime(time.Ticks + ConvertToTicks(amount, unit)); }
+
+        /// <summary>Whether the hour of the day is between the two, across midnight where the end is the lesser.</summary>
+        public static bool IsTimeBetweenTimes(float start, float end)
+        {
+            float now = HoursPassedOfDay;
+            start = (start % 24f + 24f) % 24f;
+            end = (end % 24f + 24f) % 24f;
+            return start <= end ? now >= start && now < end : now >= start || now < end;
+        }
 
         /// <summary>The hours of the day that have passed: the world begins at midnight.</summary>
         public static float HoursPassedOfDay
