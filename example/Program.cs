@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--motive KIND=VALUE]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -40,6 +40,8 @@ public static class Program
         bool romance = false;
         List<string> lots = new List<string>();
         List<string> tables = new List<string>();
+        bool job = false;
+        List<string> motives = new List<string>();
         for (int i = 1; i < args.Length; i++)
         {
             switch (args[i])
@@ -66,6 +68,8 @@ public static class Program
                 case "--romance": romance = true; break;
                 case "--lot": lots.Add(args[++i]); break;
                 case "--table": tables.Add(args[++i]); break;
+                case "--job": job = true; break;
+                case "--motive": motives.Add(args[++i]); break;
                 default: interactions.Add(args[i]); break;
             }
         }
@@ -94,6 +98,15 @@ public static class Program
         foreach (string lot in lots)
         {
             host.AddLot(lot);
+        }
+        if (job)
+        {
+            host.GiveJob(host.Actor);
+        }
+        foreach (string motive in motives)
+        {
+            string[] parts = motive.Split('=');
+            host.Actor.Motives.SetValue((CommodityKind)Enum.Parse(typeof(CommodityKind), parts[0]), float.Parse(parts[1]));
         }
         foreach (string trait in traits)
         {

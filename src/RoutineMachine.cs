@@ -1632,7 +1632,7 @@ namespace Sims3.Store.Objects
             /// Shared availability test for all teleports. Subclass definitions add their own
             /// destination checks around it.
             /// </summary>
-            public class TeleportDefinitionBase<T> : InteractionDefinition<Sim, RoutineMachine, T>, Children.IInteractionProhibitsChildCare, InteractionDefinition where T : RoutineMachine.TeleportBase, new()
+            public class TeleportDefinitionBase<T> : InteractionDefinition<Sim, RoutineMachine, T>, Sims3.Gameplay.ActorSystems.Children.IInteractionProhibitsChildCare, InteractionDefinition where T : RoutineMachine.TeleportBase, new()
             {
                 protected override bool Test(Sim a, RoutineMachine target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
@@ -1966,8 +1966,8 @@ namespace Sims3.Store.Objects
                 {
                     // for a store, also push a browse interaction
                     ShoppingRabbitHole shopping = gameObject as ShoppingRabbitHole;
-                    // Gym lots are not shopping rabbit holes, so this cast is null for them and
-                    // the method returns false even after a teleport.
+                    // Gym lots are not shopping rabbit holes, so this cast is null for them: the
+                    // teleport itself is the success.
                     if (shopping != null)
                     {
                         InteractionDefinition browseInteraction = shopping.GetObjectSpecificShoppingInteractionDefinition();
@@ -1975,6 +1975,7 @@ namespace Sims3.Store.Objects
                         Actor.InteractionQueue.AddNext(browsePushIt);
                         return true;
                     }
+                    return true;
                 }
                 return false;
             }

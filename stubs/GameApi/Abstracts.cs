@@ -37,6 +37,20 @@ namespace Sims3.Gameplay.Abstracts
         {
             return new RockGemMetalBase { ObjectInstanceName = gem };
         }
+
+        private static readonly string[] sMetals = { "Iron", "Silver", "Gold", "Copper" };
+
+        public static string GetRandomMetal() { return RandomUtil.GetRandomObjectFromList(sMetals); }
+
+        /// <summary>The gems' worth: the later of the game's list, the dearer.</summary>
+        private static float Worth(string gem) { return 100f * (System.Array.IndexOf(sGems, gem) + 1); }
+
+        /// <summary>A gem whose worth is in the range, made off the lot; none when no gem is.</summary>
+        public static RockGemMetalBase GetGemInPriceRange(float min, float max, bool cut)
+        {
+            List<string> gems = new List<string>(sGems).FindAll(delegate(string g) { return Worth(g) >= min && Worth(g) < max; });
+            return gems.Count > 0 ? Make(RandomUtil.GetRandomObjectFromList(gems), cut) : null;
+        }
     }
 
     public interface IUserControlledLight

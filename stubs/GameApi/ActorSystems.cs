@@ -132,6 +132,11 @@ namespace Sims3.Gameplay.ActorSystems
         EnjoyingTheMusic = 0x8F,
         Tired = 0x90,
         Pumped = 0x91,
+        RanThroughRoutineMachine = 0x92,
+        UVBlocked = 0x93,
+        DreamscapeGood1 = 0x94,
+        DreamscapeGood2 = 0x95,
+        DreamscapeBad = 0x96,
     }
 
     public enum Origin : ulong
@@ -178,6 +183,9 @@ namespace Sims3.Gameplay.ActorSystems
         FromShopping = 0x126,
         FromConsumingObject = 0x127,
         FromWorkout = 0x128,
+        FromSingedByRoutineMachine = 0x129,
+        FromDreamscape = 0x12A,
+        FromUpgradeOrRepairMisstep = 0x12B,
     }
 
     public enum TraitNames : ulong
@@ -315,6 +323,9 @@ namespace Sims3.Gameplay.ActorSystems
         Charismatic = 0x91,
         Clingy = 0x92,
         TalentedCrawler = 0x93,
+        FearOfFire = 0x94,
+        ScottishSim = 0x95,
+        Underwear = 0x96,
     }
 
     public enum MoodAxis
@@ -392,6 +403,8 @@ namespace Sims3.Gameplay.ActorSystems
         Dance,
         DisgustedOffstage,
         Invalid,
+        JumpForJoy,
+        Wilt,
     }
 
     public enum ReactionSpeed
@@ -411,6 +424,8 @@ namespace Sims3.Gameplay.ActorSystems
         NormalWithNoIntro,
         ImmediateWithoutIntendedObject,
         JogAroundNearTarget,
+        Play,
+        ImmediateAndParallel,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>

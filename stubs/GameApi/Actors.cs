@@ -365,6 +365,8 @@ namespace Sims3.Gameplay.Actors
             None,
             BathroomFunctions,
             FullBody,
+            LowerBody,
+            FullHeight,
         }
 
         public bool IsCat
@@ -407,7 +409,7 @@ namespace Sims3.Gameplay.Actors
 
         /// <summary>Changes the sim into the outfit that the reason calls for, when the
         /// interaction's animation reaches its clothes change (at once here) or on ChangeOutfit.</summary>
-        public class SwitchOutfitHelper
+        public class SwitchOutfitHelper : IDisposable
         {
             private readonly Sim mSim;
             private readonly OutfitCategories mCategory;
@@ -426,6 +428,8 @@ namespace Sims3.Gameplay.Actors
                 mSim = sim;
                 mCategory = category;
             }
+
+            public SwitchOutfitHelper(Sim sim, ClothesChangeReason reason, OutfitCategories category, bool b) : this(sim, reason, category) { }
 
             public SwitchOutfitHelper(Sim sim, ResourceKey key)
             {
@@ -579,6 +583,37 @@ namespace Sims3.Gameplay.Actors
 
         /// <summary>The sim leaves its posture for the one it was in before.</summary>
         public void PopPosture() { Posture = Posture.PreviousPosture ?? new StandingPosture(); }
+
+        public Career OccupationAsCareer
+        {
+            get { return CareerManager.OccupationAsCareer; }
+        }
+
+        /// <summary>Whether the sim can stand at the point on the lot: every point of the host's lots.</summary>
+        public bool IsPointInLotSafelyRoutable(Lot lot, Vector3 point) { return true; }
+
+        /// <summary>Whether the player controls the sim now.</summary>
+        public bool IsActiveSim
+        {
+            get { return this == PlumbBob.SelectedActor; }
+        }
+
+        /// <summary>Whether the sim may stay while the other wants privacy: a member of its household may.</summary>
+        public bool CanIgnoreNormalPrivacySituationsWith(Sim other) { return other.Household == Household; }
+
+        /// <summary>The sim changes back into its everyday wear, as the game's last outfit.</summary>
+        public void SwitchToPreviousOutfitWithSpin() { SwitchToOutfitWithoutSpin(OutfitCategories.Everyday); }
+
+        /// <summary>The outfit that the reason calls for; the sim has one of each.</summary>
+        public bool GetOutfitForClothingChange(ClothesChangeReason reason, out OutfitCategories category)
+        {
+            category = SwitchOutfitHelper.OutfitFor(reason);
+            return true;
+        }
+
+        /// <summary>Puts the sim in formal wear where the lot holds a cocktail party: the host's
+        /// lots hold none.</summary>
+        public static void SwitchToFormalOutfitIfCocktail(Sim sim, Lot lot) { }
 
         /// <summary>The sim has been greeted on the lot, as a host greets a guest.</summary>
         public void GreetSimOnLot(Lot lot) { }
@@ -1011,6 +1046,12 @@ namespace Sims3.Gameplay.Actors
                 Host.Log("mood " + axis + " +" + value + " on " + mSim.FullName);
             }
 
+            /// <summary>Whether the sim's mood is deep in the negative.</summary>
+            public bool IsInStrongNegativeMood
+            {
+                get { return MoodValue <= -50f; }
+            }
+
             /// <summary>The motive that the sim's mood hangs on most: none, as the host's moods
             /// come from buffs only.</summary>
             public MoodAxis GetMoodAxis
@@ -1081,6 +1122,11 @@ namespace Sims3.Gameplay.Actors
             Unspecified,
             Invalid,
             Force,
+            Undressing,
+            GoingToBathe,
+            GoingToSchool,
+            GoingToWork,
+            GoingToGym,
         }
 
         public bool IsAtWork;

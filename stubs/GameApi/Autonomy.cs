@@ -113,8 +113,30 @@ namespace Sims3.Gameplay.Autonomy
     }
 
     /// <summary>The game's autonomy: the host runs no autonomy, so every interaction scores alike.</summary>
+    /// <summary>A place that autonomy may send sims to (a community lot).</summary>
+    public interface IMetaObject
+    {
+    }
+
     public class Autonomy
     {
+        /// <summary>The places of the town that any sim may go to: its community lots.</summary>
+        public static System.Collections.Generic.IEnumerable<IMetaObject> PublicMetaObjects
+        {
+            get
+            {
+                System.Collections.Generic.List<IMetaObject> lots = new System.Collections.Generic.List<IMetaObject>();
+                foreach (Sims3.Gameplay.Core.Lot lot in Sims3.Gameplay.Core.LotManager.AllLots)
+                {
+                    if (!lot.IsResidentialLot)
+                    {
+                        lots.Add(lot);
+                    }
+                }
+                return lots;
+            }
+        }
+
         public Sims3.Gameplay.Actors.Sim Actor;
 
         public float CalculateScoreForObjectInteraction(InteractionObjectPair iop) { return 1f; }

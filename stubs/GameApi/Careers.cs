@@ -18,6 +18,22 @@ namespace Sims3.Gameplay.Careers
         }
 
         public OccupationNames mCareerGuid;
+
+        /// <summary>Where the sim works (a rabbit hole of the town), and the hour its day begins.</summary>
+        public Sims3.Gameplay.Abstracts.RabbitHole OfficeLocation;
+        public float StartHour = 9f;
+
+        /// <summary>The hours until the sim's work day begins.</summary>
+        public float HoursUntilWork
+        {
+            get { return ((StartHour - Sims3.Gameplay.Utilities.SimClock.HoursPassedOfDay) % 24f + 24f) % 24f; }
+        }
+
+        /// <summary>Whether the sim may go to work (or school): the host's sims always may.</summary>
+        public bool IsAllowedToWork() { return true; }
+
+        /// <summary>Whether the sim may be sent to work by another way than its carpool.</summary>
+        public bool CanTeleportToWork() { return OfficeLocation != null; }
         public float Performance;
         public float Experience;
 
@@ -59,6 +75,9 @@ namespace Sims3.Gameplay.Careers
 
     public class Career : Occupation
     {
+        /// <summary>What the boss adds to the sim's performance each hour at work.</summary>
+        public float PerformanceBonusPerHour;
+
         /// <summary>An event of the job's day (an opportunity, a choice at work).</summary>
         public class EventDaily
         {
@@ -99,6 +118,14 @@ namespace Sims3.Gameplay.Careers
     /// <summary>A child's or teen's school, with its grades.</summary>
     public class School : Occupation
     {
+        /// <summary>Where the school is: its rabbit hole.</summary>
+        public class CareerLocation
+        {
+            public Sims3.Gameplay.Abstracts.RabbitHole Owner;
+        }
+
+        public CareerLocation CareerLoc;
+
         public float Performance;
 
         public void AddPerformance(float delta)

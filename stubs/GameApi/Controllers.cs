@@ -11,6 +11,11 @@ namespace Sims3.Gameplay.Controllers
         }
 
         public static void AddPuddle(Sims3.SimIFace.Vector3 position) { StandIn.Host.Log("a puddle on the floor"); }
+
+        /// <summary>A puddle that keeps flowing from the object until it is taken away: traced.</summary>
+        public static void AddFlowingPuddle(Sims3.Gameplay.Abstracts.GameObject obj, FlowingPuddleTuning tuning) { StandIn.Host.Log("a puddle flows from " + obj); }
+
+        public static void RemoveFlowingPuddle(Sims3.Gameplay.Abstracts.GameObject obj) { StandIn.Host.Log("the puddle from " + obj + " stops"); }
     }
 
     public static class FireManager

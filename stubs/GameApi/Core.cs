@@ -136,6 +136,40 @@ namespace Sims3.Gameplay.Core
         /// <summary>The world's community lots: the host's other lots.</summary>
         public static List<Lot> GetAllCommunityLots() { return AllLots.FindAll(delegate(Lot lot) { return !lot.IsResidentialLot; }); }
 
+        /// <summary>The lot that the point is on: the nearest of the world's lots within 50 m of it,
+        /// else the world's own land.</summary>
+        public static Lot GetLotAtPoint(Vector3 point)
+        {
+            Lot found = GetWorldLot();
+            float best = 50f;
+            foreach (Lot lot in AllLots)
+            {
+                float distance = (float)Math.Sqrt((lot.Position.x - point.x) * (lot.Position.x - point.x) + (lot.Position.z - point.z) * (lot.Position.z - point.z));
+                if (distance < best)
+                {
+                    best = distance;
+                    found = lot;
+                }
+            }
+            return found;
+        }
+
+        private static Lot sWorldLot;
+
+        /// <summary>The world's land outside the lots.</summary>
+        public static Lot GetWorldLot()
+        {
+            return sWorldLot ?? (sWorldLot = new WorldLot { Name = "World", VenueType = MetaAutonomyVenueType.Community });
+        }
+
+        private sealed class WorldLot : Lot
+        {
+            public override bool IsWorldLot
+            {
+                get { return true; }
+            }
+        }
+
         public static Lot GetLot(ulong lotId) { return AllLots.Find(delegate(Lot lot) { return lot.LotId == lotId; }); }
 
         /// <summary>Turns off the electronics in the room that would disturb a sleeper.</summary>
@@ -164,7 +198,15 @@ namespace Sims3.Gameplay.Core
         kEP5_BotanicalGarden,
     }
 
-    public class Lot : GameObject
+    public enum Corner
+    {
+        FrontLeft,
+        FrontRight,
+        BackLeft,
+        BackRight,
+    }
+
+    public class Lot : GameObject, Sims3.Gameplay.Autonomy.IMetaObject
     {
         public string Name = "Home";
 
@@ -232,9 +274,34 @@ namespace Sims3.Gameplay.Core
         }
 
         /// <summary>Whether this is the world's own lot, which holds no household's objects.</summary>
-        public bool IsWorldLot
+        public virtual bool IsWorldLot
         {
             get { return false; }
+        }
+
+        public enum MetaAutonomyType
+        {
+            None,
+            NonResidentialGym,
+            Park,
+        }
+
+        /// <summary>What autonomy goes to the lot for.</summary>
+        public MetaAutonomyType GetMetaAutonomyType = MetaAutonomyType.None;
+
+        /// <summary>The lot's four corners, 10 m about its position.</summary>
+        public Dictionary<Corner, Vector3> Corners
+        {
+            get
+            {
+                return new Dictionary<Corner, Vector3>
+                {
+                    { Corner.FrontLeft, Position + new Vector3(-10f, 0f, -10f) },
+                    { Corner.FrontRight, Position + new Vector3(10f, 0f, -10f) },
+                    { Corner.BackLeft, Position + new Vector3(-10f, 0f, 10f) },
+                    { Corner.BackRight, Position + new Vector3(10f, 0f, 10f) },
+                };
+            }
         }
 
         public List<Sim> GetSims() { return new List<Sim>(GetObjects<Sim>()); }
@@ -504,6 +571,8 @@ namespace Sims3.Gameplay.Core
 
         /// <summary>Puts the sim at the place at once.</summary>
         public static bool Teleport(Sim sim, Vector3 position) { return Teleport(sim, position, null, false, false, false, false, false); }
+
+        public static bool Teleport(Sim sim, Vector3 position, Vector3 forward, object a, bool b, bool c, bool d, bool e, bool f) { return Teleport(sim, position, a, b, c, d, e, f); }
 
         public static bool Teleport(Sim sim, Vector3 position, object a, bool b, bool c, bool d, bool e, bool f)
         {

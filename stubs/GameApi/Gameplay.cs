@@ -252,8 +252,18 @@ namespace Sims3.Gameplay
         /// <summary>The objects of the lot's room: the lot is one room here.</summary>
         public static List<T> GetObjects<T>(Sims3.Gameplay.Core.Lot lot, int roomId) where T : class { return new List<T>(lot.GetObjects<T>()); }
 
-        /// <summary>The objects of the world: the host's lot holds them.</summary>
-        public static T[] GetObjects<T>() where T : class { return Host.World.GetObjects<T>(); }
+        public static int CountObjects<T>() where T : class { return GetObjects<T>().Length; }
+
+        /// <summary>The objects of the world: those of the host's lot and of the town's other lots.</summary>
+        public static T[] GetObjects<T>() where T : class
+        {
+            List<T> found = new List<T>(Host.World.GetObjects<T>());
+            foreach (Sims3.Gameplay.Core.Lot lot in Host.OtherLots)
+            {
+                found.AddRange(lot.GetObjects<T>());
+            }
+            return found.ToArray();
+        }
 
         /// <summary>The objects within the radius of the position: the host's world keeps no places
         /// on its lot (sims stand where their routes take them, at once), so each of the lot's.</summary>

@@ -336,7 +336,9 @@ namespace StandIn
         }
 
         /// <summary>Adds a community lot of the name to the world, away from the host's lot; a
-        /// name of a commercial lot's kind (Park, BotanicalGarden) makes it one of that kind.</summary>
+        /// name of a commercial lot's kind (Park, BotanicalGarden), or of what autonomy goes there
+        /// for (Gym), makes it one of that kind, and a name of a building's class
+        /// (ShoppingRabbitHole) puts one on it.</summary>
         public Lot AddLot(string name)
         {
             Lot lot = new Lot { Name = name, VenueType = MetaAutonomyVenueType.Community, Position = new Vector3(100f * (mOtherLots.Count + 1), 0f, 0f) };
@@ -346,6 +348,21 @@ namespace StandIn
                 {
                     lot.CommercialLotSubType = kind;
                 }
+            }
+            foreach (Lot.MetaAutonomyType kind in Enum.GetValues(typeof(Lot.MetaAutonomyType)))
+            {
+                if (kind.ToString().EndsWith(name))
+                {
+                    lot.GetMetaAutonomyType = kind;
+                }
+            }
+            if (FindType(ClassOf(name)) != null)
+            {
+                // A lot named for a building (a shop) holds one, at its middle.
+                GameObject building = CreateOutOfWorld(name);
+                building.Position = lot.Position;
+                building.LotCurrent = lot;
+                lot.Objects.Add(building);
             }
             mOtherLots.Add(lot);
             return lot;
@@ -488,6 +505,20 @@ namespace StandIn
             {
                 Place("ChairDining").ParentToSlot(table, seats[i]);
             }
+        }
+
+        /// <summary>Gives the sim a job whose office is a rabbit hole on a community lot of its
+        /// own, the working day from 9.</summary>
+        public Sims3.Gameplay.Careers.Career GiveJob(Sim sim)
+        {
+            Lot office = AddLot("Office");
+            Sims3.Gameplay.Abstracts.RabbitHole hole = new Sims3.Gameplay.Abstracts.RabbitHole { ObjectInstanceName = "Office" };
+            hole.Position = office.Position;
+            hole.LotCurrent = office;
+            office.Objects.Add(hole);
+            Sims3.Gameplay.Careers.Career job = new Sims3.Gameplay.Careers.Career { Name = "Job", OfficeLocation = hole };
+            sim.CareerManager.Occupation = job;
+            return job;
         }
 
         /// <summary>Sets a dining table on the lot for a meal: a chair at it, an object of the name

@@ -435,6 +435,9 @@ namespace Sims3.Gameplay.Interactions
 
         public virtual void ConfigureInteraction() { }
 
+        /// <summary>The lot that the interaction takes the sim to, where it takes it elsewhere.</summary>
+        public virtual Sims3.Gameplay.Core.Lot GetTargetLot() { return null; }
+
         /// <summary>Whether the interaction's Test passes for its actor and target.</summary>
         public virtual bool Test()
         {
@@ -1041,11 +1044,6 @@ namespace Sims3.Gameplay.Interactions
     {
     }
 
-    /// <summary>An interaction during which the sim cannot look after the children it minds.</summary>
-    public interface IInteractionProhibitsChildCare
-    {
-    }
-
     /// <summary>The script task in which the game runs an immediate interaction.</summary>
     public class ImmediateInteractionTask : ITask
     {
@@ -1149,6 +1147,11 @@ namespace Sims3.Gameplay.ActorSystems.Children
 {
     using System.Linq;
     using Sims3.Gameplay.Interactions;
+
+    /// <summary>An interaction during which the sim cannot look after the children it minds.</summary>
+    public interface IInteractionProhibitsChildCare
+    {
+    }
 
     /// <summary>How much a baby or toddler wants something for a motive: more the lower it is.</summary>
     public static class ScoringFunctionsForBabiesAndToddlers

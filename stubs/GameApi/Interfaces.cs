@@ -275,6 +275,12 @@ namespace Sims3.Gameplay.Interfaces
         void UnregisterWatcher(IGenericWatchInteraction watchInteraction);
     }
 
+    /// <summary>An object that the game asks to take a sim to a spot (a "teleport here" order).</summary>
+    public interface ITeleporter
+    {
+        void TeleportMeToDestination(Sim actor, Vector3 destination);
+    }
+
     /// <summary>An object that sims dance to: its music, the dances it allows, and how near.</summary>
     public interface IDanceable : IGameObject
     {

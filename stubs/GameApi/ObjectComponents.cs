@@ -42,6 +42,7 @@ namespace Sims3.Gameplay.ObjectComponents
             HandyManOnly,
             Handyman,
             Major,
+            Normal,
         }
 
         /// <summary>The game's upgrade that makes an object unbreakable: a timed stage of the
@@ -92,12 +93,29 @@ namespace Sims3.Gameplay.ObjectComponents
             get { return mBroken; }
         }
 
-        public void UpdateBreakage(Sim actor)
+        /// <summary>A use may break the object, by the tuning's chance, unless an upgrade keeps it
+        /// from breaking; whether it broke now.</summary>
+        public bool UpdateBreakage(Sim actor) { return UpdateBreakage(mTuning.BreakageChance, actor); }
+
+        public bool UpdateBreakage(float chance, Sim actor)
         {
             UpgradableComponent upgradable = Owner.Upgradable;
-            if (!mBroken && (upgradable == null || !upgradable.Unbreakable) && RandomUtil.RandomChance(mTuning.BreakageChance))
+            if (!mBroken && (upgradable == null || !upgradable.Unbreakable) && RandomUtil.RandomChance(chance))
             {
                 BreakObject(actor, true);
+                return true;
+            }
+            return false;
+        }
+
+        /// <summary>The object works again at once.</summary>
+        public void ForceRepaired(Sim actor)
+        {
+            if (mBroken)
+            {
+                mBroken = false;
+                Host.Log(Owner + " repaired");
+                OnRepaired(actor);
             }
         }
 
@@ -430,6 +448,8 @@ namespace Sims3.Gameplay.ObjectComponents
         eMakeUnbreakable,
         SelfCleaning,
         PreventBreakage,
+        AddSpeakersUpgrade,
+        AddTransporterUpgrade,
     }
 
     public enum UpgradeResult
@@ -444,6 +464,8 @@ namespace Sims3.Gameplay.ObjectComponents
         QualityIncreased,
         QualityUnchanged,
         QualityDecreased,
+        MisstepVeryBad,
+        MisstepBad,
     }
 
     /// <summary>The upgrades an object offers and has; an upgrade is kept when its interaction's
@@ -473,6 +495,42 @@ namespace Sims3.Gameplay.ObjectComponents
         public UpgradableComponent(GameObject owner, List<Upgrade> upgrades) : base(owner)
         {
             mOffered = upgrades;
+        }
+
+        public delegate void UpgradeChanged(Upgrade oldUpgrade, Upgrade newUpgrade);
+
+        private readonly UpgradeChanged mChanged;
+
+        public UpgradableComponent(GameObject owner, UpgradeChanged changed, List<Upgrade> upgrades) : this(owner, upgrades)
+        {
+            mChanged = changed;
+        }
+
+        /// <summary>The upgrade that the object has last been given, if any.</summary>
+        public Upgrade CurrentUpgrade
+        {
+            get { return mUpgrades.Count > 0 ? mUpgrades[mUpgrades.Count - 1] : Upgrade.None; }
+        }
+
+        public bool SoupUpSpeakers
+        {
+            get { return mUpgrades.Contains(Upgrade.AddSpeakersUpgrade); }
+        }
+
+        public bool PerfectTeleportation
+        {
+            get { return mUpgrades.Contains(Upgrade.AddTransporterUpgrade); }
+        }
+
+        public static string GetUpgradeTypeString(Upgrade upgrade) { return upgrade.ToString(); }
+
+        /// <summary>How much of the upgrade is done: it is done at once when its stages complete.</summary>
+        public int PercentComplete(Upgrade upgrade) { return mUpgrades.Contains(upgrade) ? 100 : 0; }
+
+        /// <summary>Sets the upgrade's stage: the tuning's minutes.</summary>
+        public void ConfigureStages(InteractionInstance interaction, Handiness.UpgradeTuning tuning, Upgrade upgrade)
+        {
+            interaction.Stages = new List<Stage>(new Stage[] { new TimedStage(GetUpgradeTypeString(upgrade), tuning.UpgradeMinutes, false, true, true) });
         }
 
         public UpgradeResult UpgradeResult { get; set; }
@@ -509,9 +567,14 @@ namespace Sims3.Gameplay.ObjectComponents
             {
                 return UpgradeResult.Abort;
             }
+            Upgrade old = CurrentUpgrade;
             mUpgrades.Add(mPending);
             Host.Log(Owner + " upgraded: " + mPending);
             UpgradeResult = UpgradeResult.Success;
+            if (mChanged != null)
+            {
+                mChanged(old, mPending);
+            }
             return UpgradeResult.Success;
         }
     }

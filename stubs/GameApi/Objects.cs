@@ -57,6 +57,25 @@ namespace Sims3.Gameplay.Objects.Vehicles
 
     public class CarOwnable : Vehicle
     {
+        /// <summary>The shop that the player picks on the map: the first offered.</summary>
+        public static GameObject ChooseStore(ShoppingRabbitHole[] stores)
+        {
+            Host.Log("store picker: " + stores.Length + " stores" + (stores.Length > 0 ? ", the first picked" : ""));
+            return stores.Length > 0 ? stores[0] : null;
+        }
+
+        /// <summary>The lot that the player picks on the map: the first offered.</summary>
+        public static GameObject ChooseLot(List<Lot> lots)
+        {
+            Host.Log("lot picker: " + lots.Count + " lots" + (lots.Count > 0 ? ", the first picked" : ""));
+            return lots.Count > 0 ? lots[0] : null;
+        }
+
+        /// <summary>The community lots that the sim may go to: those it is not on.</summary>
+        public static List<Lot> GetValidCommunityLots(Sim sim)
+        {
+            return LotManager.GetAllCommunityLots().FindAll(delegate(Lot lot) { return lot != sim.LotCurrent; });
+        }
     }
 
     /// <summary>The game's carpools to work and school.</summary>
@@ -214,10 +233,52 @@ namespace Sims3.Gameplay.Objects
         }
     }
 
-    /// <summary>The game's taking of a child to school; the host's sims go to no school.</summary>
+    /// <summary>The game's day at school in the school's rabbit hole: traced.</summary>
     public sealed class GoToSchoolInRabbitHole : Interaction<Sim, GameObject>
     {
-        protected override bool Run() { return true; }
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, GoToSchoolInRabbitHole>
+        {
+        }
+
+        protected override bool Run()
+        {
+            Host.Log(Actor.FullName + " goes to school");
+            return true;
+        }
+    }
+
+    /// <summary>The game's day at work in the job's rabbit hole: traced.</summary>
+    public sealed class WorkInRabbitHole : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, WorkInRabbitHole>
+        {
+        }
+
+        protected override bool Run()
+        {
+            Host.Log(Actor.FullName + " goes to work");
+            return true;
+        }
+    }
+
+    /// <summary>The game's visit of a community lot: traced.</summary>
+    public sealed class VisitCommunityLot : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, VisitCommunityLot>
+        {
+        }
+
+        protected override bool Run()
+        {
+            Host.Log(Actor.FullName + " visits " + ((Sims3.Gameplay.Core.Lot)Target).Name);
+            return true;
+        }
     }
 
     /// <summary>A dead sim's tombstone; its ghost can come out of it.</summary>
@@ -317,8 +378,27 @@ namespace Sims3.Gameplay.Objects
         }
     }
 
-    public static class ShoppingRabbitHole
+    /// <summary>A shop of the town (a grocery, a bookstore), a rabbit hole that sims go into to shop.</summary>
+    public class ShoppingRabbitHole : RabbitHole
     {
+        /// <summary>The shop's own shopping, that a sim does inside: traced.</summary>
+        public sealed class Shop : Interaction<Sim, GameObject>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, GameObject, Shop>
+            {
+            }
+
+            protected override bool Run()
+            {
+                Host.Log(Actor.FullName + " shops at " + Target);
+                return true;
+            }
+        }
+
+        public InteractionDefinition GetObjectSpecificShoppingInteractionDefinition() { return Shop.Singleton; }
+
         public delegate void ShoppingFinished(Sim customer, bool boughtItemForFamilyInventory);
 
         public delegate List<ISellableUIItem> CreateSellableCallback(Sim customer);
@@ -511,6 +591,26 @@ namespace Sims3.Gameplay.Objects.Gardening
         Unknown,
         Exposed,
         Default,
+        AllAccess,
+        DiscoveredDontShowData,
+    }
+
+    public enum PlantRarity
+    {
+        Common,
+        Uncommon,
+        Rare,
+    }
+
+    /// <summary>The game's seeds: a random one of the rarity, made off the lot.</summary>
+    public static class PlantHelper
+    {
+        public static IGameObject CreateRandomPlantable(PlantRarity rarity, Sims3.Gameplay.Objects.Quality quality, bool a, bool b, PlayerDisclosure disclosure)
+        {
+            GameObject seed = Host.CreateOutOfWorld(rarity + "Seed");
+            Host.Log("a seed: " + seed.ObjectInstanceName + " (" + quality + ")");
+            return seed;
+        }
     }
 
     /// <summary>The game's object that spawns others on its lot now and then; here it spawns only
@@ -1085,6 +1185,15 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
         /// <summary>A type's name rather than an ingredient (a fruit, a vegetable).</summary>
         public bool IsAbstract;
+        /// <summary>The pack that the ingredient comes with, the plant it grows on (if it grows),
+        /// and its model: the host's ingredients are the base game's, and none grows.</summary>
+        public ProductVersion RequiredDataVersion = ProductVersion.BaseGame;
+        public string PlantName;
+
+        public string ModelName
+        {
+            get { return Key; }
+        }
 
         public static List<IngredientData> IngredientDataList
         {

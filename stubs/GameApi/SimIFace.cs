@@ -199,6 +199,8 @@ namespace Sims3.SimIFace
 
         public static Vector3 operator -(Vector3 v) { return new Vector3(-v.x, -v.y, -v.z); }
 
+        public static Vector3 operator /(Vector3 v, float d) { return new Vector3(v.x / d, v.y / d, v.z / d); }
+
         public Vector3(Vector3 other) : this(other.x, other.y, other.z) { }
 
         public Vector3(float x, float y, float z)
@@ -451,6 +453,7 @@ namespace Sims3.SimIFace
     public enum TerrainType
     {
         Any,
+        Pond,
     }
 
     /// <summary>The game's strings by key: the host's localization gives the key itself.</summary>
@@ -714,6 +717,9 @@ namespace Sims3.SimIFace
                 BooleanConstraints = constraints;
             }
         }
+
+        /// <summary>The ground at the point: no pond or sea in the host's world.</summary>
+        public static TerrainType GetTerrainType(Vector3 point) { return TerrainType.Any; }
 
         /// <summary>A good spot for the object near the params' start: the start itself, in the
         /// host's world, where every spot is good.</summary>
@@ -1229,6 +1235,8 @@ namespace Sims3.SimIFace
 
         public static VisualEffect Create(string name) { return new VisualEffect { EffectName = name }; }
         public bool ParentTo(object parent, Slot slot) { return true; }
+
+        public bool ParentTo(object parent, uint slot) { return true; }
         public void ParentTo(object parent, Slot slot, ref Vector3 offset) { }
         public void Start() { }
         public void SetAutoDestroy(bool autoDestroy) { }

@@ -5,6 +5,32 @@ using Sims3.Gameplay.Core;
 
 namespace Sims3.Gameplay.Situations
 {
+    /// <summary>A sim's privacy on a lot (in the shower, ...): the host's sims never intrude, so
+    /// no one reacts.</summary>
+    public class GenericPrivacySituation
+    {
+        private readonly Sim[] mParticipants;
+
+        protected GenericPrivacySituation() { }
+
+        public GenericPrivacySituation(Lot lot, Sim[] participants) { mParticipants = participants; }
+
+        /// <summary>The sim whom the participant syncs with: the first participant.</summary>
+        public Sim SyncTarget
+        {
+            get { return mParticipants != null && mParticipants.Length > 0 ? mParticipants[0] : null; }
+        }
+
+        public virtual bool OtherSimCanIgnorePrivacy(Sim sim) { return false; }
+
+        public virtual void ReactToIntruder(Sim participant, Sim intruder) { }
+
+        /// <summary>The privacy begins, and ends: no one is shooed off the host's lot.</summary>
+        public bool Start() { return true; }
+
+        public void Exit() { }
+    }
+
     /// <summary>A daycare's minding of children: the host runs no daycare.</summary>
     public static class DaycareSituation
     {

@@ -66,6 +66,9 @@ namespace Sims3.Gameplay.Skills
         public static float kPointsPerTinkerDiceRoll = 100f;
 
         public Handiness(SkillNames guid) : base(guid) { }
+
+        /// <summary>An upgrade gone badly wrong shocks the sim: traced.</summary>
+        public void SimShockedByUpgrade(Sims3.Gameplay.Interfaces.IGameObject obj) { Host.Log(SkillOwner.FullName + " shocked by " + obj); }
     }
 
     public class Fishing : Skill

@@ -267,6 +267,16 @@ namespace Sims3.UI
         }
     }
 
+    /// <summary>A question with two answers: the host's player takes the first.</summary>
+    public static class TwoButtonDialog
+    {
+        public static bool Show(string question, string first, string second)
+        {
+            Host.Log("dialog: " + question + " -> " + first);
+            return true;
+        }
+    }
+
     public static class SimpleMessageDialog
     {
         public static void Show(string title, string message)

@@ -94,6 +94,9 @@ namespace Sims3.Gameplay.Utilities
 
         public static WorldName GetCurrentWorld() { return WorldName.Home; }
 
+        /// <summary>Whether the household plays in the future: the host's plays now.</summary>
+        public static bool IsFutureWorld() { return false; }
+
         /// <summary>Whether the household is on vacation abroad: the host's plays at home.</summary>
         public static bool IsOnVacation() { return false; }
     }
