@@ -676,6 +676,24 @@ namespace Sims3.Store.Objects
 	        private ReactionBroadcaster mReactToSocialBroadcaster;
             private SaunaClassic mSauna;
 
+            protected override bool Run()
+            {
+                // The woohoo's animation events reach the handlers below: the stones steam in the
+                // sauna the actor sits in, and the baby check runs when trying for a baby.
+                mSauna = Actor.Posture.Container as SaunaClassic;
+                EnterStateMachine("Sauna_store", "SimEnter", "x");
+                foreach (uint eventId in new uint[] { 110, 111, 120, 121, mSteamyStoneTrigger })
+                {
+                    AddOneShotScriptEventHandler(eventId, OnAnimationEvent);
+                }
+                if ((InteractionDefinition as Definition).mTryingFor != TryingFor.TryForNothing)
+                {
+                    AddOneShotScriptEventHandler(101, OnBabyCheckEvent);
+                }
+                AnimateSim("SimExit");
+                return base.Run();
+            }
+
             void OnAnimationEvent(StateMachineClient smc, IEvent evt)
             {
                 // Events 110 and 111 fade both sims out and back in. The jealousy broadcast starts

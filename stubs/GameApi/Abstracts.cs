@@ -438,11 +438,21 @@ namespace Sims3.Gameplay.Abstracts
 
         protected Sims3.Gameplay.ObjectComponents.PartComponent mPartComponent;
 
+        /// <summary>Adds a seat to the object's seats.</summary>
+        internal void AddPart(Sims3.Gameplay.ObjectComponents.SitData part)
+        {
+            mPartComponent = mPartComponent ?? new Sims3.Gameplay.ObjectComponents.PartComponent();
+            mPartComponent.PartDataList[mPartComponent.PartDataList.Count] = part;
+        }
+
         /// <summary>The object's seats, where it has any.</summary>
         public Sims3.Gameplay.ObjectComponents.PartComponent PartComponent
         {
             get { return mPartComponent; }
         }
+
+        /// <summary>Where a fire on the object burns: its own position.</summary>
+        public virtual Vector3[] GetFirePositions() { return new Vector3[] { Position }; }
 
         /// <summary>Whether the object is placed in front of this one (a chair at a table).</summary>
         public virtual bool IsObjectInFrontOfMe(IGameObject gameObject) { return false; }

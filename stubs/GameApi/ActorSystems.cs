@@ -137,6 +137,12 @@ namespace Sims3.Gameplay.ActorSystems
         DreamscapeGood1 = 0x94,
         DreamscapeGood2 = 0x95,
         DreamscapeBad = 0x96,
+        ClaustrophobicManic = 0x97,
+        SpaceRomance = 0x98,
+        ClAngerButton = 0x99,
+        RefreshedStore = 11132721365296021528,
+        Sore = 0x9B,
+        Sleepy = 0x9C,
     }
 
     public enum Origin : ulong
@@ -186,6 +192,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromSingedByRoutineMachine = 0x129,
         FromDreamscape = 0x12A,
         FromUpgradeOrRepairMisstep = 0x12B,
+        FromTubTime = 0x12C,
     }
 
     public enum TraitNames : ulong
@@ -326,6 +333,8 @@ namespace Sims3.Gameplay.ActorSystems
         FearOfFire = 0x94,
         ScottishSim = 0x95,
         Underwear = 0x96,
+        FashionVictim = 0x97,
+        Ghost = 0x98,
     }
 
     public enum MoodAxis
@@ -405,6 +414,13 @@ namespace Sims3.Gameplay.ActorSystems
         Invalid,
         JumpForJoy,
         Wilt,
+        NoRouteToTarget,
+        Miss,
+        Ugh,
+        Ew,
+        Pouting,
+        FurrowBrow,
+        Quizzical,
     }
 
     public enum ReactionSpeed
@@ -426,6 +442,7 @@ namespace Sims3.Gameplay.ActorSystems
         JogAroundNearTarget,
         Play,
         ImmediateAndParallel,
+        NowOrNever,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -631,6 +648,48 @@ namespace Sims3.Gameplay.ActorSystems
         public BuffTired(BuffData info) : base(info) { }
     }
 
+    public class BuffFatigued : Buff
+    {
+        public BuffFatigued(BuffData info) : base(info) { }
+    }
+
+    public class BuffOverworked : Buff
+    {
+        public BuffOverworked(BuffData info) : base(info) { }
+    }
+
+    /// <summary>A sim's pregnancy, and the game's chances of one.</summary>
+    public class Pregnancy
+    {
+        public TraitNames ForcedBabyTrait;
+        public float ChanceOfBoy = 0.5f;
+
+        /// <summary>Whether a woohoo makes a baby: a woman and a man, by the chance in percent.</summary>
+        public static bool ShouldImpregnate(Sim a, Sim b, float chance) { return a.IsFemale != b.IsFemale && Sims3.Gameplay.Core.RandomUtil.RandomChance(chance); }
+
+        /// <summary>The woman of the two becomes pregnant; traced.</summary>
+        public static bool Start(Sim a, Sim b)
+        {
+            SimDescription mother = a.IsFemale ? a.SimDescription : b.SimDescription;
+            mother.Pregnancy = new Pregnancy();
+            mother.IsPregnant = true;
+            Host.Log(mother.FullName + " is pregnant");
+            return true;
+        }
+
+        /// <summary>Whether the two may try for a baby: a romantic pair of a woman and a man.</summary>
+        public static bool CanTryForBaby(Sim a, Sim b, ref Sims3.SimIFace.GreyedOutTooltipCallback greyedOutTooltipCallback)
+        {
+            return a.CanGetRomantic(b, true) && a.IsFemale != b.IsFemale;
+        }
+
+        public void SetForcedBabyTrait(TraitNames trait) { ForcedBabyTrait = trait; }
+
+        public void IncreaseMaleChance() { ChanceOfBoy = Math.Min(1f, ChanceOfBoy + 0.01f); }
+
+        public void IncreaseFemaleChance() { ChanceOfBoy = Math.Max(0f, ChanceOfBoy - 0.01f); }
+    }
+
     /// <summary>How the game routes a sim: how long a sim stands and waits for another, and the
     /// routes away from a place.</summary>
     public class SimRoutingComponent
@@ -709,6 +768,8 @@ namespace Sims3.Gameplay.ActorSystems
 
         public Buff mBuff;
         public BuffNames mBuffGuid;
+        /// <summary>When the buff's timeout began.</summary>
+        public long mStartTime;
         public float mTimeoutCount;
         public MoodAxis mAxisEffected;
         public bool mTimeoutPaused;

@@ -86,6 +86,7 @@ namespace Sims3.Gameplay.Actors
         DestinationNoLongerListedAsOpen = 0x1000000000000000,
         MoveCancelledFailedPath = 0x2000000000000000,
         FatigueLimitReached = 0x4000000000000000,
+        MaryThresholdReached = unchecked((long)0x8000000000000000),
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
@@ -129,8 +130,14 @@ namespace Sims3.Gameplay.Actors
 
         protected Posture(StateMachineClient stateMachine) { CurrentStateMachine = stateMachine; }
 
+        /// <summary>The interactions that the posture offers, and the socials it allows.</summary>
+        public readonly System.Collections.Generic.List<InteractionObjectPair> Interactions = new System.Collections.Generic.List<InteractionObjectPair>();
+        protected readonly System.Collections.Generic.List<InteractionDefinition> mSocialInteractionDefinitions = new System.Collections.Generic.List<InteractionDefinition>();
+
+        public void AddSocialInteraction(InteractionDefinition definition) { mSocialInteractionDefinitions.Add(definition); }
+
         /// <summary>Adds the interaction to the sim while the posture lasts.</summary>
-        protected void AddInteraction(InteractionDefinition definition, GameObject target)
+        public void AddInteraction(InteractionDefinition definition, GameObject target)
         {
             target.AddInteraction(definition);
             mAdded.Add(new System.Collections.Generic.KeyValuePair<GameObject, InteractionDefinition>(target, definition));
@@ -251,6 +258,7 @@ namespace Sims3.Gameplay.Actors
     public enum LookAtJointFilter
     {
         Head,
+        Face,
     }
 
     public class LookAtManager
@@ -367,6 +375,7 @@ namespace Sims3.Gameplay.Actors
             FullBody,
             LowerBody,
             FullHeight,
+            Sex,
         }
 
         public bool IsCat
@@ -444,6 +453,7 @@ namespace Sims3.Gameplay.Actors
                 {
                     case ClothesChangeReason.GoingToShower:
                     case ClothesChangeReason.GoingToTakeShower:
+                    case ClothesChangeReason.GoingToBathe:
                         return OutfitCategories.Naked;
                     case ClothesChangeReason.Exercise:
                     case ClothesChangeReason.GoingToWorkOut:
@@ -825,6 +835,10 @@ namespace Sims3.Gameplay.Actors
 
         public static class FXJoints
         {
+            public static readonly Slot LeftForearm = Slots.Hash("LeftForearm");
+            public static readonly Slot RightForearm = Slots.Hash("RightForearm");
+            public static readonly Slot LeftThigh = Slots.Hash("LeftThigh");
+            public static readonly Slot RightThigh = Slots.Hash("RightThigh");
             public static readonly Slot Pelvis = Slots.Hash("Pelvis");
             public static readonly Slot LowerLip = Slots.Hash("LowerLip");
             public static readonly Slot Spine2 = Slots.Hash("Spine2");
@@ -1127,6 +1141,7 @@ namespace Sims3.Gameplay.Actors
             GoingToSchool,
             GoingToWork,
             GoingToGym,
+            GettingOutOfBath,
         }
 
         public bool IsAtWork;
@@ -1237,7 +1252,53 @@ namespace Sims3.Gameplay.Actors
         }
 
         /// <summary>The sim talks with the others: nothing is heard.</summary>
-        public void DoGroupTalk(GroupTalkDelegate start, GroupTalkDelegate end, bool b) { }
+        /// <summary>The sim talks with the others in its group talk: traced; whether it did.</summary>
+        public bool DoGroupTalk(GroupTalkDelegate start, GroupTalkDelegate end, bool b)
+        {
+            if (!HasGroupTalk)
+            {
+                return false;
+            }
+            Host.Log(FullName + " chats with " + string.Join(", ", GroupTalkMembers.FindAll(delegate(Sim s) { return s != this; }).ConvertAll(delegate(Sim s) { return s.FullName; }).ToArray()));
+            return true;
+        }
+
+        /// <summary>The sims that take part in the sim's group talk: those of the lot in an
+        /// interaction on the same object as it.</summary>
+        public List<Sim> GroupTalkMembers
+        {
+            get
+            {
+                IGameObject target = CurrentInteraction != null ? CurrentInteraction.Target : null;
+                return LotCurrent == null || target == null ? new List<Sim>() : LotCurrent.GetSims().FindAll(delegate(Sim s) { return s.CurrentInteraction != null && s.CurrentInteraction.Target == target; });
+            }
+        }
+
+        public bool HasGroupTalk
+        {
+            get { return GroupTalkMembers.Count > 1; }
+        }
+
+        public bool IsADogSpecies
+        {
+            get { return (SimDescription.Species & CASAgeGenderFlags.Dog) != 0; }
+        }
+
+        /// <summary>How long a sim sits and waits, in sim-minutes, at least and at most.</summary>
+        public static float MinSitWaitTime = 30f;
+        public static float MaxSitWaitTime = 60f;
+
+        public const int LookAtPriorityForSocializingSim = 100;
+
+        /// <summary>Routes to the first free of the seats: at once; false when none is free.</summary>
+        public bool RouteToUnusedPart(List<Sims3.Gameplay.Objects.Seating.PartData> parts, object a, out Slot slot, out Sims3.Gameplay.Objects.Seating.PartData part)
+        {
+            part = parts.Count > 0 ? parts[0] : null;
+            slot = part != null ? part.SitData.ContainmentSlot : Slot.None;
+            return part != null;
+        }
+
+        public void PlayReaction(ReactionTypes reaction, GameObject target, Sims3.Gameplay.ThoughtBalloons.ThoughtBalloonAxis axis, ReactionSpeed speed) { PlayReaction(reaction, speed); }
 
         /// <summary>The object that the sim's animation bridges from: none here.</summary>
         public object BridgeOrigin
@@ -1306,12 +1367,17 @@ namespace Sims3.Gameplay.Actors
             Full,
             Minimal,
             Medium,
+            Zero,
+            One,
+            Two,
+            Four,
         }
 
         public enum SyncRole
         {
             Initiator,
             Follow,
+            Master,
         }
 
         /// <summary>The sim that this one syncs with, and whether it leads or follows.</summary>

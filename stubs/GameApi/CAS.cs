@@ -235,6 +235,9 @@ namespace Sims3.Gameplay.CAS
 
         public bool NotOpposedToRomanceWithGender(CASAgeGenderFlags gender) { return true; }
 
+        /// <summary>The sim's pregnancy, if it is pregnant: the host's sims are not.</summary>
+        public Sims3.Gameplay.ActorSystems.Pregnancy Pregnancy;
+
         /// <summary>Whether the sim plays a role of the town's (a barista, ...): the host's do not.</summary>
         public bool HasActiveRole;
         public FavoriteFoodType FavoriteFood;

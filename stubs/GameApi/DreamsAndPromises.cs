@@ -10,5 +10,6 @@ namespace Sims3.Gameplay.DreamsAndPromises
         ExerciseBort,
         DunkSlamodity,
         ShootSlamodity,
+        AsteroidBugBonanza,
     }
 }

@@ -54,6 +54,9 @@ namespace Sims3.Gameplay.EventSystem
         kChallengerPlayerLoses,
         kChallengePlayerFourInARow,
         kChallengePlayerLaserTag,
+        kStartedCuddle,
+        kSocialInteractionStarted,
+        kJacuzziFade,
     }
 
     public class Event

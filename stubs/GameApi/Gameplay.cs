@@ -252,6 +252,13 @@ namespace Sims3.Gameplay
         /// <summary>The objects of the lot's room: the lot is one room here.</summary>
         public static List<T> GetObjects<T>(Sims3.Gameplay.Core.Lot lot, int roomId) where T : class { return new List<T>(lot.GetObjects<T>()); }
 
+        /// <summary>The objects of the type near the position: the host's lot keeps no places, so
+        /// each of the lot's.</summary>
+        public static System.Array GetObjects(System.Type type, Vector3 position, float radius)
+        {
+            return Host.World.Objects.FindAll(delegate(GameObject o) { return type.IsInstanceOfType(o); }).ToArray();
+        }
+
         public static int CountObjects<T>() where T : class { return GetObjects<T>().Length; }
 
         /// <summary>The objects of the world: those of the host's lot and of the town's other lots.</summary>

@@ -435,7 +435,7 @@ namespace StandIn
         }
 
         /// <summary>Creates an object by its class name as the game would: OnCreation, then
-        /// OnStartup, on the lot.</summary>
+        /// OnStartup, its seating started, on the lot.</summary>
         public GameObject Create(string className)
         {
             Type type = FindType(className);
@@ -448,6 +448,11 @@ namespace StandIn
             Lot.Objects.Add(obj);
             obj.OnCreation();
             obj.OnStartup();
+            Sims3.Gameplay.ObjectComponents.SittableComponent sittable = obj.GetComponent<Sims3.Gameplay.ObjectComponents.SittableComponent>();
+            if (sittable != null)
+            {
+                sittable.OnStartup();
+            }
             obj.InternalOnSetLotCurrent(Lot);
             Log("created: " + className);
             IReduceBills reducer = obj as IReduceBills;

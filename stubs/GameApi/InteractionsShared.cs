@@ -68,6 +68,62 @@ namespace Sims3.Gameplay.InteractionsShared
         }
     }
 
+    /// <summary>The game's sitting down to wait a while: the sim sits, as in Sit.</summary>
+    public sealed class SitAndWait : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition MySingleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, SitAndWait>
+        {
+        }
+
+        protected override bool Run() { return Sit.Singleton.CreateInstance(Target, Actor, GetPriority(), Autonomous, CancellableByPlayer).RunInteraction(); }
+    }
+
+    /// <summary>The game's interactions of seats and vehicles that objects add or take away:
+    /// a seated sim's scoot along, a nap, a joyride; traced.</summary>
+    public sealed class Scoot : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, Scoot>
+        {
+        }
+
+        protected override bool Run()
+        {
+            Host.Log(Actor.FullName + " scoots along");
+            return true;
+        }
+    }
+
+    public sealed class Nap : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, Nap>
+        {
+        }
+    }
+
+    public sealed class GoForJoyride : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, GoForJoyride>
+        {
+        }
+    }
+
+    public sealed class RouteAndGetToCostumeForJoyride : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, RouteAndGetToCostumeForJoyride>
+        {
+        }
+    }
+
     /// <summary>The game's sitting down in a chair: the sim sits at once.</summary>
     public sealed class Sit : Interaction<Sim, GameObject>
     {
@@ -77,21 +133,43 @@ namespace Sims3.Gameplay.InteractionsShared
         {
         }
 
+        /// <summary>The sim takes a free seat of the object (its first, on an object of one),
+        /// as the object's own sitting allows.</summary>
         protected override bool Run()
         {
-            if (Target.InUse && !Target.IsActorUsingMe(Actor))
-            {
-                return false;
-            }
-            Target.AddToUseList(Actor);
-            Actor.Posture = new Sims3.Gameplay.ObjectComponents.SittingPosture { Chair = Target };
             ISittable sittable = Target as ISittable;
-            if (sittable != null)
+            Sims3.Gameplay.ObjectComponents.SitData seat = null;
+            if (sittable != null && sittable.PartComponent != null)
             {
                 foreach (Sims3.Gameplay.ObjectComponents.SitData part in sittable.PartComponent.PartDataList.Values)
                 {
-                    part.ContainedSim = part.ContainedSim ?? Actor;
-                    break;
+                    if (part.ContainedSim == null || part.ContainedSim == Actor)
+                    {
+                        seat = part;
+                        break;
+                    }
+                }
+                if (seat == null || !sittable.CanGetInAndOut(Actor))
+                {
+                    return false;
+                }
+            }
+            else if (Target.InUse && !Target.IsActorUsingMe(Actor))
+            {
+                return false;
+            }
+            Sims3.Gameplay.ObjectComponents.SittingPosture posture = new Sims3.Gameplay.ObjectComponents.SittingPosture { Chair = Target, Sim = Actor };
+            Target.AddToUseList(Actor);
+            Actor.Posture = posture;
+            if (seat != null)
+            {
+                seat.ContainedSim = Actor;
+                if (!sittable.StateMachineEnterAndSit(null, posture, seat.ContainmentSlot, null))
+                {
+                    seat.ContainedSim = null;
+                    Target.RemoveFromUseList(Actor);
+                    Actor.Posture = new Sim.StandingPosture();
+                    return false;
                 }
             }
             if (Target is Sims3.Gameplay.Objects.Seating.ChairDining)

@@ -159,6 +159,19 @@ namespace Sims3.Gameplay.Interfaces
     public interface ISittable
     {
         Sims3.Gameplay.ObjectComponents.PartComponent PartComponent { get; }
+        bool CanGetInAndOut(Sim sim);
+        bool StateMachineEnterAndSit(StateMachineClient smc, Sims3.Gameplay.ObjectComponents.SittingPosture sitPosture, Slot routingSlot, object sitContext);
+        void StateMachineStandAndExit(Sim sim, StateMachineClient smc);
+    }
+
+    /// <summary>A sofa or bench: sims sit on it side by side.</summary>
+    public interface ICouch
+    {
+    }
+
+    /// <summary>An object whose contents the camera does not show.</summary>
+    public interface IDoNotAllowViewOnContainedObjects
+    {
     }
 
     /// <summary>A surface that sims eat at: each place has its plate's slot and its chair's.</summary>

@@ -302,3 +302,29 @@ namespace Sims3.Gameplay.Objects.Spawners
     {
     }
 }
+namespace Sims3.Gameplay.Objects.Beds.WooHoo { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.RegisterAndSell { internal static class NamespaceMarker { } }
+namespace Sims3.UI.StoryProgression { internal static class NamespaceMarker { } }
+namespace Sims3.UI.CAS
+{
+    /// <summary>The modes of Create-a-Sim; the host opens none.</summary>
+    public enum Mode
+    {
+        None,
+    }
+}
+namespace Sims3.UI
+{
+    /// <summary>The game's catalog helpers: the host has no catalog to show.</summary>
+    public static class CatalogHelper
+    {
+    }
+}
+namespace Sims3.Gameplay.Objects.Vehicles
+{
+    /// <summary>How a fleet's vehicles animate: the host draws none.</summary>
+    public enum FleetAnimationBehavior
+    {
+        None,
+    }
+}

@@ -585,12 +585,17 @@ namespace Sims3.Gameplay.ObjectComponents
         North,
         East,
         West,
+        Left,
+        None,
+        Right,
     }
 
     public enum PartArea
     {
         OutsideThighLeftSeat,
         Bottom,
+        RightSide,
+        LeftSide,
     }
 
     public enum SitStyle
@@ -598,11 +603,15 @@ namespace Sims3.Gameplay.ObjectComponents
         Default,
         Normal,
         Living,
+        LoungeChair,
     }
 
     /// <summary>A sim sitting in a chair.</summary>
     public class SittingPosture : Posture
     {
+        /// <summary>The sim who sits.</summary>
+        public Sim Sim;
+
         /// <summary>The part of the seat that the sim sits on.</summary>
         public class SeatPart
         {
@@ -629,6 +638,7 @@ namespace Sims3.Gameplay.ObjectComponents
         {
             RoutingSlots = routingSlots;
             ContainmentSlot = containmentSlot;
+            SitStyle = style;
         }
 
         public Slot[] RoutingSlots;
@@ -643,6 +653,16 @@ namespace Sims3.Gameplay.ObjectComponents
         }
         public string IKSuffix = "";
         public SitStyle SitStyle;
+    }
+
+    /// <summary>The seats that pets may lie on: the host's pets lie on none.</summary>
+    public class PetSurfaceComponent : ObjectComponent
+    {
+        public const int kAdultAndElderDogs = 1;
+        public const int kAdultAndElderLittleDogs = 2;
+        public const int kAdultAndElderCats = 4;
+
+        public PetSurfaceComponent(GameObject owner, object seats, int species) : base(owner) { }
     }
 
     /// <summary>The seats of a sittable object (a sofa's cushions, a chair's one seat).</summary>
@@ -669,10 +689,15 @@ namespace Sims3.Gameplay.ObjectComponents
     {
         private readonly List<SitData> mParts;
 
+        protected SittableComponent() { }
+
         public SittableComponent(GameObject owner, int comfyScore, string sitInteractionName, List<SitData> parts) : base(owner)
         {
             mParts = parts;
         }
+
+        /// <summary>The object starts: the component offers its sitting.</summary>
+        public virtual void OnStartup() { }
 
         public bool BeingUsed
         {

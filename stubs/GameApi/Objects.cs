@@ -322,6 +322,7 @@ namespace Sims3.Gameplay.Objects
         Fair = Neutral,
         Good = Nice,
         Burnt = Perfect + 1,
+        Finest,
     }
 
     /// <summary>A store's buy dialog: the host's player buys one of the first item offered, paying
@@ -996,6 +997,7 @@ namespace Sims3.Gameplay.Objects.CookingObjects
             Multiple,
             Family,
             AtLeastTwo,
+            One,
         }
 
         public enum MealRepetition
@@ -1123,6 +1125,8 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         {
             return CreateFinishedFood(quantity, quality, null);
         }
+
+        public IFoodContainer CreateFinishedFood(MealQuantity quantity, Quality quality, Sim cook, int a, bool b) { return CreateFinishedFood(quantity, quality, cook); }
 
         public IFoodContainer CreateFinishedFood(MealQuantity quantity, Quality quality, Sim cook)
         {
@@ -1319,15 +1323,187 @@ namespace Sims3.Gameplay.Objects.Seating
     {
     }
 
-    /// <summary>The game's seats: a living chair's posture for a sim who sits in one.</summary>
-    public static class Seat
+    /// <summary>A part of a seat that a sim may take.</summary>
+    public class PartData
     {
+        public SitData SitData;
+
+        /// <summary>Whether the part is there and free for the sim.</summary>
+        public static bool CanBeUsedBy(PartData part, Sim sim) { return part != null && (part.SitData.ContainedSim == null || part.SitData.ContainedSim == sim); }
+    }
+
+    /// <summary>A seat of an object of several (a sofa, a bench): its seating data, its place in
+    /// the row, and the sim sitting in it.</summary>
+    public class Seat : PartData
+    {
+        public readonly GameObject Host;
+        internal SeatingGroup Group;
+        internal int Index;
+
+        public Seat(GameObject host, PartArea area, string name, SitStyle style, Slot containmentSlot, Slot[] routingSlots, SitDirection[] directions)
+        {
+            Host = host;
+            SitData = new SitData(area, routingSlots, directions, containmentSlot, name, style) { Container = host as ISittable };
+        }
+
+        /// <summary>The seats beside this one in its row, if any.</summary>
+        public Seat Left
+        {
+            get { return Index > 0 ? Group.Seats[Index - 1] : null; }
+        }
+
+        public Seat Right
+        {
+            get { return Index + 1 < Group.Seats.Count ? Group.Seats[Index + 1] : null; }
+        }
+
+        public string IKSuffix
+        {
+            get { return SitData.IKSuffix; }
+        }
+
+        public GameObject Container
+        {
+            get { return Host; }
+        }
+
+        public SitStyle SitStyle
+        {
+            get { return SitData.SitStyle; }
+        }
+
+        public Sim ContainedSim
+        {
+            get { return SitData.ContainedSim; }
+        }
+
+        /// <summary>Whether the seats are side by side in one row.</summary>
+        public bool IsAdjacentTo(Seat other)
+        {
+            return other != null && Group == other.Group && System.Math.Abs(Index - other.Index) == 1;
+        }
+
+        public Seat GetEmptyAdjacentSeat() { return GetEmptyAdjacentSeat(null); }
+
+        /// <summary>A seat beside this one that is free (or held by the sim).</summary>
+        public Seat GetEmptyAdjacentSeat(Sim sim)
+        {
+            return Group.Seats.Find(delegate(Seat s) { return IsAdjacentTo(s) && (s.ContainedSim == null || s.ContainedSim == sim); });
+        }
+
+        /// <summary>The sim's move from this seat to the other: it sits there at once.</summary>
+        public InteractionInstance CreateChangeSeatInteraction(Seat to, InteractionPriority priority, bool autonomous, bool cancellable)
+        {
+            return ChangeSeat.Singleton.CreateInstance(to.Host, ContainedSim, priority, autonomous, cancellable);
+        }
+
+        /// <summary>Whether the two sims sit side by side.</summary>
+        public static bool SimsAreAdjacent(Sim a, Sim b)
+        {
+            IHasSeatingGroup host = a.Posture.Container as IHasSeatingGroup;
+            return host != null && host.SeatingGroup[a] != null && host.SeatingGroup[a].IsAdjacentTo(host.SeatingGroup[b]);
+        }
+
         public static void EnsureLivingChairPosture(Sim sim) { }
+
+        /// <summary>The game's move of a seated sim to the seat beside: traced.</summary>
+        public sealed class ChangeSeat : Interaction<Sim, GameObject>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, GameObject, ChangeSeat>
+            {
+            }
+
+            protected override bool Run()
+            {
+                SeatingGroup group = ((IHasSeatingGroup)Target).SeatingGroup;
+                Seat from = group[Actor];
+                Seat to = from != null ? from.GetEmptyAdjacentSeat(Actor) : null;
+                if (to == null)
+                {
+                    return false;
+                }
+                from.SitData.ContainedSim = null;
+                to.SitData.ContainedSim = Actor;
+                StandIn.Host.Log(Actor.FullName + " moved to the next seat");
+                return true;
+            }
+        }
+    }
+
+    /// <summary>The row of seats of an object.</summary>
+    public class SeatingGroup
+    {
+        public readonly List<Seat> Seats = new List<Seat>();
+
+        /// <summary>Adds the seat at the right end of the row.</summary>
+        public void AddSeatRight(Seat seat)
+        {
+            seat.Group = this;
+            seat.Index = Seats.Count;
+            Seats.Add(seat);
+            seat.Host.AddPart(seat.SitData);
+        }
+
+        /// <summary>The seat that the sim sits in, if any.</summary>
+        public Seat this[Sim sim]
+        {
+            get { return Seats.Find(delegate(Seat s) { return s.ContainedSim == sim; }); }
+        }
+
+        public SitData[] SitDataArray
+        {
+            get { return Seats.ConvertAll(delegate(Seat s) { return s.SitData; }).ToArray(); }
+        }
+    }
+
+    public interface IHasSeatingGroup
+    {
+        SeatingGroup SeatingGroup { get; }
+    }
+
+    /// <summary>A seat of a hot tub.</summary>
+    public interface IHotTubSeat
+    {
+    }
+
+    /// <summary>An object of several seats in a row (a sofa, a bench), that sims sit on side by side.</summary>
+    public class MultiSeatObject : GameObject, IHasSeatingGroup, ISittable
+    {
+        protected SeatingGroup mSeatingGroup;
+
+        public SeatingGroup SeatingGroup
+        {
+            get { return mSeatingGroup; }
+        }
+
+        protected virtual int ComfyBuffScore
+        {
+            get { return 0; }
+        }
+
+        protected virtual string SitInteractionName
+        {
+            get { return "Sit"; }
+        }
+
+        public bool CanGetInAndOut(Sim sim) { return true; }
+
+        public bool StateMachineEnterAndSit(StateMachineClient smc, SittingPosture sitPosture, Slot routingSlot, object sitContext) { return true; }
+
+        public void StateMachineStandAndExit(Sim sim, StateMachineClient smc) { }
     }
 
     /// <summary>The game's dining chair: a sim sits in its one seat through the game's Sit.</summary>
     public class ChairDining : GameObject, ISittable
     {
+        public bool CanGetInAndOut(Sim sim) { return true; }
+
+        public bool StateMachineEnterAndSit(StateMachineClient smc, SittingPosture sitPosture, Slot routingSlot, object sitContext) { return true; }
+
+        public void StateMachineStandAndExit(Sim sim, StateMachineClient smc) { }
+
         public ChairDining()
         {
             mPartComponent = new PartComponent();
@@ -1388,7 +1564,6 @@ namespace Sims3.Gameplay.Objects.Tables
             get { return null; }
         }
 
-        public virtual Vector3[] GetFirePositions() { return new Vector3[] { Position }; }
     }
 }
 

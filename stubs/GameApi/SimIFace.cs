@@ -96,6 +96,17 @@ namespace Sims3.SimIFace
         FoodSlot_1 = 0xA14,
         FoodSlot_2 = 0xA15,
         FoodSlot_3 = 0xA16,
+        RoutingPoolWait = 0xA17,
+        RoutingPoolLeft = 0xA18,
+        RoutingPoolRight = 0xA19,
+        RoutingPoolMid = 0xA1A,
+        RoutingPoolBack = 0xA1B,
+        SaunaSitBench = 0xA1C,
+        JacuzziSitBenchFG = 0xA1D,
+        FSPos1 = 0xA1E,
+        FSPos8 = 0xA1F,
+        FSPos6 = 0xA20,
+        FSPos9 = 0xA21,
     }
 
     public enum ProductVersion : uint
@@ -226,6 +237,7 @@ namespace Sims3.SimIFace
         NeverPersisted,
         Persistent,
         DeleteOnReset,
+        AlwaysPersistedDoubleTime,
     }
 
     public struct AlarmHandle : IEquatable<AlarmHandle>

@@ -31,6 +31,12 @@ namespace Sims3.Gameplay.Situations
         public void Exit() { }
     }
 
+    /// <summary>The privacy of two sims woohooing: no one intrudes on the host's lot.</summary>
+    public class WooHooPrivacySituation
+    {
+        public void Exit() { }
+    }
+
     /// <summary>A daycare's minding of children: the host runs no daycare.</summary>
     public static class DaycareSituation
     {
@@ -60,6 +66,9 @@ namespace Sims3.Gameplay.Situations
 
     public static class VisitSituation
     {
+        /// <summary>Whether the visitor is here to socialize: the host's sims visit for nothing else.</summary>
+        public static bool IsSocializing(Sim sim) { return true; }
+
         /// <summary>Sends a visitor out to the yard: routing succeeds at once.</summary>
         public static void MakeSimExitToYard(Lot lot, Sim sim) { }
     }

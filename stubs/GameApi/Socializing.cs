@@ -41,10 +41,19 @@ namespace Sims3.Gameplay.Socializing
         Hangout,
         WooHoonique,
         RelationshipScore,
+        InitiateNicely,
     }
 
     public class SocialComponent
     {
+        /// <summary>A jealous sim nearby reacts: the host's sims are not jealous.</summary>
+        public static void ReactToJealousEventMedium(Sim sim, Sims3.Gameplay.ActorSystems.ReactionBroadcaster broadcaster) { }
+
+        public static void ReactToJealousEventHigh(Sim sim, Sims3.Gameplay.ActorSystems.ReactionBroadcaster broadcaster) { }
+
+        /// <summary>The events of a sim romancing another than its partner: the host keeps no affairs.</summary>
+        public static void SendCheatingEvents(Sim actor, Sim target, bool accepted) { }
+
         private readonly Sim mSim;
 
         public SocialComponent() { }
@@ -255,10 +264,20 @@ namespace Sims3.Gameplay.Socializing
         }
     }
 
-    public abstract class SocialInteraction : Interaction<Sim, Sim>
+    /// <summary>The base of the socials: whether the target accepts it, decided as it starts.</summary>
+    public abstract class SocialInteractionBase : Interaction<Sim, Sim>
     {
         /// <summary>Whether the target turned the social down.</summary>
         public bool Rejected;
+
+        /// <summary>Whether this side leads the social.</summary>
+        public bool IsMaster
+        {
+            get { return LinkedInteractionInstance != null && InstanceActor.SynchronizationRole == Sim.SyncRole.Master; }
+        }
+
+        /// <summary>Takes the outcome of the other social on.</summary>
+        public void AdoptSocialEffect(SocialInteractionBase other) { Rejected = other.Rejected; }
 
         /// <summary>The social begins: the target accepts it when it likes the actor, and turns
         /// it down otherwise; traced.</summary>
@@ -271,7 +290,10 @@ namespace Sims3.Gameplay.Socializing
 
         /// <summary>The social ends: the conversation keeps no memory of it in the host.</summary>
         public void FinishSocial(string socialName, bool b) { }
+    }
 
+    public abstract class SocialInteraction : SocialInteractionBase
+    {
         /// <summary>Starts the social with the target: the target's side of it (the definition's
         /// interaction, linked to this one) is queued next for the target, which then waits for
         /// this side to end.</summary>
@@ -281,6 +303,58 @@ namespace Sims3.Gameplay.Socializing
             LinkedInteractionInstance = other;
             return Target.InteractionQueue.AddNext(other);
         }
+    }
+
+    /// <summary>The game's start of a seated cuddle, that a seat's posture offers.</summary>
+    public class StartSeatedCuddleA : SocialInteractionBase
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, Sim, StartSeatedCuddleA>
+        {
+        }
+    }
+
+    /// <summary>The game's cuddle of two sims seated side by side: traced, liking up.</summary>
+    public class CuddleSeated : SocialInteractionBase
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+        public Sims3.Gameplay.Objects.Seating.Seat SeatX;
+        public Sims3.Gameplay.Objects.Seating.Seat SeatY;
+
+        private sealed class Definition : InteractionDefinition<Sim, Sim, CuddleSeated>
+        {
+        }
+
+        protected override bool Run()
+        {
+            Host.Log(Actor.FullName + " cuddles " + Target.FullName);
+            return true;
+        }
+    }
+
+    /// <summary>The game's socials nested in another (a woohoo within a cuddle).</summary>
+    public static class NestedSocialInteraction<T>
+    {
+        /// <summary>Whether the nested social may start: the two sims sit side by side.</summary>
+        public static bool Test(Sim a, Sim b) { return Sims3.Gameplay.Objects.Seating.Seat.SimsAreAdjacent(a, b); }
+    }
+
+    /// <summary>The game's woohoo within a seated cuddle: the two sims woohoo, as the game's
+    /// post-woohoo gives.</summary>
+    public abstract class NestedCuddleInteraction : SocialInteractionBase
+    {
+        protected override bool Run()
+        {
+            SocialCallback.RunPostWoohoo(Actor, Target, null);
+            return true;
+        }
+    }
+
+    /// <summary>The game's conversations: the broadcast that sims near a social react to.</summary>
+    public static class Conversation
+    {
+        public static readonly Sims3.Gameplay.ActorSystems.ReactionBroadcasterParams ReactToSocialParams = new Sims3.Gameplay.ActorSystems.ReactionBroadcasterParams();
     }
 
     /// <summary>The target's side of a social: it waits for the actor's side to end.</summary>
