@@ -13,8 +13,8 @@ namespace Sims3.Store.Objects
 	using Gameplay.Interactions;
 	using Gameplay.Interfaces;
 	using Gameplay.Objects;
-	using Gameplay.Objects.Book;
-	using Gameplay.Objects.BookData;
+	using static Gameplay.Objects.Book;
+	using static Gameplay.Objects.BookData;
 	using Gameplay.Objects.FoodObjects;
 	using Gameplay.Objects.Gardening;
 	using Gameplay.Skills;

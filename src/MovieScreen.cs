@@ -26,7 +26,7 @@ using static Sims3.SimIFace.RouteDestinations;
 using Sims3.SimIFace.SACS;
 using Sims3.Gameplay.TuningValues;
 using Sims3.Gameplay.ChildAndTeenUpdates;
-using Sims3.Gameplay.ChildAndTeenUpdates.Punishment;
+using static Sims3.Gameplay.ChildAndTeenUpdates.Punishment;
 using Sims3.Gameplay.DreamsAndPromises;
 using Sims3.UI;
 using Sims3.Gameplay.CrossCutting;

@@ -2162,6 +2162,7 @@ namespace Sims3.Store.Objects
                 ProgressMeter.ShowProgressMeter(this.Actor, 0f, ProgressMeter.GlowType.High);
                 bool success = this.DoLoop((ExitReason)(ExitReason.DefaultSocial), new InteractionInstance.InsideLoopFunction(this.LoopDel), (StateMachineClient)null, 1f);
                 ProgressMeter.HideProgressMeter(this.Actor, success);
+                this.Actor.SkillManager.StopSkillGain(SkillNames.Logic);
                 this.Actor.LookAtManager.EnableLookAts();
                 this.EndCommodityUpdates(success);
                 this.mFromInventory = this.Target.ShouldPutInInventory(this.Actor, this.mFromInventory);

@@ -309,7 +309,7 @@ namespace Sims3.Gameplay.Abstracts
         }
 
         /// <summary>The object's own inventory, if it has one.</summary>
-        public Inventory Inventory
+        public virtual Inventory Inventory
         {
             get { return InventoryComp != null ? InventoryComp.Inventory : null; }
         }

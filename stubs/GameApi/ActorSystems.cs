@@ -143,6 +143,7 @@ namespace Sims3.Gameplay.ActorSystems
         RefreshedStore = 11132721365296021528,
         Sore = 0x9B,
         Sleepy = 0x9C,
+        NervousSpeakerAudio = 0x9D,
     }
 
     public enum Origin : ulong
@@ -193,6 +194,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromDreamscape = 0x12A,
         FromUpgradeOrRepairMisstep = 0x12B,
         FromTubTime = 0x12C,
+        FromInteraction = 0x12D,
     }
 
     public enum TraitNames : ulong
@@ -335,6 +337,11 @@ namespace Sims3.Gameplay.ActorSystems
         Underwear = 0x96,
         FashionVictim = 0x97,
         Ghost = 0x98,
+        BookshopBargainer = 0x99,
+        Bookworm = 0x9A,
+        NoSelfControl = 0x9B,
+        Workaholic = 0x9C,
+        Perfectionist = 0x9D,
     }
 
     public enum MoodAxis
@@ -421,6 +428,8 @@ namespace Sims3.Gameplay.ActorSystems
         Pouting,
         FurrowBrow,
         Quizzical,
+        EmbarrassedBig,
+        StressedArguingGesture,
     }
 
     public enum ReactionSpeed
@@ -443,6 +452,7 @@ namespace Sims3.Gameplay.ActorSystems
         Play,
         ImmediateAndParallel,
         NowOrNever,
+        NowOrInGreatDetail,
     }
 
     /// <summary>A buff's behaviour; the plug-in's data may name a class of its own for an id.</summary>
@@ -767,6 +777,13 @@ namespace Sims3.Gameplay.ActorSystems
         }
 
         public Buff mBuff;
+        public string mDescription;
+
+        /// <summary>A word that the buff's description shows.</summary>
+        public virtual object DescriptionParameter3
+        {
+            get { return null; }
+        }
         public BuffNames mBuffGuid;
         /// <summary>When the buff's timeout began.</summary>
         public long mStartTime;
@@ -861,6 +878,19 @@ namespace Sims3.Gameplay.ActorSystems
                 BuffInstance instance = Instance(buff);
                 mBuffs[buff] = instance;
                 instance.mBuff.OnAddition(this, instance, false);
+                if (instance.mTimeoutCount > 0f && instance.mTimeoutCount < float.MaxValue)
+                {
+                    // The buff runs out after its timeout, unless it is paused then.
+                    Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(instance.mTimeoutCount, TimeUnit.Minutes), 0, delegate
+                    {
+                        BuffInstance now;
+                        if (mBuffs.TryGetValue(buff, out now) && now == instance && !mPaused.Contains(buff))
+                        {
+                            instance.mTimeoutCount = 0f;
+                            RemoveElement(buff);
+                        }
+                    }, "buff timeout");
+                }
                 if (BuffsChanged != null)
                 {
                     BuffsChanged();
@@ -1002,8 +1032,17 @@ namespace Sims3.Gameplay.ActorSystems
         }
     }
 
-    public static class OccultImaginaryFriend
+    /// <summary>An imaginary friend's life state: the host's sims have none.</summary>
+    public class OccultImaginaryFriend : OccultBaseClass
     {
+        public bool IsReal;
+
+        public static bool TryGetOccultFromSim(Sim sim, out OccultImaginaryFriend occult)
+        {
+            occult = null;
+            return false;
+        }
+
         /// <summary>Grants a sim's imaginary friend a milestone; the host's sims have none.</summary>
         public static void GrantMilestoneBuff(Sim sim, BuffNames buff, Origin origin, bool paused, bool a, bool b) { }
     }
@@ -1191,6 +1230,18 @@ namespace Sims3.Gameplay.ActorSystems
         public static void StartMonitoring(Sims3.Gameplay.Core.Household household, Sims3.Gameplay.Core.Lot lot) { }
     }
 
+    /// <summary>The game's putting of what a sim holds into its inventory.</summary>
+    public sealed class PutInInventory : Interaction<Sim, GameObject>
+    {
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        private sealed class Definition : InteractionDefinition<Sim, GameObject, PutInInventory>
+        {
+        }
+
+        protected override bool Run() { return CarrySystem.PutInSimInventory(Actor); }
+    }
+
     /// <summary>What a sim holds in its hands.</summary>
     public static class CarrySystem
     {
@@ -1217,7 +1268,28 @@ namespace Sims3.Gameplay.ActorSystems
             return sim != null && sHeld.TryGetValue(sim, out held) ? held : null;
         }
 
-        public static void PickUp(Sim sim, GameObject obj) { sHeld[sim] = obj; }
+        /// <summary>The sim picks the object up from where it is, or from its own inventory,
+        /// into its right hand.</summary>
+        public static bool PickUp(Sim sim, Sims3.Gameplay.Interfaces.IGameObject obj)
+        {
+            sim.Inventory.TryToRemove((GameObject)obj);
+            sHeld[sim] = (GameObject)obj;
+            ((GameObject)obj).ParentToSlot(sim, Sim.ContainmentSlots.RightHand);
+            return true;
+        }
+
+        /// <summary>The sim puts down what it holds: into its inventory, or where it stands.</summary>
+        public static bool PutDown(Sim sim, Sims3.Gameplay.ObjectComponents.SurfaceType surface, bool b)
+        {
+            if (surface == Sims3.Gameplay.ObjectComponents.SurfaceType.Inventory)
+            {
+                return PutInSimInventory(sim);
+            }
+            ExitCarry(sim);
+            return true;
+        }
+
+        public static bool PutDown(Sim sim, Sims3.Gameplay.ObjectComponents.SurfaceType surface) { return PutDown(sim, surface, false); }
 
         /// <summary>Puts what the sim holds into its inventory.</summary>
         public static bool PutInSimInventory(Sim sim)
@@ -1504,6 +1576,10 @@ namespace Sims3.Gameplay.ActorSystems
         public const ulong kSlobTraitWalkAwayFromPuddle = 13271263770231522784UL;
 
         public static void ShowTraitTip(ulong tip, Sim sim, TraitTipCounterIndex counter, int count) { }
+
+        public static void ShowTraitTip(ulong tip, Sim sim) { }
+
+        public const int kBooksReadCountToShowBookwormTraitTip = 5;
     }
 
     /// <summary>The buff of an exhausted sim; its PassOut is the game's fainting where the sim stands.</summary>

@@ -87,6 +87,14 @@ namespace Sims3.Gameplay.Actors
         MoveCancelledFailedPath = 0x2000000000000000,
         FatigueLimitReached = 0x4000000000000000,
         MaryThresholdReached = unchecked((long)0x8000000000000000),
+        /// <summary>A sim leaving for an active social, and an imaginary friend that is not yet
+        /// real: the host has neither, so these reasons are never given.</summary>
+        ActiveSocial = 0,
+        OnlyWhenAIFReal = 0,
+        /// <summary>The reasons that end a loop when the sim has done what it came for.</summary>
+        SimIsDone = Finished | StageComplete | MotiveFull | MotiveMaxed,
+        /// <summary>The reasons that end a loop in the normal way, a social's among them.</summary>
+        DefaultSocial = Default,
         /// <summary>The reasons that end a wait while a sim reroutes: the normal ends.</summary>
         MaskExitOnWaitForReroutes = Default,
         /// <summary>The reasons that end a loop in the normal way; a cancel ends any loop.</summary>
@@ -120,6 +128,12 @@ namespace Sims3.Gameplay.Actors
 
     /// <summary>How a sim stands, sits, holds or lies: what it is in, and what it lets the sim do
     /// from there (watch TV, relax, ...).</summary>
+    /// <summary>What a posture's state machine is asked for.</summary>
+    public enum PostureInteractions
+    {
+        IdleAfter,
+    }
+
     public abstract class Posture : IPosture
     {
         /// <summary>The state machine that the posture's animations run on, if it has one.</summary>
@@ -174,6 +188,12 @@ namespace Sims3.Gameplay.Actors
 
         /// <summary>The state machine that the posture's animation runs on.</summary>
         public virtual StateMachineClient GetPostureStateMachine() { return null; }
+
+        public delegate StateMachineClient GetStateMachineDelegate();
+
+        /// <summary>The posture's state machine for an interaction that animates in it: here the
+        /// one that the interaction's delegate builds.</summary>
+        public StateMachineClient GetPostureStateMachine(PostureInteractions kind, GetStateMachineDelegate del) { return del(); }
 
         /// <summary>The posture's name, and whether the game sets it up by itself (a stand, a sit).</summary>
         public virtual string Name
@@ -334,6 +354,19 @@ namespace Sims3.Gameplay.Actors
 
         public bool IsMax(CommodityKind kind) { return GetValue(kind) >= 100f; }
 
+        /// <summary>Whether the sim is too stressed for a chore: a motive in distress (-80 or less).</summary>
+        public bool StressInteractionTest()
+        {
+            foreach (float value in mValues.Values)
+            {
+                if (value <= -80f)
+                {
+                    return true;
+                }
+            }
+            return false;
+        }
+
         public float GetMax(CommodityKind kind) { return 100f; }
 
         public void SetMax(CommodityKind kind)
@@ -400,6 +433,7 @@ namespace Sims3.Gameplay.Actors
             public const Slot RightHand = (Slot)0x6D5A2D4B;
             public const Slot LeftHand = (Slot)0x6D5A2D4C;
             public const Slot L_Bracelet = (Slot)0x6D5A2D4D;
+            public const Slot RightEarring = (Slot)0x6D5A2D4E;
         }
 
         /// <summary>The state machine of what the sim carries, while it carries something.</summary>
@@ -409,6 +443,26 @@ namespace Sims3.Gameplay.Actors
 
         /// <summary>The sim strolls a little way off: the host's lot has room everywhere.</summary>
         public bool Wander(float min, float max, RouteDistancePreference preference, int[] rooms, bool b, object c, bool d) { return true; }
+
+        public bool Wander(float min, float max, RouteDistancePreference preference, int[] rooms, bool b) { return true; }
+
+        public static float kPortalIntersectRadius = 0.5f;
+
+        /// <summary>The sim leaves the cane, backpack or jetpack posture that it is in: the host's
+        /// sims take none.</summary>
+        public void PopCanePostureIfNecessary() { }
+
+        public void PopBackpackPostureIfNecessary() { }
+
+        public void PopJetpackPostureIfNecessary() { }
+
+        /// <summary>Whether the sim is in a social with another now.</summary>
+        public bool IsSocializing
+        {
+            get { return CurrentInteraction is Sims3.Gameplay.Socializing.SocialInteractionBase; }
+        }
+
+        public readonly Sims3.Gameplay.Opportunities.OpportunityManager OpportunityManager = new Sims3.Gameplay.Opportunities.OpportunityManager();
 
         public OccultManager OccultManager
         {
@@ -662,7 +716,12 @@ namespace Sims3.Gameplay.Actors
         public readonly InteractionQueue InteractionQueue;
         public readonly LookAtManager LookAtManager = new LookAtManager();
         public readonly Motives Motives = new Motives();
-        public new Inventory Inventory { get; private set; }
+        private readonly Inventory mInventory;
+
+        public override Inventory Inventory
+        {
+            get { return mInventory; }
+        }
         public ExitReason ExitReason;
         public AlarmHandle AmbitiousToAdvanceHandle = AlarmHandle.kInvalidHandle;
 
@@ -671,12 +730,14 @@ namespace Sims3.Gameplay.Actors
             SimDescription = description;
             description.CreatedSim = this;
             InteractionQueue = new InteractionQueue(this);
-            Inventory = new Inventory(this);
+            mInventory = new Inventory(this);
             BuffManager = new BuffManager(this);
         }
 
         public SimDescription SimDescription { get; private set; }
         public BuffManager BuffManager { get; private set; }
+        /// <summary>How far the sim has read each book, by the book's id.</summary>
+        public readonly Dictionary<string, Sims3.Gameplay.Objects.ReadBookData> ReadBookDataList = new Dictionary<string, Sims3.Gameplay.Objects.ReadBookData>();
         public readonly CareerManager CareerManager = new CareerManager();
 
         public Household Household

@@ -80,6 +80,8 @@ namespace Sims3.Gameplay.Autonomy
         Seated,
         InRabbitHole,
         Athletic,
+        Relaxing,
+        Standing,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

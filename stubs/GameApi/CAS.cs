@@ -50,7 +50,7 @@ namespace Sims3.Gameplay.CAS
         }
     }
 
-    public class SimDescription : SimDescriptionCore, IMiniSimDescription
+    public class SimDescription : SimDescriptionCore, IMiniSimDescription, Sims3.UI.CAS.ISimDescription
     {
         public enum DeathType
         {

@@ -19,6 +19,14 @@ namespace Sims3.Gameplay.Careers
 
         public OccupationNames mCareerGuid;
 
+        /// <summary>Where the job or school is: its rabbit hole.</summary>
+        public class CareerLocation
+        {
+            public Sims3.Gameplay.Abstracts.RabbitHole Owner;
+        }
+
+        public CareerLocation CareerLoc;
+
         /// <summary>Where the sim works (a rabbit hole of the town), and the hour its day begins.</summary>
         public Sims3.Gameplay.Abstracts.RabbitHole OfficeLocation;
         public float StartHour = 9f;
@@ -118,14 +126,6 @@ namespace Sims3.Gameplay.Careers
     /// <summary>A child's or teen's school, with its grades.</summary>
     public class School : Occupation
     {
-        /// <summary>Where the school is: its rabbit hole.</summary>
-        public class CareerLocation
-        {
-            public Sims3.Gameplay.Abstracts.RabbitHole Owner;
-        }
-
-        public CareerLocation CareerLoc;
-
         public float Performance;
 
         public void AddPerformance(float delta)

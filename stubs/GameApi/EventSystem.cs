@@ -57,6 +57,9 @@ namespace Sims3.Gameplay.EventSystem
         kStartedCuddle,
         kSocialInteractionStarted,
         kJacuzziFade,
+        kGamedOnTablet,
+        kGamedOnTabletAtVenue,
+        kDoHomeworkOnTablet,
     }
 
     public class Event
@@ -99,6 +102,12 @@ namespace Sims3.Gameplay.EventSystem
     }
 
     /// <summary>A sim wakes up from sleep.</summary>
+    /// <summary>A sim worked on its homework.</summary>
+    public class HomeworkEvent : Event
+    {
+        public HomeworkEvent(EventTypeId id, Sim actor, object target, Sims3.Gameplay.Objects.Homework homework) : base(id, actor, homework) { }
+    }
+
     public class WokeUpEvent : Event
     {
         public WokeUpEvent(Sims3.Gameplay.Actors.Sim actor) : base(EventTypeId.kSimWokeUp, actor, null) { }

@@ -305,6 +305,8 @@ namespace Sims3.Gameplay
 
         public bool Contains(GameObject obj) { return mItems.Contains(obj); }
 
+        public bool Contains(Sims3.Gameplay.Interfaces.IGameObject obj) { return Contains(obj as GameObject); }
+
         public bool TryToAdd(IGameObject item)
         {
             GameObject obj = item as GameObject;
@@ -323,6 +325,12 @@ namespace Sims3.Gameplay
             }
             mItems.Add(obj);
             sContaining[obj] = this;
+            Sims3.Gameplay.Actors.Sim sim = Owner as Sims3.Gameplay.Actors.Sim;
+            if (sim != null && Sims3.Gameplay.ActorSystems.CarrySystem.HeldBy(sim) == obj)
+            {
+                // What a sim holds leaves its hands for its inventory.
+                Sims3.Gameplay.ActorSystems.CarrySystem.ExitCarry(sim);
+            }
             Host.Log("into inventory: " + obj);
             if (component != null)
             {

@@ -314,6 +314,10 @@ namespace StandIn
             {
                 BuffManager.Register((BuffNames)ulong.Parse(buff.GetAttribute("Id")), plugin.GetType(buff.GetAttribute("Class"), true));
             }
+            foreach (XmlElement tuning in data.SelectNodes("/StoreData/Interaction"))
+            {
+                InteractionInstance.SetCommodityRate(tuning.GetAttribute("Name"), (CommodityKind)Enum.Parse(typeof(CommodityKind), tuning.GetAttribute("Commodity")), float.Parse(tuning.GetAttribute("Rate")));
+            }
         }
 
         public static Scheduler Scheduler
@@ -554,11 +558,15 @@ namespace StandIn
             }
         }
 
-        /// <summary>Puts an item into the first sim's inventory: one of the classes by that name,
+        /// <summary>Puts an item into the first sim's inventory (NAME@N: the Nth sim's; homework
+        /// is that sim's own): one of the classes by that name,
         /// else a plain object whose instance name is that name. A baby or toddler of the lot
         /// named so is taken in the arms of the first sim who holds no child instead.</summary>
         public GameObject Carry(string name)
         {
+            string[] parts = name.Split('@');
+            name = parts[0];
+            Sim owner = parts.Length > 1 ? Lot.GetSims()[int.Parse(parts[1]) - 1] : Actor;
             Sim child = Lot.GetSims().Find(delegate(Sim s) { return s.FirstName == name && s.SimDescription.ToddlerOrBelow; });
             if (child != null)
             {
@@ -566,7 +574,13 @@ namespace StandIn
                 return child;
             }
             GameObject item = CreateOutOfWorld(name);
-            Actor.Inventory.TryToAdd(item);
+            Sims3.Gameplay.Objects.Homework homework = item as Sims3.Gameplay.Objects.Homework;
+            if (homework != null)
+            {
+                // The school gave it to the sim whose inventory it is in.
+                homework.Owner = owner.SimDescription;
+            }
+            owner.Inventory.TryToAdd(item);
             return item;
         }
 

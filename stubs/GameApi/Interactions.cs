@@ -274,6 +274,22 @@ namespace Sims3.Gameplay.Interactions
     }
 
     /// <summary>Progress in a skill while the interaction runs; it sets no end.</summary>
+    /// <summary>A stage that is complete when its test's progress reaches its goal.</summary>
+    public class SimpleStage : Stage
+    {
+        public delegate float CompletionTest(InteractionInstance instance);
+
+        private readonly float mGoal;
+
+        public SimpleStage(string name, float goal, CompletionTest test, bool a, bool b, bool c)
+        {
+            Name = name;
+            mGoal = goal;
+        }
+
+        public override bool Complete(float elapsedMinutes) { return elapsedMinutes >= mGoal; }
+    }
+
     public class SkillStage : Stage
     {
         public SkillStage(string name, Sims3.Gameplay.Skills.SkillNames skill, Sim actor, float rate, bool a, bool b)
@@ -454,6 +470,12 @@ namespace Sims3.Gameplay.Interactions
 
         public virtual ThumbnailKey GetIconKey() { return default(ThumbnailKey); }
 
+        /// <summary>Whether the interaction may go on as its target moves into the inventory.</summary>
+        protected virtual bool TargetInventoryChangeIsValid(Inventory newInventory) { return true; }
+
+        /// <summary>The sim could not take the posture that the interaction needs.</summary>
+        public virtual void PostureTransitionFailed(bool transitionExitReason) { }
+
         /// <summary>The tones that the player may pick while the interaction runs.</summary>
         public List<Tone> AvailableTones = new List<Tone>();
 
@@ -588,6 +610,19 @@ namespace Sims3.Gameplay.Interactions
         public void BeginCommodityUpdate(CommodityChange change, float multiplier) { }
 
         public void BeginCommodityUpdate(CommodityKind commodity, float multiplier) { mCommodityMultipliers[commodity] = multiplier; }
+
+        /// <summary>Whether the interaction's tuning changes the motive.</summary>
+        public bool HasCommodityUpdate(CommodityKind commodity) { return GetCommodityUpdate(commodity) != 0f; }
+
+        /// <summary>Sets a rate of an interaction's tuning, as the plug-in's data gives it.</summary>
+        public static void SetCommodityRate(string interaction, CommodityKind commodity, float ratePerHour)
+        {
+            if (!sCommodityRates.ContainsKey(interaction))
+            {
+                sCommodityRates[interaction] = new Dictionary<CommodityKind, float>();
+            }
+            sCommodityRates[interaction][commodity] = ratePerHour;
+        }
 
         public void ModifyCommodityUpdate(CommodityKind commodity, float multiplier) { mCommodityMultipliers[commodity] = multiplier; }
 

@@ -6,6 +6,16 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Interfaces
 {
+    /// <summary>A carried object that the sim may sit and stand with.</summary>
+    public interface IUseCarrySitTransitions
+    {
+    }
+
+    /// <summary>An object that autonomy does not use outdoors in the rain.</summary>
+    public interface IDontUseAutonomouslyOutsideInRainObject
+    {
+    }
+
     public interface IGameObject
     {
         ObjectGuid ObjectId { get; }

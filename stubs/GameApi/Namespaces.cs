@@ -34,7 +34,19 @@ namespace Sims3.Gameplay.Reactionlets { internal static class NamespaceMarker { 
 namespace Sims3.SimIFace.RenderServices { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Academics { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Moodlets { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Opportunities { public class Opportunity { } }
+namespace Sims3.Gameplay.Opportunities
+{
+    /// <summary>A sim's opportunity: the host's sims have none.</summary>
+    public class Opportunity
+    {
+        public void DetachObject(Sims3.Gameplay.Abstracts.GameObject obj) { }
+    }
+
+    public class OpportunityManager
+    {
+        public readonly System.Collections.Generic.List<Opportunity> List = new System.Collections.Generic.List<Opportunity>();
+    }
+}
 namespace Sims3.Gameplay.Abstracts.Opportunities { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Seasons { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Localization { internal static class NamespaceMarker { } }
@@ -67,20 +79,35 @@ namespace Sims3.Gameplay.Localization { /// <summary>The game's string tables; t
     public static class StringTableManager { }
 
     public static class StringTable { } }
-namespace Sims3.Gameplay.ChildAndTeenUpdates { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.CrossCutting { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.ChildAndTeenUpdates.Punishment
+namespace Sims3.Gameplay.ChildAndTeenUpdates
 {
-    /// <summary>The kind of fun that a punished child is banned from.</summary>
-    public enum BannedFunObjectType
+    /// <summary>A child's punishments: the fun that it may be banned from, and the deeds that
+    /// absolve it.</summary>
+    public class Punishment
     {
-        Television,
-    }
+        /// <summary>The kind of fun that a punished child is banned from.</summary>
+        public enum BannedFunObjectType
+        {
+            Television,
+        }
 
-    /// <summary>A fun object that a parent may ban a child from.</summary>
-    public interface IPunishmentBannableFunObject
-    {
-        BannedFunObjectType BannedFunObjectType { get; }
+        /// <summary>A fun object that a parent may ban a child from.</summary>
+        public interface IPunishmentBannableFunObject
+        {
+            BannedFunObjectType BannedFunObjectType { get; }
+        }
+
+        public enum AbsolvingActionType
+        {
+            CompletedOpenInteractionHomework,
+        }
+
+        /// <summary>The sim did a deed that absolves it of a punishment; traced.</summary>
+        public static void ApplyAbsolvingActionToSim(Sims3.Gameplay.Actors.Sim sim, AbsolvingActionType action)
+        {
+            StandIn.Host.Log("absolved: " + sim.FullName + " (" + action + ")");
+        }
     }
 }
 namespace Sims3.Gameplay.Control { internal static class NamespaceMarker { } }
@@ -163,35 +190,6 @@ namespace Sims3.UI.Controller.Voices { internal static class NamespaceMarker { }
 namespace Sims3.Gameplay.Skills.Generic { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.SimIFace { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.Store { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.BookData { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.Book
-{
-    /// <summary>What the game hands to a new book: its kind and its section.</summary>
-    public class BookObjectInitParameters : Sims3.SimIFace.Simulator.ObjectInitParameters
-    {
-        public BookData.BookType BookType;
-        public string Section;
-
-        public BookObjectInitParameters(BookData.BookType type, string section)
-        {
-            BookType = type;
-            Section = section;
-        }
-    }
-
-    /// <summary>The game's books' data: their kinds.</summary>
-    public class BookData
-    {
-        public enum BookType
-        {
-            General,
-            Skill,
-            Recipe,
-            Fish,
-            Medical,
-        }
-    }
-}
 namespace Sims3.Gameplay.Misc { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Skills.Tours { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Careers.Detective { internal static class NamespaceMarker { } }

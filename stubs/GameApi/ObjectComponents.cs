@@ -183,6 +183,7 @@ namespace Sims3.Gameplay.ObjectComponents
     public enum SurfaceType
     {
         Tables,
+        Inventory,
     }
 
     /// <summary>How high a surface holds what stands on it.</summary>
@@ -352,9 +353,11 @@ namespace Sims3.Gameplay.ObjectComponents
     /// <summary>Marks an object that a sim can carry in its inventory.</summary>
     public class ItemComponent : ObjectComponent
     {
-        public const int SimInventoryItem = 1;
-        public const int FamilyInventoryItem = 2;
-        public const int SimAndMailboxInventoryItem = 3;
+        /// <summary>The kinds of item, which the game copies into an object's component: the
+        /// inventories that may hold it.</summary>
+        public static readonly ItemComponent SimInventoryItem = new ItemComponent(null, 1);
+        public static readonly ItemComponent FamilyInventoryItem = new ItemComponent(null, 2);
+        public static readonly ItemComponent SimAndMailboxInventoryItem = new ItemComponent(null, 3);
 
         public delegate void OnAddToInventoryCallback(IGameObject obj, Inventory inventory);
         public delegate void OnRemoveFromInventoryCallback(IGameObject obj, Inventory inventory);
@@ -365,6 +368,8 @@ namespace Sims3.Gameplay.ObjectComponents
         public CanAddToInventoryCallback CanAddToInventoryDelegate;
 
         public ItemComponent(GameObject owner, int flags) : base(owner) { }
+
+        public ItemComponent(GameObject owner, ItemComponent kind) : base(owner) { }
 
         /// <summary>The inventory that holds the item, if any.</summary>
         public Inventory InventoryParent

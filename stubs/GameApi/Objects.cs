@@ -146,6 +146,20 @@ namespace Sims3.Gameplay.Objects.Electronics
     public class Computer : GameObject
     {
         public static int RandomComputerSeed = 0;
+        public static float kTechnophobeTraitMaximumChatTime = 30f;
+
+        public sealed class ChatRandom : Interaction<Sim, Computer>
+        {
+        }
+
+        public sealed class ChatSpecific : Interaction<Sim, Computer>
+        {
+        }
+    }
+
+    /// <summary>A sim's cell phone.</summary>
+    public class PhoneCell : GameObject
+    {
     }
 
     public abstract class PhoneCall
@@ -1614,5 +1628,240 @@ namespace Sims3.Gameplay.Objects.Counters
     {
         /// <summary>Routes the sim to the object on the surface: the host's sims are there.</summary>
         public static bool RouteToObjectOnSurface(GameObject surface, Sim actor, IGameObject obj) { return true; }
+    }
+}
+
+namespace Sims3.Gameplay.Objects
+{
+    using System;
+    using System.Collections.Generic;
+    using Sims3.Gameplay.Abstracts;
+    using Sims3.Gameplay.Actors;
+    using Sims3.Gameplay.CAS;
+    using Sims3.Gameplay.Core;
+    using Sims3.Gameplay.Interactions;
+    using Sims3.Gameplay.Skills;
+    using Sims3.SimIFace;
+    using StandIn;
+
+    /// <summary>What the game hands to a new book: its kind and its section.</summary>
+    public class BookObjectInitParameters : Simulator.ObjectInitParameters
+    {
+        public BookData.BookType BookType;
+        public string Section;
+
+        public BookObjectInitParameters(BookData.BookType type, string section)
+        {
+            BookType = type;
+            Section = section;
+        }
+    }
+
+    /// <summary>The game's books' data: their kinds, and a book's id, title, pages and look.</summary>
+    public class BookData
+    {
+        public enum BookType
+        {
+            General,
+            Skill,
+            Recipe,
+            Fish,
+            Medical,
+        }
+
+        public string ID = "Book";
+        public string Title = "Book";
+        public int Length = 30;
+        public string GeometryState = "";
+        public string MaterialState = "";
+    }
+
+    /// <summary>A skill book's data: its skill, and the points that a page gives.</summary>
+    public class BookSkillData : BookData
+    {
+        public SkillNames SkillGuid;
+        public float PagesMinNorm = 1f;
+        public float SkillPointsPerPage = 1f;
+    }
+
+    public class MedicalJournalData : BookData
+    {
+        public int CurrentEdition;
+
+        public string GetTitle(SimDescription owner, int edition) { return Title + " " + edition; }
+    }
+
+    /// <summary>How far a sim has read a book, kept by the book's id.</summary>
+    public class ReadBookData
+    {
+        public float PagesRead;
+        public bool Finished;
+
+        public static bool HasSimFinishedBook(Sim sim, string id)
+        {
+            ReadBookData data;
+            return sim.ReadBookDataList.TryGetValue(id, out data) && data.Finished;
+        }
+    }
+
+    /// <summary>A book of a lot: a sim reads it a page a minute (a bookworm two), and the
+    /// pages read and the finished book are traced.</summary>
+    public class Book : GameObject
+    {
+        public static float kReadStandingWanderDistanceMin = 1f;
+        public static float kReadStandingWanderDistanceMax = 3f;
+        public BookData Data = new BookData();
+        public bool IsOneShotDelete;
+
+        public string Title
+        {
+            get { return Data.Title; }
+        }
+
+        public string BookId
+        {
+            get { return Data.ID; }
+        }
+
+        /// <summary>Whether the sim may read it: a child or older.</summary>
+        public bool TestReadBook(Sim actor, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
+        {
+            return actor.SimDescription.ChildOrAbove;
+        }
+
+        public static bool HasBeenRead(Sim sim, string id) { return ReadBookData.HasSimFinishedBook(sim, id); }
+
+        /// <summary>A sim's interest in a book: less once it has read it.</summary>
+        public static float GetInterestInBook(Sim sim, BookGeneral book) { return HasBeenRead(sim, book.BookId) ? 0.5f : 1f; }
+
+        public bool ReadPreLoop(Sim actor, ReadBook interaction)
+        {
+            if (!actor.ReadBookDataList.ContainsKey(BookId))
+            {
+                actor.ReadBookDataList[BookId] = new ReadBookData();
+            }
+            return true;
+        }
+
+        /// <summary>A step of reading: the pages of the time; a skill book's pages give its skill's points.</summary>
+        public void LoopDel(StateMachineClient smc, Sim actor, bool isBookWorm, float deltaTime, float lifeTime, bool exitWhenFinished)
+        {
+            ReadBookData data = actor.ReadBookDataList[BookId];
+            float pages = Math.Min(Data.Length - data.PagesRead, deltaTime * (isBookWorm ? 2f : 1f));
+            data.PagesRead += pages;
+            BookSkillData skillData = Data as BookSkillData;
+            if (skillData != null)
+            {
+                actor.SkillManager.AddElement(skillData.SkillGuid).AddPoints(pages * skillData.SkillPointsPerPage, true);
+            }
+            if (data.PagesRead >= Data.Length && !data.Finished)
+            {
+                data.Finished = true;
+                Host.Log(actor.FullName + " finished " + Title);
+                if (exitWhenFinished)
+                {
+                    actor.AddExitReason(ExitReason.Finished);
+                }
+            }
+        }
+
+        public void ReadPostLoop(bool success, Sim actor, ReadBook interaction)
+        {
+            Host.Log(actor.FullName + " read " + Title + " to page " + (int)actor.ReadBookDataList[BookId].PagesRead);
+        }
+    }
+
+    public class BookGeneral : Book
+    {
+    }
+
+    public class BookSkill : Book
+    {
+    }
+
+    public class BookRecipe : Book
+    {
+    }
+
+    public class SheetMusic : Book
+    {
+    }
+
+    public class MedicalJournal : Book
+    {
+        public SimDescription mOwner;
+    }
+
+    /// <summary>The game's reading of a book, where the sim stands or sits.</summary>
+    public class ReadBook : Interaction<Sim, Book>
+    {
+        public static string LocalizeString(string name, params object[] parameters)
+        {
+            return Sims3.Gameplay.Utilities.Localization.LocalizeString("Gameplay/Objects/Book/ReadBook:" + name, parameters);
+        }
+
+        /// <summary>Reading stops at the end of a book that the sim has not finished before.</summary>
+        public bool ExitAfterFinishingBookForFirstTimeOrMaxingSkill
+        {
+            get { return !ReadBookData.HasSimFinishedBook(Actor, Target.BookId); }
+        }
+    }
+
+    /// <summary>A child's homework: worked on, it completes at its rate (an hour's work at 1),
+    /// for the sim that it was given to.</summary>
+    public class Homework : GameObject
+    {
+        public SimDescription Owner;
+        public float PercentComplete;
+
+        public bool IsSimsHomework(Sim sim) { return Owner == sim.SimDescription; }
+
+        public bool IsComplete() { return PercentComplete >= 100f; }
+
+        /// <summary>The percent done a minute.</summary>
+        public float GetCompletionRate(Sim sim, bool a, bool b) { return 100f / 60f; }
+
+        public void UpdateProgress(Sim sim, float rate, float deltaTime)
+        {
+            PercentComplete = Math.Min(100f, PercentComplete + rate * deltaTime);
+            if (IsComplete())
+            {
+                Host.Log("homework of " + sim.FullName + " complete");
+            }
+        }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.RabbitHoles
+{
+    using System.Collections.Generic;
+    using Sims3.Gameplay.Actors;
+    using Sims3.UI;
+
+    /// <summary>The town's bookstore: its books to buy (a novel, for 20), its shopping tuning
+    /// and its sale.</summary>
+    public class Bookstore : ShoppingRabbitHole
+    {
+        public Bookstore()
+        {
+            ItemDictionary["Books"] = new List<StoreItem> { new StoreItem("Book", 20f, null, default(Sims3.SimIFace.ThumbnailKey), "book", CreateBook, null, null) };
+        }
+
+        private static Sims3.SimIFace.ObjectGuid CreateBook(object customData, ref Sims3.SimIFace.Simulator.ObjectInitParameters initData, Quality quality)
+        {
+            return new BookGeneral().ObjectId;
+        }
+
+        public class ShoppingTuning
+        {
+            public float EmployeeDiscountPercent = 20f;
+            public float PercentPriceModifier;
+        }
+
+        public readonly ShoppingTuning TuningShopping = new ShoppingTuning();
+        public float SalePercentage;
+        public Dictionary<string, List<StoreItem>> ItemDictionary = new Dictionary<string, List<StoreItem>>();
+
+        public List<ISellableUIItem> CreateSellableObjectsList(Sim customer) { return new List<ISellableUIItem>(); }
     }
 }

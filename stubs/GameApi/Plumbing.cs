@@ -42,6 +42,30 @@ namespace Sims3.Gameplay.Objects.Plumbing
         }
 
         [Tunable] public static float kTimeToWaitToEvict = 15f;
+
+        public sealed class TakeShower : Interaction<Sim, Shower>
+        {
+        }
+
+        public sealed class PutOutSelf : Interaction<Sim, Shower>
+        {
+        }
+
+        public sealed class WooHooInShower : Interaction<Sim, Shower>
+        {
+        }
+    }
+
+    /// <summary>The game's bathtub: its baths.</summary>
+    public class Bathtub : GameObject
+    {
+        public sealed class TakeBath : Interaction<Sim, Bathtub>
+        {
+        }
+
+        public sealed class TakeBubbleBath : Interaction<Sim, Bathtub>
+        {
+        }
     }
 
     public class Sink : GameObject, IFloodWhenBroken

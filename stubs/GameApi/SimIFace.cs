@@ -366,6 +366,8 @@ namespace Sims3.SimIFace
         public uint mMaterialState;
         public bool mDoNotCache;
 
+        public ThumbnailKey(ResourceKey key, ThumbnailSize size) : this(key, size, 0u, 0u) { }
+
         public ThumbnailKey(ResourceKey key, ThumbnailSize size, uint index, uint materialState)
         {
             mDescKey = key;
@@ -449,6 +451,7 @@ namespace Sims3.SimIFace
         LongestPossible,
         PreferCloseToNoDistancePreference,
         PreferFartherPoints,
+        PreferFurthestFromRouteOrigin,
     }
 
     public enum AnimationPriority
@@ -559,6 +562,10 @@ namespace Sims3.SimIFace
     public class Route : IDisposable
     {
         public void Dispose() { }
+
+        /// <summary>Whether a sim may idle where it stands, 0 when it may: the host's lots have
+        /// no portals to stand in.</summary>
+        public static int IsOkToIdleAtCurrentLocation(ObjectGuid sim, ulong[] ignored, float radius, Sims3.SimIFace.CAS.CASAgeGenderFlags ages) { return 0; }
 
         public enum RouteOption
         {
@@ -911,6 +918,13 @@ namespace Sims3.SimIFace
 
     public static class ResourceUtils
     {
+        /// <summary>The 64-bit hash of the text folded to 32 bits by xor.</summary>
+        public static uint XorFoldHashString32(string text)
+        {
+            ulong hash = HashString64(text);
+            return (uint)(hash >> 32) ^ (uint)hash;
+        }
+
         /// <summary>The 64-bit FNV-1 hash of the text's lower case.</summary>
         public static ulong HashString64(string text)
         {

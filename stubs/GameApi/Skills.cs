@@ -52,6 +52,8 @@ namespace Sims3.Gameplay.Skills
         BabyWalking = 0x31,
         PotsAndPans = 0x32,
         Shooting = 0x33,
+        Guitar = 0x34,
+        Writing = 0x35,
     }
 
     public class Handiness : Skill
@@ -155,6 +157,28 @@ namespace Sims3.Gameplay.Skills
 
         public bool ReachedMaxLevel() { return SkillLevel >= kMaxSkillLevel; }
 
+        /// <summary>The skill's name as the player reads it.</summary>
+        public static string GetLocalizedSkillName(SkillNames name, Sims3.UI.CAS.ISimDescription sim) { return name.ToString(); }
+
+        public int MaxSkillLevel
+        {
+            get { return kMaxSkillLevel; }
+        }
+
+        /// <summary>The share of the way to the next level.</summary>
+        public float Progress
+        {
+            get { return (SkillPoints - SkillLevel * kPointsPerLevel) / kPointsPerLevel; }
+        }
+
+        public ResourceKey IconKey
+        {
+            get { return new ResourceKey((ulong)Guid, 0x2F7D0004u, 0u); }
+        }
+
+        /// <summary>Adds the points that the next level still takes.</summary>
+        public void ForceGainPointsForLevelUp() { AddPoints(PointsForNextLevel[SkillLevel] - SkillPoints); }
+
         /// <summary>The points a level takes to reach, by level: kPointsPerLevel each.</summary>
         public float[] PointsForNextLevel
         {
@@ -185,6 +209,8 @@ namespace Sims3.Gameplay.Skills
         {
             StyledNotification.Show(new StyledNotification.Format(text, StyledNotification.NotificationStyle.kGameMessagePositive));
         }
+
+        public void AddPoints(float points, bool b) { AddPoints(points); }
 
         /// <summary>Adds points; each kPointsPerLevel points make a level, up to the maximum.</summary>
         public void AddPoints(float points)
@@ -322,15 +348,28 @@ namespace Sims3.Gameplay.Skills
             Skill skill;
             if (!mSkills.TryGetValue(name, out skill))
             {
-                Type type;
                 // The game gives a sim its own copy of the skill's master.
-                skill = (sSkillTypes.TryGetValue(name, out type)
-                    ? (Skill)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { name }, null)
-                    : new Skill(name)).Clone(mOwner);
+                skill = GetStaticSkill(name).Clone(mOwner);
                 mSkills[name] = skill;
                 Host.Log("skill added: " + skill.Name + " to " + mOwner.FullName);
             }
             return skill;
+        }
+
+        /// <summary>The skill's master, of its class.</summary>
+        public static Skill GetStaticSkill(SkillNames name)
+        {
+            Type type;
+            return sSkillTypes.TryGetValue(name, out type)
+                ? (Skill)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { name }, null)
+                : new Skill(name);
+        }
+
+        /// <summary>The sim-minutes that the next level takes at the rate, in points an hour.</summary>
+        public float TimeToGainLevel(SkillNames name, float pointsPerHour)
+        {
+            Skill skill = AddElement(name);
+            return (skill.PointsForNextLevel[skill.SkillLevel] - skill.SkillPoints) / pointsPerHour * 60f;
         }
 
         public Skill GetElement(ulong name) { return GetElement((SkillNames)name); }

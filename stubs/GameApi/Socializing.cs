@@ -242,6 +242,8 @@ namespace Sims3.Gameplay.Socializing
         public static void AddToAllSimsInRoom(Sims3.Gameplay.Core.Lot lot, int roomId, string topic) { }
 
         public static void AddToSim(Sim sim, string topic) { }
+
+        public static void AddToSim(Sim sim, string topic, Sims3.Gameplay.CAS.SimDescription about) { }
     }
 
     /// <summary>The game's social interaction of one sim toward another, by its action key.</summary>

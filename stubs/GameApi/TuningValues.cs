@@ -6,6 +6,9 @@ namespace Sims3.Gameplay.TuningValues
         public static float AmbitiousTraitAnxietyDays = 3f;
         public static float MeditativeTranceSleepEnergyGainMultiplier = 1.5f;
         public static float HagglerSalePercentAdd = 10f;
+        public static float BookshopBargainerSalePercentAdd = 20f;
+        public static float ComputerWhizTraitGamesFunMultiplier = 2f;
+        public static float WorkaholicTraitHomeworkFunPerHour = 30f;
         public static float SlobTraitChanceToLeavePuddle = 0.25f;
         public static float CouchPotatoMoodForWorkOut = 50f;
         public static float AthleticTraitSimFatigueMultiplier = 0.5f;

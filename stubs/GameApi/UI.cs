@@ -132,6 +132,7 @@ namespace Sims3.UI
             Positive,
             BlinkToValue,
             GlowToValue,
+            High,
         }
     }
 
@@ -317,6 +318,11 @@ namespace Sims3.UI.Hud
 
 namespace Sims3.UI.CAS
 {
+    /// <summary>A sim's description as the UI reads it.</summary>
+    public interface ISimDescription
+    {
+    }
+
     public static class CASBasics
     {
         public static int GetMaxNameLength() { return 32; }
