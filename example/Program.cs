@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--motive KIND=VALUE]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--motive KIND=VALUE] [--at X,Z]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -31,6 +31,7 @@ public static class Program
         List<string> seconds = new List<string>();
         List<string> into = new List<string>();
         string on = null;
+        string at = null;
         int cap = 60;
         string venue = null;
         bool debug = false;
@@ -70,11 +71,17 @@ public static class Program
                 case "--table": tables.Add(args[++i]); break;
                 case "--job": job = true; break;
                 case "--motive": motives.Add(args[++i]); break;
+                case "--at": at = args[++i]; break;
                 default: interactions.Add(args[i]); break;
             }
         }
         Host host = new Host(sims, funds, seed);
         host.CapMinutes = cap;
+        if (at != null)
+        {
+            string[] xz = at.Split(',');
+            host.ClickPoint = new Sims3.SimIFace.Vector3(float.Parse(xz[0]), 0f, float.Parse(xz[1]));
+        }
         host.Debug = debug;
         if (venue != null)
         {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
+using Sims3.Gameplay.CAS;
 using Sims3.Gameplay.Core;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Interactions;
@@ -609,6 +610,46 @@ namespace Sims3.Store.Objects
                 default:
                     return objectType;
             }
+        }
+
+        /// <summary>
+        /// Counts how many items of a potion recipe are already in the cauldron, each item counted
+        /// once. An item matches an entry when it is of the entry's type (the type's full name,
+        /// its assembly aside) and, unless the potion is common, of the entry's ID (the item's
+        /// kind, its instance name). The entries not found are listed in neededItems by ID.
+        /// </summary>
+        int IsInCauldronInventory(List<PotionRecipeObject> recipe, bool isCommon, out List<string> neededItems)
+        {
+            int itemsOwned = 0;
+            neededItems = new List<string>(3);
+            List<GameObject> items = Inventory.FindAllOfType(typeof(GameObject));
+            foreach(PotionRecipeObject entry in recipe)
+            {
+                string typeName = entry.GetPotionType.Split(',')[0];
+                GameObject match = items.Find(item => IsOfType(item, typeName) && (isCommon || item.ObjectInstanceName == entry.GetID));
+                if(match == null)
+                {
+                    neededItems.Add(entry.GetID);
+                }
+                else
+                {
+                    items.Remove(match);
+                    itemsOwned++;
+                }
+            }
+            return itemsOwned;
+        }
+
+        static bool IsOfType(GameObject item, string typeName)
+        {
+            for(Type type = item.GetType(); type != null; type = type.BaseType)
+            {
+                if(type.FullName == typeName)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>

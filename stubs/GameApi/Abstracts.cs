@@ -26,7 +26,34 @@ namespace Sims3.Gameplay.Abstracts
     {
     }
 
-    /// <summary>Rocks, gems and metals that a sim collects.</summary>
+    /// <summary>The kinds of rock, gem and metal.</summary>
+    public enum RockGemMetal
+    {
+        Aqua,
+        Bloodstone,
+        Crazy,
+        Diamond,
+        Emerald,
+        Moonstone,
+        Pink,
+        Rainbow,
+        Ruby,
+        Smoky,
+        Sunstone,
+        Tanzanite,
+        Yellow,
+        Crystal,
+        Glacier,
+        Gold,
+        Silver,
+        Platinum,
+        Iron,
+        NiceRock,
+        BadRock,
+    }
+
+    /// <summary>Rocks, gems and metals that a sim collects: a metal's or a rock's kind makes it
+    /// one, any other a gem.</summary>
     public class RockGemMetalBase : GameObject
     {
         private static readonly string[] sGems = { "Ruby", "Emerald", "Sapphire", "Diamond", "Amethyst" };
@@ -35,10 +62,15 @@ namespace Sims3.Gameplay.Abstracts
 
         public static RockGemMetalBase Make(string gem, bool cut)
         {
-            return new RockGemMetalBase { ObjectInstanceName = gem };
+            RockGemMetalBase made = System.Array.IndexOf(sMetals, gem) >= 0 ? new Sims3.Gameplay.Objects.Spawners.Metal()
+                : gem.EndsWith("Rock") ? (RockGemMetalBase)new Sims3.Gameplay.Objects.Spawners.Rock() : new Sims3.Gameplay.Objects.Spawners.Gem();
+            made.ObjectInstanceName = gem;
+            return made;
         }
 
-        private static readonly string[] sMetals = { "Iron", "Silver", "Gold", "Copper" };
+        public static RockGemMetalBase Make(RockGemMetal kind, bool cut) { return Make(kind.ToString(), cut); }
+
+        private static readonly string[] sMetals = { "Iron", "Silver", "Gold", "Copper", "Platinum" };
 
         public static string GetRandomMetal() { return RandomUtil.GetRandomObjectFromList(sMetals); }
 

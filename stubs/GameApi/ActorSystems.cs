@@ -430,6 +430,10 @@ namespace Sims3.Gameplay.ActorSystems
         Quizzical,
         EmbarrassedBig,
         StressedArguingGesture,
+        Nauseated,
+        TalkingSmugMean,
+        GuiltyBugsWereEatenDontTellMom,
+        RoadRage,
     }
 
     public enum ReactionSpeed

@@ -354,6 +354,12 @@ namespace Sims3.Gameplay.Actors
 
         public bool IsMax(CommodityKind kind) { return GetValue(kind) >= 100f; }
 
+        /// <summary>Whether the sim is sleepy: Energy at -50 or less.</summary>
+        public bool IsSleepy() { return GetValue(CommodityKind.Energy) <= -50f; }
+
+        /// <summary>The sim is worn out: Energy at its bottom.</summary>
+        public void SetExhausted() { SetValue(CommodityKind.Energy, -100f); }
+
         /// <summary>Whether the sim is too stressed for a chore: a motive in distress (-80 or less).</summary>
         public bool StressInteractionTest()
         {
@@ -578,7 +584,23 @@ namespace Sims3.Gameplay.Actors
         }
 
         /// <summary>What the sim's autonomy reads: its motives.</summary>
-        public class SimAutonomy
+        /// <summary>The game's mopping of the puddles near the sim: traced.</summary>
+        public sealed class MopPuddles : Interaction<Sim, Sim>
+        {
+            public static readonly InteractionDefinition Singleton = new Definition();
+
+            private sealed class Definition : InteractionDefinition<Sim, Sim, MopPuddles>
+            {
+            }
+
+            protected override bool Run()
+            {
+                Host.Log(Actor.FullName + " mops the puddles");
+                return true;
+            }
+        }
+
+        public class SimAutonomy : Sims3.Gameplay.Autonomy.Autonomy
         {
             public Motives Motives;
             public bool AutonomyDisabled;
@@ -1203,6 +1225,7 @@ namespace Sims3.Gameplay.Actors
             GoingToWork,
             GoingToGym,
             GettingOutOfBath,
+            Forced,
         }
 
         public bool IsAtWork;

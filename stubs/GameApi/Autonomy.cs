@@ -82,6 +82,7 @@ namespace Sims3.Gameplay.Autonomy
         Athletic,
         Relaxing,
         Standing,
+        Lucky,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]
@@ -106,6 +107,7 @@ namespace Sims3.Gameplay.Autonomy
         Relax,
         SituationSpecific,
         PostureTransition,
+        IncludeObjectsAndLots,
     }
 
     /// <summary>Marks the function with which autonomy scores an interaction.</summary>
@@ -142,6 +144,9 @@ namespace Sims3.Gameplay.Autonomy
         public Sims3.Gameplay.Actors.Sim Actor;
 
         public float CalculateScoreForObjectInteraction(InteractionObjectPair iop) { return 1f; }
+
+        /// <summary>The actions that serve the commodity: the host's autonomy finds none.</summary>
+        public System.Collections.Generic.List<InteractionInstance> FindActionsForCommodity(CommodityKind kind, int count, AutonomySearchType searchType) { return new System.Collections.Generic.List<InteractionInstance>(); }
 
         /// <summary>The kind of search that autonomy runs now.</summary>
         public AutonomySearchType CurrentSearchType;

@@ -127,6 +127,8 @@ namespace Sims3.Gameplay.Careers
     public class School : Occupation
     {
         public float Performance;
+        /// <summary>The homework that the school gave its pupil, if any.</summary>
+        public Sims3.Gameplay.Objects.Homework OwnersHomework;
 
         public void AddPerformance(float delta)
         {

@@ -535,6 +535,11 @@ namespace Sims3.Gameplay.Core
     /// <summary>The world's ground; sims go places on it with others.</summary>
     public class Terrain : GameObject
     {
+        public static readonly Terrain Singleton = new Terrain();
+
+        /// <summary>Why the sim may not teleport to the point: no reason (null) on the host's ground.</summary>
+        public static Sims3.SimIFace.GreyedOutTooltipCallback CanSimTeleport(Sims3.SimIFace.GameObjectHit hit, Sim sim) { return null; }
+
         /// <summary>The game's walk of a sim away from where it is: traced, the distance off.</summary>
         public sealed class RouteAway : Interaction<Sim, Sim>
         {

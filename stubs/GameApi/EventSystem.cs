@@ -60,6 +60,7 @@ namespace Sims3.Gameplay.EventSystem
         kGamedOnTablet,
         kGamedOnTabletAtVenue,
         kDoHomeworkOnTablet,
+        kFinishedHomework,
     }
 
     public class Event

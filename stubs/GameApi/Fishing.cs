@@ -32,6 +32,8 @@ namespace Sims3.Gameplay.Objects.Fishing
         Flower,
         Hypno,
         Treasure,
+        RainbowTrout,
+        BlackGoldfish,
     }
 
     public enum EffectSize
@@ -54,10 +56,41 @@ namespace Sims3.Gameplay.Objects.Fishing
     {
     }
 
-    /// <summary>A caught fish, named by its kind.</summary>
-    public class Fish : GameObject
+    /// <summary>A kind of fish: its ingredient, and the fishing level that catches it.</summary>
+    public class FishData
+    {
+        public Sims3.Gameplay.Objects.FoodObjects.IngredientData IngredientData;
+        public int Level;
+    }
+
+    /// <summary>A caught fish, named by its kind: an ingredient of the fish's name.</summary>
+    public class Fish : Sims3.Gameplay.Objects.FoodObjects.Ingredient
     {
         public FishType Type;
+
+        /// <summary>The kinds of fish, each sold in the shops as an ingredient of its name.</summary>
+        public static readonly System.Collections.Generic.Dictionary<FishType, FishData> sFishData = MakeFishData();
+
+        private static System.Collections.Generic.Dictionary<FishType, FishData> MakeFishData()
+        {
+            System.Collections.Generic.Dictionary<FishType, FishData> data = new System.Collections.Generic.Dictionary<FishType, FishData>();
+            foreach (FishType type in Enum.GetValues(typeof(FishType)))
+            {
+                if (type != FishType.Invalid)
+                {
+                    Sims3.Gameplay.Objects.FoodObjects.IngredientData ingredient;
+                    if (!Sims3.Gameplay.Objects.FoodObjects.IngredientData.NameToDataMap.TryGetValue(type.ToString(), out ingredient))
+                    {
+                        ingredient = new Sims3.Gameplay.Objects.FoodObjects.IngredientData { Key = type.ToString(), Type = "Fish" };
+                    }
+                    data[type] = new FishData { IngredientData = ingredient };
+                }
+            }
+            return data;
+        }
+
+        /// <summary>A fish of the kind, caught for the sim.</summary>
+        public static Fish CreateFishOfRandomWeight(FishType type, Sims3.Gameplay.CAS.SimDescription fisher) { return (Fish)Create(sFishData[type].IngredientData); }
 
         public EffectSize EffectSize
         {
@@ -69,7 +102,7 @@ namespace Sims3.Gameplay.Objects.Fishing
         {
             reaction = 1;
             reelSpeech = null;
-            return new Fish { Type = type, ObjectInstanceName = type.ToString() };
+            return (Fish)Create(sFishData[type].IngredientData);
         }
 
         public void UpdateVisualState(CatHuntingComponent.CatHuntingModelState state) { }

@@ -341,6 +341,25 @@ namespace Sims3.Gameplay
 
         public GameObject[] GetTopStackItems() { return mItems.ToArray(); }
 
+        /// <summary>Destroys every item in the inventory, which stays usable; traced.</summary>
+        public void Dispose()
+        {
+            foreach (GameObject obj in mItems.ToArray())
+            {
+                TryToRemove(obj);
+                obj.Destroy();
+            }
+        }
+
+        /// <summary>The items of the type, or of a type derived from it.</summary>
+        public List<GameObject> FindAllOfType(System.Type type) { return mItems.FindAll(delegate(GameObject o) { return type.IsInstanceOfType(o); }); }
+
+        /// <summary>An item that an alchemy recipe's ingredient names.</summary>
+        public IGameObject FindAlchemyIngredient(Sims3.Gameplay.Objects.Alchemy.AlchemyRecipe.IngredientDetail ingredient, bool b)
+        {
+            return mItems.Find(delegate(GameObject o) { return o.ObjectInstanceName == ingredient.mIngredientName; });
+        }
+
         public List<T> FindAll<T>(bool checkStacks) where T : class
         {
             return FindAll<T>(checkStacks, null);

@@ -87,6 +87,12 @@ namespace Sims3.Gameplay.UI
 
     public class HudModel
     {
+        /// <summary>Why an item left an inventory.</summary>
+        public enum RemovedItemReasonEnum
+        {
+            Removed,
+        }
+
         public void OnSimAgeChanged(ObjectGuid simId) { }
 
         private static object sSecondaryInventory;

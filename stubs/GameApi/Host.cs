@@ -271,6 +271,8 @@ namespace StandIn
         private readonly List<Lot> mOtherLots = new List<Lot>();
         public readonly Household Household = new Household();
         public int CapMinutes = 60;
+        /// <summary>The point of the ground that the player clicks for a terrain interaction.</summary>
+        public Vector3 ClickPoint;
         /// <summary>Whether the player has testing cheats on: the objects offer their debug lists.</summary>
         public bool Debug;
         public int BoundMinutes = 1440;
@@ -299,9 +301,9 @@ namespace StandIn
         /// does when it loads them.</summary>
         private static void LoadPluginData()
         {
-            if (!Sims3.Gameplay.Objects.CookingObjects.Recipe.NameToRecipeHash.ContainsKey("Pancakes"))
+            if (!Sims3.Gameplay.Objects.FoodObjects.Recipe.NameToRecipeHash.ContainsKey("Pancakes"))
             {
-                Sims3.Gameplay.Objects.CookingObjects.Recipe.LoadRecipeData(Sims3.SimIFace.XmlDbData.ReadData("RecipeMasterList"), false);
+                Sims3.Gameplay.Objects.FoodObjects.Recipe.LoadRecipeData(Sims3.SimIFace.XmlDbData.ReadData("RecipeMasterList"), false);
             }
             Assembly plugin = Assembly.Load("StoreObjects");
             XmlDocument data = new XmlDocument();
@@ -627,8 +629,9 @@ namespace StandIn
             return sInstanceClasses.TryGetValue(name, out className) ? className : name;
         }
 
-        /// <summary>An object made off the lot: the ingredient of that key, or one of the classes by
-        /// that name, else a plain object of that instance name.</summary>
+        /// <summary>An object made off the lot: the ingredient of that key, a jar of the insect or
+        /// a stone of the kind of that name, or one of the classes by that name, else a plain
+        /// object of that instance name.</summary>
         public static GameObject CreateOutOfWorld(string name)
         {
             string className = ClassOf(name);
@@ -636,6 +639,14 @@ namespace StandIn
             if (Sims3.Gameplay.Objects.FoodObjects.IngredientData.NameToDataMap.TryGetValue(name, out ingredient))
             {
                 return Sims3.Gameplay.Objects.FoodObjects.Ingredient.Create(ingredient);
+            }
+            if (Enum.IsDefined(typeof(Sims3.Gameplay.Objects.Insect.InsectType), name))
+            {
+                return Sims3.Gameplay.Objects.Insect.Terrarium.Create((Sims3.Gameplay.Objects.Insect.InsectType)Enum.Parse(typeof(Sims3.Gameplay.Objects.Insect.InsectType), name));
+            }
+            if (Enum.IsDefined(typeof(RockGemMetal), name))
+            {
+                return RockGemMetalBase.Make(name, true);
             }
             if (FindType(className) == null)
             {
@@ -878,12 +889,18 @@ namespace StandIn
             {
                 iop = iop ?? (other != sim && other != obj ? Entries(other, other.Interactions).Find(named) : null);
             }
+            // Else one that the ground offers, picked at the point clicked.
+            iop = iop ?? Entries(Terrain.Singleton, Terrain.Singleton.Interactions).Find(named);
             if (iop == null)
             {
                 Log("no interaction " + interaction + " on " + obj);
                 return null;
             }
             InteractionInstanceParameters parameters = new InteractionInstanceParameters(iop, sim, false);
+            if (iop.Target == Terrain.Singleton)
+            {
+                parameters.Hit = new GameObjectHit { mType = GameObjectHitType.Terrain, mPoint = ClickPoint };
+            }
             List<ObjectPicker.TabInfo> tabs;
             List<ObjectPicker.HeaderInfo> headers;
             int rows;

@@ -31,6 +31,7 @@ namespace Sims3.Gameplay.Interactions
         Critical,
         MediumAutonomous,
         RequiredRunning,
+        AutoWash,
     }
 
     public struct InteractionPriority
@@ -58,6 +59,7 @@ namespace Sims3.Gameplay.Interactions
         NoLosNoThreatening,
         Disallowed,
         Gen_NotVisible,
+        Fail,
     }
 
     public struct InteractionInstanceParameters
@@ -1107,6 +1109,20 @@ namespace Sims3.Gameplay.Interactions
         where TActor : class, IActor
         where TTarget : class, IGameObject
     {
+    }
+
+    /// <summary>An interaction picked on a point of its target (the terrain): Hit is where.</summary>
+    public abstract class InteractionGameObjectHit<TActor, TTarget> : Interaction<TActor, TTarget>
+        where TActor : class, IActor
+        where TTarget : class, IGameObject
+    {
+        public GameObjectHit Hit;
+
+        public override void Init(ref InteractionInstanceParameters parameters)
+        {
+            Hit = parameters.Hit;
+            base.Init(ref parameters);
+        }
     }
 
     /// <summary>A definition that the game offers with no actor of its own (in build mode, say).</summary>

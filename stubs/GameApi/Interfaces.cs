@@ -35,6 +35,8 @@ namespace Sims3.Gameplay.Interfaces
         System.Collections.Generic.List<InteractionObjectPair> GetAllInteractionsForActor(IActor actor);
         Inventory Inventory { get; }
         Vector3 ForwardVector { get; }
+        Vector3 UpVector { get; }
+        Sims3.Gameplay.ObjectComponents.CleanableComponent Cleanable { get; }
         Slot[] GetContainmentSlots();
         IGameObject GetContainedObject(Slot slot);
         Vector3 GetSlotPosition(Slot slot);
@@ -158,7 +160,7 @@ namespace Sims3.Gameplay.Interfaces
     {
         void SetGeometryState(string state);
         void SetHiddenFlags(HiddenFlags flags);
-        void CreateFinishedFoodFromRecipe(Sims3.Gameplay.Objects.CookingObjects.Recipe recipe, Sims3.Gameplay.Objects.CookingObjects.Recipe.MealQuantity quantity, Sims3.Gameplay.Objects.Quality quality, int a, Sim cook, bool b);
+        void CreateFinishedFoodFromRecipe(Sims3.Gameplay.Objects.FoodObjects.Recipe recipe, Sims3.Gameplay.Objects.FoodObjects.Recipe.MealQuantity quantity, Sims3.Gameplay.Objects.Quality quality, int a, Sim cook, bool b);
     }
 
     /// <summary>An object of a gym, which the game's gym venues look for.</summary>

@@ -58,7 +58,67 @@ namespace Sims3.Gameplay.Passport { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.GameObjects { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.Diagnostics { internal static class NamespaceMarker { } }
 namespace Sims3.SimIFace.Customization { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.Objects.Alchemy { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Alchemy
+{
+    /// <summary>An alchemy recipe that a spellcaster knows: its ingredients, by kind and name.</summary>
+    public class AlchemyRecipe
+    {
+        public enum AlchemyIngredientType
+        {
+            Ingredient,
+            Fish,
+            Insect,
+            Gem,
+            Rock,
+            Metal,
+            Mushroom,
+        }
+
+        public class IngredientDetail
+        {
+            public AlchemyIngredientType mIngredientType;
+            public string mIngredientName;
+        }
+
+        public readonly System.Collections.Generic.List<IngredientDetail> IngredientInfo = new System.Collections.Generic.List<IngredientDetail>();
+    }
+}
+namespace Sims3.Gameplay.ActorSystems.Teens { internal static class NamespaceMarker { } }
+namespace Sims3.UI.GameStates { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Insect
+{
+    public enum InsectType
+    {
+        ButterflySwallowtail,
+        ButterflyMonarch,
+        ButterflyCopper,
+        ButterflyMorpho,
+        ButterflySulphur,
+        ButterflyZebra,
+        ButterflySkipper,
+        ButterflyKite,
+        BeetleJapanese,
+        BeetleStag,
+        BeetleLady,
+        BeetleCockroach,
+        BeetleHercules,
+        BeetleLatin,
+        BeetleRhino,
+        BeetleRainbow,
+        GrasshopperGreen,
+        GrasshopperGiant,
+        Caterpillar,
+        MothLuna,
+    }
+
+    /// <summary>A jar holding a caught insect, named by its kind.</summary>
+    public class Terrarium : Sims3.Gameplay.Abstracts.GameObject
+    {
+        public InsectType InsectType;
+
+        public static Terrarium Create(InsectType type) { return new Terrarium { InsectType = type, ObjectInstanceName = type.ToString() }; }
+    }
+}
 namespace Sims3.Gameplay.CameraSystem { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.ChangeAppearance.ObjectModelSwap { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Cooking { internal static class NamespaceMarker { } }
@@ -297,6 +357,18 @@ namespace Sims3.Gameplay.Objects.Spawners
 
     /// <summary>A spot where rocks, gems and metals turn up now and then.</summary>
     public class RockGemMetalSpawner : ObjectSpawner
+    {
+    }
+
+    public class Gem : Sims3.Gameplay.Abstracts.RockGemMetalBase
+    {
+    }
+
+    public class Rock : Sims3.Gameplay.Abstracts.RockGemMetalBase
+    {
+    }
+
+    public class Metal : Sims3.Gameplay.Abstracts.RockGemMetalBase
     {
     }
 }

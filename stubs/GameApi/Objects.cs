@@ -337,6 +337,7 @@ namespace Sims3.Gameplay.Objects
         Good = Nice,
         Burnt = Perfect + 1,
         Finest,
+        Awesome,
     }
 
     /// <summary>A store's buy dialog: the host's player buys one of the first item offered, paying
@@ -608,6 +609,8 @@ namespace Sims3.Gameplay.Objects.Gardening
         Default,
         AllAccess,
         DiscoveredDontShowData,
+        AlwaysVisible,
+        Hidden,
     }
 
     public enum PlantRarity
@@ -615,11 +618,15 @@ namespace Sims3.Gameplay.Objects.Gardening
         Common,
         Uncommon,
         Rare,
+        VeryLow,
+        Medium,
     }
 
     /// <summary>The game's seeds: a random one of the rarity, made off the lot.</summary>
     public static class PlantHelper
     {
+        public static IGameObject CreateRandomPlantable(PlantRarity rarity, Sims3.Gameplay.Objects.Quality quality, bool a, PlayerDisclosure disclosure) { return CreateRandomPlantable(rarity, quality, a, false, disclosure); }
+
         public static IGameObject CreateRandomPlantable(PlantRarity rarity, Sims3.Gameplay.Objects.Quality quality, bool a, bool b, PlayerDisclosure disclosure)
         {
             GameObject seed = Host.CreateOutOfWorld(rarity + "Seed");
@@ -975,6 +982,29 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         }
     }
 
+    /// <summary>What is cooked, of which recipe and quantity, into which container.</summary>
+    public class CookingProcess
+    {
+        public Recipe Recipe;
+        public Recipe.MealQuantity Quantity;
+        public IGameObject Container;
+        public Quality Quality;
+        public FoodCookState FoodState;
+        public int FoodPoints;
+
+        public CookingProcess() { }
+
+        public CookingProcess(Recipe recipe, object a, object b, object c, Recipe.MealDestination destination, Recipe.MealQuantity quantity, Recipe.MealRepetition repetition, object d, object e, IGameObject container, object f)
+        {
+            Recipe = recipe;
+            Quantity = quantity;
+            Container = container;
+        }
+    }
+}
+
+namespace Sims3.Gameplay.Objects.FoodObjects
+{
     public class Recipe
     {
         public enum MealTime
@@ -1150,29 +1180,6 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         }
     }
 
-    /// <summary>What is cooked, of which recipe and quantity, into which container.</summary>
-    public class CookingProcess
-    {
-        public Recipe Recipe;
-        public Recipe.MealQuantity Quantity;
-        public IGameObject Container;
-        public Quality Quality;
-        public FoodCookState FoodState;
-        public int FoodPoints;
-
-        public CookingProcess() { }
-
-        public CookingProcess(Recipe recipe, object a, object b, object c, Recipe.MealDestination destination, Recipe.MealQuantity quantity, Recipe.MealRepetition repetition, object d, object e, IGameObject container, object f)
-        {
-            Recipe = recipe;
-            Quantity = quantity;
-            Container = container;
-        }
-    }
-}
-
-namespace Sims3.Gameplay.Objects.FoodObjects
-{
     /// <summary>An ingredient of the game's data, by its key.</summary>
     public class IngredientData
     {
@@ -1199,7 +1206,32 @@ namespace Sims3.Gameplay.Objects.FoodObjects
             { "Banana", new IngredientData { Key = "Banana", Type = "Fruit", UiTab = "Produce" } },
             { "VampireFruit", new IngredientData { Key = "VampireFruit", Type = "Fruit", UiTab = "Produce" } },
             { "Lifefruit", new IngredientData { Key = "Lifefruit", Type = "Fruit", UiTab = "Produce" } },
+            { "Lettuce", new IngredientData { Key = "Lettuce", Type = "Vegetable" } },
+            { "Onion", new IngredientData { Key = "Onion", Type = "Vegetable" } },
+            { "Bell Pepper", new IngredientData { Key = "Bell Pepper", Type = "Vegetable" } },
+            { "Garlic", new IngredientData { Key = "Garlic", Type = "Vegetable" } },
+            { "Flame Fruit", new IngredientData { Key = "Flame Fruit", Type = "Fruit" } },
+            { "RainbowTrout", new IngredientData { Key = "RainbowTrout", Type = "Fish" } },
+            { "BlackGoldfish", new IngredientData { Key = "BlackGoldfish", Type = "Fish" } },
+            { "Salmon", new IngredientData { Key = "Salmon" } },
+            { "Rice", new IngredientData { Key = "Rice" } },
+            { "Chicken", new IngredientData { Key = "Chicken" } },
+            { "BellPepper", new IngredientData { Key = "BellPepper" } },
+            { "Steak", new IngredientData { Key = "Steak" } },
+            { "Lobster", new IngredientData { Key = "Lobster" } },
+            { "Shrimp", new IngredientData { Key = "Shrimp" } },
+            { "Flour", new IngredientData { Key = "Flour" } },
+            { "Cheese", new IngredientData { Key = "Cheese" } },
+            { "Sausage", new IngredientData { Key = "Sausage" } },
+            { "Pasta", new IngredientData { Key = "Pasta" } },
+            { "Spinach", new IngredientData { Key = "Spinach" } },
+            { "Basil", new IngredientData { Key = "Basil" } },
+            { "Cherry", new IngredientData { Key = "Cherry" } },
+            { "Eggplant", new IngredientData { Key = "Eggplant" } },
         };
+
+        /// <summary>Whether the shops sell it.</summary>
+        public bool CanBuyFromStore = true;
 
         /// <summary>A type's name rather than an ingredient (a fruit, a vegetable).</summary>
         public bool IsAbstract;
@@ -1267,10 +1299,20 @@ namespace Sims3.Gameplay.Objects.FoodObjects
 
         public static Ingredient Create(IngredientData data)
         {
-            return new Ingredient { Data = data, Plantable = new PlantableComponent(), ObjectInstanceName = data.Key, Quality = Quality.Neutral, Value = data.Price };
+            // The life fruit and the fish are ingredients of their own classes.
+            Ingredient ingredient = data.Key == "Lifefruit" ? new LifeFruit()
+                : data.Type == "Fish" ? new Sims3.Gameplay.Objects.Fishing.Fish { Type = (Sims3.Gameplay.Objects.Fishing.FishType)System.Enum.Parse(typeof(Sims3.Gameplay.Objects.Fishing.FishType), data.Key) } : new Ingredient();
+            ingredient.Data = data;
+            ingredient.Plantable = new PlantableComponent();
+            ingredient.ObjectInstanceName = data.Key;
+            ingredient.Quality = Quality.Neutral;
+            ingredient.Value = data.Price;
+            return ingredient;
         }
 
         public Quality GetQuality() { return Quality; }
+
+        public static Ingredient Create(IngredientData data, Quality quality, bool a, bool b, PlayerDisclosure disclosure) { return Create(data, quality, a, disclosure); }
 
         public static Ingredient Create(IngredientData data, Quality quality, bool a, PlayerDisclosure disclosure)
         {
@@ -1281,6 +1323,10 @@ namespace Sims3.Gameplay.Objects.FoodObjects
         }
 
         public void SetQuality(Quality quality) { Quality = quality; }
+    }
+
+    public class LifeFruit : Ingredient
+    {
     }
 
     /// <summary>The game's wedding cake: a serving container that spoils after a while.</summary>
@@ -1680,8 +1726,25 @@ namespace Sims3.Gameplay.Objects
     public class BookSkillData : BookData
     {
         public SkillNames SkillGuid;
+        /// <summary>The skill levels that the book teaches from and up to.</summary>
+        public int MinSkill;
+        public int MaxSkill = 10;
         public float PagesMinNorm = 1f;
         public float SkillPointsPerPage = 1f;
+    }
+
+    public class BookGeneralData : BookData
+    {
+    }
+
+    /// <summary>A cookbook's data: the recipe that it teaches.</summary>
+    public class BookRecipeData : BookData
+    {
+        public string Recipe;
+    }
+
+    public class BookFishData : BookData
+    {
     }
 
     public class MedicalJournalData : BookData
@@ -1697,6 +1760,16 @@ namespace Sims3.Gameplay.Objects
         public float PagesRead;
         public bool Finished;
 
+        /// <summary>Marks the pages of the book read by the sim; traced.</summary>
+        public static void UpdateBookProgress(Sim sim, Book book, int pages)
+        {
+            book.ReadPreLoop(sim, null);
+            ReadBookData data = sim.ReadBookDataList[book.BookId];
+            data.PagesRead = Math.Min(book.Data.Length, data.PagesRead + pages);
+            data.Finished = data.PagesRead >= book.Data.Length;
+            Host.Log(sim.FullName + " read " + book.Title + " to page " + (int)data.PagesRead);
+        }
+
         public static bool HasSimFinishedBook(Sim sim, string id)
         {
             ReadBookData data;
@@ -1710,7 +1783,7 @@ namespace Sims3.Gameplay.Objects
     {
         public static float kReadStandingWanderDistanceMin = 1f;
         public static float kReadStandingWanderDistanceMax = 3f;
-        public BookData Data = new BookData();
+        public BookData Data = new BookGeneralData();
         public bool IsOneShotDelete;
 
         public string Title
@@ -1730,6 +1803,9 @@ namespace Sims3.Gameplay.Objects
         }
 
         public static bool HasBeenRead(Sim sim, string id) { return ReadBookData.HasSimFinishedBook(sim, id); }
+
+        /// <summary>The sim finished the book for the first time; traced.</summary>
+        public void FirstTimeFinished(Sim sim) { Host.Log(sim.FullName + " finished " + Title); }
 
         /// <summary>A sim's interest in a book: less once it has read it.</summary>
         public static float GetInterestInBook(Sim sim, BookGeneral book) { return HasBeenRead(sim, book.BookId) ? 0.5f : 1f; }

@@ -54,6 +54,21 @@ namespace Sims3.SimIFace
 
     public delegate string GreyedOutTooltipCallback();
 
+    /// <summary>The game's named tooltips of places that a sim may reach.</summary>
+    public static class GreyedOutTooltipCallbacks
+    {
+        private static readonly GreyedOutTooltipCallback sAlwaysAccessible = delegate { return null; };
+
+        extension(GreyedOutTooltipCallback)
+        {
+            /// <summary>The answer for a place that is always open to sims.</summary>
+            public static GreyedOutTooltipCallback kAlwaysAccessible
+            {
+                get { return sAlwaysAccessible; }
+            }
+        }
+    }
+
     public delegate void SacsEventHandler(StateMachineClient sender, IEvent evt);
 
     public delegate void AlarmTimerCallback();
@@ -107,6 +122,7 @@ namespace Sims3.SimIFace
         FSPos8 = 0xA1F,
         FSPos6 = 0xA20,
         FSPos9 = 0xA21,
+        FXLightBase00 = 0xA22,
     }
 
     public enum ProductVersion : uint
@@ -238,6 +254,7 @@ namespace Sims3.SimIFace
         Persistent,
         DeleteOnReset,
         AlwaysPersistedDoubleTime,
+        SavedToSim,
     }
 
     public struct AlarmHandle : IEquatable<AlarmHandle>
@@ -452,6 +469,7 @@ namespace Sims3.SimIFace
         PreferCloseToNoDistancePreference,
         PreferFartherPoints,
         PreferFurthestFromRouteOrigin,
+        PreferNearestToRouteOrigin,
     }
 
     public enum AnimationPriority
@@ -526,6 +544,7 @@ namespace Sims3.SimIFace
     {
         None = 0,
         CheckLos = 0x1,
+        AllowPlacementOverOtherObjects = 0x2,
     }
 
     /// <summary>A tile of a lot.</summary>
@@ -716,6 +735,9 @@ namespace Sims3.SimIFace
     /// <summary>The world's rendering of objects: nothing is drawn.</summary>
     public static class World
     {
+        /// <summary>Dims the object's light: nothing is drawn.</summary>
+        public static void LightSetDimmer(ObjectGuid light, float level) { }
+
         /// <summary>Where to look for a good spot to put an object.</summary>
         public class FindGoodLocationParams
         {
@@ -1233,6 +1255,15 @@ namespace Sims3.SimIFace
     /// <summary>A visual effect: nothing is drawn.</summary>
     public class VisualEffect : ScriptObject
     {
+        /// <summary>An effect that plays out by itself has finished.</summary>
+        public class EffectFinishedEventArgs : EventArgs
+        {
+            public ObjectGuid ObjectId;
+        }
+
+        /// <summary>Raised as an effect finishes: the host's effects never finish by themselves.</summary>
+        public static event EventHandler OnEffectFinishedEventHandler;
+
         public void SetEffectColorScale(Vector3 color) { }
 
         public bool HasEffectStarted() { return false; }

@@ -54,6 +54,7 @@ namespace Sims3.Gameplay.Skills
         Shooting = 0x33,
         Guitar = 0x34,
         Writing = 0x35,
+        Spellcasting = 0x36,
     }
 
     public class Handiness : Skill
@@ -176,6 +177,9 @@ namespace Sims3.Gameplay.Skills
             get { return new ResourceKey((ulong)Guid, 0x2F7D0004u, 0u); }
         }
 
+        /// <summary>Moves the skill on by the share of a level.</summary>
+        public void ChangeSkillProgress(float levels) { AddPoints(levels * kPointsPerLevel); }
+
         /// <summary>Adds the points that the next level still takes.</summary>
         public void ForceGainPointsForLevelUp() { AddPoints(PointsForNextLevel[SkillLevel] - SkillPoints); }
 
@@ -247,6 +251,14 @@ namespace Sims3.Gameplay.Skills
         public void TrackConsignmentReturn() { }
     }
 
+    /// <summary>The spellcasting skill: the alchemy recipes that the caster knows.</summary>
+    public class SpellcraftSkill : Skill
+    {
+        public SpellcraftSkill(SkillNames guid) : base(guid) { }
+
+        public readonly List<Sims3.Gameplay.Objects.Alchemy.AlchemyRecipe> KnownAlchemyRecipes = new List<Sims3.Gameplay.Objects.Alchemy.AlchemyRecipe>();
+    }
+
     public class Cooking : Skill
     {
         /// <summary>The amazing meal buff of a meal cooked well: its mood and its minutes.</summary>
@@ -257,6 +269,15 @@ namespace Sims3.Gameplay.Skills
         }
 
         public Cooking(SkillNames guid) : base(guid) { }
+
+        /// <summary>The keys of the recipes that the cook knows.</summary>
+        public readonly List<string> KnownRecipes = new List<string>();
+
+        public void AddRecipe(Sims3.Gameplay.Objects.FoodObjects.Recipe recipe)
+        {
+            KnownRecipes.Add(recipe.Key);
+            Host.Log(SkillOwner.FullName + " learns " + recipe.Key);
+        }
     }
 
     /// <summary>The game's Athletic skill, which also counts the hours spent building strength.</summary>

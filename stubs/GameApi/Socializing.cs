@@ -230,6 +230,7 @@ namespace Sims3.Gameplay.Socializing
     /// <summary>The game's social data: the host's sims have no socials of their own to pick.</summary>
     public class ActionData
     {
+        public string Key;
         public CommodityTypes IntendedCommodityString;
         public bool IsRomantic;
 
@@ -362,6 +363,9 @@ namespace Sims3.Gameplay.Socializing
     /// <summary>The target's side of a social: it waits for the actor's side to end.</summary>
     public class SocialInteractionB : SocialInteraction
     {
+        /// <summary>The social that the target receives.</summary>
+        public ActionData ActionData;
+
         public class Definition : InteractionDefinition<Sim, Sim, SocialInteractionB>
         {
             public Definition() { }

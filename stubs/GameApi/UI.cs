@@ -140,6 +140,12 @@ namespace Sims3.UI
     {
     }
 
+    /// <summary>A tooltip whose text its callback gives each time it shows.</summary>
+    public class LiveUpdateSimpleTextTooltip : Tooltip
+    {
+        public LiveUpdateSimpleTextTooltip(System.Func<string> text) { }
+    }
+
     public class SimpleTextTooltip : Tooltip
     {
         public SimpleTextTooltip(string text) { Text = text; }
