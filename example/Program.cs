@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--motive KIND=VALUE] [--at X,Z]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--magician] [--motive KIND=VALUE] [--at X,Z]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -42,6 +42,7 @@ public static class Program
         List<string> lots = new List<string>();
         List<string> tables = new List<string>();
         bool job = false;
+        bool magician = false;
         List<string> motives = new List<string>();
         for (int i = 1; i < args.Length; i++)
         {
@@ -70,6 +71,7 @@ public static class Program
                 case "--lot": lots.Add(args[++i]); break;
                 case "--table": tables.Add(args[++i]); break;
                 case "--job": job = true; break;
+                case "--magician": magician = true; break;
                 case "--motive": motives.Add(args[++i]); break;
                 case "--at": at = args[++i]; break;
                 default: interactions.Add(args[i]); break;
@@ -164,6 +166,10 @@ public static class Program
         if (on != null)
         {
             host.SetOn(obj, on);
+        }
+        if (magician)
+        {
+            host.Actor.CareerManager.Occupation = new Sims3.Gameplay.ActiveCareer.ActiveCareers.MagicianCareer { StagePerformingOn = obj.Parent as Sims3.Gameplay.ActiveCareer.ActiveCareerObjects.ShowStage };
         }
         foreach (string item in into)
         {

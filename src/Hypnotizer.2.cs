@@ -18,7 +18,7 @@ using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.Objects;
 using Sims3.Store.Objects;
 using Sims3.Gameplay.TuningValues;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using Sims3.Gameplay.Thoughts;
 using Sims3.Store.Situations;
 using Sims3.SimIFace.CAS;

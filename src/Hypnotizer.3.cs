@@ -28,7 +28,7 @@ using Sims3.Gameplay.Objects.Fishing;
 using Sims3.Gameplay.Objects.Recreation;
 using Sims3.Gameplay.Objects.Plumbing;
 using Sims3.Gameplay.Objects.HobbiesSkills;
-using Sims3.Gameplay.Queries;
+using static Sims3.Gameplay.Queries;
 using Sims3.Gameplay.EventSystem;
 using Sims3.Gameplay.SoundEffects;
 using Sims3.Gameplay.Interfaces;

@@ -659,8 +659,6 @@ namespace Sims3.Store.Objects
         {
             public Sim mVolunteerSim;
 
-            private Trick mCurrentTrick;
-
             public Trick CurrentTrick
             {
                 set { mCurrentTrick = value; }

@@ -15,7 +15,7 @@ using Sims3.Gameplay.Objects.Misc;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.LootActions;
 using Sims3.SimIFace.Enums;
-using Sims3.UI.ObjectPicker;
+using static Sims3.UI.ObjectPicker;
 using Sims3.Gameplay.Socializing;
 using Sims3.Gameplay.Objects;
 using Sims3.Gameplay.Objects.RabbitHoles;

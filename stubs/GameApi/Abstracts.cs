@@ -408,6 +408,27 @@ namespace Sims3.Gameplay.Abstracts
 
         public virtual bool HandToolAllowUserPickup() { return true; }
 
+        /// <summary>The sim that owns the object, if any.</summary>
+        public Sims3.Gameplay.CAS.SimDescription SimOwner;
+
+        /// <summary>How far from the object a sim carrying something stops.</summary>
+        public virtual float CarryRouteToObjectRadius
+        {
+            get { return 0f; }
+        }
+
+        public virtual bool CanBePutInInventory
+        {
+            get { return true; }
+        }
+
+        public virtual bool CanAddToInventory(Inventory inventory) { return true; }
+
+        public virtual bool CanBeSold() { return true; }
+
+        /// <summary>The interactions that the object offers through another (a stage's show).</summary>
+        public virtual List<InteractionObjectPair> GetAllProxyInteractions(IGameObject target) { return new List<InteractionObjectPair>(); }
+
         /// <summary>The object's name in the catalog and its tooltip.</summary>
         public virtual string CatalogName
         {

@@ -144,6 +144,19 @@ namespace Sims3.Gameplay.ActorSystems
         Sore = 0x9B,
         Sleepy = 0x9C,
         NervousSpeakerAudio = 0x9D,
+        Asleep = 0x9E,
+        BeingKissed = 0x9F,
+        Chicken = 0xA0,
+        CreepedOut = 0xA1,
+        Embarrassed = 0xA2,
+        Energized = 0xA3,
+        Flustered = 0xA4,
+        HypnotizeSelfSickness = 0xA5,
+        HypnotizeSelfWakeRefreshedSimBuff = 0xA6,
+        /// <summary>The hypnotizer's hypnotized buff: the store's own id (Tablet names it kHypnotizedBuffStore).</summary>
+        Hypnotized = 11132721365296056002,
+        Unhypnotized = 0xA8,
+        WonderfulKiss = 0xA9,
     }
 
     public enum Origin : ulong
@@ -195,6 +208,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromUpgradeOrRepairMisstep = 0x12B,
         FromTubTime = 0x12C,
         FromInteraction = 0x12D,
+        FromInteractionFail = 0x12E,
     }
 
     public enum TraitNames : ulong
@@ -342,6 +356,11 @@ namespace Sims3.Gameplay.ActorSystems
         NoSelfControl = 0x9B,
         Workaholic = 0x9C,
         Perfectionist = 0x9D,
+        Dependent = 0x9E,
+        Insensitive = 0x9F,
+        Intimidating = 0xA0,
+        Paranoid = 0xA1,
+        Unhypnotizable = 0xA2,
     }
 
     public enum MoodAxis
@@ -434,6 +453,9 @@ namespace Sims3.Gameplay.ActorSystems
         TalkingSmugMean,
         GuiltyBugsWereEatenDontTellMom,
         RoadRage,
+        Awe,
+        OMG,
+        WatchingTV,
     }
 
     public enum ReactionSpeed
@@ -515,6 +537,24 @@ namespace Sims3.Gameplay.ActorSystems
 
         /// <summary>How urgently the sim plays the buff's distress idle.</summary>
         public virtual IdleAnimationPriority GetDistressIdlePriority(float timeoutCount) { return IdleAnimationPriority.IdleAnimationPriorityNormal; }
+    }
+
+    /// <summary>The buff of a sim that another crept out: it keeps who did.</summary>
+    public class BuffCreepedOut : Buff
+    {
+        public BuffCreepedOut(BuffData info) : base(info) { }
+
+        public class BuffInstanceCreepedOut : BuffInstance
+        {
+            public Sims3.Gameplay.CAS.SimDescription mCreepySim;
+
+            public BuffInstanceCreepedOut(Buff buff, BuffNames buffGuid, int effectValue, float timeoutCount) : base(buff, buffGuid, effectValue, timeoutCount) { }
+        }
+
+        public override BuffInstance CreateBuffInstance()
+        {
+            return new BuffInstanceCreepedOut(this, BuffGuid, EffectValue, TimeoutSimMinutes);
+        }
     }
 
     public enum IdleAnimationPriority
@@ -830,6 +870,7 @@ namespace Sims3.Gameplay.ActorSystems
 
         static BuffManager()
         {
+            sBuffTypes[BuffNames.CreepedOut] = typeof(BuffCreepedOut);
             foreach (BuffNames guid in Enum.GetValues(typeof(BuffNames)))
             {
                 BuffDictionary[(ulong)guid] = Instance(guid);
@@ -882,25 +923,30 @@ namespace Sims3.Gameplay.ActorSystems
                 BuffInstance instance = Instance(buff);
                 mBuffs[buff] = instance;
                 instance.mBuff.OnAddition(this, instance, false);
-                if (instance.mTimeoutCount > 0f && instance.mTimeoutCount < float.MaxValue)
-                {
-                    // The buff runs out after its timeout, unless it is paused then.
-                    Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(instance.mTimeoutCount, TimeUnit.Minutes), 0, delegate
-                    {
-                        BuffInstance now;
-                        if (mBuffs.TryGetValue(buff, out now) && now == instance && !mPaused.Contains(buff))
-                        {
-                            instance.mTimeoutCount = 0f;
-                            RemoveElement(buff);
-                        }
-                    }, "buff timeout");
-                }
+                StartTimeout(buff, instance);
                 if (BuffsChanged != null)
                 {
                     BuffsChanged();
                 }
             }
             return true;
+        }
+
+        /// <summary>The buff runs out after its timeout, unless it is paused then.</summary>
+        private void StartTimeout(BuffNames buff, BuffInstance instance)
+        {
+            if (instance.mTimeoutCount > 0f && instance.mTimeoutCount < float.MaxValue)
+            {
+                Host.Scheduler.AddAlarm(SimClock.ConvertToTicks(instance.mTimeoutCount, TimeUnit.Minutes), 0, delegate
+                {
+                    BuffInstance now;
+                    if (mBuffs.TryGetValue(buff, out now) && now == instance && !mPaused.Contains(buff))
+                    {
+                        instance.mTimeoutCount = 0f;
+                        RemoveElement(buff);
+                    }
+                }, "buff timeout");
+            }
         }
 
         public delegate void BuffsChangedCallback();
@@ -911,12 +957,15 @@ namespace Sims3.Gameplay.ActorSystems
         public bool AddElement(ulong buffGuid, Origin origin) { return AddElement((BuffNames)buffGuid, origin); }
 
         /// <summary>Adds the buff for the minutes given.</summary>
-        public bool AddElement(ulong buffGuid, float minutes, Origin origin)
+        public bool AddElement(ulong buffGuid, float minutes, Origin origin) { return AddElement((BuffNames)buffGuid, minutes, origin); }
+
+        public bool AddElement(BuffNames buff, float minutes, Origin origin)
         {
-            bool added = AddElement((BuffNames)buffGuid, origin);
+            bool added = AddElement(buff, origin);
             if (added)
             {
-                GetElement((BuffNames)buffGuid).mTimeoutCount = minutes;
+                GetElement(buff).mTimeoutCount = minutes;
+                StartTimeout(buff, GetElement(buff));
             }
             return added;
         }

@@ -91,6 +91,18 @@ namespace Sims3.Gameplay.Actors
         /// real: the host has neither, so these reasons are never given.</summary>
         ActiveSocial = 0,
         OnlyWhenAIFReal = 0,
+        /// <summary>A sim with something else to do, a timed-out wait and a missing target: the
+        /// reasons that stand nearest (the enum's bits are all taken).</summary>
+        Multitasking = StuffToDo,
+        AutonomyTimedOut = TimeoutExceeded,
+        TargetUnavailable = UnexpectedCondition,
+        /// <summary>Reasons that the host never gives (a situation's end, a motive's need).</summary>
+        FailToGetHighEnergyNeed = 0,
+        FinishedStates = 0,
+        DoAfterProceduresComplete = 0,
+        DefaultSituationComplete = 0,
+        Bladder = 0,
+        Energy = 0,
         /// <summary>The reasons that end a loop when the sim has done what it came for.</summary>
         SimIsDone = Finished | StageComplete | MotiveFull | MotiveMaxed,
         /// <summary>The reasons that end a loop in the normal way, a social's among them.</summary>
@@ -1203,6 +1215,12 @@ namespace Sims3.Gameplay.Actors
         {
             Host.Log(FullName + " routes away " + min + "-" + max + " m");
         }
+
+        public void RouteAway(float min, float max, bool a, InteractionPriority priority, bool b)
+        {
+            RouteAway(min, max, a, priority, b, false, false, RouteDistancePreference.NoPreference);
+        }
+
         public OutfitCategories CurrentOutfitCategory = OutfitCategories.Everyday;
 
         public void ParentToRightHand(IGameObject obj) { }
@@ -1530,6 +1548,13 @@ namespace Sims3.Gameplay.Actors
         /// <summary>Whether the other sim lives with this one: the host's sims have no other family.</summary>
         public bool IsRelatedOrSameHousehold(Sim other) { return Household == other.Household; }
 
+        /// <summary>Whether one sim is the other's parent, or the two share a parent.</summary>
+        public bool IsRelated(Sim other)
+        {
+            Sims3.Gameplay.CAS.Genealogy mine = SimDescription.Genealogy, theirs = other.SimDescription.Genealogy;
+            return mine.Parents.Contains(theirs) || theirs.Parents.Contains(mine) || mine.Parents.Exists(theirs.Parents.Contains);
+        }
+
         /// <summary>Routes to within the radius of the moving object: routes finish at once.</summary>
         public bool RouteToDynamicObjectRadius(IGameObject target, float radius, object a, Route.RouteOption[] options) { return true; }
 
@@ -1627,9 +1652,21 @@ namespace Sims3.Gameplay.ActorSystems
             get { return InteractionList.Count; }
         }
 
+        /// <summary>Raised as an interaction joins the queue or leaves it.</summary>
+        public event System.Action QueueChanged;
+
+        public void OnQueueChanged()
+        {
+            if (QueueChanged != null)
+            {
+                QueueChanged();
+            }
+        }
+
         public bool Add(InteractionInstance instance)
         {
             InteractionList.Add(instance);
+            OnQueueChanged();
             Host.StartQueue(mSim);
             return true;
         }
@@ -1662,6 +1699,7 @@ namespace Sims3.Gameplay.ActorSystems
         /// <summary>Queues the interaction right after the current one.</summary>
         public bool PushAsContinuation(InteractionInstance instance, bool b)
         {
+            instance.PushedAsContinuation = true;
             InteractionList.Insert(Math.Min(1, InteractionList.Count), instance);
             Host.StartQueue(mSim);
             return true;
@@ -1672,7 +1710,7 @@ namespace Sims3.Gameplay.ActorSystems
             get { return GetCurrentInteraction(); }
         }
 
-        public bool AddNext(InteractionInstance instance) { return PushAsContinuation(instance, false); }
+        public bool AddNext(InteractionInstance instance) { return TryPushAsContinuation(null, instance); }
 
         /// <summary>Whether the queue takes the interactions that a player directs: no queue is
         /// locked here.</summary>

@@ -61,6 +61,7 @@ namespace Sims3.Gameplay.EventSystem
         kGamedOnTabletAtVenue,
         kDoHomeworkOnTablet,
         kFinishedHomework,
+        kKissedSim,
     }
 
     public class Event

@@ -994,6 +994,7 @@ namespace StandIn
             {
                 mResults[instance] = result;
                 sim.InteractionQueue.InteractionList.Remove(instance);
+                sim.InteractionQueue.OnQueueChanged();
                 Log("ended: " + name + (result ? " (succeeded)" : " (failed)"));
                 // The game ends an interaction's linked one with it, unless that one is under way
                 // with stages of its own to finish (a timed game of two sims).

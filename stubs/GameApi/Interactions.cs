@@ -139,6 +139,7 @@ namespace Sims3.Gameplay.Interactions
         InteractionInstance CreateInstance(ref InteractionInstanceParameters parameters);
         InteractionTestResult Test(ref InteractionInstanceParameters parameters, ref GreyedOutTooltipCallback greyedOutTooltipCallback);
         string GetInteractionName(ref InteractionInstanceParameters parameters);
+        string GetInteractionName(IActor actor, IGameObject target, InteractionObjectPair iop);
         string[] GetPath(bool isFemale);
         InteractionInstance CreateInstance(IGameObject target, IActor actor, InteractionPriority priority, bool isAutonomous, bool cancellableByPlayer);
         void AddInteractions(InteractionObjectPair iop, IActor actor, List<InteractionObjectPair> results);
@@ -173,6 +174,11 @@ namespace Sims3.Gameplay.Interactions
         public virtual string GetInteractionName(ref InteractionInstanceParameters parameters)
         {
             return GetInteractionName(parameters.Actor as TActor, parameters.Target as TTarget, parameters.InteractionObjectPair);
+        }
+
+        string InteractionDefinition.GetInteractionName(IActor actor, IGameObject target, InteractionObjectPair iop)
+        {
+            return GetInteractionName(actor as TActor, target as TTarget, iop);
         }
 
         public virtual string[] GetPath(bool isFemale)
@@ -647,6 +653,9 @@ namespace Sims3.Gameplay.Interactions
         {
             return delegate { return tooltip; };
         }
+
+        /// <summary>Whether the interaction was pushed to follow the one running.</summary>
+        public bool PushedAsContinuation;
 
         private InteractionInstance mLinked;
 

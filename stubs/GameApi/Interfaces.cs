@@ -6,6 +6,16 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Interfaces
 {
+    /// <summary>A stage that runs a show: a prop set on it is used in the show.</summary>
+    public interface IShowController
+    {
+    }
+
+    /// <summary>An interaction that a performer may run while its show runs.</summary>
+    public interface IUsableDuringShow
+    {
+    }
+
     /// <summary>A carried object that the sim may sit and stand with.</summary>
     public interface IUseCarrySitTransitions
     {

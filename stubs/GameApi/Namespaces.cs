@@ -51,7 +51,25 @@ namespace Sims3.Gameplay.Abstracts.Opportunities { internal static class Namespa
 namespace Sims3.Gameplay.Seasons { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Localization { internal static class NamespaceMarker { } }
 namespace Sims3.ThumbnailCreation { internal static class NamespaceMarker { } }
-namespace Sims3.Gameplay.ActiveCareer.ActiveCareers { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ActiveCareer.ActiveCareers
+{
+    /// <summary>A career of shows on a stage: the stage of the show under way, if any, and its progress.</summary>
+    public class PerformanceCareer : Sims3.Gameplay.Careers.Career
+    {
+        public Sims3.Gameplay.ActiveCareer.ActiveCareerObjects.ShowStage StagePerformingOn;
+        public float PerformanceProgress;
+
+        public bool IsPerformingAShow
+        {
+            get { return StagePerformingOn != null; }
+        }
+    }
+
+    /// <summary>The magician's career (`--career Magician`).</summary>
+    public class MagicianCareer : PerformanceCareer
+    {
+    }
+}
 namespace Sims3.Gameplay.Enums { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Objects.Fitness { internal static class NamespaceMarker { } }
 namespace Sims3.Gameplay.Passport { internal static class NamespaceMarker { } }
@@ -208,6 +226,41 @@ namespace Sims3.SimIFace.BuildBuy
 }
 namespace Sims3.Gameplay.Objects.Misc
 {
+    /// <summary>A prop that a performer uses in a show on a stage; it may be put in an inventory.</summary>
+    public class GenericPerformanceObject : Sims3.Gameplay.Abstracts.GameObject
+    {
+        public enum kPerformerType
+        {
+            SelfOperated,
+        }
+
+        public virtual kPerformerType PerformerType
+        {
+            get { return kPerformerType.SelfOperated; }
+        }
+
+        public override void OnStartup()
+        {
+            base.OnStartup();
+            AddInteraction(Sims3.Gameplay.ActorSystems.PutInInventory.Singleton);
+        }
+
+        /// <summary>Whether the sim may use the prop on its stage: no other sim is using it.</summary>
+        public static bool CommonStageTest(Sims3.Gameplay.Actors.Sim actor, GenericPerformanceObject obj)
+        {
+            return obj.ActorsUsingMe.Count == 0 || obj.ActorsUsingMe.Contains(actor);
+        }
+    }
+
+    /// <summary>The game's side of the hypnotizer: the callbacks that the installed plug-in hands it.</summary>
+    public static class NSOHypnotizerProxy
+    {
+        public static bool IsInstalled;
+        public static System.Func<Sims3.SimIFace.Enums.PerformanceTricks, string> GetTrickNameCB;
+        public static System.Func<Sims3.SimIFace.Enums.PerformanceTricks, string> GetIconNameCB;
+        public static System.Func<Sims3.SimIFace.Enums.PerformanceTricks, Sims3.Gameplay.Actors.Sim, GenericPerformanceObject, Sims3.Gameplay.Interactions.InteractionInstance> CreateInteractionInstanceCB;
+    }
+
     /// <summary>The catalog categories that a gift is drawn from.</summary>
     public class GiftTuning
     {
@@ -396,5 +449,71 @@ namespace Sims3.Gameplay.Objects.Vehicles
     public enum FleetAnimationBehavior
     {
         None,
+    }
+}
+namespace Sims3.Gameplay.Actions { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Wishes { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Visa { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Traits { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Thoughts { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Telemetry { internal static class NamespaceMarker { } }
+namespace Sims3.StoryProgression { internal static class NamespaceMarker { } }
+namespace Sims3.UI.StoreObjects { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.SoundEffects { internal static class NamespaceMarker { } }
+namespace Sims3.Store.Situations { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Religion { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Recreation { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Pathfinding { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Moods { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Mathematics { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Abstracts.MasterLoops { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.LootActions { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Lights { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Interface { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.GameplaySystems { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Decorations { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Customization { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Carryable { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.CareerSystem { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.BuildBuyProxy { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ActiveCareer.ActiveCareerObjects
+{
+    /// <summary>What happens in a show, that its stage reacts to.</summary>
+    public enum ShowEventType
+    {
+        Success,
+        Error,
+    }
+
+    /// <summary>A show's stage (`--place ShowStage`, or `--on ShowStage`): its events and the sims
+    /// sent to watch are traced.</summary>
+    public class ShowStage : Sims3.Gameplay.Abstracts.GameObject, Sims3.Gameplay.Interfaces.IShowController
+    {
+        public void PostEvent(ShowEventType showEvent) { StandIn.Host.Log("show event: " + showEvent); }
+
+        public void PushWatchTheShowOntoSim(Sims3.Gameplay.Actors.Sim sim) { StandIn.Host.Log(sim.FullName + " watches the show"); }
+    }
+
+    /// <summary>How well a performer's show goes: each trick adds its progress, or takes it away.</summary>
+    public static class PerformanceMeter
+    {
+        public static void AddPerformanceProgress(Sims3.Gameplay.Actors.Sim sim, float change, Sims3.SimIFace.Enums.PerformanceTricks trick, bool autonomous)
+        {
+            Sims3.Gameplay.ActiveCareer.ActiveCareers.PerformanceCareer career = sim.Occupation as Sims3.Gameplay.ActiveCareer.ActiveCareers.PerformanceCareer;
+            if (career != null)
+            {
+                career.PerformanceProgress += change;
+                StandIn.Host.Log("performance progress of " + sim.FullName + ": " + career.PerformanceProgress + " (" + trick + ")");
+            }
+        }
+    }
+
+    /// <summary>A magician's box: the sims of the lot that may volunteer for a trick.</summary>
+    public static class BoxOfMystery
+    {
+        public static System.Collections.Generic.List<Sims3.Gameplay.Actors.Sim> GetPotentialVolunteers(Sims3.Gameplay.Actors.Sim performer, Sims3.Gameplay.Core.Lot lot, bool onStage)
+        {
+            return lot.GetAllActors().FindAll(sim => sim != performer && sim.SimDescription.TeenOrAbove);
+        }
     }
 }

@@ -123,6 +123,8 @@ namespace Sims3.SimIFace
         FSPos6 = 0xA20,
         FSPos9 = 0xA21,
         FXLightBase00 = 0xA22,
+        RoutingSlot_12 = 0xA23,
+        RoutingSlot_13 = 0xA24,
     }
 
     public enum ProductVersion : uint
@@ -1449,6 +1451,14 @@ namespace Sims3.SimIFace.SACS
 
 namespace Sims3.SimIFace.Enums
 {
+    /// <summary>The tricks that a performer does on a stage.</summary>
+    public enum PerformanceTricks
+    {
+        NSOHypnotize1,
+        NSOHypnotize2,
+        NSOHypnotize3,
+    }
+
     /// <summary>How a sim sits to eat: at a table, or with the plate in its lap.</summary>
     public enum EatingPosture
     {

@@ -42,6 +42,9 @@ namespace Sims3.Gameplay.Socializing
         WooHoonique,
         RelationshipScore,
         InitiateNicely,
+        MpBody,
+        SocialEvent,
+        WoohooMood,
     }
 
     public class SocialComponent
@@ -200,6 +203,9 @@ namespace Sims3.Gameplay.Socializing
         /// <summary>Whether the two sims are enemies: they dislike each other deeply.</summary>
         public bool AreEnemies() { return LTR.Liking <= -50f; }
 
+        /// <summary>Whether the two sims are friends (they like each other well) or have a crush.</summary>
+        public bool AreFriendsOrRomantic() { return LTR.Liking >= 50f || CurrentLTR == LongTermRelationshipTypes.Crush; }
+
         /// <summary>Whether the sims know each other: they have a relationship of acquaintance or more.</summary>
         public static bool AreAcquaintedOrBetter(Sim a, Sim b)
         {
@@ -267,6 +273,15 @@ namespace Sims3.Gameplay.Socializing
         }
     }
 
+    /// <summary>A social that a situation gives a sim (a fight, an insult): run as the social of its key.</summary>
+    public class SituationSocial : SocialInteractionA
+    {
+        public new class Definition : SocialInteractionA.Definition
+        {
+            public Definition(string actionKey, string[] path, object a, bool b) : base(actionKey, path, a, b) { }
+        }
+    }
+
     /// <summary>The base of the socials: whether the target accepts it, decided as it starts.</summary>
     public abstract class SocialInteractionBase : Interaction<Sim, Sim>
     {
@@ -297,6 +312,11 @@ namespace Sims3.Gameplay.Socializing
 
     public abstract class SocialInteraction : SocialInteractionBase
     {
+        public abstract class SocialInteractionDefinition<TInteraction> : Sims3.Gameplay.Socializing.SocialInteractionDefinition<TInteraction>
+            where TInteraction : InteractionInstance, new()
+        {
+        }
+
         /// <summary>Starts the social with the target: the target's side of it (the definition's
         /// interaction, linked to this one) is queued next for the target, which then waits for
         /// this side to end.</summary>
