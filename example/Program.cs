@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--magician] [--motive KIND=VALUE] [--at X,Z]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--magician] [--party] [--motive KIND=VALUE] [--at X,Z]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -43,6 +43,7 @@ public static class Program
         List<string> tables = new List<string>();
         bool job = false;
         bool magician = false;
+        bool party = false;
         List<string> motives = new List<string>();
         for (int i = 1; i < args.Length; i++)
         {
@@ -72,6 +73,7 @@ public static class Program
                 case "--table": tables.Add(args[++i]); break;
                 case "--job": job = true; break;
                 case "--magician": magician = true; break;
+                case "--party": party = true; break;
                 case "--motive": motives.Add(args[++i]); break;
                 case "--at": at = args[++i]; break;
                 default: interactions.Add(args[i]); break;
@@ -166,6 +168,10 @@ public static class Program
         if (on != null)
         {
             host.SetOn(obj, on);
+        }
+        if (party)
+        {
+            host.ThrowParty();
         }
         if (magician)
         {

@@ -197,6 +197,8 @@ namespace Sims3.Store.Objects
 				// here.
 				this.mActor = actor;
 				this.mDragon = dragon;
+				// The carrier holds the dragon, which the carried dragon's tests ask of its parent.
+				this.mDragon.ParentToSlot(actor, Sim.ContainmentSlots.RightHand);
 				this.mDragon.mDragonOnShoulder = false;
 				// A dragon whose current type has no entry would make every mark lookup below
 				// throw, so it is forced to Red before the buff calls.

@@ -102,9 +102,33 @@ namespace Sims3.Store.Objects
                     return false;
                 }
 
-                // RunFromInventory is not overridden in this class, so this call runs only the
-                // base behaviour and FlyLoopDelegate is never passed to a loop here.
                 return RunFromInventory();
+            }
+
+            /// <summary>
+            /// Entered from the inventory, or through Run once the dragon is held: the dragon
+            /// flies for kFlyDuration minutes, then goes back to its idle.
+            /// </summary>
+            protected override bool RunFromInventory()
+            {
+                if (Target.InInventory && !Target.RemoveFromInventory(Actor, Target))
+                {
+                    return false;
+                }
+
+                Target.PutDragonOnArmIfNeeded();
+
+                BeginCommodityUpdates();
+
+                Target.mDragonStateMachine.RequestState(false, "x", "Fly");
+                Target.mDragonStateMachine.RequestState(true, kDragonName, "Fly");
+                DoLoop(ExitReason.Default, FlyLoopDelegate, Target.mDragonStateMachine);
+
+                EndCommodityUpdates(true);
+
+                Target.ReturnToIdle();
+
+                return true;
             }
 
             private void FlyLoopDelegate(StateMachineClient smc, InteractionInstance.LoopData loopData)

@@ -52,6 +52,37 @@ namespace Sims3.Store.Objects
                 }
                 return RunFromInventory();
             }
+            /// <summary>
+            /// The summon, entered from the inventory or through Run once the dragon is held: the
+            /// subclass's setup picks its sim, the jig named by mJigName is set beside the actor,
+            /// the animation casts the summon and its exit follows.
+            /// </summary>
+            protected override bool RunFromInventory()
+            {
+                if (base.Target.InInventory && !base.Target.RemoveFromInventory(base.Actor, base.Target))
+                {
+                    return false;
+                }
+                base.Target.PutDragonOnArmIfNeeded();
+                if (!InitialSetup() || TargetSim == null)
+                {
+                    return false;
+                }
+                mJig = GlobalFunctions.CreateObjectOutOfWorld(mJigName) as SocialJigTwoPerson;
+                mJig.SetPosition(base.Actor.Position + base.Actor.ForwardVector);
+                mJig.SetForward(base.Actor.ForwardVector);
+                mJig.AddToWorld();
+                base.Target.mDragonStateMachine.SetActor("y", TargetSim);
+                base.BeginCommodityUpdates();
+                DoAnimation();
+                base.EndCommodityUpdates(true);
+                DoExit();
+                if (mFinishWithDragon)
+                {
+                    base.Target.ReturnToIdle();
+                }
+                return true;
+            }
             public override void Cleanup()
             {
                 // The jig is destroyed and the field cleared, so a second Cleanup call does
@@ -167,7 +198,7 @@ namespace Sims3.Store.Objects
             {
                 protected override bool Test(Sim a, BabyDragon target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    if (target.mCurrentDragonType != BabyDragon.DragonType.Teen)
+                    if (target.mCurrentDragonType != BabyDragon.DragonType.Red)
                     {
                         return false;
                     }
@@ -340,7 +371,7 @@ namespace Sims3.Store.Objects
             {
                 protected override bool Test(Sim a, BabyDragon target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    if (target.mCurrentDragonType != BabyDragon.DragonType.Teen)
+                    if (target.mCurrentDragonType != BabyDragon.DragonType.Red)
                     {
                         return false;
                     }

@@ -334,6 +334,26 @@ namespace Sims3.Store.Objects
                     mJig = null;
                 }
             }
+
+            /// <summary>
+            /// Sets the two-person jig down at a clear spot beside the actor, whose B slot is where
+            /// the ghost appears, and routes the actor to its A slot.
+            /// </summary>
+            private bool RouteToSummonPosition()
+            {
+                Vector3 position = Actor.Position;
+                Vector3 forward = Actor.ForwardVector;
+                mJig = GlobalFunctions.CreateObjectOutOfWorld("socialJigTwoPerson") as SocialJigTwoPerson;
+                if (mJig == null || !GlobalFunctions.FindGoodLocationNearby(mJig, ref position, ref forward, GlobalFunctions.FindGoodLocationStrategies.Tight360ChordDistribution, false))
+                {
+                    CleanupJig();
+                    return false;
+                }
+                mJig.SetPosition(position);
+                mJig.SetForward(forward);
+                mJig.AddToWorld();
+                return Actor.DoRoute(mJig.RouteToJigA(Actor));
+            }
         }
 
         private sealed partial class DeathFlower : Interaction<Sim, BabyDragon>

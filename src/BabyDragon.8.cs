@@ -271,6 +271,22 @@ namespace Sims3.Store.Objects
                     return RunFromInventory();
                 }
 
+                /// <summary>
+                /// Sets the egg down out of the actor's inventory, in front of the actor.
+                /// </summary>
+                protected override bool RunFromInventory()
+                {
+                    Vector3 position = Actor.Position + Actor.ForwardVector;
+                    if (!Actor.Inventory.TryToRemove(Target))
+                    {
+                        return false;
+                    }
+                    Target.SetPosition(position);
+                    Target.SetForward(Actor.ForwardVector);
+                    Target.AddToWorld();
+                    return true;
+                }
+
                 public override void Cleanup()
                 {
                     // The jig is destroyed and cleared here so a reset or cancel does not leave it

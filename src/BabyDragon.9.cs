@@ -23,7 +23,7 @@ using Sims3.Gameplay.Objects.Hobbies;
 using Sims3.Gameplay.Objects.RabbitHoles;
 using Sims3.Gameplay.Objects.Fishing;
 using Sims3.Gameplay.Objects.Miscellaneous;
-using Sims3.Gameplay.Queries;
+using static Sims3.Gameplay.Queries;
 using Sims3.Gameplay.Services;
 using Sims3.Gameplay.Situations;
 using Sims3.Gameplay.Traits;

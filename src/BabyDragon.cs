@@ -56,6 +56,12 @@ namespace Sims3.Store.Objects
 		private const ulong kBabyDragon_FieryTormentStore			= 0x9A7F5F1919DF0043;
 		private const ulong kBabyDragon_DragonSingedStore			= 0x9A7F5F1919DF004D;
 		private const ulong kBabyDragon_DragonBiteStore				= 0x9A7F5F1919DF004E;
+		// The moods that the rune charm lifts, in the plug-in's ids that the ones above leave free.
+		private const ulong kTrance_4								= 0x9A7F5F1919DF0048;
+		private const ulong kBabyDragonIntoTheDarkness_Chill		= 0x9A7F5F1919DF0049;
+		private const ulong kBreak_Crime1							= 0x9A7F5F1919DF004A;
+		private const ulong kScaredOfBabyDragonVampire				= 0x9A7F5F1919DF004B;
+		private const ulong kScaredOfBabyDragonVampire_FirstTime	= 0x9A7F5F1919DF004C;
 		
 		private const string kStateMachineName = "babydragon_store";
 		private const string kDragonName = "dragon";
@@ -279,6 +285,8 @@ namespace Sims3.Store.Objects
 		private const uint kCastSpellVFXEventId 	= 202;
 		private const uint kImbueVFXEventId 		= 301;
 		private const uint kFireballReactVFXEventId	= 302;
+		// The death flower's spell is cast on the cast-spell event.
+		private const uint kFireSpellVFXEventId		= kCastSpellVFXEventId;
 		
 		private void StartVFX( GameObject obj, ref VisualEffect vfxHandle, string vfxName, Slot slotName) {
 			StopVFX(ref vfxHandle);
@@ -360,7 +368,7 @@ namespace Sims3.Store.Objects
 		{
 			// A new state machine is only acquired when none is held and the object id is still
 			// valid; after ObjectCleanup the field is null, so this branch acquires it again.
-			if(mDragonStateMachine == null && Objects.IsValid(this.ObjectId))
+			if(mDragonStateMachine == null && Sims3.SimIFace.Objects.IsValid(this.ObjectId))
 			{
 				mDragonStateMachine = StateMachineClient.Acquire(this, kStateMachineName);
 				mDragonStateMachine.SetActor(kDragonName, this);

@@ -161,6 +161,11 @@ namespace Sims3.Gameplay.Abstracts
 
     public class GameObject : ScriptObject, IGameObject, IAlarmOwner, IScriptObject, IHasScriptProxy
     {
+        /// <summary>An object that the game does not copy when its owner is cloned.</summary>
+        public interface IDoNotDuplicateOnClone
+        {
+        }
+
         /// <summary>The game's flags of an object.</summary>
         [Flags]
         public enum FlagField : uint
@@ -170,6 +175,8 @@ namespace Sims3.Gameplay.Abstracts
             RemoveAtMediumForce = 0x2,
             IsLiveDraggingDisabled = 0x4,
             SupressGreyedOutTooltip = 0x8,
+            GeneralCensorFlag = 0x10,
+            IsDragonPet = 0x20,
         }
 
         public class ResetInformation
@@ -554,6 +561,28 @@ namespace Sims3.Gameplay.Abstracts
             }
         }
 
+        /// <summary>Removes the interactions of the definition's type, from the world's and the inventory's lists.</summary>
+        public void RemoveInteractionByType(Type definitionType)
+        {
+            Interactions.RemoveAll(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition.GetType() == definitionType; });
+            InventoryInteractions.RemoveAll(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition.GetType() == definitionType; });
+        }
+
+        public void RemoveAllInteractions() { Interactions.Clear(); }
+
+        public void RemoveAllInventoryInteractions() { InventoryInteractions.Clear(); }
+
+        public enum OneShotFunctionDisposeFlag
+        {
+            CancelOnLocationChange,
+        }
+
+        /// <summary>The function runs once, at the next tick.</summary>
+        public void StartOneShotFunction(Sims3.Gameplay.Function function, OneShotFunctionDisposeFlag flag)
+        {
+            Host.Scheduler.AddAlarm(1, 0, delegate { function(); }, "one shot");
+        }
+
         public void RemoveInteractionByType(InteractionDefinition definition)
         {
             Interactions.RemoveAll(delegate(InteractionObjectPair iop) { return iop.InteractionDefinition.GetType() == definition.GetType(); });
@@ -690,13 +719,17 @@ namespace Sims3.Gameplay.Abstracts
 
         public void FadeOut() { }
 
+        /// <summary>Whether the object's catalog product is of the type.</summary>
+        public bool CheckObjectPlacement(Sims3.SimIFace.UserToolUtils.BuildBuyProductType type) { return false; }
+
         public void FadeOut(bool wait, bool a, float time) { }
 
         public void FadeIn(bool wait, float time) { }
 
         public void FadeOut(bool a, bool b) { }
 
-        public void FadeIn() { }
+        /// <summary>The object fades into view: traced.</summary>
+        public void FadeIn() { Host.Log(this + " fades in"); }
 
         public void FadeIn(bool wait) { }
 

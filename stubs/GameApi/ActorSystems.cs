@@ -157,6 +157,14 @@ namespace Sims3.Gameplay.ActorSystems
         Hypnotized = 11132721365296056002,
         Unhypnotized = 0xA8,
         WonderfulKiss = 0xA9,
+        Cursed = 0xAA,
+        GreenDragon = 0xAB,
+        NetherDragon = 0xAC,
+        PurpleDragon = 0xAD,
+        Scared = 0xAE,
+        SlayerNap = 0xAF,
+        SnowDragon = 0xB0,
+        WorkingHard = 0xB1,
     }
 
     public enum Origin : ulong
@@ -209,6 +217,7 @@ namespace Sims3.Gameplay.ActorSystems
         FromTubTime = 0x12C,
         FromInteraction = 0x12D,
         FromInteractionFail = 0x12E,
+        FromPhantasmalCurse = 0x12F,
     }
 
     public enum TraitNames : ulong
@@ -361,6 +370,9 @@ namespace Sims3.Gameplay.ActorSystems
         Intimidating = 0xA0,
         Paranoid = 0xA1,
         Unhypnotizable = 0xA2,
+        ForeverYoung = 0xA3,
+        GroundingPersonality = 0xA4,
+        MartialArtsMaster = 0xA5,
     }
 
     public enum MoodAxis
@@ -757,7 +769,9 @@ namespace Sims3.Gameplay.ActorSystems
 
         /// <summary>Raised as the sim is about to start a route, and as its route meets
         /// obstacles: the host's routes are walked at once, and meet none.</summary>
-        public event Action<GameObject> OnAboutToStartRoute;
+        public delegate void OnAboutToStartFollowingRouteDelegate(GameObject routingObject);
+
+        public event OnAboutToStartFollowingRouteDelegate OnAboutToStartRoute;
         public event ObstaclesEncounteredHandler OnRoutingObstaclesEncounteredEvent;
 
         /// <summary>The route that the sim walks now: none, as the host's routes are walked at once.</summary>
@@ -837,6 +851,19 @@ namespace Sims3.Gameplay.ActorSystems
         public int mEffectValue;
 
         public virtual BuffInstance Clone() { return (BuffInstance)MemberwiseClone(); }
+
+        /// <summary>The sim that has the buff, which the game sets as it adds it.</summary>
+        private Sims3.Gameplay.CAS.SimDescription mTargetSim;
+
+        public virtual void SetTargetSim(Sims3.Gameplay.CAS.SimDescription targetSim) { mTargetSim = targetSim; }
+
+        public virtual Sims3.Gameplay.CAS.SimDescription TargetSim
+        {
+            get { return mTargetSim; }
+        }
+
+        /// <summary>The game calls it as the buff's time runs on: the host's buffs do not tick.</summary>
+        public virtual void OnTimeOutUpdated() { }
 
         /// <summary>The instance is done with as its buff leaves the sim.</summary>
         public virtual void Dispose(BuffManager bm) { }
@@ -922,6 +949,7 @@ namespace Sims3.Gameplay.ActorSystems
             {
                 BuffInstance instance = Instance(buff);
                 mBuffs[buff] = instance;
+                instance.SetTargetSim(mOwner.SimDescription);
                 instance.mBuff.OnAddition(this, instance, false);
                 StartTimeout(buff, instance);
                 if (BuffsChanged != null)
@@ -1556,6 +1584,9 @@ namespace Sims3.Gameplay.ActorSystems
         public bool HasAnyElement(params TraitNames[] traits) { return Array.Exists(traits, HasElement); }
 
         public bool AddElement(TraitNames trait) { return mTraits.Add(trait); }
+
+        /// <summary>A trait that the sim has and the player does not see.</summary>
+        public bool AddHiddenElement(TraitNames trait) { return AddElement(trait); }
     }
 
     public class BuffMustachioedNPC

@@ -96,6 +96,8 @@ namespace Sims3.Gameplay.Actors
         Multitasking = StuffToDo,
         AutonomyTimedOut = TimeoutExceeded,
         TargetUnavailable = UnexpectedCondition,
+        MaximumTime = MaximumTimeReached,
+        CancelledByPosture = CancelledByGreyedOutUI,
         /// <summary>Reasons that the host never gives (a situation's end, a motive's need).</summary>
         FailToGetHighEnergyNeed = 0,
         FinishedStates = 0,
@@ -124,6 +126,7 @@ namespace Sims3.Gameplay.Actors
         ToddlerToEldersOnly,
         SimCanBeYAOrOlder,
         TestTargetAgeNotChild,
+        kCanNotBeChildsInteraction,
     }
 
     /// <summary>A definition with ages of its own.</summary>
@@ -190,6 +193,11 @@ namespace Sims3.Gameplay.Actors
         /// <summary>Whether the posture serves the commodity on the target: none serves one here,
         /// so a sim does it standing.</summary>
         public virtual bool Satisfies(CommodityKind kind, IGameObject target) { return false; }
+
+        public virtual bool Satisfies(Sims3.Gameplay.Autonomy.PreconditionOptions options, IGameObject target, CommodityKind requiredCheck) { return Satisfies(requiredCheck, target); }
+
+        /// <summary>Whether the sim may take this posture from the one it is in: from any, here.</summary>
+        public virtual bool Compatible(Posture currentPosture) { return true; }
 
         /// <summary>The interaction that takes the sim out of the posture to standing: none for one
         /// that stands.</summary>
@@ -618,6 +626,7 @@ namespace Sims3.Gameplay.Actors
             public bool AutonomyDisabled;
             /// <summary>Whether autonomy may pick the sim's larger plans (going out, ...).</summary>
             public bool AllowedToRunMetaAutonomy = true;
+            public readonly Sims3.Gameplay.Situations.SituationComponent SituationComponent = new Sims3.Gameplay.Situations.SituationComponent();
             private int mDisabledCount;
 
             /// <summary>Turns the sim's autonomy off once more; it is on again when each is undone.</summary>
@@ -680,7 +689,12 @@ namespace Sims3.Gameplay.Actors
         public void DisableSocialsOnSim() { SocialsDisabled = true; }
 
         /// <summary>The sim leaves its posture for the one it was in before.</summary>
-        public void PopPosture() { Posture = Posture.PreviousPosture ?? new StandingPosture(); }
+        /// <summary>The sim leaves its posture for the one it was in before (or standing).</summary>
+        public void PopPosture()
+        {
+            Posture.OnExitPosture();
+            Posture = Posture.PreviousPosture ?? new StandingPosture();
+        }
 
         public Career OccupationAsCareer
         {
@@ -937,6 +951,7 @@ namespace Sims3.Gameplay.Actors
             public static readonly Slot Pelvis = Slots.Hash("Pelvis");
             public static readonly Slot LowerLip = Slots.Hash("LowerLip");
             public static readonly Slot Spine2 = Slots.Hash("Spine2");
+            public static readonly Slot LeftFoot = Slots.Hash("LeftFoot");
         }
 
         /// <summary>Whether the sim is under a buff that transforms it: the host knows the zombie's.</summary>
@@ -1244,6 +1259,7 @@ namespace Sims3.Gameplay.Actors
             GoingToGym,
             GettingOutOfBath,
             Forced,
+            Random,
         }
 
         public bool IsAtWork;
@@ -1547,6 +1563,48 @@ namespace Sims3.Gameplay.Actors
 
         /// <summary>Whether the other sim lives with this one: the host's sims have no other family.</summary>
         public bool IsRelatedOrSameHousehold(Sim other) { return Household == other.Household; }
+
+        /// <summary>The sims of the world's lots.</summary>
+        public static List<Sim> VisibleActors
+        {
+            get
+            {
+                List<Sim> sims = new List<Sim>();
+                foreach (Lot lot in LotManager.AllLots)
+                {
+                    sims.AddRange(lot.GetSims());
+                }
+                return sims;
+            }
+        }
+
+        /// <summary>The interactions that the sim offers itself.</summary>
+        public List<InteractionObjectPair> SoloInteractions
+        {
+            get { return Interactions; }
+        }
+
+        /// <summary>The rabbit hole that the sim is inside: the host's sims go into none.</summary>
+        public Sims3.Gameplay.Abstracts.RabbitHole RabbitHoleCurrent
+        {
+            get { return null; }
+        }
+
+        /// <summary>The sim joins the lot that it stands on.</summary>
+        public void AddToLot()
+        {
+            Lot lot = LotManager.GetLotAtPoint(Position);
+            if (LotCurrent != lot)
+            {
+                if (LotCurrent != null)
+                {
+                    LotCurrent.Objects.Remove(this);
+                }
+                lot.Objects.Add(this);
+                LotCurrent = lot;
+                Host.Log(FullName + " is now on " + lot.Name);
+            }
+        }
 
         /// <summary>Whether one sim is the other's parent, or the two share a parent.</summary>
         public bool IsRelated(Sim other)

@@ -4,6 +4,18 @@ using Sims3.Gameplay.Interfaces;
 
 namespace Sims3.Gameplay.Autonomy
 {
+    public static class AutonomyManager
+    {
+        /// <summary>Lets autonomy pick for the sim while it interacts: the host's autonomy picks nothing.</summary>
+        public static void AddWhileInteracting(Autonomy autonomy) { }
+    }
+
+    /// <summary>What a posture check asks of the posture.</summary>
+    public enum PreconditionOptions
+    {
+        None,
+    }
+
     public enum CommodityKind
     {
         None,
@@ -83,6 +95,13 @@ namespace Sims3.Gameplay.Autonomy
         Relaxing,
         Standing,
         Lucky,
+        BUFFBLACKDRAGONNAME,
+        BUFFBLACKDRAGONTOPAZRANGE,
+        Comfort,
+        ForeignPostureCompatible,
+        HasRunesStore,
+        InterObj,
+        Posture,
     }
 
     [System.AttributeUsage(System.AttributeTargets.Class)]

@@ -52,6 +52,17 @@ namespace Sims3.Gameplay.CAS
 
     public class SimDescription : SimDescriptionCore, IMiniSimDescription, Sims3.UI.CAS.ISimDescription
     {
+        /// <summary>How the sim died, for a ghost.</summary>
+        public DeathType DeathStyle;
+
+        public void SetDeathStyle(DeathType death, bool b) { DeathStyle = death; }
+
+        /// <summary>Whether the sim is a robot of the future: the host's sims are not.</summary>
+        public bool IsEP11Bot
+        {
+            get { return false; }
+        }
+
         public enum DeathType
         {
             None,
@@ -60,6 +71,8 @@ namespace Sims3.Gameplay.CAS
             Burn,
             Drown,
             AwayFromHome,
+            OldAge,
+            Starve,
         }
 
         public bool IsFemale;
@@ -363,6 +376,8 @@ namespace Sims3.Gameplay.CAS
             return -1;
         }
 
+        public void AddOutfit(SimOutfit outfit, OutfitCategories category, bool b) { AddOutfit(outfit, category); }
+
         public void AddOutfit(SimOutfit outfit, OutfitCategories category)
         {
             if (!mOutfits.ContainsKey(category))
@@ -566,6 +581,12 @@ namespace Sims3.Gameplay.CAS
 
     public static class OutfitUtils
     {
+        /// <summary>The name of the singed outfit for the sim's age and gender.</summary>
+        public static string GetSingedOutfit(Sims3.Gameplay.Actors.Sim sim) { return GetAgePrefix(sim.SimDescription.Age, false) + (sim.IsFemale ? "f" : "m") + "Singed"; }
+
+        /// <summary>The outfit with the uniform laid over it: the uniform's key.</summary>
+        public static ResourceKey ApplyUniformToOutfit(SimOutfit outfit, SimOutfit uniform, SimDescription sim, string reason) { return uniform.Key; }
+
         /// <summary>The prefix of an outfit's name for the age: "a" for an adult, "e" for an elder, ...</summary>
         public static string GetAgePrefix(CASAgeGenderFlags age, bool b)
         {
@@ -647,6 +668,7 @@ namespace Sims3.SimIFace.CAS
         Singed,
         Career,
         MagicGenie,
+        Pajamas,
     }
 
     [System.Flags]

@@ -116,6 +116,9 @@ namespace Sims3.Gameplay.Careers
         public Occupation Occupation;
         /// <summary>The child's or teen's school: the host's sims go to none.</summary>
         public School School;
+        /// <summary>The career that the sim retired from, and its studies: the host's sims have neither.</summary>
+        public Occupation RetiredCareer;
+        public Occupation OccupationAsAcademicCareer;
 
         public Career OccupationAsCareer
         {

@@ -26,6 +26,11 @@ namespace Sims3.Gameplay.Controllers
         /// <summary>A fire starts at the object: traced, nothing burns on the host's lot.</summary>
         public static void AddFire(IGameObject obj) { StandIn.Host.Log("fire at " + obj); }
 
+        public static void AddFire(Sims3.SimIFace.Vector3 position) { StandIn.Host.Log("fire at " + position); }
+
+        /// <summary>The tile of the lot is burned: traced.</summary>
+        public static void BurnTile(ulong lotId, Sims3.SimIFace.LotLocation location) { StandIn.Host.Log("tile burned"); }
+
         /// <summary>Whether the object is on fire: nothing burns on the host's lot.</summary>
         public static bool IsObjectBurning(IGameObject obj) { return false; }
     }

@@ -306,6 +306,8 @@ namespace Sims3.Gameplay.Core
 
         public List<Sim> GetSims() { return new List<Sim>(GetObjects<Sim>()); }
 
+        public int GetSimsCount() { return GetSims().Count; }
+
         /// <summary>The sims on the lot that act: all of them.</summary>
         public List<Sim> GetAllActors() { return GetSims(); }
 

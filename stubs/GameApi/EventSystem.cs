@@ -62,6 +62,7 @@ namespace Sims3.Gameplay.EventSystem
         kDoHomeworkOnTablet,
         kFinishedHomework,
         kKissedSim,
+        kWokeUp,
     }
 
     public class Event

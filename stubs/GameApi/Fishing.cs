@@ -34,6 +34,10 @@ namespace Sims3.Gameplay.Objects.Fishing
         Treasure,
         RainbowTrout,
         BlackGoldfish,
+        Green,
+        Pink,
+        Puffer,
+        Sheepshead,
     }
 
     public enum EffectSize

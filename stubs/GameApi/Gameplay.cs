@@ -14,6 +14,12 @@ namespace Sims3.Gameplay
     /// <summary>The game's states: the host plays in live mode.</summary>
     public static class GameStates
     {
+        /// <summary>Whether the game is in build or buy mode: the host plays in live mode.</summary>
+        public static bool IsBuildBuyLikeState
+        {
+            get { return false; }
+        }
+
         public static InWorldState.SubState GetCurrentSubState() { return InWorldState.SubState.LiveMode; }
 
         /// <summary>Raised as the game comes back home from travel: the host never travels.</summary>
@@ -70,6 +76,13 @@ namespace Sims3.Gameplay
         {
             None = 0,
             RegularThenSmallStep,
+            CloseChordDistribution,
+            ExecuteAtColumn,
+            ExecuteWithinRoom,
+            FaceReference,
+            JustNextToMe,
+            ObeyBuildBuyMode,
+            Tight360ChordDistribution,
         }
 
         /// <summary>A good spot near the position: the position itself, in the host's world.</summary>

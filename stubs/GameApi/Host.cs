@@ -250,6 +250,9 @@ namespace StandIn
             { "SocialJigBabyToddler", "SocialJigTwoPerson" },
             { "slowDance_jig_store", "SocialJigTwoPerson" },
             { "lineDance_jig_store", "SocialJigOnePerson" },
+            { "socialJigTwoPerson_1_68unit", "SocialJigTwoPerson" },
+            { "socialJigTwoPerson", "SocialJigTwoPerson" },
+            { "UrnstoneHuman", "Urnstone" },
             { "BassGuitarJig", "SocialJigOnePerson" },
             { "CarSedan", "CarOwnable" },
             { "CarHatchback", "CarOwnable" },
@@ -530,6 +533,18 @@ namespace StandIn
             Sims3.Gameplay.Careers.Career job = new Sims3.Gameplay.Careers.Career { Name = "Job", OfficeLocation = hole };
             sim.CareerManager.Occupation = job;
             return job;
+        }
+
+        /// <summary>Throws a party on the lot, that the lot's sims are at.</summary>
+        public Sims3.Gameplay.Situations.Party ThrowParty()
+        {
+            Sims3.Gameplay.Situations.Party party = new Sims3.Gameplay.Situations.Party { Lot = Lot };
+            foreach (Sim sim in Lot.GetSims())
+            {
+                sim.Autonomy.SituationComponent.Situations.Add(party);
+            }
+            Log("party on " + Lot.Name);
+            return party;
         }
 
         /// <summary>Sets a dining table on the lot for a meal: a chair at it, an object of the name
@@ -871,6 +886,10 @@ namespace StandIn
         /// first whose menu path and name hold the pieces in order.</summary>
         public InteractionInstance Queue(GameObject obj, string interaction, Sim sim)
         {
+            // Name=ANSWER: the picker's row whose item is the answer, rather than the first.
+            int equals = interaction.IndexOf('=');
+            string answer = equals < 0 ? null : interaction.Substring(equals + 1);
+            interaction = equals < 0 ? interaction : interaction.Substring(0, equals);
             int colon = interaction.IndexOf(':');
             string className = colon < 0 ? interaction : interaction.Substring(0, colon);
             string[] pieces = colon < 0 ? new string[0] : interaction.Substring(colon + 1).Split(':');
@@ -907,7 +926,9 @@ namespace StandIn
             iop.InteractionDefinition.PopulatePieMenuPicker(ref parameters, out tabs, out headers, out rows);
             if (tabs != null && tabs.Exists(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }))
             {
-                parameters.SelectedObjects = new List<object> { tabs.Find(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }).RowInfo[0].Item };
+                List<ObjectPicker.RowInfo> answers = tabs.Find(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }).RowInfo;
+                ObjectPicker.RowInfo row = answer == null ? answers[0] : answers.Find(delegate(ObjectPicker.RowInfo r) { return r.Item.ToString() == answer; });
+                parameters.SelectedObjects = new List<object> { row == null ? null : row.Item };
             }
             InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
             mParameters[instance] = parameters;

@@ -32,6 +32,9 @@ namespace Sims3.Gameplay.Interactions
         MediumAutonomous,
         RequiredRunning,
         AutoWash,
+        MaximumAutonomous,
+        Nurturing,
+        RequiredRunNow,
     }
 
     public struct InteractionPriority

@@ -6,6 +6,61 @@ using Sims3.SimIFace;
 
 namespace Sims3.Gameplay.Interfaces
 {
+    /// <summary>Kinds of object that a ghost haunts in their own way, or may haunt.</summary>
+    public interface IMaybeHauntable
+    {
+        bool CanHaunt();
+    }
+
+    public interface IHauntedGnome
+    {
+        bool CanHaunt();
+    }
+
+    public interface IRockingRider
+    {
+    }
+
+    public interface IRockingChair
+    {
+    }
+
+    public interface IBedSingle
+    {
+    }
+
+    public interface IAltar
+    {
+    }
+
+    /// <summary>Water to swim in, and an object that may stand off any lot.</summary>
+    public interface ISwimLocation
+    {
+    }
+
+    public interface ICanExistNotOnLot
+    {
+    }
+
+    /// <summary>How a ghost haunts an object.</summary>
+    public enum HauntedObjectType
+    {
+        Floating,
+        Rocking,
+        MechanicalRide,
+        Linger,
+    }
+
+    /// <summary>An object that offers interactions of its own from a sim's inventory.</summary>
+    public interface IHasObjectInventoryInteractions
+    {
+    }
+
+    /// <summary>A ghost's haunting of an object.</summary>
+    public interface IHauntInteraction
+    {
+    }
+
     /// <summary>A stage that runs a show: a prop set on it is used in the show.</summary>
     public interface IShowController
     {
@@ -38,6 +93,7 @@ namespace Sims3.Gameplay.Interfaces
         void AddToWorld();
         void RemoveFromWorld();
         void SetOpacity(float opacity, float time);
+        void FadeIn();
         void UnParent();
         ThumbnailKey GetThumbnailKey();
         ResourceKey GetResourceKey();

@@ -517,3 +517,28 @@ namespace Sims3.Gameplay.ActiveCareer.ActiveCareerObjects
         }
     }
 }
+namespace Sims3.Gameplay.ActorSystems.Age { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ActorSystems.TimeAwareness { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.HobbiesSkills.Collecting { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.ObjectComponents.Ghosts { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Ghosts { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.ElectronicGadgets { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.CAP { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Decorators { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Ecosystem { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.PlayerTools { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Hobbies { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Locations { internal static class NamespaceMarker { } }
+namespace Sims3.SimIFace.Roles { internal static class NamespaceMarker { } }
+namespace Sims3.SP.Store { internal static class NamespaceMarker { } }
+namespace Sims3.SP.Hospital { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Plants { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Core.NotAvailable { internal static class NamespaceMarker { } }
+namespace Sims3.ThreeDeeWorld.UI { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.DynamicMusic { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Objects.Holiday { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Sims3Store { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.CloningGlobal { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.Tombstones { internal static class NamespaceMarker { } }
+namespace Sims3.Gameplay.CAS.Store { internal static class NamespaceMarker { } }
+namespace CommonMethods { internal static class NamespaceMarker { } }

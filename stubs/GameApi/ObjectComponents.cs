@@ -375,6 +375,7 @@ namespace Sims3.Gameplay.ObjectComponents
         public Inventory InventoryParent
         {
             get { return Inventory.Containing(Owner); }
+            set { }
         }
 
         public void AddedTo(IGameObject obj, Inventory inventory)

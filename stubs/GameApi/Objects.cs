@@ -301,6 +301,8 @@ namespace Sims3.Gameplay.Objects
         public SimDescription DeadSimsDescription;
         public Sim MyGhost;
 
+        public void SetDeadSimDescription(SimDescription sim) { DeadSimsDescription = sim; }
+
         public bool GhostSpawn(bool a, Vector3 position, Lot lot, bool b) { return GhostSpawn(a, position, lot, b, 0f); }
 
         /// <summary>The dead sim's ghost appears at the place.</summary>
@@ -663,11 +665,14 @@ namespace Sims3.Gameplay.Objects.Gardening
         Mature,
         Harvest,
         Dead,
+        /// <summary>The host's plants flower as they ripen.</summary>
+        Flowering = Harvest,
     }
 
     /// <summary>A plant in the garden: its water, quality, weeds, fertilizer and growth.</summary>
     public class Plant : GameObject
     {
+        public bool Alive = true;
         public float WaterLevel;
         public float QualityLevel;
         public bool HasWeeds;
@@ -701,6 +706,25 @@ namespace Sims3.Gameplay.Objects.Gardening
     {
     }
 
+    /// <summary>A plant that grows produce in its slots, which a harvest takes.</summary>
+    public class HarvestPlant : Plant
+    {
+        /// <summary>The plant's produce is harvested for the sim: into its inventory.</summary>
+        public void OnSuctioned(Sim sim, bool b)
+        {
+            foreach (Slot slot in GetContainmentSlots())
+            {
+                GameObject produce = GetContainedObject(slot) as GameObject;
+                if (produce != null)
+                {
+                    produce.UnParent();
+                    sim.Inventory.TryToAdd(produce);
+                }
+            }
+            Host.Log(this + " harvested for " + sim.FullName);
+        }
+    }
+
     public class MoneyTree : Plant
     {
     }
@@ -711,6 +735,27 @@ namespace Sims3.Gameplay.Objects.Gardening
         public bool IsSeed = true;
 
         public PlantableNonIngredient() { Plantable = new PlantableComponent(); }
+
+        /// <summary>The plant that the seed's data grows, made off the lot.</summary>
+        public static PlantableNonIngredient Create(PlantableNonIngredientData data)
+        {
+            PlantableNonIngredient plant = data.Name == "Death Flower Bush" ? new DeathFlower() : new PlantableNonIngredient();
+            plant.ObjectInstanceName = data.Name;
+            return plant;
+        }
+    }
+
+    /// <summary>A seed that is not food, by its name.</summary>
+    public class PlantableNonIngredientData
+    {
+        public string Name;
+
+        public static PlantableNonIngredientData GetSeedDataForName(string name) { return new PlantableNonIngredientData { Name = name }; }
+    }
+
+    /// <summary>The death flower bush, grown from its seed.</summary>
+    public class DeathFlower : PlantableNonIngredient
+    {
     }
 
     /// <summary>The game's soil that plants its crop by itself when it is placed.</summary>

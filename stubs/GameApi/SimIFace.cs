@@ -7,6 +7,41 @@ using StandIn;
 
 namespace Sims3.SimIFace
 {
+    /// <summary>A number that a state machine takes as a parameter.</summary>
+    public struct Number
+    {
+        public readonly float Value;
+
+        public Number(float value) { Value = value; }
+
+        public static explicit operator Number(int value) { return new Number(value); }
+    }
+
+    /// <summary>A content package's id.</summary>
+    public struct PackageId
+    {
+        public readonly ulong High, Low;
+
+        public PackageId(ulong high, ulong low) { High = high; Low = low; }
+    }
+
+    /// <summary>The game's camera: the host draws nothing, so it stands at the origin and a shake is traced.</summary>
+    public static class CameraController
+    {
+        public static Vector3 GetPosition() { return new Vector3(); }
+
+        public static void Shake(float intensity, float duration) { StandIn.Host.Log("camera shakes"); }
+    }
+
+    public static class MathHelpers
+    {
+        /// <summary>The value between y0 and y1 that x stands at between x0 and x1.</summary>
+        public static float LinearInterpolate(float x0, float x1, float y0, float y1, float x)
+        {
+            return x1 == x0 ? y0 : y0 + (y1 - y0) * (x - x0) / (x1 - x0);
+        }
+    }
+
     public interface IScriptLogic
     {
     }
@@ -453,12 +488,20 @@ namespace Sims3.SimIFace
     /// <summary>The game's downloadable content: the host has none to import.</summary>
     public static class DownloadContent
     {
+        /// <summary>The name of the installed package: the host's game has every pack installed.</summary>
+        public static string GetPackageName(PackageId id) { return id.High.ToString("X") + id.Low.ToString("X"); }
+
         public static bool ImportSimDescription(ResourceKey key, object simDescription, ref ResourceKeyContentCategory category) { return false; }
     }
 
     public enum WorldName
     {
         Home,
+        BelladonnaCove,
+        ForgottenHollow,
+        GreenValleyLake,
+        MooseHeadPond,
+        RiverviewHarbor,
     }
 
     public enum RouteDistancePreference
@@ -472,6 +515,7 @@ namespace Sims3.SimIFace
         PreferFartherPoints,
         PreferFurthestFromRouteOrigin,
         PreferNearestToRouteOrigin,
+        BestDistance,
     }
 
     public enum AnimationPriority
@@ -483,6 +527,7 @@ namespace Sims3.SimIFace
         kAPOutOfWorld,
         kAPDefault,
         kAPIdleHigh,
+        NurturingPrepareForBirth,
     }
 
     public enum TerrainType
@@ -596,6 +641,9 @@ namespace Sims3.SimIFace
             DoLineOfSightCheckUserOverride,
             AvoidOtherSimsInRadius,
             DisallowTurnsWhilePathing,
+            AvoidObjects,
+            CheckForPuddles,
+            MustReserveDestSlots,
         }
 
         public void AddDestination(object destination) { }
@@ -621,6 +669,7 @@ namespace Sims3.SimIFace
         public void SetValidRooms(ulong lotId, int[] rooms) { }
         public bool Plan() { return true; }
         public void SetOption(RouteOption option, bool value) { }
+        public RoutePlanResult PlanToPointRadialRange(Vector3 point, float min, float max) { return new RoutePlanResult(); }
         public RoutePlanResult PlanToPointRadialRange(Vector3 point, float min, float max, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return new RoutePlanResult(); }
         public RoutePlanResult PlanToPointRadialRange(Vector3 point, float min, float max, Vector3 direction, float angle, RouteDistancePreference distance, RouteOrientationPreference orientation, ulong lotId, int[] rooms) { return new RoutePlanResult(); }
     }
@@ -783,11 +832,11 @@ namespace Sims3.SimIFace
             }
         }
 
-        /// <summary>The lot's tile under the position: the host's lot is one place.</summary>
-        public static bool GetLotLocation(Vector3 position, ref LotLocation location)
+        /// <summary>The lot's tile under the position (the host's lot is one place), and the lot's id.</summary>
+        public static ulong GetLotLocation(Vector3 position, ref LotLocation location)
         {
             location = new LotLocation();
-            return true;
+            return Sims3.Gameplay.Core.LotManager.GetLotAtPoint(position).LotId;
         }
 
         /// <summary>Whether the object may stand at the position: the host's lot has room everywhere.</summary>
@@ -1188,6 +1237,14 @@ namespace Sims3.SimIFace
             RequestState(actorName, state);
         }
 
+        public void RequestState(bool wait, string actorName, string[] states)
+        {
+            foreach (string state in states)
+            {
+                RequestState(actorName, state);
+            }
+        }
+
         /// <summary>Plays the state: it finishes at once; but a machine that keeps playing states
         /// without the clock moving is looping on its animations, which take time in the game, so
         /// past kAnimationsAtOnce each further state takes a tick.</summary>
@@ -1298,6 +1355,7 @@ namespace Sims3.SimIFace
         public bool ParentTo(object parent, uint slot) { return true; }
         public void ParentTo(object parent, Slot slot, ref Vector3 offset) { }
         public void Start() { }
+        public void Start(TransitionType transition, bool b) { }
         public void SetAutoDestroy(bool autoDestroy) { }
         public void Stop() { }
         public void Dispose() { }
@@ -1306,6 +1364,12 @@ namespace Sims3.SimIFace
     /// <summary>The catalog's tools: the host has no catalog, so no product is listed.</summary>
     public static class UserToolUtils
     {
+        public enum BuildBuyProductType
+        {
+            kInvalidProductType,
+            kBuyCAS,
+        }
+
         public static System.Collections.Generic.List<object> GetObjectProductListFiltered(uint categories, uint a, ulong subCategories, ulong roomSubCategories, ulong b, uint c, uint d, uint e)
         {
             return new System.Collections.Generic.List<object>();
@@ -1475,6 +1539,7 @@ namespace Sims3.SimIFace.Enums
         InBabySwing,
         Sitting,
         Swing,
+        Idle,
     }
 
     public enum YesOrNo

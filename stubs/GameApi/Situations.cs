@@ -79,15 +79,30 @@ namespace Sims3.Gameplay.Situations
         public static void RouteToAdjacentRoom(Sim sim) { }
     }
 
-    /// <summary>A party; the host throws none, so a sim is in no party.</summary>
-    public class Party
+    /// <summary>Something that a sim takes part in with others (a party).</summary>
+    public class Situation
+    {
+    }
+
+    /// <summary>A sim's situations.</summary>
+    public class SituationComponent
+    {
+        public readonly List<Situation> Situations = new List<Situation>();
+    }
+
+    /// <summary>A party on a lot (`--party`), that the lot's sims are at; its score is traced.</summary>
+    public class Party : Situation
     {
         public Lot Lot;
         public float Score;
 
-        public static List<Party> GetPartiesSimIsInvolvedWith(Sim sim) { return new List<Party>(); }
+        public static List<Party> GetPartiesSimIsInvolvedWith(Sim sim) { return sim.Autonomy.SituationComponent.Situations.FindAll(s => s is Party).ConvertAll(s => (Party)s); }
 
-        public void AddBonusPointsToPartyScore(float points) { Score += points; }
+        public void AddBonusPointsToPartyScore(float points)
+        {
+            Score += points;
+            StandIn.Host.Log("party score +" + points + " (now " + Score + ")");
+        }
     }
 
     /// <summary>Children left home while their parents travel: none in the host's world.</summary>

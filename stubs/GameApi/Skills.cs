@@ -55,6 +55,10 @@ namespace Sims3.Gameplay.Skills
         Guitar = 0x34,
         Writing = 0x35,
         Spellcasting = 0x36,
+        Fitness = 0x37,
+        Focus = 0x38,
+        Handy = 0x39,
+        Toddler = 0x3A,
     }
 
     public class Handiness : Skill

@@ -59,6 +59,11 @@ namespace Sims3.Gameplay.Socializing
 
         private readonly Sim mSim;
 
+        public delegate void SocializingStartedCallback();
+
+        /// <summary>Raised as the sim starts to socialize: the host raises it for no social.</summary>
+        public event SocializingStartedCallback SocializingStarted;
+
         public SocialComponent() { }
 
         public SocialComponent(Sim sim) { mSim = sim; }
@@ -204,6 +209,8 @@ namespace Sims3.Gameplay.Socializing
         public bool AreEnemies() { return LTR.Liking <= -50f; }
 
         /// <summary>Whether the two sims are friends (they like each other well) or have a crush.</summary>
+        public bool AreFriends() { return LTR.Liking >= 50f; }
+
         public bool AreFriendsOrRomantic() { return LTR.Liking >= 50f || CurrentLTR == LongTermRelationshipTypes.Crush; }
 
         /// <summary>Whether the sims know each other: they have a relationship of acquaintance or more.</summary>

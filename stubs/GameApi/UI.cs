@@ -261,6 +261,7 @@ namespace Sims3.UI
         {
             None,
             SimNameText,
+            Text,
         }
 
         public const string kHostAnswer = "Pip";

@@ -8,6 +8,12 @@ using StandIn;
 
 namespace Sims3.Gameplay.Utilities
 {
+    public static class SimClockUtils
+    {
+        /// <summary>The time given in words: "N hours".</summary>
+        public static string GetTextRelativeExact(Sims3.SimIFace.TimeUnit unit, float value, bool b) { return value + " " + unit; }
+    }
+
     /// <summary>There is no string table: a string is its key, followed by its parameters.</summary>
     public static class Localization
     {
