@@ -1020,6 +1020,7 @@ namespace Sims3.Gameplay.ActorSystems
         {
             AddElement(buff, moodValue, origin);
             GetElement(buff).mTimeoutCount = minutes;
+            StartTimeout(buff, GetElement(buff));
             return true;
         }
 
