@@ -688,7 +688,6 @@ namespace Sims3.Gameplay.Actors
 
         public void DisableSocialsOnSim() { SocialsDisabled = true; }
 
-        /// <summary>The sim leaves its posture for the one it was in before.</summary>
         /// <summary>The sim leaves its posture for the one it was in before (or standing).</summary>
         public void PopPosture()
         {
@@ -1710,7 +1709,8 @@ namespace Sims3.Gameplay.ActorSystems
             get { return InteractionList.Count; }
         }
 
-        /// <summary>Raised as an interaction joins the queue or leaves it.</summary>
+        /// <summary>Raised as an interaction is added to the end of the queue, and as the host
+        /// takes one that ran off it.</summary>
         public event System.Action QueueChanged;
 
         public void OnQueueChanged()

@@ -208,10 +208,11 @@ namespace Sims3.Gameplay.Socializing
         /// <summary>Whether the two sims are enemies: they dislike each other deeply.</summary>
         public bool AreEnemies() { return LTR.Liking <= -50f; }
 
-        /// <summary>Whether the two sims are friends (they like each other well) or have a crush.</summary>
+        /// <summary>Whether the two sims are friends: they like each other well.</summary>
         public bool AreFriends() { return LTR.Liking >= 50f; }
 
-        public bool AreFriendsOrRomantic() { return LTR.Liking >= 50f || CurrentLTR == LongTermRelationshipTypes.Crush; }
+        /// <summary>Whether the two sims are friends or have a crush.</summary>
+        public bool AreFriendsOrRomantic() { return AreFriends() || CurrentLTR == LongTermRelationshipTypes.Crush; }
 
         /// <summary>Whether the sims know each other: they have a relationship of acquaintance or more.</summary>
         public static bool AreAcquaintedOrBetter(Sim a, Sim b)
