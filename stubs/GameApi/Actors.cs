@@ -322,7 +322,7 @@ namespace Sims3.Gameplay.Actors
         {
             foreach (CommodityKind kind in sHumanMotives)
             {
-                SetValue(kind, 100f);
+                Keep(kind, 100f);
             }
         }
 
@@ -350,16 +350,22 @@ namespace Sims3.Gameplay.Actors
             return mValues.TryGetValue(kind, out value) ? value : 50f;
         }
 
-        public void SetValue(CommodityKind kind, float value) { mValues[Motive(kind)] = value; }
+        /// <summary>Sets the motive, traced as a change.</summary>
+        public void SetValue(CommodityKind kind, float value)
+        {
+            kind = Motive(kind);
+            float delta = value - GetValue(kind);
+            Keep(kind, value);
+            if (delta != 0f)
+                Host.Log("motive " + kind + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + value + ")");
+        }
+
+        /// <summary>Sets the motive untraced, as it moves over time.</summary>
+        internal void Keep(CommodityKind kind, float value) { mValues[Motive(kind)] = value; }
 
         public void ChangeValue(CommodityKind kind, float delta)
         {
-            kind = Motive(kind);
-            float old = GetValue(kind);
-            SetValue(kind, Math.Max(-100f, Math.Min(100f, old + delta)));
-            delta = GetValue(kind) - old;
-            if (delta != 0f)
-                Host.Log("motive " + kind + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + GetValue(kind) + ")");
+            SetValue(kind, Math.Max(-100f, Math.Min(100f, GetValue(kind) + delta)));
         }
 
         /// <summary>Fills the motive as the interaction runs its minutes: full when it is done.</summary>
@@ -1103,7 +1109,7 @@ namespace Sims3.Gameplay.Actors
                     return;
                 }
                 float value = Motives.GetValue(kind);
-                Motives.SetValue(kind, Math.Max(-100f, Math.Min(100f, value + mPosture.GetPostureMotiveDecayUpdate(value, kind, 1f / 60f))));
+                Motives.Keep(kind, Math.Max(-100f, Math.Min(100f, value + mPosture.GetPostureMotiveDecayUpdate(value, kind, 1f / 60f))));
             }
         }
 
