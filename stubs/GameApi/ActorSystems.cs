@@ -1149,7 +1149,7 @@ namespace Sims3.Gameplay.ActorSystems
 
 
         /// <summary>Sets the motive as it changes over time: not traced at each step.</summary>
-        public void SetValue(Sim sim, float value, float deltaTime) { mMotives.Keep(mKind, System.Math.Max(-100f, System.Math.Min(100f, value))); }
+        public void SetValue(Sim sim, float value, float deltaTime) { mMotives.Keep(mKind, value); }
     }
 
     /// <summary>A line of sims waiting for an object; each waits, until its timeout in minutes, for the ones before it to be done.</summary>

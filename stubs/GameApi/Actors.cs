@@ -355,13 +355,13 @@ namespace Sims3.Gameplay.Actors
         {
             kind = Motive(kind);
             float delta = value - GetValue(kind);
-            Keep(kind, value);
+            mValues[kind] = value;
             if (delta != 0f)
                 Host.Log("motive " + kind + ": " + (delta >= 0 ? "+" : "") + delta + " (now " + value + ")");
         }
 
-        /// <summary>Sets the motive untraced, as it moves over time.</summary>
-        internal void Keep(CommodityKind kind, float value) { mValues[Motive(kind)] = value; }
+        /// <summary>Sets the motive untraced, as it moves over time, within its range.</summary>
+        internal void Keep(CommodityKind kind, float value) { mValues[Motive(kind)] = Math.Max(-100f, Math.Min(100f, value)); }
 
         public void ChangeValue(CommodityKind kind, float delta)
         {
@@ -1109,7 +1109,7 @@ namespace Sims3.Gameplay.Actors
                     return;
                 }
                 float value = Motives.GetValue(kind);
-                Motives.Keep(kind, Math.Max(-100f, Math.Min(100f, value + mPosture.GetPostureMotiveDecayUpdate(value, kind, 1f / 60f))));
+                Motives.Keep(kind, value + mPosture.GetPostureMotiveDecayUpdate(value, kind, 1f / 60f));
             }
         }
 

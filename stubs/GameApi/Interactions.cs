@@ -611,7 +611,7 @@ namespace Sims3.Gameplay.Interactions
                     multiplier = 1f;
                 }
                 float value = InstanceActor.Motives.GetValue(kind) + GetCommodityUpdate(kind) * multiplier * hours;
-                InstanceActor.Motives.Keep(kind, Math.Max(-100f, Math.Min(100f, value)));
+                InstanceActor.Motives.Keep(kind, value);
             }
             mCommodityApplied = SimClock.CurrentTime();
         }
