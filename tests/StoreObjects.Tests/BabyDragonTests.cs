@@ -27,11 +27,6 @@ namespace StoreObjects.Tests
             return dragon;
         }
 
-        private static Sim Ben(Host host)
-        {
-            return host.Household.Sims[1];
-        }
-
         private static float Liking(Host host)
         {
             return Relationship.Get(host.Actor, Ben(host), false).LTR.Liking;

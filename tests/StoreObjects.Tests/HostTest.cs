@@ -10,5 +10,11 @@ namespace StoreObjects.Tests
         {
             return host.Trace.Any(line => line.Contains(text));
         }
+
+        /// <summary>The household's second sim, the one that a job reaches from the first.</summary>
+        protected static Sims3.Gameplay.Actors.Sim Ben(Host host)
+        {
+            return host.Household.Sims[1];
+        }
     }
 }

@@ -34,11 +34,6 @@ namespace StoreObjects.Tests
             host.Wait(hypnotizer, 10);
         }
 
-        private static Sim Ben(Host host)
-        {
-            return host.Household.Sims[1];
-        }
-
         [Fact]
         public void HypnotizingASimEntrancesItAndGivesItTheHypnosisSocials()
         {
