@@ -14,13 +14,7 @@ namespace StoreObjects.Tests
         /// <summary>A swing on the lot, with the toddler Cora put in it by Ada.</summary>
         private static Host Swung(int seed, out BabySwing swing, out Sim toddler)
         {
-            Host host = new Host(2, 1000, seed);
-            host.CapMinutes = 150;
-            toddler = host.AddSim(CASAgeGenderFlags.Toddler);
-            host.Carry("Cora");
-            swing = (BabySwing)host.Create("BabySwing");
-            Assert.True(host.Run(swing, "PutCarriedChildInSwing"));
-            return host;
+            return CarriedIn("PutCarriedChildInSwing", seed, 150, out swing, out toddler);
         }
 
         [Fact]

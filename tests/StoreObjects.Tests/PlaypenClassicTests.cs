@@ -13,21 +13,15 @@ namespace StoreObjects.Tests
         private const ulong ProudParent = 0x9A842D3DFBFC707B;
 
         /// <summary>A pen on the lot, with the toddler Cora put in it by Ada.</summary>
-        private static Host Penned(out GameObject pen, out Sim toddler)
+        private static Host Penned(out PlaypenClassic pen, out Sim toddler)
         {
-            Host host = new Host(2, 1000, 0);
-            host.CapMinutes = 15;
-            toddler = host.AddSim(CASAgeGenderFlags.Toddler);
-            host.Carry("Cora");
-            pen = host.Create("PlaypenClassic");
-            Assert.True(host.Run(pen, "PutCarriedChildInPlaypen"));
-            return host;
+            return CarriedIn("PutCarriedChildInPlaypen", 0, 15, out pen, out toddler);
         }
 
         [Fact]
         public void PuttingTheCarriedToddlerInPensItInTheFirstSlotIdling()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             Assert.IsType<PlaypenClassic.InPlaypenPosture>(toddler.Posture);
@@ -53,7 +47,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void TakingOutCarriesTheToddlerAndFreesItsSlot()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             Assert.True(host.Run(pen, "TakeOut"));
@@ -66,7 +60,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void HoldingThePennedToddlerTakesItOut()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             Assert.True(host.Run(pen, "HoldChild"));
@@ -77,7 +71,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void PlayingWithThePennedToddlerRaisesLiking()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             Assert.True(host.Run(pen, "PlayWithOutsideSim"));
@@ -88,7 +82,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void LearningToTalkTeachesTheSkillAndMakesTheParentsProud()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             Assert.True(host.Run(pen, "LearnToTalk", toddler));
@@ -110,7 +104,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void TheAbacusTeachesLogic()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             host.Run(pen, "PlayWithAbacus", toddler);
@@ -121,7 +115,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void TheMirrorTeachesCharismaOnlyToAToddlerWhoTalks()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             Assert.False(host.Run(pen, "PlayWithMirror", toddler));
@@ -134,7 +128,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void TwoPennedToddlersPlayTogether()
         {
-            GameObject pen;
+            PlaypenClassic pen;
             Sim toddler;
             Host host = Penned(out pen, out toddler);
             Assert.False(host.Run(pen, "PlayWithOtherToddler", toddler));

@@ -14,13 +14,7 @@ namespace StoreObjects.Tests
         /// <summary>A walker on the lot, with the toddler Cora seated in it by Ada.</summary>
         private static Host Seated(out WalkerClassic walker, out Sim toddler)
         {
-            Host host = new Host(2, 1000, 0);
-            host.CapMinutes = 30;
-            toddler = host.AddSim(CASAgeGenderFlags.Toddler);
-            host.Carry("Cora");
-            walker = (WalkerClassic)host.Create("WalkerClassic");
-            Assert.True(host.Run(walker, "PutCarriedChildInWalker"));
-            return host;
+            return CarriedIn("PutCarriedChildInWalker", 0, 30, out walker, out toddler);
         }
 
         [Fact]
