@@ -126,19 +126,19 @@ public static class Program
         foreach (string buff in buffs)
         {
             string[] parts = buff.Split('@');
-            Sim sim = parts.Length > 1 ? host.Lot.GetSims()[int.Parse(parts[1]) - 1] : host.Actor;
+            Sim sim = host.SimAt(parts, 1);
             sim.BuffManager.AddElement((BuffNames)Enum.Parse(typeof(BuffNames), parts[0]), Origin.None);
         }
         foreach (string occult in occults)
         {
             string[] parts = occult.Split('@');
-            Sim sim = parts.Length > 1 ? host.Lot.GetSims()[int.Parse(parts[1]) - 1] : host.Actor;
+            Sim sim = host.SimAt(parts, 1);
             sim.OccultManager.AddOccultType((Sims3.UI.Hud.OccultTypes)Enum.Parse(typeof(Sims3.UI.Hud.OccultTypes), parts[0]));
         }
         foreach (string skill in skills)
         {
             string[] parts = skill.Split('=', '@');
-            Sim sim = parts.Length > 2 ? host.Lot.GetSims()[int.Parse(parts[2]) - 1] : host.Actor;
+            Sim sim = host.SimAt(parts, 2);
             Skill element = sim.SkillManager.AddElement((SkillNames)Enum.Parse(typeof(SkillNames), parts[0]));
             element.SkillLevel = int.Parse(parts[1]);
             element.SkillPoints = element.SkillLevel * Skill.kPointsPerLevel;

@@ -575,6 +575,13 @@ namespace StandIn
             }
         }
 
+        /// <summary>The sim that an option's "@N" names, the lot's Nth from 1, where the option's
+        /// parts reach the index; else the first sim.</summary>
+        public Sim SimAt(string[] parts, int index)
+        {
+            return parts.Length > index ? Lot.GetSims()[int.Parse(parts[index]) - 1] : Actor;
+        }
+
         /// <summary>Puts an item into the first sim's inventory (NAME@N: the Nth sim's; homework
         /// is that sim's own): one of the classes by that name,
         /// else a plain object whose instance name is that name. A baby or toddler of the lot
@@ -583,7 +590,7 @@ namespace StandIn
         {
             string[] parts = name.Split('@');
             name = parts[0];
-            Sim owner = parts.Length > 1 ? Lot.GetSims()[int.Parse(parts[1]) - 1] : Actor;
+            Sim owner = SimAt(parts, 1);
             Sim child = Lot.GetSims().Find(delegate(Sim s) { return s.FirstName == name && s.SimDescription.ToddlerOrBelow; });
             if (child != null)
             {
