@@ -326,12 +326,11 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
-        private static readonly CommodityKind[] sHumanMotives = { CommodityKind.Hunger, CommodityKind.Energy, CommodityKind.Fun, CommodityKind.Bladder, CommodityKind.Hygiene, CommodityKind.Social };
+        internal static readonly CommodityKind[] sHumanMotives = { CommodityKind.Hunger, CommodityKind.Energy, CommodityKind.Fun, CommodityKind.Bladder, CommodityKind.Hygiene, CommodityKind.Social };
 
         /// <summary>Whether the sim has the motive: a human has the six basic ones.</summary>
         public bool HasMotive(CommodityKind kind) { return Array.IndexOf(sHumanMotives, kind) >= 0; }
 
-        /// <summary>A motive's value; a new sim starts with each at 50.</summary>
         /// <summary>The motive that a commodity of the motive's own (FunInternal, ...) stands for.</summary>
         private static CommodityKind Motive(CommodityKind kind)
         {
@@ -343,6 +342,7 @@ namespace Sims3.Gameplay.Actors
             }
         }
 
+        /// <summary>A motive's value; a new sim starts with each at 50.</summary>
         public float GetValue(CommodityKind kind)
         {
             kind = Motive(kind);
@@ -1102,7 +1102,7 @@ namespace Sims3.Gameplay.Actors
         /// the amounts that it gives for the time.</summary>
         private void UpdatePostureMotives()
         {
-            foreach (CommodityKind kind in new CommodityKind[] { CommodityKind.Hunger, CommodityKind.Energy, CommodityKind.Fun, CommodityKind.Bladder, CommodityKind.Hygiene, CommodityKind.Social })
+            foreach (CommodityKind kind in Motives.sHumanMotives)
             {
                 if (mPosture == null)
                 {
