@@ -739,15 +739,15 @@ namespace StandIn
         }
 
         /// <summary>Whether the entry's menu path and name hold the pieces, in order: each piece
-        /// within one step, after that step's key.</summary>
-        private bool Holds(InteractionObjectPair iop, string[] pieces)
+        /// within one step, after that step's key; as a whole word there, where whole is set.</summary>
+        private bool Holds(InteractionObjectPair iop, string[] pieces, bool whole)
         {
             List<string> steps = new List<string>(iop.InteractionDefinition.GetPath(Actor.IsFemale));
             steps.Add(NameOf(iop));
             int step = 0;
             foreach (string piece in pieces)
             {
-                while (step < steps.Count && !steps[step].Substring(steps[step].LastIndexOf(':') + 1).Contains(piece))
+                while (step < steps.Count && !System.Text.RegularExpressions.Regex.IsMatch(steps[step].Substring(steps[step].LastIndexOf(':') + 1), (whole ? @"(?<!\w)" : "") + System.Text.RegularExpressions.Regex.Escape(piece) + (whole ? @"(?!\w)" : "")))
                 {
                     step++;
                 }
@@ -900,11 +900,16 @@ namespace StandIn
             int colon = interaction.IndexOf(':');
             string className = colon < 0 ? interaction : interaction.Substring(0, colon);
             string[] pieces = colon < 0 ? new string[0] : interaction.Substring(colon + 1).Split(':');
-            Predicate<InteractionObjectPair> named = delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && Holds(p, pieces); };
-            InteractionObjectPair iop = Entries(obj, obj.InInventory ? obj.InventoryInteractions : obj.Interactions).Find(named);
+            // An entry that holds each piece as a whole word comes first: "100" is the stake (100), not (10000).
+            Converter<List<InteractionObjectPair>, InteractionObjectPair> named = delegate(List<InteractionObjectPair> entries)
+            {
+                return entries.Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && Holds(p, pieces, true); })
+                    ?? entries.Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && Holds(p, pieces, false); });
+            };
+            InteractionObjectPair iop = named(Entries(obj, obj.InInventory ? obj.InventoryInteractions : obj.Interactions));
             if (iop == null && !obj.InInventory)
             {
-                iop = Entries(obj, obj.InventoryInteractions).Find(named);
+                iop = named(Entries(obj, obj.InventoryInteractions));
                 if (iop != null)
                 {
                     sim.Inventory.TryToAdd(obj);
@@ -913,10 +918,10 @@ namespace StandIn
             // Else one that another sim or object of the lot offers, as a player picks it there.
             foreach (GameObject other in Lot.Objects.ToArray())
             {
-                iop = iop ?? (other != sim && other != obj ? Entries(other, other.Interactions).Find(named) : null);
+                iop = iop ?? (other != sim && other != obj ? named(Entries(other, other.Interactions)) : null);
             }
             // Else one that the ground offers, picked at the point clicked.
-            iop = iop ?? Entries(Terrain.Singleton, Terrain.Singleton.Interactions).Find(named);
+            iop = iop ?? named(Entries(Terrain.Singleton, Terrain.Singleton.Interactions));
             if (iop == null)
             {
                 Log("no interaction " + interaction + " on " + obj);

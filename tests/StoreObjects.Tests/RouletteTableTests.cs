@@ -26,7 +26,7 @@ namespace StoreObjects.Tests
         {
             GameObject table;
             Host host = Table(1, out table);
-            Assert.True(host.Run(table, "PlayRoulette:(100)"));
+            Assert.True(host.Run(table, "PlayRoulette:100"));
             Assert.True(Has(host, "[    0 min] funds: -100 (now 900)"));
             Assert.True(Has(host, "notification: " + Key + "GainedFunds (Ada Lane, 120)"));
             Assert.Equal(1120, host.Household.FamilyFunds);
