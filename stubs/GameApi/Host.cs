@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml;
 using Sims3.Gameplay.Abstracts;
@@ -747,7 +748,8 @@ namespace StandIn
             int step = 0;
             foreach (string piece in pieces)
             {
-                while (step < steps.Count && !System.Text.RegularExpressions.Regex.IsMatch(steps[step].Substring(steps[step].LastIndexOf(':') + 1), (whole ? @"(?<!\w)" : "") + System.Text.RegularExpressions.Regex.Escape(piece) + (whole ? @"(?!\w)" : "")))
+                string pattern = whole ? @"(?<!\w)" + Regex.Escape(piece) + @"(?!\w)" : Regex.Escape(piece);
+                while (step < steps.Count && !Regex.IsMatch(steps[step].Substring(steps[step].LastIndexOf(':') + 1), pattern))
                 {
                     step++;
                 }
@@ -903,8 +905,9 @@ namespace StandIn
             // An entry that holds each piece as a whole word comes first: "100" is the stake (100), not (10000).
             Converter<List<InteractionObjectPair>, InteractionObjectPair> named = delegate(List<InteractionObjectPair> entries)
             {
-                return entries.Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && Holds(p, pieces, true); })
-                    ?? entries.Find(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0 && Holds(p, pieces, false); });
+                entries = entries.FindAll(delegate(InteractionObjectPair p) { return Array.IndexOf(Names(p), className) >= 0; });
+                return entries.Find(delegate(InteractionObjectPair p) { return Holds(p, pieces, true); })
+                    ?? entries.Find(delegate(InteractionObjectPair p) { return Holds(p, pieces, false); });
             };
             InteractionObjectPair iop = named(Entries(obj, obj.InInventory ? obj.InventoryInteractions : obj.Interactions));
             if (iop == null && !obj.InInventory)
