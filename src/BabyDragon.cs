@@ -56,12 +56,12 @@ namespace Sims3.Store.Objects
 		private const ulong kBabyDragon_FieryTormentStore			= 0x9A7F5F1919DF0043;
 		private const ulong kBabyDragon_DragonSingedStore			= 0x9A7F5F1919DF004D;
 		private const ulong kBabyDragon_DragonBiteStore				= 0x9A7F5F1919DF004E;
-		// The moods that the rune charm lifts, in the plug-in's ids that the ones above leave free.
-		private const ulong kTrance_4								= 0x9A7F5F1919DF0048;
-		private const ulong kBabyDragonIntoTheDarkness_Chill		= 0x9A7F5F1919DF0049;
-		private const ulong kBreak_Crime1							= 0x9A7F5F1919DF004A;
-		private const ulong kScaredOfBabyDragonVampire				= 0x9A7F5F1919DF004B;
-		private const ulong kScaredOfBabyDragonVampire_FirstTime	= 0x9A7F5F1919DF004C;
+		// The moods that the rune charm lifts, in ids that no other file of the plug-in uses.
+		private const ulong kTrance_4								= 0x9A7F5F1919DF0051;
+		private const ulong kBabyDragonIntoTheDarkness_Chill		= 0x9A7F5F1919DF0052;
+		private const ulong kBreak_Crime1							= 0x9A7F5F1919DF0053;
+		private const ulong kScaredOfBabyDragonVampire				= 0x9A7F5F1919DF0054;
+		private const ulong kScaredOfBabyDragonVampire_FirstTime	= 0x9A7F5F1919DF0055;
 		
 		private const string kStateMachineName = "babydragon_store";
 		private const string kDragonName = "dragon";

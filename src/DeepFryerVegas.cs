@@ -2032,6 +2032,7 @@ namespace Sims3.Store.Objects
                             break;
                         case CookingProcessFryer.Done:
                             results.Add(new InteractionObjectPair(new Definition(true, Localization.LocalizeString(actor.IsFemale, "Gameplay/Objects/FoodObjects:ContinueCooking"), null, emptyPath), iop.Target));
+                            target.mIsContinuing = true;
                             break;
                         default:
                             break;

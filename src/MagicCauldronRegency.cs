@@ -614,9 +614,9 @@ namespace Sims3.Store.Objects
 
         /// <summary>
         /// Counts how many items of a potion recipe are already in the cauldron, each item counted
-        /// once. An item matches an entry when it is of the entry's type (the type's full name,
-        /// its assembly aside) and, unless the potion is common, of the entry's ID (the item's
-        /// kind, its instance name). The entries not found are listed in neededItems by ID.
+        /// once. An item matches an entry when it is of the entry's own type (the type's full name,
+        /// its assembly aside; a fish is no Ingredient here) and, unless the potion is common, of
+        /// the entry's ID (the item's kind, its instance name). The entries not found are listed in neededItems by ID.
         /// </summary>
         int IsInCauldronInventory(List<PotionRecipeObject> recipe, bool isCommon, out List<string> neededItems)
         {
@@ -626,7 +626,7 @@ namespace Sims3.Store.Objects
             foreach(PotionRecipeObject entry in recipe)
             {
                 string typeName = entry.GetPotionType.Split(',')[0];
-                GameObject match = items.Find(item => IsOfType(item, typeName) && (isCommon || item.ObjectInstanceName == entry.GetID));
+                GameObject match = items.Find(item => item.GetType().FullName == typeName && (isCommon || item.ObjectInstanceName == entry.GetID));
                 if(match == null)
                 {
                     neededItems.Add(entry.GetID);
@@ -638,18 +638,6 @@ namespace Sims3.Store.Objects
                 }
             }
             return itemsOwned;
-        }
-
-        static bool IsOfType(GameObject item, string typeName)
-        {
-            for(Type type = item.GetType(); type != null; type = type.BaseType)
-            {
-                if(type.FullName == typeName)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
 
         /// <summary>

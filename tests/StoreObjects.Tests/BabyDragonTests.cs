@@ -16,7 +16,8 @@ namespace StoreObjects.Tests
     {
         private const ulong RedMark = 11132721365296021572UL;
         private const ulong RuneCharm = 0x9A7F5F1919DF0041UL;
-        private const ulong Trance = 0x9A7F5F1919DF0048UL;
+        private const ulong Trance = 0x9A7F5F1919DF0051UL;
+        private const ulong Eggstatic = 0x9A7F5F1919DF0048UL;
 
         /// <summary>A dragon of the colour, set through its debug interaction.</summary>
         private static GameObject Dragon(Host host, string colour)
@@ -213,13 +214,15 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
-        public void ARuneCharmLiftsTheTargetsMoods()
+        public void ARuneCharmLiftsTheTargetsMoodsAndLeavesTheCoopsBuffs()
         {
             Host host = new Host(2, 1000, 0);
             Ben(host).BuffManager.AddElement(Trance, Origin.None);
+            Ben(host).BuffManager.AddElement(Eggstatic, Origin.None);
             GameObject dragon = Dragon(host, "Purple");
             Assert.True(host.Run(dragon, "RuneCharm"));
             Assert.False(Ben(host).BuffManager.HasElement(Trance));
+            Assert.True(Ben(host).BuffManager.HasElement(Eggstatic));
             Assert.True(Ben(host).BuffManager.HasElement(RuneCharm));
             Assert.True(Has(host, "motive HasRunesStore: +33"));
         }

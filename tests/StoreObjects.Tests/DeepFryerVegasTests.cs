@@ -67,6 +67,18 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
+        public void AFryLeftDoneIsContinuedToThePlateNotFriedAgain()
+        {
+            GameObject fryer;
+            Host host = Kitchen(out fryer);
+            host.CapMinutes = 5;
+            host.Run(fryer, "DeepFry:Eat:FriedCandyBar");
+            host.Wait(fryer, 31);
+            Assert.True(host.Run(fryer, "DeepFry:ContinueCooking"));
+            Assert.True(Has(host, "Plate holds FriedCandyBar (Nice)"));
+        }
+
+        [Fact]
         public void ADirtyFryerIsCleanedUp()
         {
             GameObject fryer;

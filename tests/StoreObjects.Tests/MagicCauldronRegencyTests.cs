@@ -53,6 +53,9 @@ namespace StoreObjects.Tests
             Host host = Brewed(out cauldron, "ButterflyKite", "Lifefruit", "Crazy");
             Assert.True(Has(host, "notification: Store/Objects/MagicCauldron:PotionCreatedTeleport"));
             Assert.Equal(0, cauldron.Inventory.NumItemsStored);
+
+            host = Brewed(out cauldron, "RainbowTrout", "RainbowTrout", "RainbowTrout");
+            Assert.True(Has(host, "notification: Store/Objects/MagicCauldron:PotionCreatedUnquenchable"));
         }
 
         [Fact]
