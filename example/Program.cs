@@ -16,7 +16,7 @@ public static class Program
     {
         if (args.Length == 0)
         {
-            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--magician] [--party] [--motive KIND=VALUE] [--at X,Z]; wait=MINUTES and pass@N among the interactions");
+            Console.Error.WriteLine("usage: <ObjectClass> [<Interaction> ...] [--sims N] [--funds N] [--seed N] [--trait NAME] [--buff NAME] [--occult TYPE@N] [--skill NAME=LEVEL[@N]] [--with AGE] [--place CLASS[:SURFACE]] [--carry NAME] [--into NAME] [--on CLASS] [--second INTERACTION] [--cap MINUTES] [--venue TYPE] [--debug] [--chairs N] [--seated] [--music] [--romance] [--lot NAME] [--table NAME] [--job] [--magician] [--party] [--motive KIND=VALUE] [--at X,Z]; wait=MINUTES and pass@N among the interactions");
             return 2;
         }
         int sims = 2, funds = 1000, seed = 0;
@@ -145,7 +145,13 @@ public static class Program
         }
         foreach (string place in places)
         {
-            host.Place(place);
+            // NAME:CLASS sets the placed object on a surface of the class, as --on the created one.
+            string[] parts = place.Split(':');
+            GameObject placed = host.Place(parts[0]);
+            if (parts.Length > 1)
+            {
+                host.SetOn(placed, parts[1]);
+            }
         }
         foreach (string item in carried)
         {

@@ -190,8 +190,8 @@ namespace Sims3.Gameplay.Actors
             get { return null; }
         }
 
-        /// <summary>Whether the posture serves the commodity on the target: none serves one here,
-        /// so a sim does it standing.</summary>
+        /// <summary>Whether the posture serves the commodity on the target: none serves one here
+        /// but a standing sim's Standing, so a sim does it standing.</summary>
         public virtual bool Satisfies(CommodityKind kind, IGameObject target) { return false; }
 
         public virtual bool Satisfies(Sims3.Gameplay.Autonomy.PreconditionOptions options, IGameObject target, CommodityKind requiredCheck) { return Satisfies(requiredCheck, target); }
@@ -1061,6 +1061,7 @@ namespace Sims3.Gameplay.Actors
         /// <summary>A sim standing on its own feet.</summary>
         public class StandingPosture : Posture
         {
+            public override bool Satisfies(CommodityKind kind, IGameObject target) { return kind == CommodityKind.Standing; }
         }
 
         private Posture mPosture = new StandingPosture();

@@ -81,7 +81,10 @@ namespace Sims3.Gameplay.CAS
         /// <summary>Whether the sim works a service (a maid, a repairman): the host's sims do not.</summary>
         public bool IsServicePerson;
         public bool IsGhost;
-        public bool IsMummy;
+        public bool IsMummy
+        {
+            get { return OccultManager.HasOccultType(Sims3.UI.Hud.OccultTypes.Mummy); }
+        }
         public bool IsImaginaryFriend;
 
         public bool IsVisuallyPregnant
@@ -198,7 +201,10 @@ namespace Sims3.Gameplay.CAS
         public readonly Genealogy Genealogy;
         public Household Household;
         public bool WasAdopted;
-        public bool IsFrankenstein;
+        public bool IsFrankenstein
+        {
+            get { return OccultManager.HasOccultType(Sims3.UI.Hud.OccultTypes.Frankenstein); }
+        }
         public ulong SimDescriptionId { get; set; }
 
         /// <summary>The service that made the sim (the grim reaper, ...); the host's sims none.</summary>

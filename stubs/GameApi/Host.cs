@@ -187,9 +187,39 @@ namespace StandIn
             return true;
         }
 
+        /// <summary>Whether the tasks and alarms are running now.</summary>
+        public bool Running { get; private set; }
+
+        /// <summary>Runs the tasks that are awake now, each to its next wait; the clock and the
+        /// alarms stand still.</summary>
+        public void RunAwake()
+        {
+            Running = true;
+            Fiber next;
+            while ((next = mFibers.Find(delegate(Fiber f) { return !f.Done && f.Wake <= Now; })) != null)
+            {
+                next.Go.Release();
+                mHostTurn.Wait();
+            }
+            Running = false;
+        }
+
         /// <summary>Runs the tasks until no sim has work and no task is awake; false when the
         /// bound on simulated time is reached first. With untilBound, runs on to the bound.</summary>
         public bool RunUntilIdle(long bound, bool untilBound = false)
+        {
+            Running = true;
+            try
+            {
+                return RunTasks(bound, untilBound);
+            }
+            finally
+            {
+                Running = false;
+            }
+        }
+
+        private bool RunTasks(long bound, bool untilBound)
         {
             while (true)
             {
@@ -653,8 +683,8 @@ namespace StandIn
         }
 
         /// <summary>An object made off the lot: the ingredient of that key, a jar of the insect or
-        /// a stone of the kind of that name, or one of the classes by that name, else a plain
-        /// object of that instance name.</summary>
+        /// a stone of the kind of that name, a sculpture of a name that begins Sculpture, or one of
+        /// the classes by that name, else a plain object of that instance name.</summary>
         public static GameObject CreateOutOfWorld(string name)
         {
             string className = ClassOf(name);
@@ -670,6 +700,13 @@ namespace StandIn
             if (Enum.IsDefined(typeof(RockGemMetal), name))
             {
                 return RockGemMetalBase.Make(name, true);
+            }
+            if (name.StartsWith("Sculpture"))
+            {
+                // A sculpture, as the game's are: an object with its component, worth 100.
+                GameObject sculpture = new GameObject { ObjectInstanceName = name, Value = 100 };
+                sculpture.AddComponent<Sims3.Gameplay.ObjectComponents.SculptureComponent>();
+                return sculpture;
             }
             if (FindType(className) == null)
             {
@@ -888,9 +925,10 @@ namespace StandIn
         }
 
         /// <summary>Queues the named interaction of the object on the sim, as a player who picks it
-        /// would; its Test runs when it reaches the head of the queue. An object in an inventory
-        /// offers its inventory interactions; an interaction that only the inventory offers puts
-        /// the object into the sim's inventory first. An interaction is named by
+        /// would; its Test runs as it is picked, and again when it reaches the head of the queue. An
+        /// object in an inventory offers its inventory interactions; an interaction that only the
+        /// inventory offers puts the object into the sim's inventory first, and a world one of an
+        /// object that a sim carries puts it down on the lot first. An interaction is named by
         /// its class name or Class.Definition; "Name:Piece:Piece" picks, among its menu entries, the
         /// first whose menu path and name hold the pieces in order.</summary>
         public InteractionInstance Queue(GameObject obj, string interaction, Sim sim)
@@ -923,6 +961,21 @@ namespace StandIn
             {
                 iop = iop ?? (other != sim && other != obj ? named(Entries(other, other.Interactions)) : null);
             }
+            // Else one of an object that a sim carries, which the player drags out onto the lot first.
+            foreach (Sim carrier in Lot.GetSims())
+            {
+                foreach (GameObject item in carrier.Inventory.GetTopStackItems())
+                {
+                    InteractionObjectPair carried = iop == null ? named(Entries(item, item.Interactions)) : null;
+                    if (carried != null)
+                    {
+                        carrier.Inventory.TryToRemove(item);
+                        item.LotCurrent = Lot;
+                        Lot.Objects.Add(item);
+                        iop = carried;
+                    }
+                }
+            }
             // Else one that the ground offers, picked at the point clicked.
             iop = iop ?? named(Entries(Terrain.Singleton, Terrain.Singleton.Interactions));
             if (iop == null)
@@ -935,6 +988,18 @@ namespace StandIn
             {
                 parameters.Hit = new GameObjectHit { mType = GameObjectHitType.Terrain, mPoint = ClickPoint };
             }
+            // The game tests an entry as the player picks it, before it makes the interaction;
+            // the sims given work before the pick have begun it by then.
+            if (!mScheduler.Running)
+            {
+                mScheduler.RunAwake();
+            }
+            GreyedOutTooltipCallback tooltip = null;
+            if (iop.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
+            {
+                Log("refused: " + iop.InteractionDefinition.GetInteractionName(ref parameters) + (tooltip != null ? " (" + tooltip() + ")" : ""));
+                return null;
+            }
             List<ObjectPicker.TabInfo> tabs;
             List<ObjectPicker.HeaderInfo> headers;
             int rows;
@@ -942,7 +1007,7 @@ namespace StandIn
             if (tabs != null && tabs.Exists(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }))
             {
                 List<ObjectPicker.RowInfo> answers = tabs.Find(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }).RowInfo;
-                ObjectPicker.RowInfo row = answer == null ? answers[0] : answers.Find(delegate(ObjectPicker.RowInfo r) { return r.Item.ToString() == answer; });
+                ObjectPicker.RowInfo row = answer == null ? answers[0] : answers.Find(delegate(ObjectPicker.RowInfo r) { return (r.Item is Sims3.Gameplay.Objects.FoodObjects.Recipe ? ((Sims3.Gameplay.Objects.FoodObjects.Recipe)r.Item).Key : r.Item.ToString()) == answer; });
                 parameters.SelectedObjects = new List<object> { row == null ? null : row.Item };
             }
             InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
@@ -1014,7 +1079,7 @@ namespace StandIn
             string name = instance.GetInteractionName();
             InteractionInstanceParameters parameters;
             GreyedOutTooltipCallback tooltip = null;
-            if (mParameters.TryGetValue(instance, out parameters) && instance.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
+            if (mParameters.TryGetValue(instance, out parameters) ? instance.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass : !instance.Test())
             {
                 Log("refused: " + name + (tooltip != null ? " (" + tooltip() + ")" : ""));
                 sim.InteractionQueue.InteractionList.Remove(instance);

@@ -683,30 +683,11 @@ namespace Sims3.Gameplay.Interactions
             mCurrentStateMachine = StateMachineClient.Acquire(InstanceActor, name);
         }
 
-        /// <summary>The row that the player picked, or that the code set in SelectedObjects; else
-        /// the host's answer in the interaction's picker, the first row offered.</summary>
+        /// <summary>The row that the player picked, or that the code set in SelectedObjects; an
+        /// interaction that code pushed has none.</summary>
         public object GetSelectedObject()
         {
-            if (SelectedObjects != null && SelectedObjects.Count > 0)
-            {
-                return SelectedObjects[0];
-            }
-            List<ObjectPicker.TabInfo> tabs;
-            List<ObjectPicker.HeaderInfo> headers;
-            int rows;
-            InteractionDefinition.PopulatePieMenuPicker(ref mParameters, out tabs, out headers, out rows);
-            if (tabs == null)
-            {
-                return null;
-            }
-            foreach (ObjectPicker.TabInfo tab in tabs)
-            {
-                if (tab.RowInfo.Count > 0)
-                {
-                    return tab.RowInfo[0].Item;
-                }
-            }
-            return null;
+            return SelectedObjects != null && SelectedObjects.Count > 0 ? SelectedObjects[0] : null;
         }
 
         public InteractionPriority GetPriority()

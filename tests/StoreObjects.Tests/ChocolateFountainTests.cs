@@ -77,7 +77,7 @@ namespace StoreObjects.Tests
             GameObject fountain;
             Host host = Fountain(out fountain);
             Assert.False(host.Run(fountain, "FrankenSimConverse"));
-            host.Actor.SimDescription.IsFrankenstein = true;
+            host.Actor.OccultManager.AddOccultType(Sims3.UI.Hud.OccultTypes.Frankenstein);
             float relation = host.Actor.Motives.GetValue(CommodityKind.SocialRelation);
             host.Run(fountain, "FrankenSimConverse");
             Assert.True(host.Actor.Motives.GetValue(CommodityKind.SocialRelation) > relation);

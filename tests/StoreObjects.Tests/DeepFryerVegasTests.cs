@@ -99,7 +99,7 @@ namespace StoreObjects.Tests
             GameObject fryer;
             Host host = Kitchen(out fryer);
             Assert.False(host.Run(fryer, "FrankenSimConverse"));
-            host.Actor.SimDescription.IsFrankenstein = true;
+            host.Actor.OccultManager.AddOccultType(Sims3.UI.Hud.OccultTypes.Frankenstein);
             float obsession = host.Actor.Motives.GetValue(CommodityKind.AlienObsession);
             host.Run(fryer, "FrankenSimConverse");
             Assert.True(host.Actor.Motives.GetValue(CommodityKind.AlienObsession) > obsession);
@@ -118,6 +118,16 @@ namespace StoreObjects.Tests
             Assert.True(Has(host, "event: 287454020 (Ada Lane, IceCreamMaker)"));
             Assert.True(Has(host, "Plate holds DeepFriedIceCream"));
             Assert.True(Has(host, "buff added: 0x9A7F5F1919DF0001 on Ada Lane"));
+        }
+
+        [Fact]
+        public void TheMapleBaconDishChurnsMapleBaconForItsBuff()
+        {
+            GameObject fryer;
+            Host host = Kitchen(out fryer);
+            host.SetOn(host.Place("IceCreamMaker"), "Counter");
+            Assert.True(host.Run(fryer, "DeepFry:Eat:MapleBacon"));
+            Assert.True(Has(host, "buff added: 0x9A7F5F1919DF0000 on Ada Lane"));
         }
     }
 }

@@ -69,12 +69,10 @@ namespace StoreObjects.Tests
         {
             GameObject stand;
             Host host = Stand(out stand);
-            GameObject statue = host.Carry("Statue");
-            statue.AddComponent<SculptureComponent>();
-            statue.Value = 100;
+            GameObject statue = host.Carry("Sculpture");
             host.Queue(stand, "TendRegister", host.Household.Sims[1]);
             host.Run(stand, "Buy");
-            Assert.True(Has(host, "consigned: Statue"));
+            Assert.True(Has(host, "consigned: Sculpture"));
             Assert.DoesNotContain(statue, host.Actor.Inventory.GetTopStackItems());
             host.Run(stand, "Cancel");
             Assert.Contains(statue, host.Actor.Inventory.GetTopStackItems());

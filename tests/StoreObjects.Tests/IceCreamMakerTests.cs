@@ -81,7 +81,7 @@ namespace StoreObjects.Tests
             GameObject maker;
             Host host = Kitchen(out maker);
             Assert.False(host.Run(maker, "FrankenSimConverse"));
-            host.Actor.SimDescription.IsFrankenstein = true;
+            host.Actor.OccultManager.AddOccultType(Sims3.UI.Hud.OccultTypes.Frankenstein);
             float censorship = host.Actor.Motives.GetValue(CommodityKind.Censorship);
             host.Run(maker, "FrankenSimConverse");
             Assert.True(host.Actor.Motives.GetValue(CommodityKind.Censorship) > censorship);

@@ -35,8 +35,8 @@ namespace StoreObjects.Tests
             Host host = Table(2, 1000, out table);
             host.Queue(table, "PlayPoker", host.Household.Sims[1]);
             Assert.True(host.Run(table, "PlayPoker"));
-            Assert.True(Has(host, "notification: " + Key + "GainedFunds (Ben Lane, 40)"));
-            Assert.True(Has(host, "notification: " + Key + "LostFunds (Ada Lane, 30)"));
+            Assert.True(Has(host, "notification: " + Key + "GainedFunds (Ben Lane, 30)"));
+            Assert.True(Has(host, "notification: " + Key + "LostFunds (Ada Lane, 20)"));
             Assert.True(Has(host, "buff added: HadGoodPokerRun on Ben Lane"));
             Assert.True(Has(host, "buff added: HadBadPokerRun on Ada Lane"));
             Assert.Equal(1010, host.Household.FamilyFunds);

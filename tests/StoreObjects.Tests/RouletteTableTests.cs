@@ -28,8 +28,8 @@ namespace StoreObjects.Tests
             Host host = Table(1, out table);
             Assert.True(host.Run(table, "PlayRoulette:100"));
             Assert.True(Has(host, "[    0 min] funds: -100 (now 900)"));
-            Assert.True(Has(host, "notification: " + Key + "GainedFunds (Ada Lane, 120)"));
-            Assert.Equal(1120, host.Household.FamilyFunds);
+            Assert.True(Has(host, "notification: " + Key + "GainedFunds (Ada Lane, 140)"));
+            Assert.Equal(1140, host.Household.FamilyFunds);
             Assert.True(host.Actor.SkillManager.GetElement(Gambling).SkillPoints > 0);
         }
 

@@ -40,7 +40,7 @@ namespace StoreObjects.Tests
         {
             GameObject shower;
             Host host = Shower("ShowerOutdoor", out shower);
-            host.Actor.SimDescription.IsMummy = true;
+            host.Actor.OccultManager.AddOccultType(Sims3.UI.Hud.OccultTypes.Mummy);
             Assert.True(host.Run(shower, "TakeShower"));
             Assert.True(host.Actor.BuffManager.HasElement(BuffNames.Soggy));
             Assert.False(host.Actor.BuffManager.HasElement(BuffNames.Cleansed));

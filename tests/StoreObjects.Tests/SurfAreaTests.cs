@@ -62,9 +62,7 @@ namespace StoreObjects.Tests
             Assert.True(host.Run(area, "Surf"));
             Assert.True(Has(host, "[   85 min] ended: " + Surf + " (succeeded)"));
             Assert.True(board.Broken);
-            host.Actor.Inventory.TryToRemove(board);
-            board.LotCurrent = host.Lot;
-            Assert.True(host.Run(board, "ViewObjects", host.Household.Sims[1]));
+            Assert.True(host.Run(area, "ViewObjects", host.Household.Sims[1]));
             Assert.True(host.Household.Sims[1].BuffManager.HasElement(SurfArea.Surfing_AlmostAMeal));
         }
 

@@ -44,6 +44,16 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
+        public void AnUnboundDollsTransformIsRefused()
+        {
+            Host host = new Host(1, 1000, 0);
+            host.AddVisitor();
+            GameObject doll = host.Create("VoodooDoll");
+            Assert.False(host.Run(doll, "TransformSim"));
+            Assert.True(Has(host, "refused: Store/Objects/VoodooDoll:TransformSim"));
+        }
+
+        [Fact]
         public void ABlessingPleasesTheBoundSim()
         {
             GameObject doll;

@@ -54,7 +54,7 @@ namespace StoreObjects.Tests
             GameObject oven;
             Host host = Oven(0, 5, out oven);
             Assert.False(host.Run(oven, "WOBake:PizzaDessert"));
-            Assert.True(Has(host, "refused: Store/Objects/WoodFireOven:Bake"));
+            Assert.True(Has(host, "refused: Gameplay/Excel/RecipeMasterList/Data:WOBakePizzaDessert"));
             host.Place("newStove");
             Assert.True(host.Run(oven, "WOBake:PizzaDessert"));
             Assert.True(Has(host, "buff added: 0x9A7F5F1919DF0027 on Ben Lane"));
