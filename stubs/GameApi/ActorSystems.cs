@@ -165,6 +165,9 @@ namespace Sims3.Gameplay.ActorSystems
         SlayerNap = 0xAF,
         SnowDragon = 0xB0,
         WorkingHard = 0xB1,
+        /// <summary>The game's two fortune buffs that the roulette table gives, by their ids: after a loss, after a win.</summary>
+        FortuneAfterLoss = 0x04C8001714E6C270,
+        FortuneAfterWin = 0x04C8001714E6C260,
     }
 
     public enum Origin : ulong

@@ -29,7 +29,6 @@ namespace Sims3.Gameplay.Autonomy
         Hunger,
         Energy,
         Fun,
-        Social,
         LotSpecificCommodity21,
         SkillFishing,
         MotherInfantPosture,
@@ -53,6 +52,8 @@ namespace Sims3.Gameplay.Autonomy
         Sit,
         RockingInRockingChair,
         Sitting,
+        /// <summary>Social, under the number that the files also name it by.</summary>
+        Social = 17774816,
         WorkoutMaintenance,
         Censorship,
         AlienObsession,

@@ -339,7 +339,8 @@ namespace Sims3.Gameplay.Interactions
             Name = name;
             mBuff = buff;
             mActor = actor;
-            mRatePerHour = ratePerHour;
+            // A falling motive's stage counts its fall.
+            mRatePerHour = System.Math.Abs(ratePerHour);
             ExpectedRateOfChange = ratePerHour;
         }
 
@@ -560,6 +561,7 @@ namespace Sims3.Gameplay.Interactions
         {
             { "TakeShower", new Dictionary<CommodityKind, float> { { CommodityKind.Hygiene, 200f } } },
             { "WorkOut", new Dictionary<CommodityKind, float> { { CommodityKind.WorkoutMaintenance, 100f } } },
+            { "UseHoops", new Dictionary<CommodityKind, float> { { CommodityKind.Energy, -25f } } },
         };
         private readonly Dictionary<CommodityKind, float> mCommodityMultipliers = new Dictionary<CommodityKind, float>();
         private Dictionary<CommodityKind, float> mCommodityStart;
@@ -954,11 +956,13 @@ namespace Sims3.Gameplay.Interactions
         }
 
         /// <summary>Calls the loop function once a step until the actor has an exit reason in
-        /// the mask, or is cancelled; the stages' completion and the host's time cap add theirs. Returns false
+        /// the mask (any, where it holds Unconditional), or is cancelled; the stages' completion and the host's time cap add theirs. Returns false
         /// when the loop was cancelled.</summary>
         public bool DoLoop(ExitReason exitReasons, InsideLoopFunction loopFunction, StateMachineClient smc, float loopTime)
         {
             Sim actor = InstanceActor;
+            // A mask that holds Unconditional ends the loop on any exit reason.
+            exitReasons = (exitReasons & ExitReason.Unconditional) != 0 ? (ExitReason)~0L : exitReasons;
             LoopData data = new LoopData();
             DateAndTime loopStart = SimClock.CurrentTime();
             if (SimClock.ElapsedTime(TimeUnit.Minutes, mStartTime) >= Host.TimeCapMinutes)

@@ -559,9 +559,14 @@ namespace Sims3.Gameplay.ObjectComponents
 
         public string GetInteractionQueueName(Upgrade upgrade) { return GetInteractionName(upgrade); }
 
+        /// <summary>Starts the upgrade and draws its misstep once: (10 - Handiness level) x 4 % (40 % at
+        /// level 0 or none, none at 10), half of them very bad (a shock), half bad (a break).</summary>
         public void StartUpgrade(Upgrade upgrade, InteractionInstance interaction, Handiness.UpgradeTuning tuning)
         {
             mPending = upgrade;
+            float misstep = (10 - System.Math.Max(0, interaction.InstanceActor.SkillManager.GetSkillLevel(SkillNames.Handiness))) * 0.04f;
+            float roll = RandomUtil.GetFloat(1f);
+            UpgradeResult = roll < misstep / 2 ? UpgradeResult.MisstepVeryBad : (roll < misstep ? UpgradeResult.MisstepBad : UpgradeResult.None);
             interaction.StartStages();
         }
 

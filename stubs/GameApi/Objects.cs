@@ -438,7 +438,14 @@ namespace Sims3.Gameplay.Objects
                 }
                 customer.ModifyFunds(-price);
                 Simulator.ObjectInitParameters init = new Simulator.ObjectInitParameters();
-                destination.TryToAdd(GameObject.Find(item.CreateObject(item.CustomData, ref init, Quality.Normal)));
+                GameObject bought = GameObject.Find(item.CreateObject(item.CustomData, ref init, Quality.Normal));
+                destination.TryToAdd(bought);
+                // The dialog tells the store that opened it of the purchase and the price paid.
+                System.Reflection.MethodInfo onBought = ShoppingModel.CurrentStore == null ? null : ShoppingModel.CurrentStore.GetType().GetMethod("OnBoughtItem");
+                if (onBought != null)
+                {
+                    onBought.Invoke(ShoppingModel.CurrentStore, new object[] { customer, bought, price });
+                }
                 break;
             }
             // The player also leaves with the store the first object that it takes on consignment.
@@ -449,6 +456,7 @@ namespace Sims3.Gameplay.Objects
                 Inventory.Containing(consignable.Object).TryToRemove(consignable.Object);
                 consignable.Consigned(customer, consignable.Object);
             }
+            ShoppingModel.CurrentStore = null;
             finished(customer, false);
         }
     }

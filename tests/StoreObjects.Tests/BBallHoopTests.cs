@@ -58,6 +58,15 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
+        public void ADunkingWorkoutEndsInTired()
+        {
+            GameObject hoop;
+            Host host = Court(2, 600, out hoop);
+            Assert.True(host.Run(hoop, "UseHoops:Dunking"));
+            Assert.True(host.Actor.BuffManager.HasElement(BuffNames.Tired));
+        }
+
+        [Fact]
         public void AChildShootsWithTheShootingSkill()
         {
             GameObject hoop;

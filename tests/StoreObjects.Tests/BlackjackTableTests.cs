@@ -81,7 +81,9 @@ namespace StoreObjects.Tests
             GameObject table;
             Host host = Table(1, 1000, out table);
             host.Queue(table, "PlayBlackjack:(100)", host.Household.Sims[1]);
-            host.Run(table, "WatchTable");
+            host.CapMinutes = 200;
+            Assert.True(host.Run(table, "WatchTable"));
+            Assert.True(Has(host, "[   11 min] ended: " + Key + "WatchTable (Ada Lane) (succeeded)"));
             Assert.Equal(75f, host.Actor.SkillManager.GetElement(Gambling).SkillPoints);
         }
     }

@@ -1,6 +1,7 @@
 using System.Linq;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
+using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.ObjectComponents;
 using Sims3.Gameplay.Objects.FoodObjects;
 using StandIn;
@@ -36,6 +37,17 @@ namespace StoreObjects.Tests
             Assert.True(host.Run(stand, "Buy"));
             Assert.True(Has(host, "funds: -9 (now 991)"));
             Assert.Single(host.Actor.Inventory.GetTopStackItems().OfType<Ingredient>());
+        }
+
+        [Fact]
+        public void AFrugalBuyerFeelsTheyGotAGoodDeal()
+        {
+            GameObject stand;
+            Host host = Stand(out stand);
+            host.Actor.TraitManager.AddElement(TraitNames.Frugal);
+            host.Queue(stand, "TendRegister", host.Household.Sims[1]);
+            Assert.True(host.Run(stand, "Buy"));
+            Assert.True(host.Actor.BuffManager.HasElement(BuffNames.GotGoodDeal));
         }
 
         [Fact]

@@ -22,15 +22,20 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
-        public void AStakeIsPlayedOutAndWhatIsLeftPaidBack()
+        public void AStakeIsPlayedOutAndWhatIsLeftPaidBackWithAFortuneBuff()
         {
             GameObject table;
             Host host = Table(1, out table);
             Assert.True(host.Run(table, "PlayRoulette:100"));
             Assert.True(Has(host, "[    0 min] funds: -100 (now 900)"));
             Assert.True(Has(host, "notification: " + Key + "GainedFunds (Ada Lane, 140)"));
+            Assert.True(host.Actor.BuffManager.HasElement(BuffNames.FortuneAfterWin));
             Assert.Equal(1140, host.Household.FamilyFunds);
             Assert.True(host.Actor.SkillManager.GetElement(Gambling).SkillPoints > 0);
+            host = Table(0, out table);
+            host.Run(table, "PlayRoulette:100");
+            Assert.True(Has(host, "notification: " + Key + "LostFunds (Ada Lane, 100)"));
+            Assert.True(host.Actor.BuffManager.HasElement(BuffNames.FortuneAfterLoss));
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Careers;
 using Sims3.Gameplay.Core;
+using Sims3.Gameplay.Skills;
 using StandIn;
 using Xunit;
 
@@ -93,6 +94,20 @@ namespace StoreObjects.Tests
             host.Actor.Motives.SetValue(CommodityKind.Energy, -50f);
             Assert.True(host.Run(machine, "TeleportToWorkOrSchool"));
             Assert.False(machine.Repairable.Broken);
+        }
+
+        [Fact]
+        public void AnUnskilledUpgradersMisstepShocksThemOrBreaksTheMachine()
+        {
+            Host host = new Host(2, 1000, 14);
+            host.Actor.SkillManager.AddElement(SkillNames.Handiness);
+            GameObject machine = host.Create("RoutineMachine");
+            Assert.True(host.Run(machine, "UpgradeSpeakers"));
+            Assert.True(Has(host, "Ada Lane shocked by RoutineMachine"));
+            host = new Host(2, 1000, 22);
+            machine = host.Create("RoutineMachine");
+            host.Run(machine, "UpgradeSpeakers");
+            Assert.True(machine.Repairable.Broken);
         }
     }
 }
