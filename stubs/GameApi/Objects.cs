@@ -890,6 +890,8 @@ namespace Sims3.Gameplay.Objects.CookingObjects
                         Plate plate = (Plate)Host.CreateOutOfWorld("Plate");
                         plate.CookingProcess = Target.CookingProcess;
                         Host.Log(sim.FullName + " eats a plate of " + plate.Recipe.Key);
+                        // Eating a meal sends both of the game's meal events.
+                        Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kEatMeal, sim, plate);
                         Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kAteMeal, sim, plate);
                         plate.Destroy();
                     }
@@ -923,7 +925,7 @@ namespace Sims3.Gameplay.Objects.CookingObjects
         {
         }
 
-        /// <summary>The sim eats the food in its hands; the meal's event is sent and the dish is done.</summary>
+        /// <summary>The sim eats the food in its hands; the meal's events are sent and the dish is done.</summary>
         protected override bool Run()
         {
             IEdible edible = Target as IEdible;
@@ -933,6 +935,7 @@ namespace Sims3.Gameplay.Objects.CookingObjects
                 edible.FinishedEatingCallback(Actor);
             }
             Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kEatMeal, Actor, Target);
+            Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kAteMeal, Actor, Target);
             CarrySystem.ExitCarry(Actor);
             Target.Destroy();
             return true;

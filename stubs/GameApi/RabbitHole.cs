@@ -126,9 +126,10 @@ namespace Sims3.Gameplay.Abstracts
             where TActor : class, IActor
             where TTarget : RabbitHole
         {
-            public List<Sim> SimFollowers = new List<Sim>();
+            /// <summary>The sims that follow it in: null until one is added.</summary>
+            public List<Sim> SimFollowers;
 
-            public void AddFollower(Sim sim) { SimFollowers.Add(sim); }
+            public void AddFollower(Sim sim) { (SimFollowers = SimFollowers ?? new List<Sim>()).Add(sim); }
 
             protected virtual bool BeforeEnteringRabbitHole() { return true; }
 

@@ -1193,6 +1193,8 @@ namespace Sims3.SimIFace
                 } },
             // A poker table's clips last about a second each, a sim-minute at normal speed.
             { "PokerTable_store", new Clips { Minutes = 1f } },
+            // So do an arcade's: a shot takes a few of them.
+            { "bball_arcade_store", new Clips { Minutes = 1f } },
         };
 
         private Clips MyClips

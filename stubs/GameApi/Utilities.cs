@@ -48,7 +48,8 @@ namespace Sims3.Gameplay.Utilities
 
     public struct DateAndTime : IEquatable<DateAndTime>
     {
-        public static readonly DateAndTime Invalid = new DateAndTime(long.MinValue / 4);
+        /// <summary>What an unset time holds; the clock starts a day or more on, so it gives no such time.</summary>
+        public static readonly DateAndTime Invalid = new DateAndTime(0);
         public long Ticks;
 
         public DateAndTime(long ticks) { Ticks = ticks; }

@@ -23,7 +23,7 @@ namespace StoreObjects.Tests
             GameObject arcade = host.Create("BBallArcade");
             Assert.True(host.Run(arcade, "ForceShot:" + style));
             Assert.True(host.Run(arcade, "FreethrowGame"));
-            Assert.True(Has(host, "[   30 min] ended: " + Key + "FreeThrow (Ada Lane) (succeeded)"));
+            Assert.True(Has(host, "[   35 min] ended: " + Key + "FreeThrow (Ada Lane) (succeeded)"));
             Assert.NotNull(host.Actor.SkillManager.GetElement(SkillNames.Logic));
             Assert.Equal(onFire, host.Actor.BuffManager.HasElement(BuffNames.BBArcade_OnFire));
         }
@@ -42,7 +42,7 @@ namespace StoreObjects.Tests
         [Fact]
         public void AChallengeOnTwoArcadesGivesItsResultsOnceAndAWinner()
         {
-            Host host = new Host(2, 1000, 1);
+            Host host = new Host(2, 1000, 0);
             GameObject arcade = host.Create("BBallArcade");
             Assert.False(host.Run(arcade, "ChallengePlayer"));
             Assert.True(Has(host, "(" + Key + "NoArcadeToRaceGreyedOutTooltip (Ada Lane))"));

@@ -33,13 +33,14 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
-        public void AServedDishCallsTheLotToTheMeal()
+        public void AServedDishCallsTheLotToTheMealAndItsEaterGetsItsBuff()
         {
             GameObject fryer;
             Host host = Kitchen(out fryer);
             Assert.True(host.Run(fryer, "DeepFry:Serve:FriedFish"));
             Assert.True(Has(host, "ServingContainerGroup holds FriedFish (Nice)"));
             Assert.True(Has(host, "Ben Lane called to the meal"));
+            Assert.True(Has(host, "buff added: 0x9A7F5F1919DF0002 on Ada Lane"));
         }
 
         [Fact]

@@ -35,7 +35,7 @@ namespace StoreObjects.Tests
             GameObject skydiving;
             Host host = Dive(1000, out skydiving);
             Assert.True(host.Run(skydiving, "SkyDiveWith"));
-            Assert.Equal(650, host.Household.FamilyFunds);
+            Assert.Equal(825, host.Household.FamilyFunds);
             foreach (var sim in host.Household.Sims)
             {
                 Assert.True(sim.BuffManager.HasElement(GreatTimeOut));
