@@ -56,27 +56,19 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
-        public void AFryLeftMidwayIsContinued()
+        public void AFryLeftMidwayOrDoneIsContinuedToThePlateNotFriedAgain()
         {
-            GameObject fryer;
-            Host host = Kitchen(out fryer);
-            host.CapMinutes = 5;
-            host.Run(fryer, "DeepFry:Eat:FriedCandyBar");
-            host.CapMinutes = 60;
-            Assert.True(host.Run(fryer, "DeepFry:ContinueCooking"));
-            Assert.True(Has(host, "Plate holds FriedCandyBar (Nice)"));
-        }
-
-        [Fact]
-        public void AFryLeftDoneIsContinuedToThePlateNotFriedAgain()
-        {
-            GameObject fryer;
-            Host host = Kitchen(out fryer);
-            host.CapMinutes = 5;
-            host.Run(fryer, "DeepFry:Eat:FriedCandyBar");
-            host.Wait(fryer, 31);
-            Assert.True(host.Run(fryer, "DeepFry:ContinueCooking"));
-            Assert.True(Has(host, "Plate holds FriedCandyBar (Nice)"));
+            foreach (int wait in new int[] { 0, 31 })
+            {
+                GameObject fryer;
+                Host host = Kitchen(out fryer);
+                host.CapMinutes = 5;
+                host.Run(fryer, "DeepFry:Eat:FriedCandyBar");
+                host.CapMinutes = 60;
+                host.Wait(fryer, wait);
+                Assert.True(host.Run(fryer, "DeepFry:ContinueCooking"));
+                Assert.True(Has(host, "Plate holds FriedCandyBar (Nice)"));
+            }
         }
 
         [Fact]
