@@ -997,7 +997,7 @@ namespace StandIn
             GreyedOutTooltipCallback tooltip = null;
             if (iop.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass)
             {
-                Log("refused: " + iop.InteractionDefinition.GetInteractionName(ref parameters) + (tooltip != null ? " (" + tooltip() + ")" : ""));
+                Refused(iop.InteractionDefinition.GetInteractionName(ref parameters), tooltip);
                 return null;
             }
             List<ObjectPicker.TabInfo> tabs;
@@ -1007,7 +1007,7 @@ namespace StandIn
             if (tabs != null && tabs.Exists(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }))
             {
                 List<ObjectPicker.RowInfo> answers = tabs.Find(delegate(ObjectPicker.TabInfo t) { return t.RowInfo.Count > 0; }).RowInfo;
-                ObjectPicker.RowInfo row = answer == null ? answers[0] : answers.Find(delegate(ObjectPicker.RowInfo r) { return (r.Item is Sims3.Gameplay.Objects.FoodObjects.Recipe ? ((Sims3.Gameplay.Objects.FoodObjects.Recipe)r.Item).Key : r.Item.ToString()) == answer; });
+                ObjectPicker.RowInfo row = answer == null ? answers[0] : answers.Find(delegate(ObjectPicker.RowInfo r) { return r.Item.ToString() == answer; });
                 parameters.SelectedObjects = new List<object> { row == null ? null : row.Item };
             }
             InteractionInstance instance = iop.InteractionDefinition.CreateInstance(ref parameters);
@@ -1073,6 +1073,12 @@ namespace StandIn
             while (sim.InteractionQueue.Count > 0);
         }
 
+        /// <summary>Traces a refusal, with the tooltip that greys the entry out, if any.</summary>
+        private static void Refused(string name, GreyedOutTooltipCallback tooltip)
+        {
+            Log("refused: " + name + (tooltip != null ? " (" + tooltip() + ")" : ""));
+        }
+
         /// <summary>Tests and runs one interaction of the sim, and takes it off its queue.</summary>
         private void RunOne(Sim sim, InteractionInstance instance)
         {
@@ -1081,7 +1087,7 @@ namespace StandIn
             GreyedOutTooltipCallback tooltip = null;
             if (mParameters.TryGetValue(instance, out parameters) ? instance.InteractionDefinition.Test(ref parameters, ref tooltip) != InteractionTestResult.Pass : !instance.Test())
             {
-                Log("refused: " + name + (tooltip != null ? " (" + tooltip() + ")" : ""));
+                Refused(name, tooltip);
                 sim.InteractionQueue.InteractionList.Remove(instance);
                 return;
             }

@@ -890,9 +890,7 @@ namespace Sims3.Gameplay.Objects.CookingObjects
                         Plate plate = (Plate)Host.CreateOutOfWorld("Plate");
                         plate.CookingProcess = Target.CookingProcess;
                         Host.Log(sim.FullName + " eats a plate of " + plate.Recipe.Key);
-                        // Eating a meal sends both of the game's meal events.
-                        Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kEatMeal, sim, plate);
-                        Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kAteMeal, sim, plate);
+                        EatHeldFood.SendMealEvents(sim, plate);
                         plate.Destroy();
                     }
                 }
@@ -934,11 +932,17 @@ namespace Sims3.Gameplay.Objects.CookingObjects
                 edible.BeforeEatingCallback(Actor);
                 edible.FinishedEatingCallback(Actor);
             }
-            Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kEatMeal, Actor, Target);
-            Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kAteMeal, Actor, Target);
+            SendMealEvents(Actor, Target);
             CarrySystem.ExitCarry(Actor);
             Target.Destroy();
             return true;
+        }
+
+        /// <summary>Eating a meal sends both of the game's meal events.</summary>
+        public static void SendMealEvents(Sim sim, GameObject food)
+        {
+            Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kEatMeal, sim, food);
+            Sims3.Gameplay.EventSystem.EventTracker.SendEvent(Sims3.Gameplay.EventSystem.EventTypeId.kAteMeal, sim, food);
         }
     }
 
@@ -1111,6 +1115,9 @@ namespace Sims3.Gameplay.Objects.FoodObjects
         public string Key;
         public bool IsVegetarian;
         public int CookingSkillLevelRequired;
+
+        /// <summary>A recipe is named by its key (a picker's answer names it so).</summary>
+        public override string ToString() { return Key; }
         public int Cost;
         public readonly List<IngredientData> IngredientsAll = new List<IngredientData>();
         public readonly ModelsAndMaterialsData ModelsAndMaterials = new ModelsAndMaterialsData();
