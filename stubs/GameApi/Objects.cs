@@ -309,6 +309,7 @@ namespace Sims3.Gameplay.Objects
         public bool GhostSpawn(bool a, Vector3 position, Lot lot, bool b, float hauntMinutes)
         {
             MyGhost = DeadSimsDescription.CreatedSim ?? DeadSimsDescription.Instantiate(position);
+            DeadSimsDescription.IsGhost = true;
             Host.Log("ghost of " + DeadSimsDescription.FullName + " appears");
             return true;
         }

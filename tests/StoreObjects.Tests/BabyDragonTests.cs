@@ -247,9 +247,11 @@ namespace StoreObjects.Tests
         public void ABlackDragonSummonsAGhostAndADeathFlower()
         {
             Host host = new Host(2, 1000, 1);
+            host.Create("TV");
             GameObject dragon = Dragon(host, "Black");
             Assert.True(host.Run(dragon, "Haunting"));
             Assert.True(Has(host, "notification: Store/Objects/BabyDragon:SpawnedGhost"));
+            Assert.True(Has(host, "started: Haunt ("));
 
             host = new Host(2, 1000, 0);
             dragon = Dragon(host, "Black");
