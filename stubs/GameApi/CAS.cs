@@ -183,9 +183,10 @@ namespace Sims3.Gameplay.CAS
             get { return Dead; }
         }
 
+        /// <summary>A ghost that the player plays: one of the active household's.</summary>
         public bool IsPlayableGhost
         {
-            get { return IsGhost; }
+            get { return IsGhost && Household == Household.ActiveHousehold; }
         }
 
         /// <summary>Whether the sim can be reached (phoned, summoned): any sim alive in the world.</summary>

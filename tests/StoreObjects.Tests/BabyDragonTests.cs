@@ -252,6 +252,12 @@ namespace StoreObjects.Tests
             Assert.True(host.Run(dragon, "Haunting"));
             Assert.True(Has(host, "notification: Store/Objects/BabyDragon:SpawnedGhost"));
             Assert.True(Has(host, "started: Haunt ("));
+            for (int ghosts = 1; ghosts < 15; ghosts++)
+            {
+                Assert.True(host.Run(dragon, "Haunting"));
+            }
+            Assert.False(host.Run(dragon, "Haunting"));
+            Assert.True(Has(host, "TooManyGhostsInWorld"));
 
             host = new Host(2, 1000, 0);
             dragon = Dragon(host, "Black");
