@@ -202,6 +202,9 @@ namespace Sims3.Store.Objects
                     AnimateSim("ExitFail");
                 }
 
+                Simulator.DestroyObject(bow);
+                Simulator.DestroyObject(arrow);
+                Simulator.DestroyObject(arrow2);
 
                 // Update High Score
                 if ((this is ArcheryRange.Challenge) && Actor.HasExitReason(ExitReason.Finished))
