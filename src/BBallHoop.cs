@@ -943,7 +943,7 @@ namespace Sims3.Store.Objects
                     {
                         stillWaiting=false;
                     }
-                    else if (SimClock.ElapsedTime(TimeUnit.Minutes) - WaitTimeOfTrainer > kTimeToWaitForTrainee||Trainee.LotCurrent!=Actor.LotCurrent)
+                    else if (SimClock.ElapsedTime(TimeUnit.Minutes) - WaitTimeOfTrainer > kTimeToWaitForTrainee||Trainee == null||Trainee.LotCurrent!=Actor.LotCurrent)
                     {
                         Actor.AddExitReason(ExitReason.FatigueLimitReached);
                         return false;
