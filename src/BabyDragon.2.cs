@@ -447,9 +447,13 @@ namespace Sims3.Store.Objects
 						this.Target.mName
 					});
 				}
-                // The dialog result overwrites the name directly, limited to kMaxDragonNameLength
+                // A non-empty dialog result replaces the name, limited to kMaxDragonNameLength
                 // characters.
-                this.Target.mName = StringInputDialog.Show(text, text, text2, BabyDragon.kMaxDragonNameLength, StringInputDialog.Validation.Text);
+                string text3 = StringInputDialog.Show(text, text, text2, BabyDragon.kMaxDragonNameLength, StringInputDialog.Validation.Text);
+                if (!string.IsNullOrEmpty(text3))
+                {
+                    this.Target.mName = text3;
+                }
 				// The dragon counts as named only when the text actually changed; confirming the
 				// old name leaves the name-versus-rename label unchanged.
 				if (this.Target.mName != text2)
