@@ -499,12 +499,11 @@ namespace Sims3.Store.Objects
         {
             protected override bool Run()
             {
-                if (Target.mDragonStateMachine != null)
+                if (Target.mDragonStateMachine == null)
                 {
-                    Target.mDragonStateMachine.Reset();
+                    return false;
                 }
-                // Reached even when the state machine is null, so the check above only guards
-                // Reset.
+                Target.mDragonStateMachine.Reset();
                 Target.mDragonStateMachine.SetParameter("quickIdle", YesOrNo.no);
 
                 String enterState = "ENTER";
