@@ -127,7 +127,7 @@ namespace Sims3.Store.Objects
                 // A sim in pajamas is changed out of the Pajamas outfit category.
                 if (this.TargetSim.CurrentOutfitCategory == OutfitCategories.Pajamas)
                 {
-                    this.TargetSim.SwitchToOutfitWithoutSpin(Sim.ClothesChangeReason.Random, OutfitCategories.Naked, true);
+                    this.TargetSim.SwitchToOutfitWithoutSpin(Sim.ClothesChangeReason.Random, OutfitCategories.Everyday, true);
                 }
                 // The vampire-fear buffs exist only when EP6 is installed, and they are removed
                 // only from humans.
@@ -501,6 +501,7 @@ namespace Sims3.Store.Objects
                 base.EndCommodityUpdates(true);
 
                 int numServedLots = 0;
+                List<Party> servedParties = new List<Party>();
                 foreach (Lot lot in LotManager.AllLots)
                 {
                     List<Sim> simsOnLots = new List<Sim>(lot.GetAllActors());
@@ -508,14 +509,15 @@ namespace Sims3.Store.Objects
                     {
                         if (sim.Autonomy != null)
                         {
-                            // Every party situation any sim takes part in gets the bonus. A party
-                            // whose situation is listed on several sims can be boosted and counted
-                            // more than once, so numServedLots counts party entries, not lots.
+                            // Every party situation any sim takes part in gets the bonus once. A
+                            // party whose situation is listed on several sims is boosted and
+                            // counted only once, so numServedLots counts parties, not lots.
                             foreach (Situation situation in sim.Autonomy.SituationComponent.Situations)
                             {
                                 Party party = situation as Party;
-                                if (party != null)
+                                if (party != null && !servedParties.Contains(party))
                                 {
+                                    servedParties.Add(party);
                                     // The modifier is truncated to an int. For example, 12.7 adds
                                     // 12 points.
                                     party.AddBonusPointsToPartyScore((int)BabyDragon.kPartyScoreModifier);

@@ -234,7 +234,7 @@ namespace StoreObjects.Tests
             Sims3.Gameplay.Situations.Party party = host.ThrowParty();
             GameObject dragon = Dragon(host, "Purple");
             Assert.True(host.Run(dragon, "EnhanceParty"));
-            Assert.Equal(10f, party.Score);
+            Assert.Equal(5f, party.Score);
             Assert.True(Has(host, "PartiesImproved"));
 
             host = new Host(2, 1000, 0);
