@@ -77,6 +77,10 @@ namespace Sims3.Store.Objects
                         {
                             Target.StopVFX(ref Target.mInitialFXHandle);
                             Target.StartDragonVFX(ref Target.mCastSpellFXHandle, "store_babyDragon_haunt");
+                            if (mJig == null)
+                            {
+                                break;
+                            }
                             VisualEffect lightningFX = VisualEffect.Create("store_babydragon_dlightning");
                             // The lightning is placed at the SimB slot, where the ghost will
                             // appear. It auto-destroys, so no handle is kept for it.
