@@ -423,16 +423,24 @@ namespace Sims3.Store.Objects
 
             protected EventListener mWokeUpListener;
 
+            private Dictionary<Sim, EventListener> mWokeUpListeners = new Dictionary<Sim, EventListener>();
+
             public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
             {
                 // The listener is tied to this Sim only. It is stored so that OnRemoval can
                 // unregister it, otherwise naps would keep being added after the curse is gone.
                 this.mWokeUpListener = EventTracker.AddListener(EventTypeId.kWokeUp, new ProcessEventDelegate(this.OnSimWokeUp), bm.Actor);
+                this.mWokeUpListeners[bm.Actor] = this.mWokeUpListener;
             }
 
             public override void OnRemoval(BuffManager bm, BuffInstance bi)
             {
-                EventTracker.RemoveListener(this.mWokeUpListener);
+                EventListener listener;
+                if (this.mWokeUpListeners.TryGetValue(bm.Actor, out listener))
+                {
+                    EventTracker.RemoveListener(listener);
+                    this.mWokeUpListeners.Remove(bm.Actor);
+                }
             }
 
             private ListenerAction OnSimWokeUp(global::Sims3.Gameplay.EventSystem.Event e)
