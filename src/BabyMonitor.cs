@@ -1225,8 +1225,8 @@ namespace Sims3.Store.Objects
                     // the selected sim; Run clears it again.
                     mFakeAutonomyBaby = theSim;
                     IdleManager.CryingReasons reasons = theSim.IdleManager.cryingCauses;
-                    // Hunger and diaper both route to BurritoChangeDiaper, loneliness routes to
-                    // BurritoFeedMe, and any other crying cause routes to BurritoSocialNeeds.
+                    // Hunger and diaper both route to BurritoChangeDiaper, while loneliness and
+                    // any other crying cause route to BurritoSocialNeeds.
                     if ( ((reasons & IdleManager.CryingReasons.DiaperNeedsChange) != 0) || ((reasons & IdleManager.CryingReasons.Hungry) != 0)  )
                     {
                         InteractionInstance myInter = BabyMonitor.BurritoChangeDiaper.Singleton.CreateInstance(this, theSim, new InteractionPriority(InteractionPriorityLevel.HuntingPrey), true, true);
@@ -1235,7 +1235,7 @@ namespace Sims3.Store.Objects
                     }
                     else if ( ((reasons & IdleManager.CryingReasons.Lonely) != 0)  )
                     {
-                        InteractionInstance myInter = BabyMonitor.BurritoFeedMe.Singleton.CreateInstance(this, theSim, new InteractionPriority(InteractionPriorityLevel.HuntingPrey), true, true);
+                        InteractionInstance myInter = BabyMonitor.BurritoSocialNeeds.Singleton.CreateInstance(this, theSim, new InteractionPriority(InteractionPriorityLevel.HuntingPrey), true, true);
                         theSim.InteractionQueue.AddNext(myInter);
                         break;
                     }
