@@ -463,7 +463,10 @@ namespace Sims3.Store.Objects
             float rate = 1f;
 
             // I've factored in the athlete's athleticism here.
-            rate = 1 - (target.AthleticTuning.DelayFatiguePercentagePerAthleticSkillLevel * athleticSkill.SkillLevel);
+            if (athleticSkill != null)
+            {
+                rate = 1 - (target.AthleticTuning.DelayFatiguePercentagePerAthleticSkillLevel * athleticSkill.SkillLevel);
+            }
             if (rate <= 0)
             {
                 rate = 0;
