@@ -961,7 +961,7 @@ namespace Sims3.Store.Objects
       if (sim != null)
       {
         PlayBlackjack.Action playerAction = PlayBlackjack.Action.None;
-        // A busted loss gets no final action.
+        // A loss to a dealer blackjack was already charged, so it gets no final action.
         switch (mWinLossForRound[i])
         {
           case HandResult.Blackjack:
@@ -971,11 +971,11 @@ namespace Sims3.Store.Objects
             playerAction = PlayBlackjack.Action.Won;
             break;
           case HandResult.Loss:
-            if (mPlayerActions[i] != ActionType.Bust)
-              playerAction = PlayBlackjack.Action.Lost;
+            if (mDealerAction != ActionType.Blackjack)
+              playerAction = (mPlayerActions[i] == ActionType.Bust) ? PlayBlackjack.Action.Bust : PlayBlackjack.Action.Lost;
             break;
           case HandResult.Push:
-            playerAction = PlayBlackjack.Action.Lost;
+            playerAction = PlayBlackjack.Action.None;
             break;
         }
 
@@ -1127,7 +1127,11 @@ namespace Sims3.Store.Objects
     private void DetermineHandOutcome(int player)
     {
         if (mDealerAction == ActionType.Blackjack)
+        {
             mWinLossForRound[player] = HandResult.Loss;
+            SetCardStates(mWinLossForRound[player], mCards[player * 3], mCards[player * 3 + 1], mCards[player * 3 + 2]);
+            return;
+        }
 
         // A debug-forced result stays on for every later round until the object is reloaded.
         if (DBG_ForcePlayerResult)

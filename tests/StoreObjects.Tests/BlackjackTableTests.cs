@@ -33,6 +33,16 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
+        public void AForcedPushCostsNothing()
+        {
+            GameObject table;
+            Host host = Table(1, 1000, out table);
+            Assert.True(host.Run(table, "DEBUG_SetPlayerResult:Push"));
+            Assert.True(host.Run(table, "PlayBlackjack:(100)"));
+            Assert.Equal(1000, host.Household.FamilyFunds);
+        }
+
+        [Fact]
         public void PracticeMovesNoMoney()
         {
             GameObject table;
