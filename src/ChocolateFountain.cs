@@ -251,6 +251,7 @@ namespace Sims3.Store.Objects
                 }
 
                 Target.mBeingCleaned = true;
+                mOwnsCleaning = true;
 
                 // Turn off the spoiled state and other stuff
                 if (Target.mSpoilageAlarm != AlarmHandle.kInvalidHandle)
@@ -307,10 +308,25 @@ namespace Sims3.Store.Objects
 
                 // Clear the flag before releasing the slot so the next clean can start at once.
                 Target.mBeingCleaned = false;
+                mOwnsCleaning = false;
 
                 Target.RemoveTableSlotInUse(useSlot);
 
                 return true;
+            }
+
+            bool mOwnsCleaning = false;
+
+            public override void Cleanup()
+            {
+                // This runs on every exit, including cancellation and reset, so the cleaning
+                // flag set by this interaction never stays set.
+                if (mOwnsCleaning)
+                {
+                    Target.mBeingCleaned = false;
+                    mOwnsCleaning = false;
+                }
+                base.Cleanup();
             }
         }
 
