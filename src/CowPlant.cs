@@ -278,6 +278,7 @@ namespace Sims3.Store.Objects
 			this.mLureShowing = true;
 			this.mStateMachine.SetParameter(CowPlant.kCakeOut, this.mLureShowing);
 			this.mStateMachine.RequestState(false, CowPlant.kActorName, "TransToLure", new SimIFace.SACS.DriverRequestFlags[0]);
+			this.StopLureBroadcaster();
 			this.mLureEffectBroadcaster = new ReactionBroadcaster(this, CowPlant.kLureBroadcastParams, new ReactionBroadcaster.BroadcastCallback(EnterLureCallback), null);
 		}
 
@@ -707,8 +708,12 @@ namespace Sims3.Store.Objects
 				this.BeginCommodityUpdates();
 				this.AnimateSim("CakeLure");
 				this.DoTimedLoop(CowPlant.EatCake.kTauntDuration, ExitReason.Default);
-				// The handle is cleared here without removing its alarm, so Milk, Scold and Praise
+				// The milk alarm is removed and its handle cleared here, so Milk, Scold and Praise
 				// stay unavailable until SetMilkAlarm runs again below.
+				if (base.Target.mMilkAlarmHandle != AlarmHandle.kInvalidHandle)
+				{
+					base.Target.RemoveAlarm(base.Target.mMilkAlarmHandle);
+				}
 				base.Target.mMilkAlarmHandle = AlarmHandle.kInvalidHandle;
 				this.AnimateSim("Eat");
 				if (flag)
