@@ -1546,7 +1546,13 @@ namespace Sims3.Store.Objects
                     this.SimBDescID = partner.SimDescriptionId;
                 }
                 GiftGiversList = simsGivingGifts;
-                Mailbox mailbox = simReceivingGift.LotHome.FindMailbox();
+                Lot lotHome = simReceivingGift.LotHome;
+                Mailbox mailbox = lotHome != null ? lotHome.FindMailbox() : null;
+                if (mailbox == null)
+                {
+                    base.Destroy();
+                    return;
+                }
                 mailbox.AddMail(this, false);
             }
             #endregion
