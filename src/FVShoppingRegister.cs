@@ -308,11 +308,6 @@ namespace Sims3.Store.Objects
 		/// </summary>
 		private float GetChanceOfSale(Sim actor, ConsignedObject obj)
 		{
-			if(obj.ActualPrice > 20)
-			{
-				return 10.0f;
-			}
-
             Consignment cc = actor.SkillManager.GetSkill<Consignment>(SkillNames.Consignment);
 
 			float numPastAttempts;
@@ -730,9 +725,9 @@ namespace Sims3.Store.Objects
             {
                 for (int purchase = 0; purchase < numberOfPurchases; ++purchase)
                 {
-                    int index = RandomUtil.GetInt(mObjectsForSale.Count) - 1;
+                    int index = RandomUtil.GetInt(mObjectsForSale.Count - 1);
 
-                    if (0 < index)
+                    if (0 <= index && index < mObjectsForSale.Count)
                     {
                         FruitVeggieStand.FruitVeggieStandObjectData buyObj = mObjectsForSale[index];
 
