@@ -752,6 +752,8 @@ namespace Sims3.Store.Objects
 			if (obj == this)
 			{
 				mWasPlacedInWorld = true;
+				World.OnObjectPlacedInLotEventHandler -= OnPlacedInWorldHandler;
+				AlarmManager.Global.RemoveAlarm(mDailyAlarm);
 				mDailyAlarm = AlarmManager.Global.AddAlarmDay(kTimeOfSale, DaysOfTheWeek.All, OnDailyAlarm, LocalizeString("ConsignmentDailyAlarm"),
 					AlarmType.NeverPersisted, null);
 			}
@@ -789,6 +791,8 @@ namespace Sims3.Store.Objects
 		public override void Destroy()
 		{
 			Cleanup();
+			World.OnObjectPlacedInLotEventHandler -= OnPlacedInWorldHandler;
+			AlarmManager.Global.RemoveAlarm(mDailyAlarm);
 			base.Destroy();
 		}
 
@@ -817,11 +821,12 @@ namespace Sims3.Store.Objects
 			int i = 0;
 
 			// Expired entries are dropped before restocking so the shelf refills to
-			// kNumberOfObjectsForSale. The removed objects are not destroyed here.
+			// kNumberOfObjectsForSale. The removed objects are destroyed here.
 			while (i < mObjectsForSale.Count)
 			{
 				if (mObjectsForSale[i].IsExpired)
 				{
+					mObjectsForSale[i].Destroy();
 					mObjectsForSale.RemoveAt(i);
 					continue;
 				}
@@ -1142,9 +1147,9 @@ namespace Sims3.Store.Objects
 					}
 				}
 
-				// This leaves mConsignedObjects null, and the code that reads it afterwards does
-				// not check for null.
-				mConsignedObjects = null;
+				// This leaves mConsignedObjects empty, so the code that reads it afterwards still
+				// finds a dictionary.
+				mConsignedObjects.Clear();
 			}
 		}
 
