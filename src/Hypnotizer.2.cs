@@ -359,6 +359,8 @@ namespace Sims3.Store.Objects
 
 			public static readonly InteractionDefinition Singleton = new Definition();
 
+			private bool mRouteLockSeen;
+
 			protected override bool Run()
 			{
 				// A continuation is already in place, so routing is skipped for it. Any other
@@ -437,7 +439,11 @@ namespace Sims3.Store.Objects
 				// A successful hypnosis ends by itself once the entranced buff has been removed
 				// elsewhere. A chosen wake-up variant ends it at once, and dropping the route lock
 				// lets the outer loop finish.
-				if ((mSuccess && !base.Actor.BuffManager.HasElement(11132721365296056002u)) || mExitVersion != 0)
+				if (mRouteLock)
+				{
+					mRouteLockSeen = true;
+				}
+				if ((mSuccess && !base.Actor.BuffManager.HasElement(11132721365296056002u)) || mExitVersion != 0 || (mRouteLockSeen && !mRouteLock && !base.Actor.BuffManager.HasElement(11132721365296056002u)))
 				{
 					base.Actor.AddExitReason(ExitReason.AutonomyTimedOut);
 					mRouteLock = false;
