@@ -345,6 +345,7 @@ namespace Sims3.Store.Objects
                     AnimateJoinSims("ExitPostFailure");
                 }
                 Target.StopTrickCompleteBroadcaster();
+                succeeded = true;
                 // Both Sims gain the same fun whether the trick succeeded or failed.
                 mVolunteerSim.Motives.ChangeValue(CommodityKind.Fun, kFunForStagePerformers);
                 Actor.Motives.ChangeValue(CommodityKind.Fun, kFunForStagePerformers);
