@@ -685,9 +685,10 @@ namespace Sims3.Store.Objects
 			public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
 			{
 				mOwner = bm.Actor;
+				Sim owner = mOwner;
 				// Add a listener to the actor's interaction queue for when it changes
-				mOwner.InteractionQueue.QueueChanged += OnAQChanged;
-				AddHypnosisInteractions(mOwner);
+				owner.InteractionQueue.QueueChanged += delegate { CheckOwnerQueue(owner); };
+				AddHypnosisInteractions(owner);
 				base.OnAddition(bm, bi, travelReaddition);
 			}
 
@@ -699,15 +700,20 @@ namespace Sims3.Store.Objects
 
 			public void OnAQChanged()
 			{
+				CheckOwnerQueue(mOwner);
+			}
+
+			private static void CheckOwnerQueue(Sim owner)
+			{
 				// A destroyed owner is ignored, so a late queue event does not touch a dead sim.
-				if (mOwner == null || mOwner.HasBeenDestroyed)
+				if (owner == null || owner.HasBeenDestroyed)
 				{
 					return;
 				}
-				if(!(mOwner.InteractionQueue.GetHeadInteraction() is BeHypnotizedMainLoop) 
-					& !(mOwner.InteractionQueue.GetHeadInteraction() is HypnotizeSelf))
+				if(!(owner.InteractionQueue.GetHeadInteraction() is BeHypnotizedMainLoop) 
+					& !(owner.InteractionQueue.GetHeadInteraction() is HypnotizeSelf))
 				{
-					mOwner.BuffManager.RemoveElement(kGuid);
+					owner.BuffManager.RemoveElement(kGuid);
 				}
 			}
 		}
