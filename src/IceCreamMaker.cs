@@ -105,8 +105,8 @@ namespace Sims3.Store.Objects {
 
         /// <summary>
         /// Static, so the count is shared by every ice cream maker and survives across instances,
-        /// while the instance property merely wraps it. Read and ImportContent overwrite it with
-        /// the stored count before re-creating that many flavors.
+        /// while the instance property merely wraps it. Read and ImportContent add one to it for
+        /// each stored flavor they re-create that is not already in Flavors.
         /// </summary>
         static int mCustomFlavorsCreated = 0;
 
@@ -309,6 +309,7 @@ namespace Sims3.Store.Objects {
 
             foreach (FlavorInfo flavor in toBeRemoved)
                 Flavors.Remove(flavor);
+            mCustomFlavorsCreated = 0;
 
             // Resets the static flag so the deep fryer combo notification can fire again in the
             // next world.
@@ -323,6 +324,14 @@ namespace Sims3.Store.Objects {
                     return flavor;
             }
             return null;
+        }
+
+        private static bool FlavorExists(FlavorID id, string name, string ownerName) {
+            foreach (FlavorInfo flavor in Flavors) {
+                if ((flavor.mID == id) && (flavor.mName == name) && (flavor.mOwnerName == ownerName))
+                    return true;
+            }
+            return false;
         }
 
         private int NumSimCreatedCustomFlavors(Sim actor) {
@@ -369,11 +378,12 @@ namespace Sims3.Store.Objects {
         #region IExportableContent
         public override bool ImportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamReader reader) {
             bool super = base.ImportContent(resKeyTable, objIdTable, reader);
-            reader.ReadInt32(kCustomFlavors, out mCustomFlavorsCreated, 0);
+            int storedCount;
+            reader.ReadInt32(kCustomFlavors, out storedCount, 0);
             // Reads as many flavor records as the stored count says. The count must equal the
             // number of CustomFlavor records ExportContent wrote, otherwise the reader runs past
             // or short of the data.
-            for (int i = 0; i < mCustomFlavorsCreated; i++) {
+            for (int i = 0; i < storedCount; i++) {
                 int flavorId;
                 reader.ReadInt32(kFlavorID, out flavorId, 0);
                 string name;
@@ -382,7 +392,10 @@ namespace Sims3.Store.Objects {
                 reader.ReadString(kFlavorOwner, out ownerName, null);
                 string material;
                 reader.ReadString(kFlavorMaterial, out material, null);
-                FlavorInfo newFlavor = new FlavorInfo((FlavorID)flavorId, name, ownerName, material);
+                if (!FlavorExists((FlavorID)flavorId, name, ownerName)) {
+                    FlavorInfo newFlavor = new FlavorInfo((FlavorID)flavorId, name, ownerName, material);
+                    mCustomFlavorsCreated++;
+                }
             }
             return super;
         }
@@ -406,15 +419,18 @@ namespace Sims3.Store.Objects {
 
         #endregion
         public void Read(FastStreamReader reader, IPersistReader persistReader) {
-            mCustomFlavorsCreated = reader.ReadInt32();
+            int storedCount = reader.ReadInt32();
             // Field order must match Write exactly: id, name, owner, material, repeated count
             // times.
-            for (int i = 0; i < mCustomFlavorsCreated; i++) {
+            for (int i = 0; i < storedCount; i++) {
                 FlavorID flavorId = (FlavorID)reader.ReadInt32();
                 string name = reader.ReadString();
                 string ownerName = reader.ReadString();
                 string material = reader.ReadString();
-                FlavorInfo newFlavor = new FlavorInfo(flavorId, name, ownerName, material);
+                if (!FlavorExists(flavorId, name, ownerName)) {
+                    FlavorInfo newFlavor = new FlavorInfo(flavorId, name, ownerName, material);
+                    mCustomFlavorsCreated++;
+                }
             }
         }
 
@@ -1297,8 +1313,10 @@ namespace Sims3.Store.Objects {
                     return result;
                 }
 
-                // On cancel the maker is left empty and not churning, although mIceCreamBeingMade
-                // is never cleared on this path.
+                // On cancel the maker is left empty and not churning, and mIceCreamBeingMade
+                // is cleared on this path.
+                Target.mIceCreamBeingMade = false;
+                Target.StopChurnSound();
                 EndCommodityUpdates(true);
                 AnimateSim("Exit");
                 StandardExit();
