@@ -1200,6 +1200,7 @@ namespace Sims3.Store.Objects
                 // have left, so nothing is animated.
                 if (menu.mOrderingState != Menu.OrderingState.Deciding)
                 {
+                    Target.ClearAllTableMenusAsChefEnRoute(menu, Actor);
                     return false;
                 }
                 StandardEntry(false);
