@@ -327,13 +327,12 @@ namespace Sims3.Store.Objects
 				motiveInDistressGuid = actor.Motives.MotiveInDistress.Guid;
 
 				// Distress in any of these three motives does not count as failure. Every other
-				// distressed motive ends the interaction.
+				// distressed motive counts as failure.
 				if (actor.Motives.InMotiveDistress &&
 					((long)motiveInDistressGuid != -5175480303478028528L) && 
 					((long)motiveInDistressGuid != -8359806691648216048L) &&
 					((long)motiveInDistressGuid != -5175480303478027888L))
 				{
-					actor.AddExitReason(ExitReason.MotiveFailure);
 					return true;
 				}
 			}
@@ -348,7 +347,6 @@ namespace Sims3.Store.Objects
 						(buff.mBuff is BuffSleepy) ||
 						(buff.mBuff is BuffTired))
 					{
-						actor.AddExitReason(ExitReason.MotiveFailure);
 						return true;
 					}
 				}
@@ -421,6 +419,7 @@ namespace Sims3.Store.Objects
 
 				if (CheckForMotiveFailure(actor))
 				{
+					actor.AddExitReason(ExitReason.MotiveFailure);
 					return false;
 				}
 
@@ -543,6 +542,7 @@ namespace Sims3.Store.Objects
 				mAdviceLoops = 0;
 				Target.mChair = null;
 
+				Target.mGaveHelp = false;
 				Target.mStartHelp = true;
 				Sim tender = SimDescription.GetCreatedSim(Target.mTendingSimId);
 
@@ -869,9 +869,21 @@ namespace Sims3.Store.Objects
 				// Determine which drink info purchase from the stand...
 				if (Autonomous)
 				{
-					Definition definition = InteractionDefinition as Definition;
+					List<LSDrinkInfo> availableLSDrinkInfos = new List<LSDrinkInfo>();
+					List<Ingredient> standIngredients = Target.Inventory.FindAll<Ingredient>(true);
+					foreach (LSDrinkInfo lsDrinkInfo in LSDrinkInfos)
+					{
+						foreach (Ingredient item in standIngredients)
+						{
+							if (item.Data.Key == lsDrinkInfo.mRequiredIngredient)
+							{
+								availableLSDrinkInfos.Add(lsDrinkInfo);
+								break;
+							}
+						}
+					}
 
-					int numAvailableLSDrinkInfos = definition.mAvailableLSDrinkInfos.Count;
+					int numAvailableLSDrinkInfos = availableLSDrinkInfos.Count;
 
 					if (numAvailableLSDrinkInfos <= 0)
 					{
@@ -879,10 +891,8 @@ namespace Sims3.Store.Objects
 					}
 
 					// GetInt(n - 1) draws from 0 to n - 1, so every stocked drink can be picked.
-					// mAvailableLSDrinkInfos lives on the shared Definition and is refilled only
-					// by PopulatePieMenuPicker, so here it holds whatever the last picker build
-					// for any stand found.
-					Target.mCurrentDrinkInfo = definition.mAvailableLSDrinkInfos[RandomUtil.GetInt(numAvailableLSDrinkInfos - 1)];
+					// The list is built from this stand's current stock.
+					Target.mCurrentDrinkInfo = availableLSDrinkInfos[RandomUtil.GetInt(numAvailableLSDrinkInfos - 1)];
 				}
 				else
 				{

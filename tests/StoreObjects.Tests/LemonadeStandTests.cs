@@ -3,6 +3,8 @@ using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.Actors;
 using Sims3.Gameplay.Autonomy;
 using Sims3.Gameplay.Objects.FoodObjects;
+using Sims3.Gameplay.Utilities;
+using Sims3.SimIFace;
 using Sims3.SimIFace.CAS;
 using StandIn;
 using Xunit;
@@ -66,6 +68,23 @@ namespace StoreObjects.Tests
             Assert.True(Has(host, "relationship: Vic Visitor and Ben Lane liking +20"));
             Assert.True(Has(host, "buff added: 0x9A7F5F1919DF0030 on Vic Visitor"));
             Assert.Equal(100f, visitor.Motives.GetValue(CommodityKind.Hygiene));
+        }
+
+        [Fact]
+        public void ASecondSessionOfHelpLastsAsLongAsTheFirst()
+        {
+            GameObject stand;
+            Sim child, visitor;
+            Host host = Stand(out stand, out child, out visitor);
+            float[] minutes = new float[2];
+            for (int i = 0; i < 2; i++)
+            {
+                host.Queue(stand, "Tend", child);
+                float start = SimClock.ElapsedTime(TimeUnit.Minutes);
+                Assert.True(host.Run(stand, "GetPsychiatricHelp", visitor));
+                minutes[i] = SimClock.ElapsedTime(TimeUnit.Minutes) - start;
+            }
+            Assert.Equal(minutes[0], minutes[1]);
         }
 
         [Fact]
