@@ -1619,7 +1619,9 @@ namespace Sims3.Store.Objects
                         if( route.PlanToPoint(position).Succeeded())
                         {
                             SocialJigOnePerson jig = Sims3.Gameplay.GlobalFunctions.CreateObjectOutOfWorld("SocialJigOnePerson", ProductVersion.BaseGame) as SocialJigOnePerson;
-                            if(World.TestObjectPlacement(jig.ObjectId, TestObjectPlacementBooleans.AllowPlacementOverOtherObjects, position))
+                            bool placeable = World.TestObjectPlacement(jig.ObjectId, TestObjectPlacementBooleans.AllowPlacementOverOtherObjects, position);
+                            jig.Destroy();
+                            if(placeable)
                             {
                                 return InteractionTestResult.Pass;
                             }
@@ -2209,6 +2211,8 @@ namespace Sims3.Store.Objects
                                     ioPair = iop;
                                 }
                                 }
+                                if(ioPair != null)
+                                {
                                 InteractionInstance interactionInstance = ioPair.InteractionDefinition.CreateInstance(randomObject, mAffectedSim, mAffectedSim.InheritedPriority(), false, true);
 
                                 // The dresser change needs an explicit target outfit category.
@@ -2224,6 +2228,7 @@ namespace Sims3.Store.Objects
 
                                 interactionInstance.SetPriority(InteractionPriorityLevel.AutoWash);
                                 mAffectedSim.InteractionQueue.AddNext(interactionInstance); //examine myself in mirror
+                                }
                             }
 
                             mAffectedSim.PlayReaction(ReactionTypes.TalkingSmugMean, ReactionSpeed.Immediate);
