@@ -1326,6 +1326,18 @@ namespace Sims3.Store.Objects
 
 			public override void OnRemoval(BuffManager bm, BuffInstance bi)
 			{
+				// Without a pregnancy no birth will follow, so stop listening and
+				// take back the trait now
+				if (mNewBabyEventListener != null && !bm.Actor.SimDescription.IsPregnant)
+				{
+					EventTracker.RemoveListener(mNewBabyEventListener);
+					mNewBabyEventListener = null;
+					if (!mAlreadyHadTrait)
+					{
+						bm.Actor.TraitManager.RemoveElement(TraitNames.GoodGenes);
+					}
+					mPregoSim = null;
+				}
 				bi.Dispose(bm);
 			}
 
