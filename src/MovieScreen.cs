@@ -235,6 +235,7 @@ namespace Sims3.Store.Objects
                         {
                             return false;
                         }
+                        posture = Actor.Posture;
                     }
                 }
 
@@ -440,12 +441,11 @@ namespace Sims3.Store.Objects
                         if (Target.ActorsUsingMe[i] != Actor)
                         {
                             Relationship relationship = Actor.GetRelationship(Target.ActorsUsingMe[i], true);
-                            // The rate is divided by delta time in minutes. For example, a rate of
-                            // 5 with a 1-second tick gives 5 / 2 / 60 ≈ 0.042. The delta-time
-                            // guard prevents division by zero.
+                            // The hourly rate is scaled by delta time in minutes, so the total
+                            // gain follows the time watched rather than the tick rate.
                             if (relationship != null && loopData.mDeltaTime > 0.0f)
                             {
-                                relationship.LTR.UpdateLiking(kLtrBoostRate / 2f / (loopData.mDeltaTime * 60f));
+                                relationship.LTR.UpdateLiking(kLtrBoostRate / 2f / 60f * loopData.mDeltaTime);
                             }
                         }
                     }
@@ -2430,8 +2430,8 @@ namespace Sims3.Store.Objects
 
         public void ChangePlayingState(bool isPlaying)
         {
-            // The sync alarm is removed on every state change, but its handle is not cleared, so
-            // SetSyncEventAlarm only re-adds the alarm while the handle is invalid.
+            // The sync alarm is removed and its handle cleared on every state change, so
+            // SetSyncEventAlarm can add a fresh alarm when playing starts again.
             OnChannelChangeResetAlarms();
 
             if (isPlaying)
@@ -2469,6 +2469,7 @@ namespace Sims3.Store.Objects
         private void OnChannelChangeResetAlarms()
         {
             RemoveAlarm(mSyncEventAlarmHandler);
+            mSyncEventAlarmHandler = AlarmHandle.kInvalidHandle;
         }
 
         private void SetGainForVolumeLevel()
