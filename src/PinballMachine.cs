@@ -923,8 +923,7 @@ namespace Sims3.Store.Objects
 		{
 			public bool Import(out List<Pair<string, int>> data)
 			{
-				// data is always set, even on failure, so the high-score list is replaced by an
-				// empty list when import fails.
+				// data is always set, even on failure; it stays empty when import fails.
 				data = new List<Pair<string, int>>();
 				if (mStream == null)
 				{
@@ -1048,7 +1047,7 @@ namespace Sims3.Store.Objects
 			PinballMachine.SwitchFX(this, PinballMachine.FXEnum.None);
 			PinballMachine.StopScoreFX(this);
 			this.KillHighScoreAlarm();
-			base.Destroy();
+			base.Dispose();
 		}
 
 		/// <summary>
@@ -1130,12 +1129,18 @@ namespace Sims3.Store.Objects
 		public override bool ImportContent(ResKeyTable resKeyTable, ObjectIdTable objIdTable, IPropertyStreamReader reader)
 		{
 			base.ImportContent(resKeyTable, objIdTable, reader);
-			// The list is replaced by the imported one. ShowHighScore reads index 0, so the
-			// display needs at least one entry.
-			this.mHighScores.Clear();
+			// The imported list replaces the table only when it holds a full set of ten entries;
+			// otherwise the existing table is kept, as ShowHighScore and the score update read it.
 			PinballMachine.PinballMachinePropertyStreamReader pinballMachinePropertyStreamReader = new PinballMachine.PinballMachinePropertyStreamReader();
 			reader.AdoptChild(3740978897u, pinballMachinePropertyStreamReader);
-			return pinballMachinePropertyStreamReader.Import(out this.mHighScores);
+			List<Pair<string, int>> imported;
+			bool result = pinballMachinePropertyStreamReader.Import(out imported);
+			if (imported.Count >= 10)
+			{
+				this.mHighScores.Clear();
+				this.mHighScores.AddRange(imported);
+			}
+			return result;
 		}
 
 		private static void StopScoreFX(PinballMachine target)
