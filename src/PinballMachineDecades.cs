@@ -269,15 +269,20 @@ namespace Sims3.Store.Objects
         {
             base.ImportContent(resKeyTable, objIdTable, reader);
 
-            // The imported list replaces the table, so the loaded scores come entirely from the
-            // stream.
-            mHighScores.Clear();
-
+            // The imported list replaces the table only when it holds a full set of ten entries;
+            // otherwise the existing table is kept.
             PinballMachinePropertyStreamReader readerBase = new PinballMachinePropertyStreamReader();
 
             //Bug fix - Sept 2, 2009 - adding an own base class instead of using RepairableComponentStreamReader
             reader.AdoptChild(kImportExport, readerBase);
-            return readerBase.Import(out mHighScores);
+            List<Pair<string, int>> imported;
+            bool retVal = readerBase.Import(out imported);
+            if (imported.Count >= 10)
+            {
+                mHighScores.Clear();
+                mHighScores.AddRange(imported);
+            }
+            return retVal;
         }
         #endregion
 
