@@ -288,6 +288,10 @@ namespace Sims3.Store.Objects
 
         private void StartPlayAudio()
         {
+            if (mSoundHandle != null)
+            {
+                mSoundHandle.Dispose();
+            }
             mSoundHandle = new ObjectSound(ObjectId, "sunflower_music");
             mSoundHandle.StartLoop();
             StartMusicNotesEffect();
@@ -639,8 +643,8 @@ namespace Sims3.Store.Objects
             }
 
             /// <summary>
-            /// Repair restores the flower model and restarts idling. SetBroadcaster is not called
-            /// here, so the happiness broadcaster stays off until a reset or a new startup.
+            /// Repair restores the flower model, restarts idling and sets up the happiness
+            /// broadcaster again.
             /// </summary>
             protected override void OnRepaired(IActor actor)
             {
@@ -652,6 +656,7 @@ namespace Sims3.Store.Objects
 
                     plant.SetGeometryState("flower");
                     plant.AcquirePlantStateMachine();
+                    plant.SetBroadcaster();
                 }
 
                 base.OnRepaired(actor);
