@@ -636,6 +636,15 @@ namespace Sims3.Store.Objects
 			}
 			// Done
 			mStateMachine.RequestState("RouletteTable", "ExitDealer");
+			if (HaveActivePlayers())
+			{
+				// A Sim queued to join during the exit animation; start a fresh round of dealing for it.
+				mStateMachine.Dispose();
+				mStateMachine = null;
+				DestroyRouletteBall();
+				Deal();
+				return;
+			}
 			// After the last player leaves, the dealer tears everything down. This includes
 			// nulling mDealerFunction, so the next player's Run starts a fresh dealer.
 			Cleanup();
@@ -1462,6 +1471,7 @@ namespace Sims3.Store.Objects
 				{
 					Actor.BuffManager.UnpauseBuff((BuffNames)0x04C80018653F16E0);
 				}
+				Target.RemovePlayerFromTable(Actor);
 				DestroyChips();
 				base.Cleanup();
 			}
