@@ -342,6 +342,11 @@ namespace Sims3.Store.Objects
                 Actor.BuffManager.UnpauseBuff(11132721365296021523ul);
                 Actor.BuffManager.UnpauseBuff(11132721365296021524ul);
 
+				if (Target != null && Target.mSimInTub == Actor)
+				{
+					Target.mSimInTub = null;
+				}
+
 				base.Cleanup();
 			}
 
