@@ -516,7 +516,7 @@ namespace Sims3.Store.Objects
                 mSwitchOutfitHelper.Start();
                 if (Actor.HasTrait(TraitNames.Hydrophobic))
                 {
-                    Actor.PlayReaction(ReactionTypes.ShowerSinging, Target, ReactionSpeed.ImmediateWithoutIntro);
+                    Actor.PlayReaction(ReactionTypes.Cry, Target, ReactionSpeed.ImmediateWithoutIntro);
                 }
                 if (Actor.HasTrait(TraitNames.Daredevil))
                 {
