@@ -61,10 +61,9 @@ namespace Sims3.Store.Objects
 
 				StandardEntry();
 
-				// Slot index 1 is the NE_BOTTOM entry in RouteEnterSlots, but it gets the route_0
-				// state and index 0 gets route_1; the two states are mapped crosswise to the
-				// slots.
-				if (slotIndex == 1)
+				// Slot index 0 is the NW_BOTTOM entry in RouteEnterSlots and gets the route_0
+				// state, and index 1 (NE_BOTTOM) gets route_1.
+				if (slotIndex == 0)
 				{
 					EnterStateMachine("sleeppod_store", "Enter_sleepPod_route_0_NW", "x", "sleeppod");
 				}
@@ -235,7 +234,7 @@ namespace Sims3.Store.Objects
 
 				StandardEntry();
 
-				if (slotIndex == 1)
+				if (slotIndex == 0)
 				{
 					EnterStateMachine("sleeppod_store", "Enter_sleepPod_route_0_NW", "x", "sleeppod");
 				}
