@@ -766,7 +766,7 @@ namespace Sims3.Store.Objects {
 					// Autonomous sims replace the chosen stake with an entry from the start of
 					// PlaySlotDefs, which holds money stakes only. The funds check that follows
 					// uses the replaced stake.
-					mCurrDef.InitFromID(PlaySlotDefs[RandomUtil.GetInt(2)]);
+					mCurrDef = PlaySlotDefs[RandomUtil.GetInt(2)];
 				}
 
 				// mFunds is the session bankroll. It starts at the buy-in, loses each wager and
@@ -788,6 +788,7 @@ namespace Sims3.Store.Objects {
 				StandardEntry();
 
 				GameObject luckyCoin = null;
+				bool luckyCoinUsed = false;
 
 				if (mCurrDef.mPlayStakes == PlayStakes.LuckyCoin)
 				{
@@ -886,6 +887,7 @@ namespace Sims3.Store.Objects {
 							{
 								mCurrentStateMachine.SetPropActor("luckyCoin", luckyCoin.ObjectId);
 								Actor.Inventory.RemoveByForce(luckyCoin);
+								luckyCoinUsed = true;
 							}
 
 							AnimateSim("make_wish");
@@ -1037,11 +1039,15 @@ namespace Sims3.Store.Objects {
 				while ((success == true) && (mFunds > 0));
 
 				// Destroy the lucky coin
-				if (luckyCoin != null)
+				if ((luckyCoin != null) && luckyCoinUsed)
 				{
 					luckyCoin.UnParent();
 					luckyCoin.Destroy();
 					luckyCoin = null;
+				}
+				else if (luckyCoin != null)
+				{
+					luckyCoin.RemoveFromUseList(Actor);
 				}
 
 				EndCommodityUpdates(success);
