@@ -1430,32 +1430,34 @@ namespace Sims3.Store.Objects
             
             private AlarmHandle mUnleashAlarm = AlarmHandle.kInvalidHandle;
             
+            private Dictionary<Sim, AlarmHandle> mUnleashAlarms = new Dictionary<Sim, AlarmHandle>();
+            
             public CursedBuffStore(Buff.BuffData info) : base(info)
             {
             }
             
             /// <summary>
-            /// The Sim and the alarm are kept on the buff object, not on the buff instance, so they
-            /// follow whichever Sim received the buff most recently; the invalid-handle check keeps
-            /// a second addition from starting a second alarm.
+            /// Each cursed Sim gets its own alarm, kept per Sim on the buff object; the key check
+            /// keeps a second addition on the same Sim from starting a second alarm.
             /// </summary>
             public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
             {
-                this.mCurseSim = bm.Actor;
-                if (this.mUnleashAlarm == AlarmHandle.kInvalidHandle)
+                Sim curseSim = bm.Actor;
+                if (!this.mUnleashAlarms.ContainsKey(curseSim))
                 {
                     // The alarm repeats on the enchant spacing tunable, 20 Sim minutes by default,
                     // and is persisted, so it survives save and load.
-                    this.mUnleashAlarm = this.mCurseSim.AddAlarmRepeating(0f, TimeUnit.Minutes, new AlarmTimerCallback(this.UnleashedCallback), (float)SpellBook.kEnchantSpellTimeInbetween, TimeUnit.Minutes, "Enchantment Alarm", AlarmType.AlwaysPersisted);
+                    this.mUnleashAlarms[curseSim] = curseSim.AddAlarmRepeating(0f, TimeUnit.Minutes, new AlarmTimerCallback(delegate { this.mCurseSim = curseSim; this.UnleashedCallback(); }), (float)SpellBook.kEnchantSpellTimeInbetween, TimeUnit.Minutes, "Enchantment Alarm", AlarmType.AlwaysPersisted);
                 }
             }
             
             public override void OnRemoval(BuffManager bm, BuffInstance bi)
             {
-                if (this.mUnleashAlarm != AlarmHandle.kInvalidHandle)
+                AlarmHandle handle;
+                if (this.mUnleashAlarms.TryGetValue(bm.Actor, out handle))
                 {
-                    this.mCurseSim.RemoveAlarm(this.mUnleashAlarm);
-                    this.mUnleashAlarm = AlarmHandle.kInvalidHandle;
+                    bm.Actor.RemoveAlarm(handle);
+                    this.mUnleashAlarms.Remove(bm.Actor);
                 }
             }
             
@@ -1625,12 +1627,13 @@ namespace Sims3.Store.Objects
             }
             
             /// <summary>
-            /// Writes the count, then one child per dictionary entry holding the spell type as a
-            /// byte and its progress as a float; nothing is written when the dictionary is null,
-            /// and ImportContent then reads a count of 0.
+            /// Writes the base skill data and the count, then one child per dictionary entry holding
+            /// the spell type as a byte and its progress as a float; no count is written when the
+            /// dictionary is null, and ImportContent then reads a count of 0.
             /// </summary>
             public override bool ExportContent(IPropertyStreamWriter writer)
             {
+                base.ExportContent(writer);
                 if (this.SpellProgress != null)
                 {
                     writer.WriteInt32(199192889u, this.SpellProgress.Count);
