@@ -1016,6 +1016,18 @@ namespace Sims3.Store.Objects
             const int kEnterWormholeID = 111;
             const int kExitWormholeID = 121;
 
+            SocialJigOnePerson mJig;
+
+            public override void Cleanup()
+            {
+                if (mJig != null)
+                {
+                    mJig.Destroy();
+                    mJig = null;
+                }
+                base.Cleanup();
+            }
+
             protected override bool Run()
             {
                 // Warping is refused during the intro tutorial unless it is being exited. It also
@@ -1035,6 +1047,7 @@ namespace Sims3.Store.Objects
 
                 // See where they'll be dropped off at
                 SocialJigOnePerson jig = GlobalFunctions.CreateObject("SocialJigOnePerson", Vector3.OutOfWorld, 0, Vector3.OutOfWorld) as SocialJigOnePerson;
+                mJig = jig;
                 jig.SetOpacity(0f, 0f);
 
                 Vector3 ourPos = Actor.Position;
