@@ -2034,6 +2034,10 @@ namespace Sims3.Store.Objects
                 {
                     this.mHomework.RemoveFromUseList(this.Actor);
                 }
+                if (this.Actor.SkillManager != null)
+                {
+                    this.Actor.SkillManager.StopSkillGain(SkillNames.Logic);
+                }
                 if (this.mScreenVFX != null)
                 {
                     this.mScreenVFX.Stop();
