@@ -89,6 +89,11 @@ namespace Sims3.Store.Objects
             }
             StoreItem item4 = new StoreItem(LocalizeString(false, "GreenTicketName", new object[0]), kTicketPriceGreen, TicketColor.Green, thumbKey, "Green", CreateTicketCallback, null, null);
 
+            if (ticketBase != null)
+            {
+                ticketBase.Destroy();
+            }
+
             itemList.Add(item1);
             itemList.Add(item2);
             itemList.Add(item3);
