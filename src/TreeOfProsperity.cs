@@ -232,7 +232,9 @@ namespace Sims3.Store.Objects
           Simulator.DestroyObject(this.mFruitGuid);
           this.mFruitGuid = ObjectGuid.InvalidObjectGuid;
         }
-        base.Target.RemoveFruitFX();
+        if(!base.Target.mFruitFXOnTree) {
+          base.Target.RemoveFruitFX();
+        }
         base.Target.HasCatalyst = false;
         base.Cleanup();
       }
@@ -680,6 +682,8 @@ namespace Sims3.Store.Objects
         const float kUpdatePeriod = 1/4f;
         DateAndTime lastTime = SimClock.CurrentTime();
         int lastHourCheck = (int)lastTime.Hour;
+        // Hour of the day at which the AOE benefits were last applied.
+        float lastBenefitUpdate = lastTime.Hour;
 
         while(true) {
           // Update every quarter of a minute
@@ -706,6 +710,7 @@ namespace Sims3.Store.Objects
             if(oldChangeFruitTimerStillValid) {
               StartChangeFruitAlarm(changeFruitAlarmRemaining);
               oldChangeFruitTimerStillValid = false;
+              lastBenefitUpdate = SimClock.CurrentTime().Hour;
             }
           }
 
@@ -716,6 +721,11 @@ namespace Sims3.Store.Objects
             lastAOEUpdate -= 24f;
           }
           float fAOEDeltaTime = currentTime - lastAOEUpdate;
+          if(currentTime < lastBenefitUpdate) {
+            lastBenefitUpdate -= 24f;
+          }
+          float fTickDeltaTime = currentTime - lastBenefitUpdate;
+          lastBenefitUpdate = currentTime;
 
           // Do all the Sim buffing
           if(IsTimeToEvaluateAOE(fAOEDeltaTime)) {
@@ -765,7 +775,7 @@ namespace Sims3.Store.Objects
             this.mCurrentFruitType = this.mNewFruitType;
           }
 
-          UpdateAOEBenefits(fAOEDeltaTime);
+          UpdateAOEBenefits(fTickDeltaTime);
         }
       }
       catch(ResetException) {
