@@ -988,6 +988,11 @@ namespace Sims3.Store.Objects
                 CleanupReactionBroadcaster();
                 CleanupTipsCase(false);
                 CleanupJig();
+                if (Target.mSoundHandle != null)
+                {
+                    Target.mSoundHandle.Stop();
+                    Target.mSoundHandle = null;
+                }
                 Target.SetOpacity(1, 0f);
                 Actor.RemoveInteractionByType(ProxyInteraction.Singleton);
                 Target.mPlayingSim = null;
