@@ -480,7 +480,7 @@ namespace Sims3.Store.Objects
                 // matches this doll's new owner is taken out of the list, so each saved binding is
                 // used at most once; the loop breaks right after Remove because the list cannot be
                 // walked further once changed.
-                if (GameStates.TravellingHome)
+                if (GameStates.TravellingHome && door.mDollOwner != null)
                 {
                     foreach (TravelInfo ti in sTravelInfoList)
                     {
@@ -527,7 +527,7 @@ namespace Sims3.Store.Objects
             {
                 if (mDollOwner.InteractionQueue != null)
                 {
-                    foreach (InteractionInstance interaction in mDollOwner.InteractionQueue.InteractionList)
+                    foreach (InteractionInstance interaction in new List<InteractionInstance>(mDollOwner.InteractionQueue.InteractionList))
                     {
                         if (interaction.Target == this)
                         {
@@ -548,7 +548,7 @@ namespace Sims3.Store.Objects
             {
                 if (boundSim.InteractionQueue != null)
                 {
-                    foreach (InteractionInstance interaction in boundSim.InteractionQueue.InteractionList)
+                    foreach (InteractionInstance interaction in new List<InteractionInstance>(boundSim.InteractionQueue.InteractionList))
                     {
                         if (interaction.Target == previousOwner)
                         {
@@ -858,7 +858,7 @@ namespace Sims3.Store.Objects
                     VoodooDoll.ShowTNS("BoundSimLeftLotTNS", Actor, Target);
                 }
 
-                if (mDoll != null)
+                if (mDoll != null && Target != null && mDoll.BoundSimId == Target.SimDescription.SimDescriptionId)
                 {
                     // Clearing the id unbinds the doll; GetBoundSim then returns null and every
                     // voodoo Test that needs a bound sim fails.
@@ -1884,6 +1884,8 @@ namespace Sims3.Store.Objects
 
             private VisualEffect mVfxFairyHandle;
 
+            private bool mTransformed;
+
 
             // overrides
 
@@ -1933,7 +1935,7 @@ namespace Sims3.Store.Objects
 
                 // LycanTrained sims are left alone. A sim in the second transformation stage is
                 // turned back to human, any other is turned into a werewolf.
-                if (mWerewolf != null && !Target.GetBoundSim().BuffManager.HasElement(BuffNames.LycanTrained))
+                if (!mTransformed && mWerewolf != null && !Target.GetBoundSim().BuffManager.HasElement(BuffNames.LycanTrained))
                 {
                     Sim boundSim = Target.GetBoundSim();
 
@@ -2030,6 +2032,7 @@ namespace Sims3.Store.Objects
 
             private void OnTransform(StateMachineClient smc, IEvent evt)
             {
+                mTransformed = true;
                 if (mWerewolf != null && !Target.GetBoundSim().BuffManager.HasElement(BuffNames.LycanTrained))
                 {
                     Sim boundSim = Target.GetBoundSim();
@@ -2458,6 +2461,8 @@ namespace Sims3.Store.Objects
         {
             protected EventListener mWokeUpListener;
 
+            private Dictionary<Sim, EventListener> mWokeUpListeners = new Dictionary<Sim, EventListener>();
+
             public VoodooCurseBuffStore(BuffData info)
                 : base(info)
             {
@@ -2471,11 +2476,18 @@ namespace Sims3.Store.Objects
             public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
             {
                 mWokeUpListener = EventTracker.AddListener(EventTypeId.kSimWokeUp, OnSimWokeUp, bm.Actor);
+                mWokeUpListeners[bm.Actor] = mWokeUpListener;
             }
 
             public override void OnRemoval(BuffManager bm, BuffInstance bi)
             {
-                EventTracker.RemoveListener(mWokeUpListener);
+                EventListener listener;
+
+                if (mWokeUpListeners.TryGetValue(bm.Actor, out listener))
+                {
+                    EventTracker.RemoveListener(listener);
+                    mWokeUpListeners.Remove(bm.Actor);
+                }
             }
 
             private ListenerAction OnSimWokeUp(Event e)
