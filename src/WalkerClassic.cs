@@ -213,8 +213,8 @@ namespace Sims3.Store.Objects
 
             /// <summary>
             /// On reset the state machine is disposed and the walker's reference to it is cleared,
-            /// so later interactions see a null machine and exit early. The exit-reason handler is
-            /// left subscribed here, and null is returned.
+            /// so later interactions see a null machine and exit early. The handlers are
+            /// unsubscribed here, and null is returned.
             /// </summary>
             public override Posture OnReset(IGameObject objectBeingReset)
             {
@@ -223,6 +223,7 @@ namespace Sims3.Store.Objects
                     mWalker.mWalkerStateMachine.Dispose();
                     mWalker.mWalkerStateMachine = null;
                 }
+                mChild.OnExitReasonsAdded -= OnExitReasonAdded;
                 mChild.SimRoutingComponent.OnAboutToStartRoute -= OnAboutToStartRoute;
                 mChild.SimRoutingComponent.OnRoutingObstaclesEncounteredEvent -= HandleRouteEvent_ObstaclesEncountered;
                 return null;
@@ -377,6 +378,11 @@ namespace Sims3.Store.Objects
             protected override bool Run()
             {
                 Definition myDef = base.InteractionDefinition as Definition;
+                InteractionInstance pickUp = PickUpChild.Singleton.CreateInstance(Target, Actor, this.GetPriority(), false, this.CancellableByPlayer);
+                if (!pickUp.RunInteraction())
+                {
+                    return false;
+                }
                 // The work is handed to PutCarriedChildInWalker on the walker, with the same
                 // priority and cancellability, as a continuation. That interaction expects the
                 // actor to be carrying the toddler by the time it runs.

@@ -1333,10 +1333,12 @@ namespace Sims3.Gameplay.ActorSystems.Children
         protected override bool Run() { return true; }
     }
 
-    /// <summary>The game's picking up of a baby or toddler.</summary>
-    public static class PickUpChild
+    /// <summary>The game's picking up of a baby or toddler: the actor takes the target in its arms.</summary>
+    public sealed class PickUpChild : Interaction<Sim, Sim>
     {
-        public static class Definition
+        public static readonly InteractionDefinition Singleton = new Definition();
+
+        public sealed class Definition : InteractionDefinition<Sim, Sim, PickUpChild>
         {
             /// <summary>Whether the actor may pick up the child (the target, or the child in the
             /// target object): a teen or older, and no one holds it.</summary>
@@ -1353,6 +1355,12 @@ namespace Sims3.Gameplay.ActorSystems.Children
                 return actor != null && actor.SimDescription.TeenOrAbove && child.SimDescription.ToddlerOrBelow
                     && !Host.World.GetSims().Any(delegate(Sim s) { return s.Posture.Container == child; });
             }
+        }
+
+        protected override bool Run()
+        {
+            ChildUtils.CarryChild(Actor, Target, false);
+            return true;
         }
     }
 

@@ -31,14 +31,14 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
-        public void PuttingAToddlerOfTheLotInOnlyPushesThePutInWhichNeedsItCarried()
+        public void PuttingAToddlerOfTheLotInPicksItUpAndSeatsIt()
         {
             Host host = new Host(2, 1000, 0);
-            host.AddSim(CASAgeGenderFlags.Toddler);
+            Sim toddler = host.AddSim(CASAgeGenderFlags.Toddler);
             WalkerClassic walker = (WalkerClassic)host.Create("WalkerClassic");
             Assert.True(host.Run(walker, "PutChildOnLotInWalker"));
-            Assert.True(Has(host, "ended: Store/Objects/WalkerClassic:PutIn (failed)"));
-            Assert.Null(walker.Child);
+            Assert.True(Has(host, "Ada Lane carries Cora Lane"));
+            Assert.Same(toddler, walker.Child);
         }
 
         [Fact]
