@@ -465,8 +465,8 @@ namespace Sims3.Store.Objects
             {
                 base.AnimateSim("Love");
                 // The name is misleading: true means the frog does turn into a Sim, at
-                // kLoveFrogTurnsToSim percent.
-                bool canTurnIntoFrog = RandomUtil.RandomChance(WishingWell.kLoveFrogTurnsToSim);
+                // kLoveFrogTurnsToSim percent for Sims older than children.
+                bool canTurnIntoFrog = !Actor.SimDescription.ChildOrBelow && RandomUtil.RandomChance(WishingWell.kLoveFrogTurnsToSim);
                 if (!canTurnIntoFrog)
                 {
                     base.AnimateSim("LoveFail");
