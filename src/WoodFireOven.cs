@@ -208,7 +208,7 @@ namespace Sims3.Store.Objects
                 foreach (Sim actor in ActorsUsingMe)
                 {
                     // The oven counts as busy only while a Sim's current interaction is a bake.
-                    if (actor != null && actor.InteractionQueue.GetCurrentInteraction() == WOBake.Singleton)
+                    if (actor != null && actor.InteractionQueue.GetCurrentInteraction() is WOBake)
                         return true;
                 }
                 return false;
