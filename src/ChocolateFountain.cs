@@ -2123,14 +2123,13 @@ namespace Sims3.Store.Objects
 
                 if (!Actor.ThoughtBalloonManager.HasBallon)
                 {
-                    bool negative = RandomUtil.CoinFlip();
-                    // The flag is named "negative", but true picks the positive icons with a happy
-                    // axis; the two stay paired.
-                    string BallonIcon = RandomUtil.GetRandomStringFromList(negative ? kFrankenSimConverseBalloonsPositive : kFrankenSimConverseBalloonsNegative);
+                    bool positive = RandomUtil.CoinFlip();
+                    // The positive icons go with a happy axis; the two stay paired.
+                    string BallonIcon = RandomUtil.GetRandomStringFromList(positive ? kFrankenSimConverseBalloonsPositive : kFrankenSimConverseBalloonsNegative);
 
                     ThoughtBalloonManager.BalloonData topic = new ThoughtBalloonManager.BalloonData(BallonIcon);
                     topic.BalloonType = ThoughtBalloonTypes.kHappyBalloon;
-                    topic.LowAxis = negative ? ThoughtBalloonAxis.Happy : ThoughtBalloonAxis.Angry;
+                    topic.LowAxis = positive ? ThoughtBalloonAxis.Happy : ThoughtBalloonAxis.Angry;
                     topic.Duration = ThoughtBalloonDuration.Medium;
                     Actor.ThoughtBalloonManager.ShowBalloon(topic);
                 }

@@ -464,10 +464,10 @@ namespace Sims3.Store.Objects
             else
             {
                 base.AnimateSim("Love");
-                // The name is misleading: true means the frog does turn into a Sim, at
-                // kLoveFrogTurnsToSim percent for Sims older than children.
-                bool canTurnIntoFrog = !Actor.SimDescription.ChildOrBelow && RandomUtil.RandomChance(WishingWell.kLoveFrogTurnsToSim);
-                if (!canTurnIntoFrog)
+                // The frog turns into a Sim at kLoveFrogTurnsToSim percent for Sims older than
+                // children.
+                bool frogTurnsIntoSim = !Actor.SimDescription.ChildOrBelow && RandomUtil.RandomChance(WishingWell.kLoveFrogTurnsToSim);
+                if (!frogTurnsIntoSim)
                 {
                     base.AnimateSim("LoveFail");
                     Actor.BuffManager.AddElement(BuffNames.KissingFrog, Origin.FromSocialization);
