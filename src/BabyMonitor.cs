@@ -848,18 +848,18 @@ namespace Sims3.Store.Objects
                 {
                     if (base.Test(a, target, isAutonomous, ref greyedOutTooltipCallback))
                     {
-                        Sim adultSim = target.mFakeAutonomyBaby;
-                        if (adultSim == null)
-                            adultSim = PlumbBob.SelectedActor;
-                        if (adultSim == null)
+                        Sim baby = target.mFakeAutonomyBaby;
+                        if (baby == null)
+                            baby = PlumbBob.SelectedActor;
+                        if (baby == null)
                             return false;
 
                         // Offered when the baby needs a change or is crying from hunger or a wet
                         // diaper, matching the causes that DoFakeBabyAutonomy sends here.
-                        if (adultSim.BuffManager.HasElement(BuffNames.NeedsChange))
+                        if (baby.BuffManager.HasElement(BuffNames.NeedsChange))
                             return true;
 
-                        IdleManager.CryingReasons reasons = adultSim.IdleManager.cryingCauses;
+                        IdleManager.CryingReasons reasons = baby.IdleManager.cryingCauses;
                         if ( ((reasons & IdleManager.CryingReasons.Hungry) != 0) || ((reasons & IdleManager.CryingReasons.DiaperNeedsChange) != 0) )
                             return true;
                     }
@@ -929,17 +929,17 @@ namespace Sims3.Store.Objects
 
                 protected override bool Test(IActor a, BabyMonitor target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
                 {
-                    Sim adultSim = target.mFakeAutonomyBaby;
-                    if (adultSim == null)
-                        adultSim = PlumbBob.SelectedActor;
-                    if (adultSim == null)
+                    Sim baby = target.mFakeAutonomyBaby;
+                    if (baby == null)
+                        baby = PlumbBob.SelectedActor;
+                    if (baby == null)
                         return false;
 
                     if (base.Test(a, target, isAutonomous, ref greyedOutTooltipCallback))
                     {
                         if ((target.FindRockingChairOnLot() != null))
                             return true;
-                        greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(BabyMonitor.LocalizeString(adultSim.IsFemale, "NoRockingChairsInRoom", new object[] { a }));
+                        greyedOutTooltipCallback = InteractionInstance.CreateTooltipCallback(BabyMonitor.LocalizeString(baby.IsFemale, "NoRockingChairsInRoom", new object[] { a }));
                     }
                     return false;
                 }

@@ -469,26 +469,26 @@ namespace Sims3.Store.Objects
 
         private void OnAddToInventoryEvent(IGameObject objAdded, Inventory inventory)
         {
-            VoodooDoll door = objAdded as VoodooDoll;
+            VoodooDoll doll = objAdded as VoodooDoll;
 
-            if (door != null)
+            if (doll != null)
             {
                 // The owner is whatever holds the inventory; null if that is not a sim.
-                door.mDollOwner = inventory.Owner as Sim;
+                doll.mDollOwner = inventory.Owner as Sim;
 
                 // Only on the trip home is the saved binding restored. The entry whose owner id
                 // matches this doll's new owner is taken out of the list, so each saved binding is
                 // used at most once; the loop breaks right after Remove because the list cannot be
                 // walked further once changed.
-                if (GameStates.TravellingHome && door.mDollOwner != null)
+                if (GameStates.TravellingHome && doll.mDollOwner != null)
                 {
                     foreach (TravelInfo ti in sTravelInfoList)
                     {
                         if (ti != null)
                         {
-                            if (ti.mOwnerSimId == door.mDollOwner.SimDescription.SimDescriptionId)
+                            if (ti.mOwnerSimId == doll.mDollOwner.SimDescription.SimDescriptionId)
                             {
-                                door.BoundSimId = ti.mBoundSimId;
+                                doll.BoundSimId = ti.mBoundSimId;
 
                                 sTravelInfoList.Remove(ti);
 
