@@ -314,6 +314,27 @@ namespace Sims3.Store.Objects
 		#endregion
 
 		/// <summary>
+		/// The drinks whose required ingredient is in the stand's inventory, in LSDrinkInfos order.
+		/// </summary>
+		private List<LSDrinkInfo> GetStockedDrinkInfos()
+		{
+			List<LSDrinkInfo> stockedDrinkInfos = new List<LSDrinkInfo>();
+			List<Ingredient> standIngredients = Inventory.FindAll<Ingredient>(true);
+			foreach (LSDrinkInfo lsDrinkInfo in LSDrinkInfos)
+			{
+				foreach (Ingredient item in standIngredients)
+				{
+					if (item.Data.Key == lsDrinkInfo.mRequiredIngredient)
+					{
+						stockedDrinkInfos.Add(lsDrinkInfo);
+						break;
+					}
+				}
+			}
+			return stockedDrinkInfos;
+		}
+
+		/// <summary>
 		/// Determines if this sim is in motive failure
 		/// </summary>
 		/// <param name="actor">Sim to test</param>
@@ -757,8 +778,6 @@ namespace Sims3.Store.Objects
 		{
 			public class Definition : InteractionDefinition<Sim, LemonadeStand, Purchase>
 			{
-				public List<LSDrinkInfo>         mAvailableLSDrinkInfos = new List<LSDrinkInfo>();
-
 				protected override bool Test(Sim a, LemonadeStand target, bool isAutonomous, ref GreyedOutTooltipCallback greyedOutTooltipCallback)
 				{
 					if ((target.mTendingSimId == 0) ||
@@ -816,32 +835,20 @@ namespace Sims3.Store.Objects
 
                 public override void PopulatePieMenuPicker(ref InteractionInstanceParameters parameters, out List<TabInfo> listObjs, out List<HeaderInfo> headers, out int NumSelectableRows)
 				{
-					mAvailableLSDrinkInfos.Clear();
-
 					NumSelectableRows = 1;
 					headers = new List<HeaderInfo>();
 					listObjs = new List<TabInfo>();
 
 					List<RowInfo> possibleJuiceRows = new List<RowInfo>();
 
-					foreach (LemonadeStand.LSDrinkInfo lsDrinkInfo in LSDrinkInfos)
+					foreach (LemonadeStand.LSDrinkInfo lsDrinkInfo in (parameters.Target as LemonadeStand).GetStockedDrinkInfos())
 					{
-						List<Ingredient> targetIngredients = parameters.Target.Inventory.FindAll<Ingredient>(true);
-						foreach (Ingredient item in targetIngredients)
-						{
-							if (item.Data.Key == lsDrinkInfo.mRequiredIngredient)
-							{
-								List<ColumnInfo> columns = new List<ColumnInfo>();
+						List<ColumnInfo> columns = new List<ColumnInfo>();
 
-								columns.Add(new TextColumn(lsDrinkInfo.mName));
+						columns.Add(new TextColumn(lsDrinkInfo.mName));
 
-								RowInfo row = new RowInfo(lsDrinkInfo, columns);
-								possibleJuiceRows.Add(row);
-
-								mAvailableLSDrinkInfos.Add(lsDrinkInfo);
-								break;
-							}
-						}
+						RowInfo row = new RowInfo(lsDrinkInfo, columns);
+						possibleJuiceRows.Add(row);
 					}
 
 					string headerID = LemonadeStand.sLocalizationKey + ":ChooseADrink";
@@ -869,19 +876,7 @@ namespace Sims3.Store.Objects
 				// Determine which drink info purchase from the stand...
 				if (Autonomous)
 				{
-					List<LSDrinkInfo> availableLSDrinkInfos = new List<LSDrinkInfo>();
-					List<Ingredient> standIngredients = Target.Inventory.FindAll<Ingredient>(true);
-					foreach (LSDrinkInfo lsDrinkInfo in LSDrinkInfos)
-					{
-						foreach (Ingredient item in standIngredients)
-						{
-							if (item.Data.Key == lsDrinkInfo.mRequiredIngredient)
-							{
-								availableLSDrinkInfos.Add(lsDrinkInfo);
-								break;
-							}
-						}
-					}
+					List<LSDrinkInfo> availableLSDrinkInfos = Target.GetStockedDrinkInfos();
 
 					int numAvailableLSDrinkInfos = availableLSDrinkInfos.Count;
 
