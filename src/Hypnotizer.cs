@@ -677,17 +677,14 @@ namespace Sims3.Store.Objects
 		{
 			public const ulong kGuid = 0x9A781A5B47343CC2;
 
-			Sim mOwner;
-
 			public HypnotizedBuffStore(Buff.BuffData info) : base(info)
 			{}
 
 			public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
 			{
-				mOwner = bm.Actor;
-				Sim owner = mOwner;
+				Sim owner = bm.Actor;
 				// Add a listener to the actor's interaction queue for when it changes
-				owner.InteractionQueue.QueueChanged += delegate { CheckOwnerQueue(owner); };
+				owner.InteractionQueue.QueueChanged += delegate { OnAQChanged(owner); };
 				AddHypnosisInteractions(owner);
 				base.OnAddition(bm, bi, travelReaddition);
 			}
@@ -698,12 +695,7 @@ namespace Sims3.Store.Objects
 				base.OnRemoval(bm, bi);
 			}
 
-			public void OnAQChanged()
-			{
-				CheckOwnerQueue(mOwner);
-			}
-
-			private static void CheckOwnerQueue(Sim owner)
+			private static void OnAQChanged(Sim owner)
 			{
 				// A destroyed owner is ignored, so a late queue event does not touch a dead sim.
 				if (owner == null || owner.HasBeenDestroyed)
