@@ -326,12 +326,17 @@ namespace Sims3.Store.Objects {
             return null;
         }
 
-        private static bool FlavorExists(FlavorID id, string name, string ownerName) {
+        /// <summary>
+        /// Re-creates a stored flavor and counts it, unless Flavors already holds it (another maker
+        /// loaded it first).
+        /// </summary>
+        private static void RestoreFlavor(FlavorID id, string name, string ownerName, string material) {
             foreach (FlavorInfo flavor in Flavors) {
                 if ((flavor.mID == id) && (flavor.mName == name) && (flavor.mOwnerName == ownerName))
-                    return true;
+                    return;
             }
-            return false;
+            new FlavorInfo(id, name, ownerName, material);
+            mCustomFlavorsCreated++;
         }
 
         private int NumSimCreatedCustomFlavors(Sim actor) {
@@ -392,10 +397,7 @@ namespace Sims3.Store.Objects {
                 reader.ReadString(kFlavorOwner, out ownerName, null);
                 string material;
                 reader.ReadString(kFlavorMaterial, out material, null);
-                if (!FlavorExists((FlavorID)flavorId, name, ownerName)) {
-                    FlavorInfo newFlavor = new FlavorInfo((FlavorID)flavorId, name, ownerName, material);
-                    mCustomFlavorsCreated++;
-                }
+                RestoreFlavor((FlavorID)flavorId, name, ownerName, material);
             }
             return super;
         }
@@ -427,10 +429,7 @@ namespace Sims3.Store.Objects {
                 string name = reader.ReadString();
                 string ownerName = reader.ReadString();
                 string material = reader.ReadString();
-                if (!FlavorExists(flavorId, name, ownerName)) {
-                    FlavorInfo newFlavor = new FlavorInfo(flavorId, name, ownerName, material);
-                    mCustomFlavorsCreated++;
-                }
+                RestoreFlavor(flavorId, name, ownerName, material);
             }
         }
 
