@@ -421,16 +421,13 @@ namespace Sims3.Store.Objects
             public const ulong mGuid = 0x9A7F5F1919DF0042;
             public DragonCurseBuffStore (BuffData info) : base(info) { }
 
-            protected EventListener mWokeUpListener;
-
             private Dictionary<Sim, EventListener> mWokeUpListeners = new Dictionary<Sim, EventListener>();
 
             public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
             {
                 // The listener is tied to this Sim only. It is stored so that OnRemoval can
                 // unregister it, otherwise naps would keep being added after the curse is gone.
-                this.mWokeUpListener = EventTracker.AddListener(EventTypeId.kWokeUp, new ProcessEventDelegate(this.OnSimWokeUp), bm.Actor);
-                this.mWokeUpListeners[bm.Actor] = this.mWokeUpListener;
+                this.mWokeUpListeners[bm.Actor] = EventTracker.AddListener(EventTypeId.kWokeUp, new ProcessEventDelegate(this.OnSimWokeUp), bm.Actor);
             }
 
             public override void OnRemoval(BuffManager bm, BuffInstance bi)

@@ -1426,10 +1426,6 @@ namespace Sims3.Store.Objects
         public class CursedBuffStore : Buff
         {
             
-            private Sim mCurseSim;
-            
-            private AlarmHandle mUnleashAlarm = AlarmHandle.kInvalidHandle;
-            
             private Dictionary<Sim, AlarmHandle> mUnleashAlarms = new Dictionary<Sim, AlarmHandle>();
             
             public CursedBuffStore(Buff.BuffData info) : base(info)
@@ -1447,7 +1443,7 @@ namespace Sims3.Store.Objects
                 {
                     // The alarm repeats on the enchant spacing tunable, 20 Sim minutes by default,
                     // and is persisted, so it survives save and load.
-                    this.mUnleashAlarms[curseSim] = curseSim.AddAlarmRepeating(0f, TimeUnit.Minutes, new AlarmTimerCallback(delegate { this.mCurseSim = curseSim; this.UnleashedCallback(); }), (float)SpellBook.kEnchantSpellTimeInbetween, TimeUnit.Minutes, "Enchantment Alarm", AlarmType.AlwaysPersisted);
+                    this.mUnleashAlarms[curseSim] = curseSim.AddAlarmRepeating(0f, TimeUnit.Minutes, new AlarmTimerCallback(delegate { this.UnleashedCallback(curseSim); }), (float)SpellBook.kEnchantSpellTimeInbetween, TimeUnit.Minutes, "Enchantment Alarm", AlarmType.AlwaysPersisted);
                 }
             }
             
@@ -1465,17 +1461,17 @@ namespace Sims3.Store.Objects
             /// Each tick rolls the curse chance, 60% by default, and does nothing while the Sim is
             /// asleep or at work.
             /// </summary>
-            private void UnleashedCallback()
+            private void UnleashedCallback(Sim curseSim)
             {
-                if (this.mCurseSim.IsSleeping || this.mCurseSim.IsAtWork || !RandomUtil.RandomChance(SpellBook.kUnleashAnimaleCurseSuccess))
+                if (curseSim.IsSleeping || curseSim.IsAtWork || !RandomUtil.RandomChance(SpellBook.kUnleashAnimaleCurseSuccess))
                 {
                     return;
                 }
                 // The instance is created at required-NPC priority and then lowered, and AddNext
                 // puts it right after the current interaction instead of interrupting it.
-                SpellBook.SpellUnleashAnimale spellUnleashAnimale = SpellBook.SpellUnleashAnimale.Singleton.CreateInstance(this.mCurseSim, this.mCurseSim, new InteractionPriority(InteractionPriorityLevel.RequiredNPCBehavior), false, true) as SpellBook.SpellUnleashAnimale;
+                SpellBook.SpellUnleashAnimale spellUnleashAnimale = SpellBook.SpellUnleashAnimale.Singleton.CreateInstance(curseSim, curseSim, new InteractionPriority(InteractionPriorityLevel.RequiredNPCBehavior), false, true) as SpellBook.SpellUnleashAnimale;
                 spellUnleashAnimale.LowerPriority();
-                this.mCurseSim.InteractionQueue.AddNext(spellUnleashAnimale);
+                curseSim.InteractionQueue.AddNext(spellUnleashAnimale);
             }
         }
         

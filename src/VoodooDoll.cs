@@ -2459,8 +2459,6 @@ namespace Sims3.Store.Objects
 
         public class VoodooCurseBuffStore : Sims3.Gameplay.ActorSystems.Buff
         {
-            protected EventListener mWokeUpListener;
-
             private Dictionary<Sim, EventListener> mWokeUpListeners = new Dictionary<Sim, EventListener>();
 
             public VoodooCurseBuffStore(BuffData info)
@@ -2475,8 +2473,7 @@ namespace Sims3.Store.Objects
             /// </summary>
             public override void OnAddition(BuffManager bm, BuffInstance bi, bool travelReaddition)
             {
-                mWokeUpListener = EventTracker.AddListener(EventTypeId.kSimWokeUp, OnSimWokeUp, bm.Actor);
-                mWokeUpListeners[bm.Actor] = mWokeUpListener;
+                mWokeUpListeners[bm.Actor] = EventTracker.AddListener(EventTypeId.kSimWokeUp, OnSimWokeUp, bm.Actor);
             }
 
             public override void OnRemoval(BuffManager bm, BuffInstance bi)
