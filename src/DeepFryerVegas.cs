@@ -862,12 +862,12 @@ namespace Sims3.Store.Objects
         /// <summary>
         /// Fired after the fritter has come back from the ice cream maker. The container's food is
         /// replaced with the finished fritter recipe. If the food was burnt, the new food is burnt
-        /// again and given the current food material.
+        /// again and given the current food material. Events aimed at other fryers are ignored.
         /// </summary>
         ListenerAction OnFritterGotIceCream(Event e)
         {
             Recipe recipe;
-            if (Recipe.NameToRecipeHash.TryGetValue("FriedIceCreamFritter", out recipe))
+            if ((e.TargetObject == this) && Recipe.NameToRecipeHash.TryGetValue("FriedIceCreamFritter", out recipe))
             {
                 bool foodIsBurnt = false;
                 ServingContainer serving = this.mFoodContainer as ServingContainer;
@@ -1015,16 +1015,16 @@ namespace Sims3.Store.Objects
         }
 
         /// <summary>
-        /// Score = DirtyLevel / 5 (truncated) + cooking level - 3. Lower scores are better: -1 is
+        /// Score = cooking level - 3 - DirtyLevel / 5 (truncated). Higher scores are better: -1 is
         /// Outstanding and -7 is Bad. Any score of 0 or more is Outstanding, and any score below -7
         /// is Putrid. For example, DirtyLevel 0 with skill 0 gives -3, which is Great; DirtyLevel
-        /// 10 with skill 1 gives 2 + 1 - 3 = 0, which is Outstanding. mCookingSim must be set
-        /// before this is called.
+        /// 10 with skill 1 gives 1 - 3 - 2 = -4, which is Nice. mCookingSim must be set before
+        /// this is called.
         /// </summary>
         private Quality GetFoodQuality()
         {
             Quality quality;
-            int num = (int)(Cleanable.DirtyLevel / 5f);
+            int num = -(int)(Cleanable.DirtyLevel / 5f);
             int cookingSkill = mCookingSim.SkillManager.GetSkillLevel(SkillNames.Cooking);
 
             num += (cookingSkill - 3);

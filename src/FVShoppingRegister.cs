@@ -496,9 +496,9 @@ namespace Sims3.Store.Objects
 					bonusMultiplier += FruitVeggieStand.kSelfEmployedGardnerPurchaseBonus[gardenerLevel];
 				}
 
-				// The total grows by total × multiplier, so with no gardener bonus (multiplier 1)
-				// a 100 total becomes 200; a gardener bonus of 0.25 makes it 100 + 125 = 225.
-				totalValueOfSales += (int)(totalValueOfSales * bonusMultiplier);
+				// The total is scaled by the multiplier, so with no gardener bonus (multiplier 1)
+				// a 100 total stays 100; a gardener bonus of 0.25 makes it 125.
+				totalValueOfSales = (int)(totalValueOfSales * bonusMultiplier);
 
 				// The household gets the boosted total minus the fee, so the fee comes from
 				// unboosted sales while the payout is boosted.

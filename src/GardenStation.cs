@@ -102,15 +102,16 @@ namespace Sims3.Store.Objects
         {
             base.OnCreation();
 
-            // Daily event to evaluate plant growth
+            // Daily event to evaluate plant growth. OnCreation does not run again on load, so
+            // these alarms are saved with the station.
             mDailyEvaluatePlantGrowthAlarm = AddAlarmDay(13.5f, DaysOfTheWeek.All, DoBonusGrowth, 
-                "Growth: " + ToString(), AlarmType.NeverPersisted);
+                "Growth: " + ToString(), AlarmType.AlwaysPersisted);
 
             mMorningSprinklersAlarm = AddAlarmDay(7f, DaysOfTheWeek.All, DoSprinklers, 
-                "Morning sprinklers: " + ToString(), AlarmType.NeverPersisted);
+                "Morning sprinklers: " + ToString(), AlarmType.AlwaysPersisted);
 
             mAfternoonSprinklersAlarm = AddAlarmDay(19f, DaysOfTheWeek.All, DoSprinklers, 
-                "Afternoon sprinklers: " + ToString(), AlarmType.NeverPersisted);
+                "Afternoon sprinklers: " + ToString(), AlarmType.AlwaysPersisted);
 
             CreateSeedSpawner();
 

@@ -563,10 +563,10 @@ namespace Sims3.Store.Objects
             }
 
             Quality quality;
-            // Dirt level divided by 10 and truncated, plus cooking skill. A failed trick costs one
-            // skill level but never takes it below 1. Example: dirt 25 gives 2, plus skill 1 gives
-            // offset 3, which maps to quality 9.
-            int offset = (int)(Cleanable.DirtyLevel / 10.0f);
+            // Cooking skill less the dirt level divided by 10 and truncated. A failed trick costs
+            // one skill level but never takes it below 1. Example: dirt 25 takes 2, from skill 5
+            // gives offset 3, which maps to quality 9.
+            int offset = -(int)(Cleanable.DirtyLevel / 10.0f);
 
             int cooking = actor.SkillManager.GetSkillLevel(SkillNames.Cooking);
             if (mTrickFailed == true)
@@ -1697,8 +1697,10 @@ namespace Sims3.Store.Objects
                     return false;
                 }
 
+                // Each early return below drops the tray that the sim carries from the fridge.
                 if (d.mTGFoodInfo == null)
                 {
+                    Target.RemoveFoodItems(Actor);
                     StandardExit();
                     return false;
                 }
@@ -1707,6 +1709,7 @@ namespace Sims3.Store.Objects
 
                 if (!Actor.RouteToSlot(Target, Slot.RoutingSlot_2))
                 {
+                    Target.RemoveFoodItems(Actor);
                     StandardExit();
                     return false;
                 }
@@ -1715,6 +1718,7 @@ namespace Sims3.Store.Objects
                 // grill.
                 if (Actor.ExitReason != ExitReason.None)
                 {
+                    Target.RemoveFoodItems(Actor);
                     StandardExit();
                     return false;
                 }
@@ -1804,6 +1808,9 @@ namespace Sims3.Store.Objects
                 // otherwise they are called here.
                 if (Target.mFailedToCook == false)
                 {
+                    // The chop loop's Finished would end the egg trick's loop on its first tick.
+                    Actor.ClearExitReasons();
+
                     if (RandomUtil.RandomChance(kPerformTrickWhileCookingChance) == true)
                     {
                         bool result;
@@ -1837,6 +1844,14 @@ namespace Sims3.Store.Objects
                     DoLoop(ExitReason.Default, CookLoopDelegate, mCurrentStateMachine);
 
                     AddCookingBuffs(tgfi);
+                }
+
+                // This meal only took the burn while cooking; the animation's get-food event makes
+                // the meal that is served.
+                if (container != null)
+                {
+                    container.Destroy();
+                    Target.mCookedFood = null;
                 }
 
                 if ((Actor.ExitReason & ExitReason.Finished) == 0)

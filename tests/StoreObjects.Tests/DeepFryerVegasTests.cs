@@ -33,6 +33,19 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
+        public void ADirtyFryerMakesAWorseDish()
+        {
+            GameObject fryer;
+            Host host = Kitchen(out fryer);
+            for (int i = 0; i < 10; i++)
+            {
+                fryer.Cleanable.DirtyInc(host.Actor);
+            }
+            Assert.True(host.Run(fryer, "DeepFry:Eat:FriedChicken"));
+            Assert.True(Has(host, "Plate holds FriedChicken (Poor)"));
+        }
+
+        [Fact]
         public void AServedDishCallsTheLotToTheMealAndItsEaterGetsItsBuff()
         {
             GameObject fryer;

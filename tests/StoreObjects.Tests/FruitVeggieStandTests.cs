@@ -91,6 +91,21 @@ namespace StoreObjects.Tests
         }
 
         [Fact]
+        public void AConsignedItemSoldPaysItsPriceLessTheFee()
+        {
+            GameObject stand;
+            Host host = new Host(2, 1000, 2);
+            stand = host.Create("FruitVeggieStand");
+            host.Carry("Sculpture");
+            Sim visitor = host.AddVisitor();
+            host.Queue(stand, "TendRegister", host.Household.Sims[1]);
+            host.Run(stand, "Buy");
+            host.Run(stand, "Buy", visitor);
+            Assert.True(Has(host, "consignment sold: Sculpture for 200"));
+            Assert.True(Has(host, "funds: +170 (now 1215)"));
+        }
+
+        [Fact]
         public void TheDebugBuysUseTheDialogAndTheRandomPurchases()
         {
             GameObject stand;

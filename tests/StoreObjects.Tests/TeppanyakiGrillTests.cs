@@ -1,3 +1,4 @@
+using System.Linq;
 using Sims3.Gameplay.Abstracts;
 using Sims3.Gameplay.ActorSystems;
 using Sims3.Gameplay.Objects.CookingObjects;
@@ -31,6 +32,29 @@ namespace StoreObjects.Tests
             Assert.True(Has(host, "Ben Lane called to the meal"));
             Assert.True(Has(host, "Ada Lane changed into Everyday"));
             Assert.Equal(15, ((ServingContainer)host.Actor.GetObjectInRightHand()).CookingProcess.FoodPoints);
+            Assert.Equal(1, host.Trace.Count(line => line.Contains("created: ServingContainerGroup")) - host.Trace.Count(line => line.Contains("destroyed: ServingContainerGroup")));
+        }
+
+        [Fact]
+        public void ADirtyGrillMakesAWorseMeal()
+        {
+            GameObject grill;
+            Host host = Grill(1000, 0, out grill);
+            for (int i = 0; i < 30; i++)
+            {
+                grill.Cleanable.DirtyInc(host.Actor);
+            }
+            Assert.True(host.Run(grill, "TGCook:ChickenFriedRice"));
+            Assert.True(Has(host, "ServingContainerGroup holds TGCookTeppanyakiChickenFriedRice (Disgusting)"));
+        }
+
+        [Fact]
+        public void AnEggTrickWhileCookingJugglesItsFullTime()
+        {
+            GameObject grill;
+            Host host = Grill(1000, 56, out grill);
+            Assert.True(host.Run(grill, "TGCook:ChickenFriedRice"));
+            Assert.True(Has(host, "[ 12.4 min] started:  (Ben Lane)"));
         }
 
         [Fact]
