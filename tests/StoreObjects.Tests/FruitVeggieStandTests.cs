@@ -11,9 +11,9 @@ namespace StoreObjects.Tests
 {
     public class FruitVeggieStandTests : HostTest
     {
-        private static Host Stand(out GameObject stand)
+        private static Host Stand(out GameObject stand, int seed = 0)
         {
-            Host host = new Host(2, 1000, 0);
+            Host host = new Host(2, 1000, seed);
             stand = host.Create("FruitVeggieStand");
             return host;
         }
@@ -94,8 +94,7 @@ namespace StoreObjects.Tests
         public void AConsignedItemSoldPaysItsPriceLessTheFee()
         {
             GameObject stand;
-            Host host = new Host(2, 1000, 2);
-            stand = host.Create("FruitVeggieStand");
+            Host host = Stand(out stand, 2);
             host.Carry("Sculpture");
             Sim visitor = host.AddVisitor();
             host.Queue(stand, "TendRegister", host.Household.Sims[1]);
